@@ -1,0 +1,18 @@
+using ellavio.DS;
+using ellavio.Model;
+
+namespace ellavio.Logic.Utility
+{
+    public class NetworkUtility
+    {
+	    /// <summary>
+	    /// 网络状态
+	    /// </summary>
+        public static Model.Network.NetworkStatus InternetConnectionStatus()
+        {
+            return DSHelper.Network.InternetConnectionStatus();
+        }
+
+    }
+
+}

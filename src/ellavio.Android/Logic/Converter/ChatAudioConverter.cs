@@ -1,0 +1,23 @@
+using System;
+using Xamarin.Forms;
+using ellavio.Resx;
+
+
+namespace ellavio.Logic.Converter
+{
+    public class ChatAudioConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+
+            return value.ToString().Split(',')[0] + "\"";
+
+
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value;
+        }
+    }
+}

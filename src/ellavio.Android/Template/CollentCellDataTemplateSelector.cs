@@ -1,0 +1,34 @@
+using Xamarin.Forms;
+using ellavio.Model.Chat;
+using ellavio.Pages.My.ListCell;
+
+namespace ellavio.Template
+{
+    public class CollentCellDataTemplateSelector : DataTemplateSelector
+    {
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            Collect model = (Collect)item;
+            if (model == null)
+            {
+                return null;
+            }
+            switch (model.type)
+            {
+                case 0:
+                case 1:
+                case 2:
+                case 3:
+                    return newsCell;
+                case 20:
+                    return txtCell;
+            }
+
+            return txtCell;
+        }
+
+        private DataTemplate newsCell = new DataTemplate(() => new NewsCollectionCell());
+
+        private DataTemplate txtCell = new DataTemplate(() => new TxtCollectionCell());
+    }
+}

@@ -1,0 +1,24 @@
+using ellavio.Common;
+using ellavio.Common.Dialogs;
+using Plugin.Media;
+using Plugin.MediaManager;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using FormsControls.Base;
+using ellavio.Model;
+using Acr.UserDialogs;
+
+namespace ellavio.Pages.Chat
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Chat : ContentPage, IAnimationPage
+    {
+
+        CDialog cDialog;
+        public Chat()
+        {
+            InitializeComponent();
+        }
+
+    }
+}
