@@ -1,4 +1,5 @@
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Model;
 
 namespace ellavio.Logic.Utility

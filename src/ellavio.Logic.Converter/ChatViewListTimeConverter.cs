@@ -3,7 +3,6 @@ using System.Globalization;
 using Plugin.VersionTracking;
 using Xamarin.Forms;
 using ellavio.Model.DB;
-using ellavio.Logic.Database;
 using ellavio.Logic.Utility;
 namespace ellavio.Logic.Converter
 {

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using ellavio.Model.ConverterDataBase;
 using ellavio.Model.Server;
 namespace ellavio.Logic.Converter
 {

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Model.Server;
 using ellavio.Logic.Utility;
 using System;

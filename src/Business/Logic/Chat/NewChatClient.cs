@@ -16,6 +16,7 @@ using ellavio.Model.Massage;
 using Plugin.Connectivity;
 using Plugin.Vibrate;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using Newtonsoft.Json;
 using SQLite;
 

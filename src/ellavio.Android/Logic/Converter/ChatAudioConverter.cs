@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using ellavio.Resx;
 
 
 namespace ellavio.Logic.Converter

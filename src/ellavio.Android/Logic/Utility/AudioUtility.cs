@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using ellavio.Model.local;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Utility;
 
 namespace ellavio.Logic.Utility

@@ -77,7 +77,7 @@ namespace ellavio.Logic.Api
             }
         }
 
-        internal static async Task<string> MaterialPostAsync(string c, Dictionary<string, string> postParams, Dictionary<string, string> getParams)
+        internal static async Task<string> MaterialPostAsync(string c, Dictionary<string, string> postParams, Dictionary<string, string> getParams = null)
         {
             var httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
             httpClient.Timeout = new TimeSpan(0, 0, 30);

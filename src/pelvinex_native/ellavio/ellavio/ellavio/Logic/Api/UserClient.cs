@@ -6,7 +6,6 @@ using ellavio.Logic.Utility;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
-using ellavio.Model.PopUp;
 using ellavio.Model.Server;
 using ellavio.Logic.Tool;
 using ellavio.Model.Chat;

@@ -1,0 +1,10 @@
+namespace ellavio.DS
+{
+    /// <summary>
+    /// 推送
+    /// </summary>
+    public interface IPush
+    {
+        string GetRegID();
+    }
+}

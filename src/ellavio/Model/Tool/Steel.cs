@@ -1,0 +1,49 @@
+using System.ComponentModel;
+
+namespace ellavio.Model.Tool
+{
+    /// <summary>
+    /// 钢厂
+    /// </summary>
+    public class Steel : INotifyPropertyChanged
+    {
+        private string _visible;
+
+        /// <summary>
+        /// 钢厂ID
+        /// </summary>
+        public int id { get; set; }
+
+        /// <summary>
+        /// 钢厂名称
+        /// </summary>
+        public string name { get; set; }
+
+        /// <summary>
+        /// 拼音
+        /// </summary>
+        public string pinyin { get; set; }
+
+        /// <summary>
+        /// 是否选中 "true"/"false"
+        /// </summary>
+        public string visible
+        {
+            get { return _visible; }
+            set
+            {
+                if (_visible == value)
+                    return;
+                _visible = value;
+                OnPropertyChanged(nameof(visible));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}

@@ -1,0 +1,147 @@
+// Stand-in for MR.Gestures: the Xamarin.Forms controls the app uses (ContentView, Image, Label,
+// StackLayout, AbsoluteLayout, ViewCell) with the gesture events it handles (Tapped, DoubleTapped,
+// LongPressing, Panning, Panned, Pinching). Nothing detects touches here: the device host or a test
+// raises a gesture through IGestureAwareControl (e.g. ((IGestureAwareControl)label).SendTapped()).
+using System;
+using Xamarin.Forms;
+
+namespace MR.Gestures
+{
+    public class TapEventArgs : EventArgs { }
+
+    public class LongPressEventArgs : EventArgs { }
+
+    public class PanEventArgs : EventArgs
+    {
+        public PanEventArgs(Point totalDistance) { TotalDistance = totalDistance; }
+        public Point TotalDistance { get; }
+    }
+
+    public class PinchEventArgs : EventArgs
+    {
+        public PinchEventArgs(double totalScale) { TotalScale = totalScale; }
+        public double TotalScale { get; }
+    }
+
+    // Raises a gesture on a control; each returns false when nothing handles that gesture.
+    public interface IGestureAwareControl
+    {
+        bool SendTapped();
+        bool SendDoubleTapped();
+        bool SendLongPressing();
+        bool SendPanning(double totalX, double totalY);
+        bool SendPanned(double totalX, double totalY);
+        bool SendPinching(double totalScale);
+    }
+
+    // The events every gesture-aware control carries, and how they are raised.
+    internal sealed class GestureEvents
+    {
+        public EventHandler<TapEventArgs> Tapped, DoubleTapped;
+        public EventHandler<LongPressEventArgs> LongPressing;
+        public EventHandler<PanEventArgs> Panning, Panned;
+        public EventHandler<PinchEventArgs> Pinching;
+
+        static bool Raise<T>(EventHandler<T> handler, object sender, T args)
+        {
+            if (handler == null) return false;
+            handler(sender, args);
+            return true;
+        }
+
+        public bool SendTapped(object s) => Raise(Tapped, s, new TapEventArgs());
+        public bool SendDoubleTapped(object s) => Raise(DoubleTapped, s, new TapEventArgs());
+        public bool SendLongPressing(object s) => Raise(LongPressing, s, new LongPressEventArgs());
+        public bool SendPanning(object s, double x, double y) => Raise(Panning, s, new PanEventArgs(new Point(x, y)));
+        public bool SendPanned(object s, double x, double y) => Raise(Panned, s, new PanEventArgs(new Point(x, y)));
+        public bool SendPinching(object s, double scale) => Raise(Pinching, s, new PinchEventArgs(scale));
+    }
+
+    public class ContentView : Xamarin.Forms.ContentView, IGestureAwareControl
+    {
+        readonly GestureEvents g = new GestureEvents();
+        public event EventHandler<TapEventArgs> Tapped { add => g.Tapped += value; remove => g.Tapped -= value; }
+        public event EventHandler<TapEventArgs> DoubleTapped { add => g.DoubleTapped += value; remove => g.DoubleTapped -= value; }
+        public event EventHandler<LongPressEventArgs> LongPressing { add => g.LongPressing += value; remove => g.LongPressing -= value; }
+        public event EventHandler<PanEventArgs> Panning { add => g.Panning += value; remove => g.Panning -= value; }
+        public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
+        public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
+        public bool SendTapped() => g.SendTapped(this);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendLongPressing() => g.SendLongPressing(this);
+        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
+        public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
+    }
+
+    public class Image : Xamarin.Forms.Image, IGestureAwareControl
+    {
+        readonly GestureEvents g = new GestureEvents();
+        public event EventHandler<TapEventArgs> Tapped { add => g.Tapped += value; remove => g.Tapped -= value; }
+        public event EventHandler<TapEventArgs> DoubleTapped { add => g.DoubleTapped += value; remove => g.DoubleTapped -= value; }
+        public event EventHandler<LongPressEventArgs> LongPressing { add => g.LongPressing += value; remove => g.LongPressing -= value; }
+        public event EventHandler<PanEventArgs> Panning { add => g.Panning += value; remove => g.Panning -= value; }
+        public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
+        public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
+        public bool SendTapped() => g.SendTapped(this);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendLongPressing() => g.SendLongPressing(this);
+        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
+        public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
+    }
+
+    public class Label : Xamarin.Forms.Label, IGestureAwareControl
+    {
+        readonly GestureEvents g = new GestureEvents();
+        public event EventHandler<TapEventArgs> Tapped { add => g.Tapped += value; remove => g.Tapped -= value; }
+        public event EventHandler<TapEventArgs> DoubleTapped { add => g.DoubleTapped += value; remove => g.DoubleTapped -= value; }
+        public event EventHandler<LongPressEventArgs> LongPressing { add => g.LongPressing += value; remove => g.LongPressing -= value; }
+        public event EventHandler<PanEventArgs> Panning { add => g.Panning += value; remove => g.Panning -= value; }
+        public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
+        public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
+        public bool SendTapped() => g.SendTapped(this);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendLongPressing() => g.SendLongPressing(this);
+        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
+        public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
+    }
+
+    public class StackLayout : Xamarin.Forms.StackLayout, IGestureAwareControl
+    {
+        readonly GestureEvents g = new GestureEvents();
+        public event EventHandler<TapEventArgs> Tapped { add => g.Tapped += value; remove => g.Tapped -= value; }
+        public event EventHandler<TapEventArgs> DoubleTapped { add => g.DoubleTapped += value; remove => g.DoubleTapped -= value; }
+        public event EventHandler<LongPressEventArgs> LongPressing { add => g.LongPressing += value; remove => g.LongPressing -= value; }
+        public event EventHandler<PanEventArgs> Panning { add => g.Panning += value; remove => g.Panning -= value; }
+        public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
+        public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
+        public bool SendTapped() => g.SendTapped(this);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendLongPressing() => g.SendLongPressing(this);
+        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
+        public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
+    }
+
+    public class AbsoluteLayout : Xamarin.Forms.AbsoluteLayout, IGestureAwareControl
+    {
+        readonly GestureEvents g = new GestureEvents();
+        public event EventHandler<TapEventArgs> Tapped { add => g.Tapped += value; remove => g.Tapped -= value; }
+        public event EventHandler<TapEventArgs> DoubleTapped { add => g.DoubleTapped += value; remove => g.DoubleTapped -= value; }
+        public event EventHandler<LongPressEventArgs> LongPressing { add => g.LongPressing += value; remove => g.LongPressing -= value; }
+        public event EventHandler<PanEventArgs> Panning { add => g.Panning += value; remove => g.Panning -= value; }
+        public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
+        public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
+        public bool SendTapped() => g.SendTapped(this);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendLongPressing() => g.SendLongPressing(this);
+        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
+        public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
+    }
+
+    // Used as a plain cell in the app's XAML (no gesture handled on it).
+    public class ViewCell : Xamarin.Forms.ViewCell { }
+}

@@ -1,0 +1,71 @@
+// Stand-in for Plugin.MediaManager (+ Abstractions, EventArguments, Implementations): the audio player.
+// Play(url) tells the device hook "play" (message: the url) and, once the device has played it, raises
+// MediaFinished (or MediaFailed when the device answers "failed") on the main loop.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Plugin.MediaManager.Abstractions;
+using Plugin.MediaManager.Abstractions.EventArguments;
+using Plugin.MediaManager.Abstractions.Implementations;
+
+namespace Plugin.MediaManager.Abstractions
+{
+    public class VolumeManager
+    {
+        public int CurrentVolume { get; set; } = 1;
+    }
+}
+
+namespace Plugin.MediaManager.Abstractions.EventArguments
+{
+    public class MediaFinishedEventArgs : EventArgs { }
+
+    public class MediaFailedEventArgs : EventArgs { }
+}
+
+namespace Plugin.MediaManager.Abstractions.Implementations
+{
+    // The urls queued for playing.
+    public class MediaQueue
+    {
+        readonly List<string> urls = new List<string>();
+        internal void Add(string url) { lock (urls) urls.Add(url); }
+        public void Clear() { lock (urls) urls.Clear(); }
+    }
+}
+
+namespace Plugin.MediaManager
+{
+    public static class CrossMediaManager
+    {
+        public static MediaManagerImplementation Current { get; } = new MediaManagerImplementation();
+    }
+
+    public class MediaManagerImplementation
+    {
+        public VolumeManager VolumeManager { get; } = new VolumeManager();
+        public MediaQueue MediaQueue { get; } = new MediaQueue();
+
+        public event EventHandler<MediaFinishedEventArgs> MediaFinished;
+        public event EventHandler<MediaFailedEventArgs> MediaFailed;
+
+        public Task Play(string url)
+        {
+            MediaQueue.Add(url);
+            bool failed = DeviceHook.Ask("play", null, url) == "failed";
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (failed) MediaFailed?.Invoke(this, new MediaFailedEventArgs());
+                else MediaFinished?.Invoke(this, new MediaFinishedEventArgs());
+            });
+            return Task.CompletedTask;
+        }
+
+        public Task Stop()
+        {
+            DeviceHook.Tell("stop", null);
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,410 @@
+// Stand-in for Xamarin.Forms: pages, navigation stacks (push/pop/modal with Appearing/Disappearing), back button, Application.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Forms
+{
+    public interface INavigation
+    {
+        IReadOnlyList<Page> NavigationStack { get; }
+        IReadOnlyList<Page> ModalStack { get; }
+        void InsertPageBefore(Page page, Page before);
+        Task<Page> PopAsync();
+        Task<Page> PopAsync(bool animated);
+        Task<Page> PopModalAsync();
+        Task<Page> PopModalAsync(bool animated);
+        Task PopToRootAsync();
+        Task PopToRootAsync(bool animated);
+        Task PushAsync(Page page);
+        Task PushAsync(Page page, bool animated);
+        Task PushModalAsync(Page page);
+        Task PushModalAsync(Page page, bool animated);
+        void RemovePage(Page page);
+    }
+
+    public class NavigationEventArgs : EventArgs
+    {
+        public NavigationEventArgs(Page page) { Page = page; }
+        public Page Page { get; }
+    }
+
+    // The navigation of one NavigationPage (or of a page outside any: modal only) plus the app-wide modal stack.
+    sealed class NavigationImpl : INavigation
+    {
+        internal static readonly List<Page> Modals = new List<Page>();
+        internal static readonly NavigationImpl Global = new NavigationImpl(null);
+        readonly NavigationPage owner;
+
+        public NavigationImpl(NavigationPage owner) { this.owner = owner; }
+
+        public IReadOnlyList<Page> NavigationStack => owner != null ? owner.Stack.ToList() : (IReadOnlyList<Page>)new Page[0];
+        public IReadOnlyList<Page> ModalStack => Modals.ToList();
+
+        NavigationPage Owner => owner ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+
+        public void InsertPageBefore(Page page, Page before) => Owner.InsertPageBeforeCore(page, before);
+        public Task<Page> PopAsync() => PopAsync(true);
+        public Task<Page> PopAsync(bool animated) => Owner.PopAsync(animated);
+        public Task PopToRootAsync() => PopToRootAsync(true);
+        public Task PopToRootAsync(bool animated) => Owner.PopToRootAsync(animated);
+        public Task PushAsync(Page page) => PushAsync(page, true);
+        public Task PushAsync(Page page, bool animated) => Owner.PushAsync(page, animated);
+        public void RemovePage(Page page) => Owner.RemovePageCore(page);
+        public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+        public Task<Page> PopModalAsync() => PopModalAsync(true);
+
+        // The page the user sees under the modal stack's top.
+        internal static Page TopPage => Modals.Count > 0 ? Modals[Modals.Count - 1] : Application.Current?.MainPage;
+
+        public Task PushModalAsync(Page page, bool animated)
+        {
+            if (page == null) throw new ArgumentNullException(nameof(page));
+            if (page.RealParent != null && !(page.RealParent is Application)) throw new InvalidOperationException("Page must not already have a parent.");
+            var below = TopPage;
+            bool shown = Application.Current == null || Application.Current.Started;
+            if (shown) below?.SendDisappearing();
+            Modals.Add(page);
+            if (Application.Current != null) page.SetParentElement(Application.Current);
+            if (shown) page.SendAppearing();
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopModalAsync(bool animated)
+        {
+            if (Modals.Count == 0) throw new InvalidOperationException("PopModalAsync failed because modal stack is currently empty.");
+            var page = Modals[Modals.Count - 1];
+            bool shown = Application.Current == null || Application.Current.Started;
+            if (shown) page.SendDisappearing();
+            Modals.RemoveAt(Modals.Count - 1);
+            page.SetParentElement(null);
+            if (shown) TopPage?.SendAppearing();
+            return Task.FromResult(page);
+        }
+    }
+
+    public class Page : VisualElement
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
+        public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(FileImageSource), typeof(Page), null);
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
+        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
+        public static readonly BindableProperty BackgroundImageProperty = BindableProperty.Create(nameof(BackgroundImage), typeof(string), typeof(Page), null);
+
+        bool hasAppeared;
+        bool hasDisappeared;
+        NavigationImpl ownNavigation;
+
+        public Page()
+        {
+            var toolbar = new ObservableCollection<ToolbarItem>();
+            toolbar.CollectionChanged += (s, e) =>
+            {
+                if (e.OldItems != null) foreach (ToolbarItem t in e.OldItems) RemoveLogicalChild(t);
+                if (e.NewItems != null) foreach (ToolbarItem t in e.NewItems) AddLogicalChild(t);
+            };
+            ToolbarItems = toolbar;
+        }
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
+        public string BackgroundImage { get => (string)GetValue(BackgroundImageProperty); set => SetValue(BackgroundImageProperty, value); }
+        public IList<ToolbarItem> ToolbarItems { get; }
+
+        // Shown now (between SendAppearing and SendDisappearing).
+        public bool IsAppeared => hasAppeared;
+        // Was shown and has been covered or removed since.
+        public bool IsHidden => hasDisappeared && !hasAppeared;
+
+        public event EventHandler Appearing;
+        public event EventHandler Disappearing;
+
+        internal Element RealParent => Parent;
+
+        internal void SetParentElement(Element parent)
+        {
+            Parent?.RemoveLogicalChild(this);
+            if (parent != null) parent.AddLogicalChild(this);
+            else Parent = null;
+        }
+
+        internal INavigation PageNavigation
+        {
+            get
+            {
+                if (this is NavigationPage np) return np.Navigator;
+                if (Parent is Page parentPage) return parentPage.PageNavigation;
+                return ownNavigation ?? (ownNavigation = new NavigationImpl(null));
+            }
+        }
+
+        protected virtual void OnAppearing() { }
+        protected virtual void OnDisappearing() { }
+        protected virtual bool OnBackButtonPressed()
+        {
+            if (Modals.Contains(this))
+            {
+                Navigation.PopModalAsync();
+                return true;
+            }
+            return false;
+        }
+
+        static List<Page> Modals => NavigationImpl.Modals;
+
+        public void SendAppearing()
+        {
+            if (hasAppeared) return;
+            hasAppeared = true;
+            hasDisappeared = false;
+            OnAppearing();
+            Appearing?.Invoke(this, EventArgs.Empty);
+            (this as NavigationPage)?.CurrentPage?.SendAppearing();
+            foreach (var list in Descendants().OfType<ListView>().ToList()) list.UpdateAppearance();
+        }
+
+        public void SendDisappearing()
+        {
+            if (!hasAppeared) return;
+            hasAppeared = false;
+            hasDisappeared = true;
+            (this as NavigationPage)?.CurrentPage?.SendDisappearing();
+            OnDisappearing();
+            Disappearing?.Invoke(this, EventArgs.Empty);
+            foreach (var list in Descendants().OfType<ListView>().ToList()) list.UpdateAppearance();
+        }
+
+        public bool SendBackButtonPressed() => OnBackButtonPressed();
+
+        // Alerts and action sheets go to the device hook; the answer is the button's text.
+        public Task DisplayAlert(string title, string message, string cancel)
+        {
+            DeviceHook.Ask("alert", title, message, cancel);
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
+        {
+            if (cancel == null) throw new ArgumentNullException(nameof(cancel));
+            var answer = accept == null ? DeviceHook.Ask("alert", title, message, cancel) : DeviceHook.Ask("alert", title, message, accept, cancel);
+            return Task.FromResult(accept != null && answer == accept);
+        }
+
+        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
+        {
+            var options = new List<string>();
+            if (buttons != null) options.AddRange(buttons.Where(b => b != null));
+            if (destruction != null) options.Add(destruction);
+            if (cancel != null) options.Add(cancel);
+            return Task.FromResult(DeviceHook.Ask("actionsheet", title, null, options.ToArray()) ?? cancel);
+        }
+
+        public void ForceLayout() { }
+    }
+
+    [ContentProperty("Content")]
+    public class ContentPage : Page
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage), null,
+            propertyChanged: (b, o, n) => ((Element)b).ReplaceChild((Element)o, (Element)n));
+
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+    }
+
+    public class NavigationPage : Page
+    {
+        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
+        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
+        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
+        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
+        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
+        public static readonly BindableProperty TitleIconProperty = BindableProperty.CreateAttached("TitleIcon", typeof(FileImageSource), typeof(NavigationPage), null);
+
+        internal readonly List<Page> Stack = new List<Page>();
+        internal readonly NavigationImpl Navigator;
+
+        public NavigationPage() { Navigator = new NavigationImpl(this); }
+        public NavigationPage(Page root) : this() { PushCore(root); }
+
+        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
+        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
+        public Page CurrentPage => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
+        public Page RootPage => Stack.Count > 0 ? Stack[0] : null;
+        public int StackDepth => Stack.Count;
+
+        public event EventHandler<NavigationEventArgs> Pushed;
+        public event EventHandler<NavigationEventArgs> Popped;
+        public event EventHandler<NavigationEventArgs> PoppedToRoot;
+
+        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
+        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
+        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
+        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
+        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
+        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
+        public static FileImageSource GetTitleIcon(BindableObject bindable) => (FileImageSource)bindable.GetValue(TitleIconProperty);
+        public static void SetTitleIcon(BindableObject bindable, FileImageSource value) => bindable.SetValue(TitleIconProperty, value);
+
+        void PushCore(Page page)
+        {
+            if (page == null) throw new ArgumentNullException(nameof(page));
+            if (page.Parent != null || Stack.Contains(page)) throw new InvalidOperationException("Page must not already have a parent.");
+            Stack.Add(page);
+            AddLogicalChild(page);
+        }
+
+        public Task PushAsync(Page page) => PushAsync(page, true);
+
+        public Task PushAsync(Page page, bool animated)
+        {
+            var old = CurrentPage;
+            if (page == null) throw new ArgumentNullException(nameof(page));
+            if (page.Parent != null || Stack.Contains(page)) throw new InvalidOperationException("Page must not already have a parent.");
+            if (IsAppeared) old?.SendDisappearing();
+            PushCore(page);
+            if (IsAppeared) page.SendAppearing();
+            Pushed?.Invoke(this, new NavigationEventArgs(page));
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopAsync() => PopAsync(true);
+
+        public Task<Page> PopAsync(bool animated)
+        {
+            if (Stack.Count <= 1) return Task.FromResult<Page>(null);
+            var page = CurrentPage;
+            if (IsAppeared) page.SendDisappearing();
+            Stack.RemoveAt(Stack.Count - 1);
+            RemoveLogicalChild(page);
+            if (IsAppeared) CurrentPage.SendAppearing();
+            Popped?.Invoke(this, new NavigationEventArgs(page));
+            return Task.FromResult(page);
+        }
+
+        public Task PopToRootAsync() => PopToRootAsync(true);
+
+        public Task PopToRootAsync(bool animated)
+        {
+            if (Stack.Count <= 1) return Task.CompletedTask;
+            var top = CurrentPage;
+            if (IsAppeared) top.SendDisappearing();
+            while (Stack.Count > 1)
+            {
+                var page = Stack[Stack.Count - 1];
+                Stack.RemoveAt(Stack.Count - 1);
+                RemoveLogicalChild(page);
+            }
+            if (IsAppeared) CurrentPage.SendAppearing();
+            PoppedToRoot?.Invoke(this, new NavigationEventArgs(top));
+            return Task.CompletedTask;
+        }
+
+        internal void InsertPageBeforeCore(Page page, Page before)
+        {
+            int i = Stack.IndexOf(before);
+            if (i < 0) throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
+            if (page.Parent != null || Stack.Contains(page)) throw new InvalidOperationException("Page must not already have a parent.");
+            Stack.Insert(i, page);
+            AddLogicalChild(page);
+        }
+
+        internal void RemovePageCore(Page page)
+        {
+            if (ReferenceEquals(page, CurrentPage))
+            {
+                if (Stack.Count == 1) throw new InvalidOperationException("Cannot remove root page when it is also the currently displayed page.");
+                PopAsync(false);
+                return;
+            }
+            if (!Stack.Remove(page)) throw new ArgumentException("Page to remove must be contained on this Navigation Page");
+            RemoveLogicalChild(page);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (CurrentPage != null && CurrentPage.SendBackButtonPressed()) return true;
+            if (Stack.Count > 1)
+            {
+                PopAsync();
+                return true;
+            }
+            return base.OnBackButtonPressed();
+        }
+    }
+
+    public class Application : Element
+    {
+        static Application current;
+        Page mainPage;
+        ResourceDictionary resources;
+
+        public Application()
+        {
+            current = this;
+            NavigationImpl.Modals.Clear();
+        }
+
+        public static Application Current { get => current; set => current = value; }
+
+        // Set once SendStart has run: pages appear from then on.
+        public bool Started { get; private set; }
+
+        public Page MainPage
+        {
+            get => mainPage;
+            set
+            {
+                if (value == null) throw new ArgumentNullException(nameof(value));
+                if (ReferenceEquals(mainPage, value)) return;
+                var old = mainPage;
+                if (Started && NavigationImpl.Modals.Count == 0) old?.SendDisappearing();
+                if (old != null) old.SetParentElement(null);
+                mainPage = value;
+                value.SetParentElement(this);
+                OnPropertyChanged();
+                if (Started && NavigationImpl.Modals.Count == 0) value.SendAppearing();
+            }
+        }
+
+        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
+        public ResourceDictionary Resources { get => resources ?? (resources = new ResourceDictionary()); set => resources = value; }
+        public Task SavePropertiesAsync() => Task.CompletedTask;
+
+        // Hook for popup stacks (Rg.Plugins.Popup stand-in): return true when the back press was handled.
+        public static Func<bool> BeforeBackPressed;
+
+        protected virtual void OnStart() { }
+        protected virtual void OnSleep() { }
+        protected virtual void OnResume() { }
+
+        // What the platform does: start (OnStart, then the main page appears), sleep, resume, the hardware back button.
+        public void SendStart()
+        {
+            OnStart();
+            Started = true;
+            NavigationImpl.TopPage?.SendAppearing();
+        }
+
+        public void SendSleep() => OnSleep();
+        public void SendResume() => OnResume();
+
+        // The Android back button: false when nothing handled it (the app would go to the background).
+        public bool SendBackPressed()
+        {
+            if (BeforeBackPressed != null && BeforeBackPressed()) return true;
+            var top = NavigationImpl.TopPage;
+            if (top == null) return false;
+            if (top.SendBackButtonPressed()) return true;
+            if (NavigationImpl.Modals.Count > 0)
+            {
+                top.Navigation.PopModalAsync();
+                return true;
+            }
+            return false;
+        }
+    }
+}
