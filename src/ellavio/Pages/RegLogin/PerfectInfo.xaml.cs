@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using FormsControls.Base;
 
 using ellavio.Model.Local;
-using ellavio.DS.Share;
 using Plugin.Geolocator.Abstractions;
 using ellavio.Model;
 using ellavio.Logic.Utility;
@@ -22,7 +21,7 @@ using ellavio.Pages.RegLogin;
 using ellavio.Model.local;
 using ellavio.Pages.My;
 using ellavio.Model.Server;
-using ellavio.Model.Massage.GM;
+using ellavio.Model.Massage;
 using ellavio.Logic.Chat;
 
 namespace ellavio.Pages.RegLogin

@@ -10,7 +10,6 @@ using ellavio.Logic.Api;
 using ellavio.Logic.Utility;
 using ellavio.Model.local;
 using ellavio.Model.Massage;
-using ellavio.Model.Massage.GM;
 using ellavio.Model.Server;
 using ellavio.Pages.My;
 

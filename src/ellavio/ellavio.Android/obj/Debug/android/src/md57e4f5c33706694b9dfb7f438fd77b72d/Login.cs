@@ -18,6 +18,7 @@ using ellavio.Logic.Utility;
 using ellavio.Logic.Api;
 using ellavio.Logic.Chat;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 
 using ellavio.Model.Server;
 using ellavio.Model.Massage;

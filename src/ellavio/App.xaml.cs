@@ -1,0 +1,39 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ellavio.DS;
+using ellavio.Model.Massage;
+
+namespace ellavio
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class App : Application
+    {
+        public App()
+        {
+            InitializeComponent();
+            //平台服务
+            DependencyService.Register<IPush, PushService>();
+            DependencyService.Register<IShare, ShareService>();
+            DependencyService.Register<IExternal, ExternalService>();
+            DependencyService.Register<IImageHelper, ImageHelperService>();
+            DependencyService.Register<IResourcesHelper, ResourcesHelperService>();
+            DependencyService.Register<IAudio, AudioService>();
+            DependencyService.Register<INewsAudio, NewsAudioService>();
+        }
+
+        protected override void OnStart()
+        {
+            GM.App_OnStart.Send();
+        }
+
+        protected override void OnSleep()
+        {
+            GM.App_OnSleep.Send();
+        }
+
+        protected override void OnResume()
+        {
+            GM.App_OnResume.Send();
+        }
+    }
+}
