@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using ellavio.Logic.Chat;
 using ellavio.Model.Massage;
 
 namespace ellavio
@@ -19,6 +20,8 @@ namespace ellavio
             DependencyService.Register<IResourcesHelper, ResourcesHelperService>();
             DependencyService.Register<IAudio, AudioService>();
             DependencyService.Register<INewsAudio, NewsAudioService>();
+            //聊天本地数据库
+            NewChatClient.SyncCreateTables();
         }
 
         protected override void OnStart()

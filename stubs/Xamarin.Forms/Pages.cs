@@ -261,29 +261,45 @@ namespace Xamarin.Forms
 
         public Task PushAsync(Page page, bool animated)
         {
-            var old = CurrentPage;
             if (page == null) throw new ArgumentNullException(nameof(page));
             if (page.Parent != null || Stack.Contains(page)) throw new InvalidOperationException("Page must not already have a parent.");
-            if (IsAppeared) old?.SendDisappearing();
-            PushCore(page);
-            if (IsAppeared) page.SendAppearing();
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
-            return Task.CompletedTask;
+            return Transition(() =>
+            {
+                var old = CurrentPage;
+                if (IsAppeared) old?.SendDisappearing();
+                PushCore(page);
+                if (IsAppeared) page.SendAppearing();
+                Pushed?.Invoke(this, new NavigationEventArgs(page));
+                return page;
+            });
+        }
+
+        // Like the real animated transition, a push or pop takes effect on the main loop after its caller
+        // returns (the page keeps its navigation until then); transitions run in the order they were asked.
+        static Task<T> Transition<T>(Func<T> change)
+        {
+            var done = new TaskCompletionSource<T>();
+            DeviceLoop.Post(() =>
+            {
+                try { done.SetResult(change()); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task;
         }
 
         public Task<Page> PopAsync() => PopAsync(true);
 
-        public Task<Page> PopAsync(bool animated)
+        public Task<Page> PopAsync(bool animated) => Transition(() =>
         {
-            if (Stack.Count <= 1) return Task.FromResult<Page>(null);
+            if (Stack.Count <= 1) return null;
             var page = CurrentPage;
             if (IsAppeared) page.SendDisappearing();
             Stack.RemoveAt(Stack.Count - 1);
             RemoveLogicalChild(page);
             if (IsAppeared) CurrentPage.SendAppearing();
             Popped?.Invoke(this, new NavigationEventArgs(page));
-            return Task.FromResult(page);
-        }
+            return page;
+        });
 
         public Task PopToRootAsync() => PopToRootAsync(true);
 

@@ -79,7 +79,9 @@ namespace ellavio.Tests
         protected static void Type(Element page, string entry, string text) =>
             DeviceLoop.Run(() => Find<InputView>(page, entry).Text = text);
 
-        protected static void Click(Element page, string button) => DeviceLoop.Run(() => Find<Button>(page, button).SendClicked());
+        // Clicks a button by x:Name or by its text.
+        protected static void Click(Element page, string button) => DeviceLoop.Run(() =>
+            (page.FindByName(button) as Button ?? page.Descendants().OfType<Button>().First(b => b.Text == button)).SendClicked());
 
         // Taps the view that holds the TapGestureRecognizer of this x:Name.
         protected static void Tap(Element page, string recognizer)
@@ -89,6 +91,8 @@ namespace ellavio.Tests
             DeviceLoop.Run(() => tap.SendTapped(view));
         }
 
+        protected static void TapItem(ListView list, object item) => DeviceLoop.Run(() => list.TapItem(item));
+
         protected static bool Until(Func<bool> condition, int seconds = 10) =>
             DeviceLoop.RunUntil(condition, TimeSpan.FromSeconds(seconds));
 
@@ -96,7 +100,8 @@ namespace ellavio.Tests
         protected static List<string> Shown(params string[] kinds) =>
             DeviceHook.History.Where(r => kinds.Contains(r.Kind)).Select(r => r.Title ?? r.Message).ToList();
 
-        protected bool Toasted(string text) => Until(() => Shown("toast").Contains(text), 10);
+        protected static void Toasted(string text) =>
+            Assert.True(Until(() => Shown("toast").Contains(text)), "no toast " + text + " in:\n" + string.Join("\n", DeviceHook.History));
 
         // A registered account made through the server's own endpoints (not through the app's pages).
         protected void Register(string mobile, string password, params int[] circles)

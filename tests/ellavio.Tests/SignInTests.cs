@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using ellavio.Logic.Utility;
+using ellavio.Model.Server;
+using ellavio.Pages.My;
 using ellavio.Pages.RegLogin;
 using Xamarin.Forms;
 using Xunit;
@@ -10,19 +13,172 @@ namespace ellavio.Tests
     {
         public SignInTests(AppFixture fx) : base(fx) { }
 
+        void LogIn(string mobile, string password)
+        {
+            var login = Open(new Login());
+            Type(login, "mobile", mobile);
+            Type(login, "password", password);
+            Click(login, "loginbtn");
+        }
+
+        // Reg or ForgetPwd: 获取验证码 opens MyCode with the image captcha; answer it.
+        MyCode AskSmsCode(Page page, string mobile, string captcha = null)
+        {
+            Type(page, "mobile", mobile);
+            Click(page, "button_sms");
+            Assert.True(Until(() => Top is MyCode));
+            var myCode = (MyCode)Top;
+            Assert.True(Until(() => Find<Image>(myCode, "codeimg").Source is StreamImageSource));
+            Type(myCode, "tcode", captcha ?? Fx.Server.Captcha(mobile));
+            Click(myCode, "确认");
+            return myCode;
+        }
+
         [Fact]
         public void U1_LogIn_WithMobileAndPassword_ClosesLoginAsTheUser()
         {
             Register("13800000001", "secret1", 1, 2);
-            var login = Open(new Login());
-            Type(login, "mobile", "13800000001");
-            Type(login, "password", "secret1");
-            Click(login, "loginbtn");
+            LogIn("13800000001", "secret1");
 
-            Assert.True(Until(() => Top != login), string.Join("\n", DeviceHook.History));
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
             Assert.Equal("13800000001", ChatCache.user.mobile);
-            Assert.Equal(2, ChatCache.user.circleuser.Length);
+            Assert.Equal(new[] { 1, 2 }, ChatCache.user.circleuser);
             Assert.False(string.IsNullOrEmpty(ChatCache.user.tokenid));
+            // the closed Login no longer listens: a later profile completion leaves navigation alone
+            DeviceLoop.Run(() => Model.Massage.GM.PerfectInfo.Send());
+            Assert.Single(Nav.NavigationStack);
+        }
+
+        [Fact]
+        public void U1_LogIn_InputChecksAndWrongPassword_ShowTheAppsMessages()
+        {
+            Register("13800000002", "secret2", 1);
+            var login = Open(new Login());
+            Click(login, "loginbtn");
+            Toasted("请输入手机号");
+            Type(login, "mobile", "12345678901");
+            Click(login, "loginbtn");
+            Toasted("手机号格式不正确");
+            Type(login, "mobile", "13800000002");
+            Click(login, "loginbtn");
+            Toasted("请输入密码");
+            Type(login, "password", "wrong22");
+            Click(login, "loginbtn");
+            Toasted("密码错误");
+            Assert.Same(login, Top);
+            Assert.True(string.IsNullOrEmpty(ChatCache.user.mobile));
+        }
+
+        [Fact]
+        public void U2_U3_Register_ThenCompleteProfile_UserIsLoggedIn()
+        {
+            Register("13800000003", "secret3", 1);
+            var reg = Open(new Reg());
+            AskSmsCode(reg, "13800000010");
+            Toasted("验证码获取成功");
+            Assert.True(Until(() => Top == reg));
+            Assert.False(Find<Button>(reg, "button_sms").IsEnabled);
+
+            Type(reg, "code", Fx.Server.SmsCode("13800000010"));
+            Type(reg, "password", "secret10");
+            Type(reg, "invitationcode", Fx.Server.Store.Data.Users.Single(u => u.Mobile == "13800000003").Id.ToString());
+            Tap(reg, "protocol");
+            Assert.True(Until(() => Top is MyAgreement));
+            Tap(Top, "back");
+            Click(reg, "next");
+            Assert.True(Until(() => Top is PerfectInfo), string.Join("\n", DeviceHook.History));
+            var user = Fx.Server.Store.Data.Users.Single(u => u.Mobile == "13800000010");
+            Assert.Equal("13800000003", Fx.Server.Store.Data.Users.Single(u => u.Id == user.InviterId).Mobile);
+
+            // U3: name, company short name, sex, circles
+            var info = (PerfectInfo)Top;
+            foreach (var (btn, text) in new[] { ("namebtn", "李四"), ("cnamebtn", "长安钢铁") })
+            {
+                Tap(info, btn);
+                Assert.True(Until(() => Top is ModifyText));
+                Type(Top, "content", text);
+                Tap(Top, "ok");
+                Assert.True(Until(() => Top == info));
+            }
+            Tap(info, "sexbtn");
+            Assert.True(Until(() => Top is MySex));
+            var sexList = Find<ListView>(Top, "listView");
+            TapItem(sexList, sexList.Items.Cast<Model.Local.Sex>().Single(s => s.name == "女"));
+            Assert.True(Until(() => Top == info));
+            Assert.Equal("女", Find<Label>(info, "sex").Text);
+
+            Tap(info, "circlebtn");
+            Assert.True(Until(() => Top is MyCoterie), string.Join("\n", DeviceHook.History));
+            var coterie = Top;
+            var groups = Find<ListView>(coterie, "GroupedView");
+            Assert.True(Until(() => groups.ItemsSource != null && ChatCache.user.uccount > 0));
+            var hot = ((IEnumerable<ServerCircleList>)groups.ItemsSource).ElementAt(1);
+            var picked = hot[0];
+            TapItem(groups, picked);
+            Click(coterie, "ok");
+            Assert.True(Until(() => Top == info));
+            Assert.Equal(picked.name, Find<Label>(info, "circlelable").Text);
+
+            Click(info, "ok");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.Equal("李四", user.Name);
+            Assert.Equal("长安钢铁", user.Companyshort);
+            Assert.Equal(2, user.Sex);
+            Assert.Equal(new[] { picked.id }, ChatCache.user.circleuser);
+            Assert.Equal("13800000010", ChatCache.user.mobile);
+        }
+
+        [Fact]
+        public void U2_Register_WrongCaptcha_TakenNumber_WrongSmsCode_AreRefused()
+        {
+            Register("13800000004", "secret4");
+            var reg = Open(new Reg());
+            Click(reg, "button_sms");
+            Toasted("请输入手机号");
+            Type(reg, "mobile", "1380000");
+            Click(reg, "button_sms");
+            Toasted("手机号格式不正确");
+
+            var myCode = AskSmsCode(reg, "13800000011", "0000");
+            Toasted("图片验证码错误");
+            Assert.Same(myCode, Top);
+            Click(myCode, "取消");
+            Assert.True(Until(() => Top == reg));
+
+            AskSmsCode(reg, "13800000004");
+            Toasted("手机号已注册");
+            Click(Top, "取消");
+
+            AskSmsCode(reg, "13800000011");
+            Toasted("验证码获取成功");
+            Type(reg, "code", "999999" == Fx.Server.SmsCode("13800000011") ? "888888" : "999999");
+            Type(reg, "password", "secret11");
+            Click(reg, "next");
+            Toasted("验证码错误");
+            Assert.Same(reg, Top);
+        }
+
+        [Fact]
+        public void U4_ForgetPassword_ResetsIt_AndTheNewOneLogsIn()
+        {
+            Register("13800000005", "oldpass5", 3);
+            var forget = Open(new ForgetPwd());
+            AskSmsCode(forget, "13800000005");
+            Assert.True(Until(() => Top == forget));
+            Type(forget, "code", Fx.Server.SmsCode("13800000005"));
+            Click(forget, "ok");
+            Assert.True(Until(() => Top is MyPwdReset), string.Join("\n", DeviceHook.History));
+            Type(Top, "pass", "newpass5");
+            Type(Top, "pass1", "newpass5");
+            Click(Top, "确定");
+            Toasted("密码修改成功");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+
+            LogIn("13800000005", "oldpass5");
+            Toasted("密码错误");
+            DeviceLoop.Invoke(() => Nav.PopAsync());
+            LogIn("13800000005", "newpass5");
+            Assert.True(Until(() => ChatCache.user.mobile == "13800000005"));
         }
     }
 }

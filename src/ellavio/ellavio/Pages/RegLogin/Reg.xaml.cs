@@ -191,7 +191,7 @@ namespace ellavio.Pages.RegLogin
             para.Add("devid",devid);
             String pushid = Push.GetRegID();
             para.Add("pushid",pushid);
-            if (!(String.IsNullOrEmpty(invitationcode.Text) || String.IsNullOrEmpty(invitationcode.Text.Trim())) && !Regex.IsMatch(invitationcode.Text, @"^-?[1-9]\d*$|^0$"))
+            if (!(String.IsNullOrEmpty(invitationcode.Text) || String.IsNullOrEmpty(invitationcode.Text.Trim())) && Regex.IsMatch(invitationcode.Text, @"^-?[1-9]\d*$|^0$"))
             {
                 para.Add("invite", invitationcode.Text);
             }

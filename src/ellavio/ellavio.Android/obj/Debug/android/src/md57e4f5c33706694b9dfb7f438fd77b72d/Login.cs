@@ -208,7 +208,7 @@ namespace ellavio.Pages.RegLogin {
 		{
             GM.Login.Unsub(this);
             MessagingCenter.Unsubscribe<LoginRegClient, LoginData>(this, "LoginInfoComplated");
-			MessagingCenter.Unsubscribe<LoginRegClient, LoginData>(this, "UpdateUsersCircleComplated");
+            GM.PerfectInfo.Unsub(this);
         }
 
 		void forget_Tapped(object sender, EventArgs e)
