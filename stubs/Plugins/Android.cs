@@ -1,8 +1,6 @@
 // Stand-in for the Android and Java members the app calls: Activity.WindowManager.DefaultDisplay
 // .GetMetrics(DisplayMetrics) (the screen figures come from Xamarin.Forms.DeviceHook),
-// Android.OS.Environment.ExternalStorageDirectory (a folder on this machine) with Java.IO.File, and the
-// namespaces the app only imports (Android.Content/OS/Runtime/Views/Widget, Java.Lang,
-// Com.Nostra13.Universalimageloader.Core).
+// Android.OS.Environment.ExternalStorageDirectory (a folder on this machine) with Java.IO.File.
 using System;
 using System.IO;
 using Android.Util;
@@ -72,18 +70,6 @@ namespace Android.OS
     }
 }
 
-namespace Android.Runtime
-{
-    // Imported (unused) by ForgetPwd: the namespace only.
-    public static class JNIEnv { }
-}
-
-namespace Android.Widget
-{
-    // Imported (unused) by ForgetPwd: the namespace only.
-    public class EditText { }
-}
-
 namespace Java.IO
 {
     public class File
@@ -93,14 +79,3 @@ namespace Java.IO
     }
 }
 
-namespace Java.Lang
-{
-    // Imported (unused) by ScreenUtility and Toast: the namespace only.
-    public static class JavaSystem { }
-}
-
-namespace Com.Nostra13.Universalimageloader.Core
-{
-    // Imported (unused) by Chat: the namespace only.
-    public class ImageLoader { }
-}

@@ -121,9 +121,3 @@ namespace Rg.Plugins.Popup.Extensions
         public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.RemovePageAsync(page, animate);
     }
 }
-
-namespace Rg.Plugins.Popup.Windows
-{
-    // Imported (unused) by MaterialPage: the namespace only.
-    public static class Popup { }
-}

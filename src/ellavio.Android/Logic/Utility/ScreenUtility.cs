@@ -1,4 +1,3 @@
-using Java.Lang;
 using Android.Util;
 using Android.App;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Java.Lang;
 using Android.App;
 using Xamarin.Forms;
 using Android.Util;
