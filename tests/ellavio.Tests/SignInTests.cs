@@ -70,7 +70,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U2_U3_Register_ThenCompleteProfile_UserIsLoggedIn()
+        public void U2_Register_WithCaptchaSmsCodeAndInvite_OpensPerfectInfo()
         {
             Register("13800000003", "secret3", 1);
             var reg = Open(new Reg());
@@ -81,17 +81,26 @@ namespace ellavio.Tests
 
             Type(reg, "code", Fx.Server.SmsCode("13800000010"));
             Type(reg, "password", "secret10");
-            Type(reg, "invitationcode", Fx.Server.Store.Data.Users.Single(u => u.Mobile == "13800000003").Id.ToString());
+            Type(reg, "invitationcode", Fx.Server.Store.UserByMobile("13800000003").Id.ToString());
             Tap(reg, "protocol");
             Assert.True(Until(() => Top is MyAgreement));
             Tap(Top, "back");
             Click(reg, "next");
             Assert.True(Until(() => Top is PerfectInfo), string.Join("\n", DeviceHook.History));
-            var user = Fx.Server.Store.Data.Users.Single(u => u.Mobile == "13800000010");
-            Assert.Equal("13800000003", Fx.Server.Store.Data.Users.Single(u => u.Id == user.InviterId).Mobile);
+            var user = Fx.Server.Store.UserByMobile("13800000010");
+            Assert.Equal(user.Id, ChatCache.user.id);
+            Assert.Equal("13800000003", Fx.Server.Store.UserById(user.InviterId).Mobile);
+        }
 
-            // U3: name, company short name, sex, circles
+        [Fact]
+        public void U3_CompleteProfile_AfterLogInWithoutCircles_UserIsLoggedIn()
+        {
+            Register("13800000006", "secret6");
+            LogIn("13800000006", "secret6");
+            Assert.True(Until(() => Top is PerfectInfo), string.Join("\n", DeviceHook.History));
             var info = (PerfectInfo)Top;
+            Click(info, "ok");
+            Toasted("请输入姓名");
             foreach (var (btn, text) in new[] { ("namebtn", "李四"), ("cnamebtn", "长安钢铁") })
             {
                 Tap(info, btn);
@@ -112,8 +121,7 @@ namespace ellavio.Tests
             var coterie = Top;
             var groups = Find<ListView>(coterie, "GroupedView");
             Assert.True(Until(() => groups.ItemsSource != null && ChatCache.user.uccount > 0));
-            var hot = ((IEnumerable<ServerCircleList>)groups.ItemsSource).ElementAt(1);
-            var picked = hot[0];
+            var picked = ((IEnumerable<ServerCircleList>)groups.ItemsSource).ElementAt(1)[0];
             TapItem(groups, picked);
             Click(coterie, "ok");
             Assert.True(Until(() => Top == info));
@@ -121,11 +129,10 @@ namespace ellavio.Tests
 
             Click(info, "ok");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
-            Assert.Equal("李四", user.Name);
-            Assert.Equal("长安钢铁", user.Companyshort);
-            Assert.Equal(2, user.Sex);
+            var user = Fx.Server.Store.UserByMobile("13800000006");
+            Assert.Equal(("李四", "长安钢铁", 2), (user.Name, user.Companyshort, user.Sex));
             Assert.Equal(new[] { picked.id }, ChatCache.user.circleuser);
-            Assert.Equal("13800000010", ChatCache.user.mobile);
+            Assert.Equal("13800000006", ChatCache.user.mobile);
         }
 
         [Fact]
