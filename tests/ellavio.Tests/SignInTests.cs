@@ -44,6 +44,7 @@ namespace ellavio.Tests
             Assert.Equal("13800000001", ChatCache.user.mobile);
             Assert.Equal(new[] { 1, 2 }, ChatCache.user.circleuser);
             Assert.False(string.IsNullOrEmpty(ChatCache.user.tokenid));
+            Assert.Equal("13800000001", Logic.UserInfo.GetUser().mobile); // kept for the next start
             // the closed Login no longer listens: a later profile completion leaves navigation alone
             DeviceLoop.Run(() => Model.Massage.GM.PerfectInfo.Send());
             Assert.Single(Nav.NavigationStack);
