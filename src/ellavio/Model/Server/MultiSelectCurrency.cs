@@ -1,15 +1,10 @@
-using System.ComponentModel;
-
 namespace ellavio.Model.Server
 {
     /// <summary>
     /// 多选项（钢厂/品名）
     /// </summary>
-    public class MultiSelectCurrency : INotifyPropertyChanged
+    public class MultiSelectCurrency
     {
-        private string _img;
-        private bool _visible;
-
         /// <summary>
         /// ID
         /// </summary>
@@ -33,43 +28,16 @@ namespace ellavio.Model.Server
         /// <summary>
         /// 已选择时的删除图标
         /// </summary>
-        public string img
-        {
-            get { return _img; }
-            set
-            {
-                if (_img == value)
-                    return;
-                _img = value;
-                OnPropertyChanged(nameof(img));
-            }
-        }
+        public string img { get; set; }
 
         /// <summary>
         /// 是否已选择
         /// </summary>
-        public bool visible
-        {
-            get { return _visible; }
-            set
-            {
-                if (_visible == value)
-                    return;
-                _visible = value;
-                OnPropertyChanged(nameof(visible));
-            }
-        }
+        public bool visible { get; set; }
 
         /// <summary>
         /// 原始顺序
         /// </summary>
         public int number { get; set; }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
     }
 }

@@ -1,14 +1,10 @@
-using System.ComponentModel;
-
 namespace ellavio.Model.Tool
 {
     /// <summary>
     /// 属性选项
     /// </summary>
-    public class ItemSelect : INotifyPropertyChanged
+    public class ItemSelect
     {
-        private string _visible;
-
         /// <summary>
         /// 名称
         /// </summary>
@@ -27,23 +23,6 @@ namespace ellavio.Model.Tool
         /// <summary>
         /// 是否选中 "true"/"false"
         /// </summary>
-        public string visible
-        {
-            get { return _visible; }
-            set
-            {
-                if (_visible == value)
-                    return;
-                _visible = value;
-                OnPropertyChanged(nameof(visible));
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
+        public string visible { get; set; }
     }
 }

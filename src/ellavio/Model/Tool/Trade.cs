@@ -1,14 +1,10 @@
-using System.ComponentModel;
-
 namespace ellavio.Model.Tool
 {
     /// <summary>
     /// 品名
     /// </summary>
-    public class Trade : INotifyPropertyChanged
+    public class Trade
     {
-        private string _visible;
-
         /// <summary>
         /// 品名ID
         /// </summary>
@@ -32,23 +28,6 @@ namespace ellavio.Model.Tool
         /// <summary>
         /// 是否选中 "true"/"false"
         /// </summary>
-        public string visible
-        {
-            get { return _visible; }
-            set
-            {
-                if (_visible == value)
-                    return;
-                _visible = value;
-                OnPropertyChanged(nameof(visible));
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
+        public string visible { get; set; }
     }
 }
