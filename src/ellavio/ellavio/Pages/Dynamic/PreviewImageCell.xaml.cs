@@ -103,7 +103,7 @@ namespace ellavio.Pages.Dynamic
             img.TranslateTo(itemX, itemY, 250);
         }
 
-        void LayoutDoubleTapped(object sender, MR.Gestures.PanEventArgs e)
+        void LayoutDoubleTapped(object sender, MR.Gestures.TapEventArgs e)
         {
             img.ScaleTo(1, 250);
             img.TranslateTo(OldX, OldY, 250);

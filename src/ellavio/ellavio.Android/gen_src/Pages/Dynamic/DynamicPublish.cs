@@ -223,7 +223,7 @@ namespace ellavio.Pages.Dynamic {
         }
         
         private void onAddDynacimTapped(object sender, System.EventArgs args) {
-            if ((ellavio.Logic.Utility.NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectivityStatus.NotConnected)) {
+            if ((ellavio.Logic.Utility.NetworkUtility.InternetConnectionStatus() == ellavio.Model.Network.NetworkStatus.NotReachable)) {
                 Acr.UserDialogs.UserDialogs.Instance.Toast("请先打开您的网络", default(System.Nullable<System.TimeSpan>));
                 return;
             }
@@ -257,7 +257,7 @@ namespace ellavio.Pages.Dynamic {
             this.LinkEntry.Text = "";
         }
         
-        private async System.Threading.Tasks.Task OnGridTapped(object sender, System.EventArgs args) {
+        private async void OnGridTapped(object sender, System.EventArgs args) {
             int position = Convert.ToInt32(((Xamarin.Forms.StackLayout)(sender)).ClassId);
             if ((this.Listimg.Count == 0)) {
                 if (ellavio.Logic.Utility.PageUtility.OpenPageVerification(DynamicPublish._ImageSelectPageName)) {
@@ -329,6 +329,10 @@ namespace ellavio.Pages.Dynamic {
             else if ((slot == 8)) {
                 this.Grid20img.Source = img;
             }
+        }
+        
+        private async void PickPhotoAction(int imagesCount) {
+            await this.SelectImage(imagesCount);
         }
         
         private async System.Threading.Tasks.Task SelectImage(int n) {

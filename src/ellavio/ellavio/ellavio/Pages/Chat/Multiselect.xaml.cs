@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using ellavio.Logic;
 using ellavio.Model.DB;
-using ellavio.DS.HttpManager;
 using ellavio.Logic.Chat;
 using ellavio.Logic.Utility;
 using System.Linq;
