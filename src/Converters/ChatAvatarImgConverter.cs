@@ -3,8 +3,10 @@ using Xamarin.Forms;
 
 namespace ellavio.Logic.Converter
 {
-    class ChatAvatarImgConverter : IValueConverter
+    class ChatAvatarImgConverter : IValueConverter, Xamarin.Forms.Xaml.IMarkupExtension
     {
+        public object ProvideValue(IServiceProvider serviceProvider) => this;
+
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
 

@@ -5,8 +5,10 @@ using ellavio.Model.DB;
 
 namespace ellavio.Logic.Converter
 {
-    class ChatListAvatarImgConverter : IValueConverter
+    class ChatListAvatarImgConverter : IValueConverter, Xamarin.Forms.Xaml.IMarkupExtension
     {
+        public object ProvideValue(IServiceProvider serviceProvider) => this;
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value is ChatIndex)

@@ -162,6 +162,7 @@ public static class Router
         UserApi.Register();
         CircleApi.Register();
         ChatApi.Register();
+        UploadApi.Register();
         Images.Register();
     }
 

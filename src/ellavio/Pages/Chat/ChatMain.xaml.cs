@@ -1,8 +1,6 @@
-using EvteVik.Model.Response;
 using ellavio.Logic.Chat;
 using ellavio.Logic.Utility;
 using ellavio.Model.Chat;
-using ellavio.Model.Chat.Response;
 using ellavio.Model.DB;
 using System;
 using System.Collections.ObjectModel;
@@ -13,12 +11,9 @@ using Acr.UserDialogs;
 using Xamarin.Forms.Xaml;
 using ellavio.Model.Massage;
 using ellavio.Template;
-using ellavio.Logic.Utility.Helper;
 using ellavio.Model;
 using Newtonsoft.Json.Linq;
 using AsNum.XFControls;
-using ellavio.Model.Request;
-using ellavio.Model.Response;
 
 namespace ellavio.Pages.Chat
 {

@@ -10,7 +10,6 @@ using ellavio.Model.Dynamic;
 using ellavio.Logic;
 using System.Threading.Tasks;
 using ellavio.Logic.Dynamic;
-using ellavio.Pages.Base;
 using Acr.UserDialogs;
 
 namespace ellavio.Pages.Dynamic

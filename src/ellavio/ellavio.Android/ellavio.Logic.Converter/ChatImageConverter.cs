@@ -4,8 +4,10 @@ using Xamarin.Forms;
 
 namespace ellavio.Logic.Converter
 {
-    class ChatImageConverter : Xamarin.Forms.IValueConverter
+    class ChatImageConverter : Xamarin.Forms.IValueConverter, Xamarin.Forms.Xaml.IMarkupExtension
     {
+        public object ProvideValue(IServiceProvider serviceProvider) => this;
+
         public static string NoCache = "ChatImageConverter_nocache";
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -8,6 +8,7 @@ using AsNum.XFControls;
 using FormsControls.Base;
 using FormsControls.Droid;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Chat;
 using ellavio.Logic.Converter;
 using ellavio.Logic.Utility;
@@ -86,7 +87,7 @@ namespace ellavio.Pages.Chat
 			if (string.IsNullOrEmpty (user.Img)) {
 				img.Source = user.Sex == 1 ? "defalut_man.png" : "defalut_woman.png";
 			} else {
-				img.Source = (ImageSource)new ChatMessageAvatarConverter ().Convert (user, null, ChatMessageAvatarConverter.Cache, null);
+				img.Source = (ImageSource)new ChatMessageAvatarConverter ().Convert (user, null, ChatMessageAvatarConverter.Cached, null);
 			}
 		}
 
@@ -182,8 +183,8 @@ namespace ellavio.Pages.Chat
 
 		void TapGestureRecognizer_Tapped (object sender, EventArgs e)
 		{
-			if (PageUtility.OpenPageVerification (Dynamic.myDynamic.DynamicPersonal.pageName)) {
-				var perDynamic = new Dynamic.myDynamic.DynamicPersonal ();
+			if (PageUtility.OpenPageVerification (Pages.Dynamic.myDynamic.DynamicPersonal.pageName)) {
+				var perDynamic = new Pages.Dynamic.myDynamic.DynamicPersonal ();
 				perDynamic.BindingContext = uid;
 				this.Navigation.PushAsync (perDynamic);
 			}

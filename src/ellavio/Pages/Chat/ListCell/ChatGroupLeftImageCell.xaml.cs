@@ -6,10 +6,6 @@ using Xamarin.Forms.Xaml;
 
 using ellavio.Model.DB;
 using ellavio.Logic.Utility;
-using ellavio.Logic.Notification;
-using ellavio.Model.Interface;
-using ellavio.Misc;
-using ellavio.Model.Notification.Chat;
 
 namespace ellavio.Pages.Chat.ListCell
 {

@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.Logic.Converter;
-using ellavio.Logic.DB;
 using ellavio.Logic.Utility;
 using ellavio.Model.DB;
 using ellavio.Model.Massage;

@@ -5,6 +5,7 @@ namespace ellavio.Pages.Chat {
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using ellavio.DS;
+    using DSHelper = ellavio.DS.DSHelper;
     using ellavio.Logic.Api;
     using ellavio.Logic.Chat;
     using ellavio.Logic.Utility;

@@ -10,15 +10,10 @@ using Acr.UserDialogs;
 
 namespace ellavio.Pages.Chat
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Chat : ContentPage, IAnimationPage
     {
 
         CDialog cDialog;
-        public Chat()
-        {
-            InitializeComponent();
-        }
 
     }
 }

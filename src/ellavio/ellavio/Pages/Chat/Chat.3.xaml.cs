@@ -6,26 +6,20 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
-using ellavio.Global;
 using ellavio.Logic;
 using ellavio.Logic.Utility;
 using ellavio.Model.DB;
-using ellavio.Model.Helper;
 using ellavio.Model.Massage;
 using ellavio.Model.View;
-using ellavio.Pages.Friends;
-using ellavio.Pages.Main;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Media.Abstractions;
-using ellavio.Pages.AdvancedFileser;
 using Plugin.Geolocator.Abstractions;
 using Xamarin.Forms.Internals;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions;
 using Acr.UserDialogs;
 using Plugin.Media;
-using Com.Nostra13.Universalimageloader.Core;
 using FormsControls.Base;
 
 namespace ellavio.Pages.Chat

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using Acr.UserDialogs;
 using ellavio.Model.Massage;
 using ellavio.Model.DB;
@@ -18,11 +19,12 @@ using ellavio.Logic.Chat;
 
 namespace ellavio.Pages.Chat
 {
-    using Model.Result;
     using Plugin.MediaManager;
     using Plugin.MediaManager.Abstractions;
     using Plugin.MediaManager.Abstractions.EventArguments;
     using ellavio.Logic.Utility;
+    using ellavio.Common.Dialogs;
+    using ellavio.Model.Local;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Chat : ContentPage, IAnimationPage
@@ -657,6 +659,275 @@ namespace ellavio.Pages.Chat
                     });
                 }
                 isInitList = false;
+            }
+        }
+
+        public void OnAnimationStarted(bool isPopAnimation)
+        {
+        }
+
+        public void OnAnimationFinished(bool isPopAnimation)
+        {
+        }
+
+        /// <summary>
+        /// 取消本页面的消息监听
+        /// </summary>
+        void CancelListening()
+        {
+            GM.Chat_NewMessage.Unsub(this);
+            GM.Chat_GetOMend.Unsub(this);
+            GM.App_OnSleep.Unsub(this);
+            PlayEvent.Unsub(this);
+        }
+
+        void SendTextClicked(object sender, EventArgs e)
+        {
+            SendText();
+        }
+
+        void OnCompleted(object sender, EventArgs e)
+        {
+            SendText();
+        }
+
+        /// <summary>
+        /// 发送文字(含表情)
+        /// </summary>
+        async Task SendText()
+        {
+            var text = econtent.Text;
+            if (Sending || string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text.Trim()))
+            {
+                return;
+            }
+            Sending = true;
+            var result = await NewChatClient.SendMessage((ChatMessageType)ChatData.Type, ChatData.Id, text, ContentType.Chat_Text);
+            Sending = false;
+            if (result == SendResult.SendSuccess)
+            {
+                econtent.Text = "";
+            }
+            else
+            {
+                UserDialogs.Instance.Toast(NewChatClient.SendResultToString(result));
+            }
+        }
+
+        /// <summary>
+        /// 表情面板与键盘切换
+        /// </summary>
+        void OpenEmoji_Tapped(object sender, EventArgs e)
+        {
+            emojiTab.IsVisible = !emojiTab.IsVisible;
+            emoji.IsVisible = !emojiTab.IsVisible;
+            keyborad.IsVisible = emojiTab.IsVisible;
+            if (emojiTab.IsVisible)
+            {
+                econtent.Unfocus();
+                _KeyboardType = 2;
+            }
+            else
+            {
+                econtent.Focus();
+            }
+        }
+
+        void emoji_Tapped(object sender, EventArgs e)
+        {
+            var label = (Label)((StackLayout)sender).Children[0];
+            econtent.Text += label.Text;
+        }
+
+        /// <summary>
+        /// 删除最后一个字符(一个表情算一个)
+        /// </summary>
+        void Del_Tapped(object sender, EventArgs e)
+        {
+            if (string.IsNullOrEmpty(econtent.Text))
+            {
+                return;
+            }
+            var text = new System.Globalization.StringInfo(econtent.Text);
+            econtent.Text = text.SubstringByTextElements(0, text.LengthInTextElements - 1);
+        }
+
+        /// <summary>
+        /// 文字与语音输入切换
+        /// </summary>
+        void switch_Tapped(object sender, EventArgs e)
+        {
+            audio.IsVisible = !audio.IsVisible;
+            econtent.IsVisible = !audio.IsVisible;
+            emojiTab.IsVisible = false;
+            VoiceOrKeyBoard.Source = audio.IsVisible ? "keyboard.png" : "voice.png";
+            if (audio.IsVisible)
+            {
+                econtent.Unfocus();
+                AudioUtility.IsAuthoritySoundRecord();
+            }
+        }
+
+        void Audio_TouchDown(object sender, EventArgs e)
+        {
+            if (isRecording)
+            {
+                return;
+            }
+            isRecording = true;
+            recordStart = DateTime.Now;
+            audio.Text = "松开  结束";
+            AudioUtility.StartRecord();
+            cDialog = new CDialog();
+            PopupNavigation.PushAsync(cDialog);
+        }
+
+        /// <summary>
+        /// 松开: 结束录音, 上传后发送 "秒数,地址"
+        /// </summary>
+        async void Audio_TouchUp(object sender, EventArgs e)
+        {
+            if (!isRecording)
+            {
+                return;
+            }
+            isRecording = false;
+            audio.Text = "按住  说话";
+            await PopupNavigation.RemovePageAsync(cDialog);
+            var file = AudioUtility.StopRecord();
+            int seconds = (int)Math.Ceiling((DateTime.Now - recordStart).TotalSeconds);
+            if (!file.state)
+            {
+                UserDialogs.Instance.Toast(file.mess);
+                return;
+            }
+            var upload = await FileUpLoadUtility.FileUpLoad(file.filePath, "vallezo_chat");
+            if (!upload.state)
+            {
+                UserDialogs.Instance.Toast(upload.mess);
+                return;
+            }
+            var result = await NewChatClient.SendMessage((ChatMessageType)ChatData.Type, ChatData.Id, seconds + "," + upload.filePath, ContentType.Chat_Audio);
+            if (result != SendResult.SendSuccess)
+            {
+                UserDialogs.Instance.Toast(NewChatClient.SendResultToString(result));
+            }
+        }
+
+        void sendimg_Tapped(object sender, EventArgs e)
+        {
+            MemoryCacheUtility.SelectImagePageName = pageName;
+            DSHelper.MediaService.OpenGallery(9);
+        }
+
+        /// <summary>
+        /// 上传选中的图片, 逐张发送 "小图,大图"
+        /// </summary>
+        async void SendImage(List<string> images)
+        {
+            foreach (var path in images)
+            {
+                var model = await FileUpLoadUtility.FileUpLoad(path, "vallezo_chat");
+                if (!model.state)
+                {
+                    UserDialogs.Instance.Toast(model.mess);
+                    continue;
+                }
+                var paths = model.filePath.Split(',');
+                var result = await NewChatClient.SendMessage((ChatMessageType)ChatData.Type, ChatData.Id, paths[0] + "," + paths[1], ContentType.Chat_Image);
+                if (result != SendResult.SendSuccess)
+                {
+                    UserDialogs.Instance.Toast(NewChatClient.SendResultToString(result));
+                }
+            }
+        }
+
+        /// <summary>
+        /// 撤回: 从列表中去掉被撤回的消息, 留下撤回提示
+        /// </summary>
+        void RevokeMsg(ChatMessage cm, IList<ChatMessage> list)
+        {
+            int rid;
+            if (!int.TryParse(cm.Content, out rid))
+            {
+                return;
+            }
+            lock (cmlist)
+            {
+                var old = list.FirstOrDefault(c => c.Id == rid);
+                if (old != null)
+                {
+                    list.Remove(old);
+                }
+                if (!list.Contains(cm))
+                {
+                    list.Add(cm);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 查看聊天中的图片
+        /// </summary>
+        public void OpenImagesWindow(int id)
+        {
+            var images = cmlist.Where(c => c.ContentType == ContentType.Chat_Image).ToList();
+            var imagelist = images.Select(c => new ImageModel { smailImage = c.Content.Split(',')[0], bigImage = c.Content.Split(',')[1], mid = c.Id }).ToList();
+            if (PageUtility.OpenPageVerification(ChatImgs.pageName))
+            {
+                var chatImgs = new ChatImgs();
+                chatImgs.BindingContext = new CharImages
+                {
+                    index = Math.Max(0, images.FindIndex(c => c.Id == id)),
+                    imagelist = imagelist,
+                    page = pageName,
+                    type = (int)ChatData.Type,
+                    uid = ChatData.Id,
+                    ischat = true
+                };
+                Navigation.PushAsync(chatImgs);
+            }
+        }
+
+        /// <summary>
+        /// 长按消息菜单: 复制, 转发, 撤回(自己的消息)
+        /// </summary>
+        public async Task MenuAsync(ChatMessage cm)
+        {
+            var buttons = new List<string>();
+            if (cm.ContentType == ContentType.Chat_Text)
+            {
+                buttons.Add("复制");
+            }
+            if (cm.ContentType == ContentType.Chat_Text || cm.ContentType == ContentType.Chat_Image)
+            {
+                buttons.Add("转发");
+            }
+            if (cm.Source == uid)
+            {
+                buttons.Add("撤回");
+            }
+            if (buttons.Count == 0)
+            {
+                return;
+            }
+            switch (await UserDialogs.Instance.ActionSheetAsync(null, "取消", null, null, buttons.ToArray()))
+            {
+                case "复制":
+                    DependencyService.Get<IExternal>().copy(cm.Content);
+                    UserDialogs.Instance.Toast("内容已复制到粘贴版");
+                    break;
+                case "转发":
+                    var page = new Multiselect();
+                    page.BindingContext = new ChatMessage { Content = cm.Content, ContentType = cm.ContentType };
+                    await Navigation.PushAsync(page);
+                    break;
+                case "撤回":
+                    if (!await NewChatClient.RevokeMessage(cm))
+                    {
+                        UserDialogs.Instance.Toast("撤回失败");
+                    }
+                    break;
             }
         }
     }

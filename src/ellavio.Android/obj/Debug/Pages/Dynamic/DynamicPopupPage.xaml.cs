@@ -6,7 +6,6 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.Logic.Api;
-using ellavio.Model.Util;
 using ellavio.Model.DB;
 using ellavio.Pages.Chat;
 using ellavio.DS;

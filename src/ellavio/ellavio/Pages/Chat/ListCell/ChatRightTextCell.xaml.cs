@@ -6,11 +6,6 @@ using Xamarin.Forms.Xaml;
 using ellavio.Logic.Converter;
 using ellavio.Logic.Utility;
 using ellavio.Model.DB;
-using ellavio.Logic.DataOp;
-using ellavio.Logic.Transferring.Data.Chat;
-using ellavio.Logic.Transferring;
-using ellavio.Model.Transferring.Chat;
-using ellavio.Model.Api.Chat;
 
 namespace ellavio.Pages.Chat.ListCell
 {

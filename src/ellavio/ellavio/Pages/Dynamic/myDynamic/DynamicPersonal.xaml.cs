@@ -7,13 +7,11 @@ using Xamarin.Forms.Xaml;
 using ellavio.Logic.Dynamic;
 using ellavio.Logic.Converter;
 using ellavio.Logic.Chat;
-using ellavio.Logic.Friend;
 using ellavio.Model.Dynamic;
 using ellavio.Logic.Utility;
-using ellavio.Utility;
 using ellavio.Model.DB;
+using ellavio.Model.Network;
 using Acr.UserDialogs;
-using ellavio.Pages.Chats.ChatUtility;
 using FormsControls.Base;
 
 namespace ellavio.Pages.Dynamic.myDynamic

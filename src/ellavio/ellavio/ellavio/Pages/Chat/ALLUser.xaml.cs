@@ -36,7 +36,7 @@ namespace ellavio.Pages.Chat
             MessagingCenter.Subscribe<ChatOtherInfo>(this, "CloseGroupSetComplated", CloseGroupSeted);
             this.BindingContextChanged += ALLUser_BindingContextChanged;
             flag = false;
-            search.TextClear(cclear, contentclear);
+            ControlUtility.TextClear(search, cclear, contentclear);
             userlist.ItemAppearing += Userlist_ItemAppearing;
             UmengAnalytics.PageStart("圈子成员列表页");
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using AsNum.XFControls;
 using Newtonsoft.Json;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Api;
 using ellavio.Logic.Chat;
 using ellavio.Logic.Converter;
@@ -101,7 +102,7 @@ namespace ellavio.Pages.Chat
             }
         }
 
-        void GoListOfSteels(object sender, TextChangedEventArgs e)
+        void GoListOfSteels(object sender, MR.Gestures.TapEventArgs e)
         {
             if (PageUtility.OpenPageVerification("ellavio.Pages.tool.entdir.EntdirMain"))
             {

@@ -13,7 +13,7 @@ using ellavio.Model.DB;
 namespace ellavio.Pages.Chat.ListCell
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ChatGroupLeftTextCell : ViewCell
+    public partial class ChatGroupLeftTextCell : Xamarin.Forms.ViewCell
     {
         private ChatMessage cm;
 

@@ -76,7 +76,7 @@ namespace ellavio.Pages.Chat.ListCell {
 			}
 		}
 
-		private void LayoutDoubleTapped(object sender, PanEventArgs e)
+		private void LayoutDoubleTapped(object sender, TapEventArgs e)
 		{
 			this.img.ScaleTo(1);
 			this.img.TranslateTo(this.img.X, this.img.Y);
