@@ -444,6 +444,8 @@ namespace ellavio.Pages.Chat
         {
             MemoryCacheUtility.SelectImagePageName = pageName;
 
+            CrossMediaManager.Current.MediaFinished -= Current_MediaFinished;
+            CrossMediaManager.Current.MediaFailed -= Current_MediaFailed;
             CrossMediaManager.Current.MediaFinished += Current_MediaFinished;
             CrossMediaManager.Current.MediaFailed += Current_MediaFailed;
             if (Device.RuntimePlatform == Device.iOS)
