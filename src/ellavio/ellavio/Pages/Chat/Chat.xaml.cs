@@ -397,7 +397,7 @@ namespace ellavio.Pages.Chat
             switch (cm.MessageType)
             {
                 case ChatMessageType.UserMessage:
-                    if (ChatData.Id != cm.Source && cm.Source != uid)
+                    if (ChatData.Id != cm.Source && (cm.Source != uid || ChatData.Id != cm.Target))
                     {
                         return;
                     }
@@ -444,8 +444,6 @@ namespace ellavio.Pages.Chat
         {
             MemoryCacheUtility.SelectImagePageName = pageName;
 
-            CrossMediaManager.Current.MediaFinished -= Current_MediaFinished;
-            CrossMediaManager.Current.MediaFailed -= Current_MediaFailed;
             CrossMediaManager.Current.MediaFinished += Current_MediaFinished;
             CrossMediaManager.Current.MediaFailed += Current_MediaFailed;
             if (Device.RuntimePlatform == Device.iOS)

@@ -81,9 +81,9 @@ namespace ellavio.Pages.Chat
                 {
                     ulist = new ObservableCollection<ServerUser>(data.users);
                     userlist.ItemsSource = ulist;
-                    if (ulist.Count() != g.Number)
+                    if (data.userscount != g.Number)
                     {
-                        g.Number = ulist.Count();
+                        g.Number = data.userscount;
                         name.Text = "全部成员(" + g.Number + ")";
                      await   NewChatClient.SaveGroupInfo(g);
                     }
