@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Api;
 using ellavio.Logic.Converter;
 using ellavio.Logic.news;
@@ -16,7 +17,7 @@ using ellavio.Logic.Utility;
 using ellavio.Model.Chat;
 using ellavio.Model.local;
 using ellavio.Model.Massage;
-using ellavio.Model.Massage.GM;
+using static ellavio.Model.Massage.GM;
 using ellavio.Model.News;
 using ellavio.Model.Server;
 using ellavio.Model.View;
@@ -47,7 +48,7 @@ namespace ellavio.Pages.News.NewsPage
 		
 		private List<NewsListItem> ListFive = new List<NewsListItem>();
 
-		private INewsAudio NewsAu = DSHelper.NewsAudio as INewsAudio;
+		private INewsAudio NewsAu = DependencyService.Get<INewsAudio>();
 		public IPageAnimation PageAnimation { get; }
 		public VoiceDetailPage()
         {
@@ -345,9 +346,9 @@ namespace ellavio.Pages.News.NewsPage
                 Navigation.PushPopupAsync(page, true);
             }
         }
-        private async Task onShareTapped(object sender, EventArgs args)
+        private async void onShareTapped(object sender, EventArgs args)
         {
-            if (NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectivityStatus.NotConnected)
+            if (NetworkUtility.InternetConnectionStatus() == Model.Network.NetworkStatus.NotReachable)
             {
                 UserDialogs.Instance.Toast("请先打开您的网络");
                 return;
@@ -372,7 +373,7 @@ namespace ellavio.Pages.News.NewsPage
         /// <param name="args"></param>
         private void OnPertainTapped(object sender, EventArgs args)
         {
-            if (NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectivityStatus.NotConnected)
+            if (NetworkUtility.InternetConnectionStatus() == Model.Network.NetworkStatus.NotReachable)
             {
                 UserDialogs.Instance.Toast("请先打开您的网络");
                 return;
@@ -453,7 +454,7 @@ namespace ellavio.Pages.News.NewsPage
         /// <param name="args"></param>
         private void onPraiseTapped(object sender, EventArgs args)
         {
-            if (NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectivityStatus.NotConnected)
+            if (NetworkUtility.InternetConnectionStatus() == Model.Network.NetworkStatus.NotReachable)
             {
                 UserDialogs.Instance.Toast("请先打开您的网络");
                 return;

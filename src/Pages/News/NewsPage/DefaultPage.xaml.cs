@@ -11,7 +11,8 @@ using ellavio.Model.Dynamic;
 using ellavio.Model.Massage;
 
 using ellavio.Logic.Api;
-using static ellavio.DS.DSHelper;
+using ellavio.DS.DSHelper;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.news;
 using System.Text.RegularExpressions;
 using Rg.Plugins.Popup.Extensions;
@@ -28,6 +29,7 @@ using AsNum.XFControls;
 using FormsControls.Base;
 using System.Net;
 using ellavio.Model.Server;
+using ellavio.Model.Network;
 
 namespace ellavio.Pages.News.NewsPage
 {
@@ -696,7 +698,7 @@ namespace ellavio.Pages.News.NewsPage
                 tap_audio.Tapped -= OnPlayAudio;
                 if (Au == null)
                 {
-                    Au = DSHelper.Audio;
+                    Au = DependencyService.Get<IAudio>();
                     Au.Completion += Au_Completion;
                 }
                 Chapter = -1;
@@ -896,6 +898,29 @@ namespace ellavio.Pages.News.NewsPage
         void Resume()
         {
             Au.Resume();
+        }
+
+        /// <summary>
+        /// 更多: 分享
+        /// </summary>
+        void OnMoreClicked()
+        {
+            onShareTapped(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// 分享文章
+        /// </summary>
+        void onShareTapped(object sender, EventArgs args)
+        {
+            if (NetworkUtility.InternetConnectionStatus() == NetworkStatus.NotReachable)
+            {
+                UserDialogs.Instance.Toast("请先打开您的网络");
+                return;
+            }
+            if (!PageUtility.DelayOperate(IsClickShare, 1000) || article == null) return;//1秒内做了一次操作，则放弃后面的操作
+            DSHelper.Share.ShareWeb(article.title, article.scontent, article.share, "http://news.example/static/images/logo1.png");
+            ac.UpShareArticleCount(article.id);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace ellavio.Logic.Utility
     /// <summary>
     /// 页面打开与重复点击控制
     /// </summary>
-    public class PageUtility
+    public static class PageUtility
     {
         static readonly Dictionary<string, long> lastOperate = new Dictionary<string, long>();
 
@@ -41,7 +41,7 @@ namespace ellavio.Logic.Utility
         /// <summary>
         /// 查找控件所在的页面
         /// </summary>
-        public static Page FindPage(Element element)
+        public static Page FindPage(this Element element)
         {
             while (element != null && !(element is Page))
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ellavio.DependencyService;
 using ellavio.DS.DSHelper;
 using ellavio.Logic.Api;
 using ellavio.Logic.news;

@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Extensions;
 
 
 using ellavio.Logic.news;
-using ellavio.Network;
 
 
 namespace ellavio.Pages.News.NewsPage

@@ -14,6 +14,7 @@ using ellavio.DS.DSHelper;
 using ellavio.Logic.Api;
 using ellavio.Logic.Utility;
 using ellavio.Model;
+using ellavio.Model.DB;
 using ellavio.Model.View;
 using ellavio.Pages.Upgrade;
 using ellavio.Template;

@@ -9,14 +9,12 @@ using ellavio.Logic.Api;
 using ellavio.Model.View;
 using ellavio.Logic.Utility;
 using System.Collections.Concurrent;
-using ellavio.deledegate;
 using ellavio.Control;
 using ellavio.Pages.News.ListCell;
 using ellavio.Model.Massage;
 using ellavio.Logic.news;
 using ellavio.Model.Server;
 using ellavio.Logic;
-using ellavio.Logic.Msg;
 
 namespace ellavio.Pages.News
 {

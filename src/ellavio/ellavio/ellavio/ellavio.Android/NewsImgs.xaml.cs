@@ -13,7 +13,6 @@ using ellavio.DS.DSHelper;
 using ellavio.Logic.Api;
 using ellavio.Logic.news;
 using ellavio.Logic.Utility;
-using ellavio.Logic.Utility.Security;
 using ellavio.Model;
 using ellavio.Model.Chat;
 using ellavio.Model.DB;
@@ -71,7 +70,7 @@ namespace ellavio.Pages.News.NewsPage
 				LoadData(newsModel.item);
 			}
 
-			if (NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectionType.None)
+			if (NetworkUtility.InternetConnectionStatus() == Model.Network.NetworkStatus.NotReachable)
 			{
 				UserDialogs.Instance.Toast("请打开网络");//Internet未打开
 				return;
@@ -209,7 +208,7 @@ namespace ellavio.Pages.News.NewsPage
 
 		private void OnPertainTapped(object sender, EventArgs args)
 		{
-			if (NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectionType.None)
+			if (NetworkUtility.InternetConnectionStatus() == Model.Network.NetworkStatus.NotReachable)
 			{
 				UserDialogs.Instance.Toast("请先打开您的网络");//Internet未打开
 				return;
@@ -387,6 +386,21 @@ namespace ellavio.Pages.News.NewsPage
 				LikeimgFull.IsVisible = true;
 				LikeimgEmpty.IsVisible = false;
 			}
+		}
+
+		/// <summary>
+		/// 分享图集
+		/// </summary>
+		private void onShareTapped(object sender, EventArgs args)
+		{
+			if (NetworkUtility.InternetConnectionStatus() == Model.Network.NetworkStatus.NotReachable)
+			{
+				UserDialogs.Instance.Toast("请先打开您的网络");
+				return;
+			}
+			if (!PageUtility.DelayOperate(IsClickShare, 1000) || article == null) return;
+			Share.ShareWeb(article.title, article.scontent, article.share, "http://news.example/static/images/logo1.png");
+			articleClient.UpShareArticleCount(article.id);
 		}
 
 		/// <summary>

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ellavio.Logic.Api;
 using ellavio.Logic.news;
-using ellavio.Logic.UserInfo;
+using ellavio.Logic;
 using ellavio.Logic.Utility;
 using ellavio.Model.Massage;
 using ellavio.Model.Server;
@@ -15,7 +15,6 @@ using ellavio.Pages.News.NewsPage;
 using ellavio.Template;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ellavio.Logic.Extended;
 using FFImageLoading.Forms;
 
 namespace ellavio.Pages.News {

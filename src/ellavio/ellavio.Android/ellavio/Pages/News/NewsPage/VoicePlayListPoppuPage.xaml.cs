@@ -1,11 +1,10 @@
 using AsNum.XFControls;
 using ModernHttpClient;
 using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Extensions;
 using ellavio.Pages.News.ListCell;
 using System;
 using System.Collections.ObjectModel;
-using ellavio.API;
-using ellavio.Common;
 using ellavio.Model.News;
 using ellavio.Model.View;
 using Xamarin.Forms;

@@ -5,6 +5,7 @@ using MR.Gestures;
 using FormsControls.Base;
 using Newtonsoft.Json;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using Acr.UserDialogs;
 using ellavio.Logic.Utility;
 using Rg.Plugins.Popup.Extensions;
