@@ -163,9 +163,13 @@ public static class Router
         CircleApi.Register();
         ChatApi.Register();
         Images.Register();
+        NewsApi.Register();
+        CollectApi.Register();
+        AppInfoApi.Register();
     }
 
     public static void Add(string host, string route, Func<Call, JsonNode> handler) => Json[host + "/" + route] = handler;
+    /// <summary>route "a/*": every path under a/ on the host.</summary>
     public static void AddRaw(string host, string route, Func<Call, Task> handler) => Raw[host + "/" + route] = handler;
 
     /// <summary>"controller/action" of the request on its host, or null.</summary>
@@ -204,7 +208,7 @@ public static class Router
         }
 
         var key = hostName + "/" + route;
-        if (route != null && Raw.TryGetValue(key, out var raw))
+        if (route != null && (Raw.TryGetValue(key, out var raw) || Raw.TryGetValue(hostName + "/" + route.Split('/')[0] + "/*", out raw)))
         {
             await raw(call);
             return;

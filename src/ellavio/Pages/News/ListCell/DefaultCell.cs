@@ -15,7 +15,7 @@ namespace ellavio.Pages.News.ListCell{
 			ellavio.Model.View.NewsListItem model = (ellavio.Model.View.NewsListItem)BindingContext;
 			if(model != null){
 				source.Text = model.source;
-				var time = model.retime;
+				long time = model.retime;
 				retime.Text =  TimeUtility.GetSeparateDate(time*1000);
 			}
 		}
