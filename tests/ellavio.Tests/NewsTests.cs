@@ -44,20 +44,39 @@ namespace ellavio.Tests
         static List<string> Tabs(NewsView news) =>
             Find<StackLayout>(news, "newsTitleLayout").Children.Cast<Label>().Select(l => l.Text).ToList();
 
-        // Taps the visible text: the nearest view around it that handles a tap.
-        static void TapText(Element root, string text)
+        // The user taps v: the nearest view from v up that handles a tap.
+        static void TapOn(Element v)
         {
-            var label = root.Descendants().OfType<Label>().First(l => l.Text == text);
-            for (Element e = label; e != null; e = e.Parent)
+            for (Element e = v; e != null; e = e.Parent)
             {
-                if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
                 {
-                    DeviceLoop.Run(() => tap.SendTapped(v));
+                    DeviceLoop.Run(() => tap.SendTapped(view));
                     return;
                 }
                 if (e is MR.Gestures.IGestureAwareControl g && DeviceLoop.Run(() => g.SendTapped())) return;
             }
-            Assert.Fail("nothing handles a tap on " + text);
+            Assert.Fail("nothing handles a tap on " + v);
+        }
+
+        static void TapText(Element root, string text) => TapOn(root.Descendants().OfType<Label>().First(l => l.Text == text));
+
+        static string Source(Image image) => (image.Source as FileImageSource)?.File;
+
+        // A news page opened the way the app opens it for a pushed item (only the id known).
+        T OpenItem<T>(int id) where T : Page, new() =>
+            Open(DeviceLoop.Run(() => new T { BindingContext = new NewsBindContentModel { item = new NewsListItem { id = id }, tid = 0 } }));
+
+        static string Html(Page page) => (Find<WebView>(page, "wv").Source as HtmlWebViewSource)?.Html ?? "";
+
+        void LogIn(string mobile)
+        {
+            Register(mobile, "secret1", 1);
+            Assert.True(Until(() => Top is Pages.RegLogin.Login));
+            Type(Top, "mobile", mobile);
+            Type(Top, "password", "secret1");
+            Click(Top, "loginbtn");
+            Assert.True(Until(() => !(Top is Pages.RegLogin.Login)));
         }
 
         static ListView List(Element view) => view.Descendants().OfType<ListView>().First();
@@ -69,10 +88,13 @@ namespace ellavio.Tests
             return (T)Carousel(news).Content;
         }
 
-        // The user scrolls to the list's end (after the list has settled, as a person would).
+        // A moment for what the screen shows to settle, as a person waits before the next touch.
+        static void Settle() => DeviceLoop.Pump(System.TimeSpan.FromMilliseconds(300));
+
+        // The user scrolls to the list's end.
         static void ScrollToEnd(ListView list)
         {
-            DeviceLoop.Pump(System.TimeSpan.FromMilliseconds(300));
+            Settle();
             DeviceLoop.Run(() => list.ScrollTo(list.Items.Last(), ScrollToPosition.End, false));
         }
 
@@ -218,6 +240,281 @@ namespace ellavio.Tests
             Assert.Empty(PopupNavigation.PopupStack);
             DeviceLoop.Run(() => ((MR.Gestures.StackLayout)text.Parent.Parent).SendTapped());
             Assert.True(Until(() => Top != detail));
+        }
+
+        [Fact]
+        public void N7_Article_HtmlRelatedNewsImageViewerLinksAndCache_ErrorsWhenItFails()
+        {
+            var article = Fx.Server.Store.Data.Articles.Single(a => a.Id == 1);
+            int read = article.Readcount;
+            var list = List(Carousel(OpenNews()).Content);
+            Assert.True(Until(() => list.Items.Count == 15));
+            TapItem(list, list.Items[5]);
+            Assert.True(Until(() => Top is DefaultPage && Html(Top).Contains("相关新闻")));
+            var page = Top;
+            Assert.Contains("螺纹钢期货午后拉涨，现货成交明显放量", Html(page));
+            Assert.Contains("xaml:viewimage1", Html(page));
+            Assert.Contains("xaml:{aid:5,tid:0}", Html(page));   // related: most read first
+            Assert.Equal("8", Find<Label>(page, "LikeCountLabel").Text);
+            Assert.Equal(read + 1, article.Readcount);
+
+            var wv = Find<WebView>(page, "wv");
+            Assert.False(DeviceLoop.Run(() => wv.SendNavigating("xaml:viewimage1")));
+            Assert.True(Until(() => Nav.ModalStack.Count == 1));
+            var viewer = (Model.Dynamic.ViewBigImage)((NavigationPage)Nav.ModalStack[0]).CurrentPage.BindingContext;
+            Assert.Equal((1, 2), (viewer.position, viewer.urls.Count));
+            Assert.EndsWith("news_102.png", viewer.urls[1]);
+            DeviceLoop.Invoke(() => Nav.PopModalAsync());
+
+            Assert.False(DeviceLoop.Run(() => wv.SendNavigating("xaml:%7Baid:2,tid:0%7D")));
+            Assert.True(Until(() => Html(page).Contains("五月下旬钢厂检修增多")));
+
+            var title = article.Title;
+            lock (Fx.Server.Store.Sync) article.Title = "改过的标题";
+            try
+            {
+                DeviceLoop.Invoke(() => Nav.PopAsync());
+                TapItem(list, list.Items[5]);   // same uptime and likes: the cached copy
+                Assert.True(Until(() => Top != page && Html(Top).Contains(title)));
+            }
+            finally { lock (Fx.Server.Store.Sync) article.Title = title; }
+
+            OpenItem<DefaultPage>(999);
+            Toasted("加载内容时出错,请重试.");
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try
+            {
+                OpenItem<DefaultPage>(998);
+                Toasted("请打开网络");
+            }
+            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+        }
+
+        [Fact]
+        public void N8_PhotoSet_FromTheCarousel_SwipeDescriptions_LongPressMenu()
+        {
+            var list = List(Carousel(OpenNews()).Content);
+            Assert.True(Until(() => list.Items.Count == 15));
+            var flip = list.TemplatedItems[4].Descendants().OfType<AsNum.XFControls.Flip>().Single();
+            DeviceLoop.Run(() => flip.Current = 2);
+            TapOn(flip.Content.Descendants().OfType<Image>().First());
+            Assert.True(Until(() => Top is NewsImgs && Find<Label>(Top, "indexLabel").Text == "1/3"));
+            var page = Top;
+            Assert.Equal("图集：走进现代化钢厂的智能车间", Find<Label>(page, "titleLabel").Text);
+            Assert.Equal("轧钢车间的自动化生产线。", Find<Label>(page, "descLabel").Text);
+            var images = Find<CarouselViewControl>(page, "imagesListCarousel");
+            Assert.True(DeviceLoop.Run(() => images.Swipe(1)));
+            Assert.True(Until(() => Find<Label>(page, "indexLabel").Text == "2/3"));
+            Assert.Equal("智能天车正在吊装钢卷。", Find<Label>(page, "descLabel").Text);
+
+            DeviceLoop.Run(() => Find<MR.Gestures.Image>(images.Content, "img").SendLongPressing());
+            Assert.True(Find<AbsoluteLayout>(page, "div").IsVisible);
+            TapText(page, "保存图片");
+            Toasted("保存成功");
+            Assert.True(System.IO.File.Exists(Path.Combine(Path.GetDirectoryName(FileHelper.GetCacheDirectory()), "album", "news_502.png")));
+            DeviceLoop.Run(() => Find<MR.Gestures.Image>(images.Content, "img").SendLongPressing());
+            TapText(page, "发送给联系人");   // not logged in: Login first
+            Assert.True(Until(() => Top is Pages.RegLogin.Login));
+        }
+
+        [Fact]
+        public void N9_VoicePlayer_DownloadsAndPlays_NextAndThePlayList()
+        {
+            DeviceHook.Answer = r => r.Kind == "play" && r.Title == "news" ? "65000" : null;
+            var list = List(Channel<VoiceList>(OpenNews(), "原声"));
+            Assert.True(Until(() => list.Items.Count == 3));
+            TapItem(list, list.Items[0]);
+            Assert.True(Until(() => Top is VoiceDetailPage && Find<Label>(Top, "Totaltime").Text == "01:05"));
+            var page = Top;
+            Assert.Equal("钢市早报：今日钢价早知道", Find<Label>(page, "Title").Text);
+            var played = Shown("play").Count;
+            Assert.Contains(DeviceHook.History, r => r.Kind == "play" && r.Message != null && r.Message.EndsWith("/21.mp3") && System.IO.File.Exists(r.Message));
+            Assert.True(Until(() => Find<Label>(page, "PlayCountAndTime").Text.StartsWith("30001次播放")));
+            Assert.True(Until(() => Source(Find<Image>(page, "PlayImg")) == "vicoe_play.png"));   // played to the end
+            TapOn(Find<Image>(page, "PlayImg"));
+            Assert.True(Until(() => DeviceHook.History.Count(r => r.Kind == "play" && r.Message != null && r.Message.EndsWith("/21.mp3")) == 2));
+
+            TapOn(Find<Image>(page, "NextImg"));
+            Assert.True(Until(() => Find<Label>(page, "Title").Text == "午间播报：期货盘面解读"));
+            Assert.True(Until(() => DeviceHook.History.Any(r => r.Kind == "play" && r.Message != null && r.Message.EndsWith("/22.mp3"))));
+
+            TapText(page, "播放列表");
+            var popup = (VoicePlayListPoppuPage)PopupNavigation.PopupStack.Last();
+            var rows = Find<ListView>(popup, "Listview");
+            Assert.Equal(new[] { false, true, false }, rows.Items.Cast<PlayListModel>().Select(m => m.visible));
+            TapItem(rows, rows.Items[2]);
+            Assert.True(Until(() => Find<Label>(page, "Title").Text == "晚间播报：明日钢价预测"));
+            Assert.Empty(PopupNavigation.PopupStack);
+        }
+
+        [Fact]
+        public void N10_ReadAloud_TokenChunksPlayedInOrder()
+        {
+            var page = OpenItem<DefaultPage>(12);
+            Assert.True(Until(() => Find<AbsoluteLayout>(page, "audioLay").IsVisible));
+            Tap(page, "tap_audio");
+            Assert.True(Until(() => Shown("play").Count(m => m == "start") == 2 && Find<Label>(page, "lab_audio").Text == "听新闻"));
+            var files = DeviceHook.History.Where(r => r.Kind == "play" && r.Title == "start").Select(r => r.Message).ToList();
+            Assert.Equal(new[] { "bdad_12_0.mp3", "bdad_12_1.mp3" }, files.Select(f => f.Substring(f.IndexOf("bdad_"))));
+            Assert.All(files, f => Assert.True(new FileInfo(f).Length > 0));
+        }
+
+        [Fact]
+        public void N11_LikeAndUnlike_CountFromTheServer_OfflineRefused()
+        {
+            var page = OpenItem<DefaultPage>(3);
+            var count = Find<Label>(page, "LikeCountLabel");
+            Assert.True(Until(() => Html(page).Contains("铁矿石港口库存")));
+            TapOn(count);
+            Assert.True(Until(() => count.Text == "1" && Find<Image>(page, "LikeimgFull").IsVisible));
+            Assert.Equal(1, Fx.Server.Store.Data.Articles.Single(a => a.Id == 3).Likecount);
+            TapOn(count);
+            Assert.True(Until(() => count.Text == "0" && Find<Image>(page, "LikeimgEmpty").IsVisible));
+            Assert.Equal(0, Fx.Server.Store.Data.Articles.Single(a => a.Id == 3).Likecount);
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try
+            {
+                TapOn(count);
+                Toasted("请先打开您的网络");
+            }
+            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+            Assert.Equal("0", count.Text);
+        }
+
+        [Fact]
+        public void N12_Search_HotKeysHistoryResultsPaging_DeleteKeys()
+        {
+            Click(OpenNews(), "输入关键词查询文章");
+            Assert.True(Until(() => Top is NewsSearch));
+            var page = Top;
+            var list = Find<ListView>(page, "listView");
+            List<string> Keys() => list.Items.Cast<NewsListItem>().Where(i => i.id == -1).Select(i => i.title).ToList();
+            Assert.True(Until(() => Keys().Count == 4));
+            TapText(page, "搜索");
+            Toasted("请输入关键词");
+
+            Type(page, "SearchKey", "钢坯");
+            TapText(page, "搜索");
+            Assert.True(Until(() => list.Items.Count == 1 && ((NewsListItem)list.Items[0]).id == 4));
+            Type(page, "SearchKey", "");
+            Assert.True(Until(() => Keys().SequenceEqual(new[] { "钢坯", "螺纹钢", "不锈钢", "铁矿石", "钢坯" })));
+            TapItem(list, list.Items.Cast<NewsListItem>().Last(i => i.title == "不锈钢"));   // a hot key
+            Assert.True(Until(() => list.Items.Cast<NewsListItem>().Select(i => i.id).SequenceEqual(new[] { 15, 14, 13 })));
+            Settle();   // its last row appeared: the next page (none) is asked for
+            Type(page, "SearchKey", "钢");
+            TapText(page, "搜索");
+            Assert.True(Until(() => list.Items.Count == 18));   // the tenth row is on screen: the next page comes
+            Type(page, "SearchKey", "没有这篇");
+            TapText(page, "搜索");
+            Toasted("未搜索到“没有这篇”的相关文章");
+
+            Type(page, "SearchKey", "");
+            var hot = new[] { "螺纹钢", "不锈钢", "铁矿石", "钢坯" };
+            Assert.True(Until(() => Keys().SequenceEqual(new[] { "没有这篇", "钢", "钢坯" }.Concat(hot))));   // searched keys, newest first
+            var row = list.TemplatedItems.First(c => ((NewsListItem)c.BindingContext).title == "钢");
+            TapOn(Find<StackLayout>(row, "Stacklayout"));
+            Assert.True(Until(() => Keys().SequenceEqual(new[] { "没有这篇", "钢坯" }.Concat(hot))));
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            TapItem(list, list.Items.Cast<NewsListItem>().Single(i => i.id == -2));
+            Assert.True(Until(() => Keys().SequenceEqual(hot)));
+            Assert.Contains(DeviceHook.History, r => r.Kind == "alert" && r.Message == "是否删除历史记录");
+        }
+
+        [Fact]
+        public void N13_EditChannels_RemoveReorderAdd_SavedAndTabsRebuilt()
+        {
+            var news = OpenNews();
+            MessagingCenter.Subscribe<EditLabelPopup, List<ClassItem>>(this, "UpdateNewsClass", (s, list) => news.BindingContext = list);   // as MainPage.UpdateNewsClassed
+            EditLabelPopup OpenEditor()
+            {
+                TapOn(Find<Image>(news, "Addimage"));
+                Assert.True(Until(() => PopupNavigation.PopupStack.LastOrDefault() is EditLabelPopup));
+                return (EditLabelPopup)PopupNavigation.PopupStack.Last();
+            }
+            MR.Gestures.AbsoluteLayout Channel(AbsoluteLayout grid, string name) =>
+                grid.Children.Cast<MR.Gestures.AbsoluteLayout>().First(c => ((LabelModel)c.BindingContext).name == name);
+
+            var popup = OpenEditor();
+            var mine = Find<AbsoluteLayout>(popup, "MyLayout");
+            var recommended = Find<AbsoluteLayout>(popup, "RecommandLayout");
+            Click(popup, "EditBut");   // 编辑
+            DeviceLoop.Run(() => Channel(mine, "国际").SendTapped());
+            Assert.Single(recommended.Children);
+            double cell = (Logic.Utility.ScreenUtility.GetDPS() - 20) / 4;
+            DeviceLoop.Run(() => Channel(mine, "不锈钢").SendPanned(-2 * cell, 0));   // dragged onto 快讯
+            Click(popup, "EditBut");   // 完成
+            Assert.True(Until(() => Tabs(news).SequenceEqual(new[] { "首页", "不锈钢", "快讯", "钢市", "原声", "视频", "政策" })));
+            Assert.Equal("国际", new NewsDataCache().GetAllClass("RecommandClass").Single().name);
+            TapOn(Find<Image>(popup, "Closeimg"));
+            Assert.Empty(PopupNavigation.PopupStack);
+
+            popup = OpenEditor();
+            recommended = Find<AbsoluteLayout>(popup, "RecommandLayout");
+            Assert.True(Until(() => recommended.Children.Count == 1));
+            DeviceLoop.Run(() => Channel(recommended, "国际").SendTapped());
+            TapOn(Find<Image>(popup, "Closeimg"));
+            Assert.True(Until(() => Tabs(news).Count == 8 && Tabs(news).Last() == "国际"));
+            Assert.Equal(8, new NewsDataCache().GetAllClass("SelfClass").Count);
+        }
+
+        [Fact]
+        public void N14_FontSize_AppliedToTheArticleAndKept()
+        {
+            var page = OpenItem<DefaultPage>(1);
+            Assert.True(Until(() => Html(page).Contains("doZoom(16)")));
+            TapText(page, "Aa");
+            var popup = (FontsizePopupPage)PopupNavigation.PopupStack.Last();
+            var slider = Find<Slider>(popup, "slider");
+            Assert.Equal(2, slider.Value);   // 标准 16
+            DeviceLoop.Run(() => slider.Value = 3.8);
+            Assert.Equal(4, slider.Value);
+            Assert.Contains("doZoom(24)", Find<WebView>(page, "wv").EvaluatedScripts);
+            Assert.Equal(24, new NewsDataCache().GetFontSize());
+            TapText(popup, "关闭");
+            Assert.Empty(PopupNavigation.PopupStack);
+
+            var imgs = OpenItem<NewsImgs>(5);
+            Assert.True(Until(() => Find<Label>(imgs, "descLabel").FontSize == 24));
+        }
+
+        [Fact]
+        public void N15_Collect_NeedsLogIn_ThenAddsAndRemovesOnTheServer()
+        {
+            var page = OpenItem<DefaultPage>(1);
+            var icon = Find<Image>(page, "Collectionimg");
+            Assert.True(Until(() => Html(page).Contains("相关新闻")));
+            TapOn(icon);
+            Toasted("请登录才能使用收藏功能");
+            LogIn("13800000021");
+            Assert.Same(page, Top);
+            var user = Fx.Server.Store.UserByMobile("13800000021");
+            TapOn(icon);
+            Toasted("收藏成功");
+            Assert.Equal("collection_check.png", Source(icon));
+            var saved = Fx.Server.Store.Data.Collects.Single(c => c.Uid == user.Id);
+            Assert.Equal((1, 1, "螺纹钢期货午后拉涨，现货成交明显放量"), (saved.Type, saved.Linkid, saved.Name));
+            TapOn(icon);
+            Toasted("取消收藏成功");
+            Assert.Equal("collection.png", Source(icon));
+            Assert.DoesNotContain(Fx.Server.Store.Data.Collects, c => c.Uid == user.Id);
+        }
+
+        [Fact]
+        public void N16_Share_ArticlePhotoSetAndVoice()
+        {
+            var pages = new Page[] { OpenItem<DefaultPage>(2), OpenItem<NewsImgs>(5), null };
+            DeviceHook.Answer = r => r.Kind == "play" ? "1000" : null;
+            pages[2] = Open(DeviceLoop.Run(() => new VoiceDetailPage { BindingContext = new ViocePlayList { list = new List<NewsListItem> { new NewsListItem { id = 23 } } } }));
+            var ids = new[] { 2, 5, 23 };
+            for (int i = 0; i < 3; i++)
+            {
+                var a = Fx.Server.Store.Data.Articles.Single(x => x.Id == ids[i]);
+                Assert.True(Until(() => pages[i].Descendants().OfType<Label>().Any(l => l.Text == a.Title) || Html(pages[i]).Contains(a.Title)));
+                DeviceLoop.Pump(System.TimeSpan.FromMilliseconds(1100));   // one share a second
+                TapOn(pages[i].Descendants().OfType<Image>().First(img => Source(img)?.StartsWith("share") == true));
+                Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Title == a.Title && r.Options.Contains("http://news.example/article?id=" + a.Id));
+                Assert.True(Until(() => a.Sharecount == 1));
+            }
         }
     }
 }
