@@ -99,6 +99,7 @@ namespace ellavio.Tests
         }
 
         static string Footer(ListView list) => ((Label)((Layout<View>)list.Footer).Children[0]).Text;
+        static bool FooterShown(ListView list) => ((Layout<View>)list.Footer).Children[0].IsVisible;
 
         [Fact]
         public void N1_ChannelTabs_TapAndSwipe_ChangeTheChannel_FirstRunPopupOnce()
@@ -169,6 +170,70 @@ namespace ellavio.Tests
             TapItem(list, list.Items[5]);
             Assert.True(Until(() => Top is DefaultPage));
             Assert.Equal(0, ((NewsBindContentModel)Top.BindingContext).tid);
+        }
+
+        // The phone loses the servers while action runs (a proxy port nothing listens on).
+        void ServerDown(System.Action action)
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var dead = new System.Net.WebProxy("http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+            listener.Stop();
+            System.Net.Http.HttpClient.DefaultProxy = dead;
+            try { action(); }
+            finally { System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(Fx.Server.ProxyUri); }
+        }
+
+        [Fact]
+        public void N2_ServerDown_ListsShowTheirCache_AndRefreshWhenItIsBack()
+        {
+            var classes = DeviceLoop.Invoke(() => new ArticleClient().GetAllClass()).data;
+            var news = new NewsView();
+            Open(new ContentPage { Content = news });
+            ListView home = null, fast = null;
+            ServerDown(() =>
+            {
+                DeviceLoop.Run(() => news.BindingContext = classes);
+                Assert.True(Until(() => Tabs(news).Count == 8));
+                home = List(Carousel(news).Content);
+                Assert.True(Until(() => home.Items.Count == 1 && !FooterShown(home)));   // nothing cached yet: the tool row
+                foreach (var tab in new[] { "钢市", "原声" })
+                {
+                    var list = List(Channel<View>(news, tab));
+                    Assert.True(Until(() => !FooterShown(list)));
+                    Assert.Empty(list.Items);
+                }
+                fast = List(Channel<NewsFast>(news, "快讯"));
+                Assert.True(Until(() => fast.IsPullToRefreshEnabled));
+            });
+            Assert.True(DeviceLoop.Run(() => fast.SendRefreshing()));
+            Assert.True(Until(() => fast.Items.OfType<FastMessage>().Count() == 10));
+            Assert.True(DeviceLoop.Run(() => home.SendRefreshing()));
+            Assert.True(Until(() => home.Items.Count == 15 && !home.IsRefreshing));
+            ServerDown(() =>
+            {
+                Assert.True(DeviceLoop.Run(() => home.SendRefreshing()));
+                Assert.True(Until(() => !home.IsRefreshing));
+            });
+            lock (Fx.Server.Store.Sync) Fx.Server.Store.Data.Articles.Single(a => a.Id == 16).Toutiao = true;
+            try
+            {
+                Assert.True(DeviceLoop.Run(() => home.SendRefreshing()));
+                Assert.True(Until(() => home.Items.Count == 16 && !home.IsRefreshing));   // refreshed again
+            }
+            finally { lock (Fx.Server.Store.Sync) Fx.Server.Store.Data.Articles.Single(a => a.Id == 16).Toutiao = false; }
+
+            ServerDown(() =>   // the next start, offline: what the home list cached
+            {
+                var again = new NewsView();
+                Open(new ContentPage { Content = again });
+                DeviceLoop.Run(() => again.BindingContext = classes);
+                Assert.True(Until(() => Carousel(again).Content is HomeList));
+                var cached = List(Carousel(again).Content);
+                Assert.True(Until(() => cached.Items.Count == 16));
+                Assert.IsType<HotCarouseModel>(cached.Items[1]);
+                Assert.Equal(new[] { 1, 13, 16 }, cached.Items.Skip(2).Take(3).Cast<NewsListItem>().Select(i => i.id));
+            });
         }
 
         [Fact]
@@ -360,17 +425,28 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N11_LikeAndUnlike_CountFromTheServer_OfflineRefused()
+        public void N11_LikeAndUnlike_CountFromTheServer_OtherArticlesKeepTheirState_OfflineRefused()
         {
-            var page = OpenItem<DefaultPage>(3);
+            var liked = Fx.Server.Store.Data.Articles.Single(a => a.Id == 12);
+            int likes = liked.Likecount;
+            var first = OpenItem<DefaultPage>(12);
+            Assert.True(Until(() => Html(first).Contains("钢市周评")));
+            TapOn(Find<Label>(first, "LikeCountLabel"));
+            Assert.True(Until(() => liked.Likecount == likes + 1 && Find<Image>(first, "LikeimgFull").IsVisible));
+
+            var article = Fx.Server.Store.Data.Articles.Single(a => a.Id == 1);
+            likes = article.Likecount;
+            var page = OpenItem<DefaultPage>(1);
             var count = Find<Label>(page, "LikeCountLabel");
-            Assert.True(Until(() => Html(page).Contains("铁矿石港口库存")));
+            Assert.True(Until(() => Html(page).Contains("螺纹钢期货午后拉涨") && count.Text == likes.ToString()));
+            Assert.True(Find<Image>(page, "LikeimgEmpty").IsVisible);   // 12 is liked, not 1
             TapOn(count);
-            Assert.True(Until(() => count.Text == "1" && Find<Image>(page, "LikeimgFull").IsVisible));
-            Assert.Equal(1, Fx.Server.Store.Data.Articles.Single(a => a.Id == 3).Likecount);
+            Assert.True(Until(() => count.Text == (likes + 1).ToString() && Find<Image>(page, "LikeimgFull").IsVisible));
+            Assert.Equal(likes + 1, article.Likecount);
             TapOn(count);
-            Assert.True(Until(() => count.Text == "0" && Find<Image>(page, "LikeimgEmpty").IsVisible));
-            Assert.Equal(0, Fx.Server.Store.Data.Articles.Single(a => a.Id == 3).Likecount);
+            Assert.True(Until(() => count.Text == likes.ToString() && Find<Image>(page, "LikeimgEmpty").IsVisible));
+            Assert.Equal(likes, article.Likecount);
+            Assert.Equal(",12", new NewsDataCache().GetArticleFigureUp());
             Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
             try
             {
@@ -378,7 +454,7 @@ namespace ellavio.Tests
                 Toasted("请先打开您的网络");
             }
             finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
-            Assert.Equal("0", count.Text);
+            Assert.Equal(likes, article.Likecount);
         }
 
         [Fact]
@@ -455,6 +531,16 @@ namespace ellavio.Tests
             TapOn(Find<Image>(popup, "Closeimg"));
             Assert.True(Until(() => Tabs(news).Count == 8 && Tabs(news).Last() == "国际"));
             Assert.Equal(8, new NewsDataCache().GetAllClass("SelfClass").Count);
+
+            var channels = Fx.Server.Store.Data.Channels;
+            var dropped = channels.Single(c => c.Name == "政策");
+            lock (Fx.Server.Store.Sync) channels.Remove(dropped);
+            try
+            {
+                OpenEditor();   // the server dropped a channel: it leaves my channels, in my order
+                Assert.True(Until(() => Tabs(news).SequenceEqual(new[] { "首页", "不锈钢", "快讯", "钢市", "原声", "视频", "国际" })));
+            }
+            finally { lock (Fx.Server.Store.Sync) channels.Add(dropped); }
         }
 
         [Fact]

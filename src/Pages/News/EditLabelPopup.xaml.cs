@@ -490,7 +490,7 @@ namespace ellavio.Pages.News
 				//比较频道好 若小于所有缓存 则关注列表被删除; 将其删除
 				if ((Sclass.data.Count) < Alldata.Count)
 				{
-					var diffList = Alldata.Intersect(Sclass.data, new ClassItemComparer()).ToList();
+					var diffList = classList.Intersect(Sclass.data, new ClassItemComparer()).ToList();
 					MyLayout.Children.Clear();
 					InitUI(MyLayout, diffList, 0);
 					IsChange = true;

@@ -465,7 +465,7 @@ namespace ellavio.Pages.News.NewsPage
             }
             NewsDataCache nd = new NewsDataCache();
             string up = nd.GetArticleFigureUp();
-            if (up == null || (up != null && up.IndexOf(article.id + "") == -1))
+            if (up == null || (up != null && ("," + up + ",").IndexOf("," + article.id + ",") == -1))
             {
                 Praised();
             }
@@ -554,7 +554,7 @@ namespace ellavio.Pages.News.NewsPage
             }
             NewsDataCache nd = new NewsDataCache();
             string up = nd.GetArticleFigureUp();
-            if (up == null || (up != null && up.IndexOf(article.id + "") == -1))
+            if (up == null || (up != null && ("," + up + ",").IndexOf("," + article.id + ",") == -1))
             {
                 LikeimgFull.IsVisible = false;
                 LikeimgEmpty.IsVisible = true;

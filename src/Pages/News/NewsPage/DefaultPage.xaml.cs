@@ -442,7 +442,7 @@ namespace ellavio.Pages.News.NewsPage
             }
             NewsDataCache dataCache = new NewsDataCache();
             var allIDs = dataCache.GetArticleFigureUp();
-            if (allIDs == null || (allIDs != null && allIDs.IndexOf($"{article.id}") == -1))
+            if (allIDs == null || (allIDs != null && ("," + allIDs + ",").IndexOf($",{article.id},") == -1))
             {
                 Praised();
             }
@@ -529,7 +529,7 @@ namespace ellavio.Pages.News.NewsPage
             }
             NewsDataCache dataCache = new NewsDataCache();
             var allIDs = dataCache.GetArticleFigureUp();
-            if (allIDs == null || (allIDs != null && allIDs.IndexOf($"{article.id}") == -1))
+            if (allIDs == null || (allIDs != null && ("," + allIDs + ",").IndexOf($",{article.id},") == -1))
             {
                 LikeimgFull.IsVisible = false;
                 LikeimgEmpty.IsVisible = true;

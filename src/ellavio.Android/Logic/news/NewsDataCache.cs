@@ -41,7 +41,7 @@ namespace ellavio.Logic.news
         {
             if (DelAid > 0)
             {
-                int index = data.IndexOf(""+DelAid);
+                int index = ("," + data + ",").IndexOf("," + DelAid + ",");
                 if (index > 0)
                 {
                     data=data.Remove(index-1, (""+DelAid).Length+1);
@@ -340,7 +340,7 @@ namespace ellavio.Logic.news
                 return JArray.Parse(news).ToObject<List<NewsListItem>>();
             }
 
-            return null;
+            return new List<NewsListItem>();
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace ellavio.Logic.news
                 return JArray.Parse(news).ToObject<List<NewsListItem>>();
             }
 
-            return null;
+            return new List<NewsListItem>();
         }
 
 
@@ -424,7 +424,7 @@ namespace ellavio.Logic.news
                 return vList;
             }
 
-            return null;
+            return new List<object>();
         }
 
 

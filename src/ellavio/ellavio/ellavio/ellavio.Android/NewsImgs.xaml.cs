@@ -297,7 +297,7 @@ namespace ellavio.Pages.News.NewsPage
 			NewsDataCache newsCache = new NewsDataCache();
 			string figureud = newsCache.GetArticleFigureUp();
 
-			if (figureud == null || (figureud != null && figureud.IndexOf(article.id + "") == -1))
+			if (figureud == null || (figureud != null && ("," + figureud + ",").IndexOf("," + article.id + ",") == -1))
 			{
 				Praised(article.id);
 				return;
@@ -376,7 +376,7 @@ namespace ellavio.Pages.News.NewsPage
 			}
 			NewsDataCache newsCache = new NewsDataCache();
 			string figureud = newsCache.GetArticleFigureUp();
-			if (figureud == null || (figureud != null && figureud.IndexOf(article.id + "") == -1))
+			if (figureud == null || (figureud != null && ("," + figureud + ",").IndexOf("," + article.id + ",") == -1))
 			{
 				LikeimgFull.IsVisible = false;
 				LikeimgEmpty.IsVisible = true;
