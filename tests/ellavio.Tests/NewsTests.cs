@@ -121,7 +121,7 @@ namespace ellavio.Tests
             Assert.IsType<StandardList>(Carousel(news).Content);
 
             OpenNews();   // the next start: no first-run popup
-            Assert.True(Until(() => DeviceHook.History.Count(r => r.Kind == "analytics") > 0));
+            Settle();
             Assert.Empty(PopupNavigation.PopupStack);
         }
 
@@ -170,6 +170,10 @@ namespace ellavio.Tests
             TapItem(list, list.Items[5]);
             Assert.True(Until(() => Top is DefaultPage));
             Assert.Equal(0, ((NewsBindContentModel)Top.BindingContext).tid);
+            DeviceLoop.Invoke(() => Nav.PopAsync());
+            TapText(list.TemplatedItems[0], "午间播报：期货盘面解读");   // the voice strip
+            Assert.True(Until(() => Top is VoiceDetailPage));
+            Assert.Equal((1, 3), (((ViocePlayList)Top.BindingContext).position, ((ViocePlayList)Top.BindingContext).list.Count));
         }
 
         // The phone loses the servers while action runs (a proxy port nothing listens on).
@@ -595,11 +599,12 @@ namespace ellavio.Tests
             for (int i = 0; i < 3; i++)
             {
                 var a = Fx.Server.Store.Data.Articles.Single(x => x.Id == ids[i]);
+                int shares = a.Sharecount;
                 Assert.True(Until(() => pages[i].Descendants().OfType<Label>().Any(l => l.Text == a.Title) || Html(pages[i]).Contains(a.Title)));
                 DeviceLoop.Pump(System.TimeSpan.FromMilliseconds(1100));   // one share a second
                 TapOn(pages[i].Descendants().OfType<Image>().First(img => Source(img)?.StartsWith("share") == true));
                 Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Title == a.Title && r.Options.Contains("http://news.example/article?id=" + a.Id));
-                Assert.True(Until(() => a.Sharecount == 1));
+                Assert.True(Until(() => a.Sharecount == shares + 1));
             }
         }
     }

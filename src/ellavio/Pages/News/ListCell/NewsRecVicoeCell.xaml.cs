@@ -39,7 +39,7 @@ namespace ellavio.Pages.News.ListCell
             {
                 var page = new VoiceDetailPage();
                 page.BindingContext = new ViocePlayList { position = (int)((Label)sender).BindingContext, list = ((HotCarouseModel)BindingContext).list };
-                PageUtility.FindPage(View).Navigation.PushAsync(page);
+                PageUtility.FindPage(this).Navigation.PushAsync(page);
             }
         }
     }
