@@ -176,6 +176,14 @@ namespace ellavio.Tests
             Assert.Equal((1, 3), (((ViocePlayList)Top.BindingContext).position, ((ViocePlayList)Top.BindingContext).list.Count));
         }
 
+        // The phone's network is off while action runs (the servers stay reachable).
+        static void Offline(System.Action action)
+        {
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try { action(); }
+            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+        }
+
         // The phone loses the servers while action runs (a proxy port nothing listens on).
         void ServerDown(System.Action action)
         {
@@ -350,13 +358,11 @@ namespace ellavio.Tests
 
             OpenItem<DefaultPage>(999);
             Toasted("加载内容时出错,请重试.");
-            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
-            try
+            Offline(() =>
             {
                 OpenItem<DefaultPage>(998);
                 Toasted("请打开网络");
-            }
-            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+            });
         }
 
         [Fact]
@@ -384,6 +390,11 @@ namespace ellavio.Tests
             DeviceLoop.Run(() => Find<MR.Gestures.Image>(images.Content, "img").SendLongPressing());
             TapText(page, "发送给联系人");   // not logged in: Login first
             Assert.True(Until(() => Top is Pages.RegLogin.Login));
+            Offline(() =>
+            {
+                OpenItem<NewsImgs>(5);
+                Toasted("请打开网络");
+            });
         }
 
         [Fact]
@@ -414,6 +425,11 @@ namespace ellavio.Tests
             TapItem(rows, rows.Items[2]);
             Assert.True(Until(() => Find<Label>(page, "Title").Text == "晚间播报：明日钢价预测"));
             Assert.Empty(PopupNavigation.PopupStack);
+            Offline(() =>
+            {
+                TapOn(Find<Label>(page, "LikeCountLabel"));
+                Toasted("请先打开您的网络");
+            });
         }
 
         [Fact]
@@ -451,13 +467,11 @@ namespace ellavio.Tests
             Assert.True(Until(() => count.Text == likes.ToString() && Find<Image>(page, "LikeimgEmpty").IsVisible));
             Assert.Equal(likes, article.Likecount);
             Assert.Equal(",12", new NewsDataCache().GetArticleFigureUp());
-            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
-            try
+            Offline(() =>
             {
                 TapOn(count);
                 Toasted("请先打开您的网络");
-            }
-            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+            });
             Assert.Equal(likes, article.Likecount);
         }
 
