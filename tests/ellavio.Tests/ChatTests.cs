@@ -398,6 +398,7 @@ namespace ellavio.Tests
             Assert.Equal("邯郸钢铁(" + Fx.Server.Store.Followers(8) + ")", Find<Label>(Top, "cname").Text);
             DeviceLoop.Run(() => Find<Switch>(Top, "isvoice").IsToggled = false);
             Assert.True(Until(() => Fx.Server.Store.Data.GroupPushes.Any(p => p.Uid == ChatCache.user.id && p.Gid == 8 && p.IsPush == 0)));
+            Assert.True(Until(() => DeviceLoop.Invoke(() => NewChatClient.GetGroupInfo(8)).IsPush == 0));
             DeviceLoop.Invoke(() => Nav.PopToRootAsync());   // back to the 圈子 tab: no chat is open
             var other = NewOther("13800000217", 8);
             Send(other, ChatMessageType.GroupMessage, 8, "邯郸今日钢坯价");
