@@ -30,10 +30,10 @@ namespace ellavio.Tests
             Dispose();
         }
 
-        // Registers the user in the circles, opens the 圈子 tab (ChatView) and logs in through Login: the chat list of the tab.
+        // Registers the user in the circles (unless done), opens the 圈子 tab (ChatView) and logs in through Login: the chat list of the tab.
         ChatMain SignIn(string mobile, params int[] circles)
         {
-            Register(mobile, "secret1", circles);
+            if (Fx.Server.Store.UserByMobile(mobile) == null) Register(mobile, "secret1", circles);
             var view = new ChatView();
             App.MainPage = new NavigationPage(new ContentPage { Content = view });   // as MainPage hosts the 圈子 tab
             var login = Open(new Login());
@@ -470,7 +470,7 @@ namespace ellavio.Tests
         [Fact]
         public void C22_ShareToOneChat_SendsIt_OrSaysWhyNot()
         {
-            SignIn("13800000120", 10, 11);
+            var main = SignIn("13800000120", 10, 11);
             lock (Fx.Server.Store.Sync) Fx.Server.Store.UserById(ChatCache.user.id).Cids.Remove(11);   // left 广州钢材 on another device
             var share = Open(new SendChatList { BindingContext = new ChatMessage { Content = "佛山不锈钢市场行情", ContentType = ContentType.Chat_Text } });
             var rows = List(share, "chatview");
@@ -485,6 +485,13 @@ namespace ellavio.Tests
             Toasted("分享成功");
             Assert.Equal("发送给佛山不锈钢?", DeviceHook.History.Last(r => r.Kind == "alert").Message);
             Assert.Contains(Fx.Server.Store.Data.Messages, m => m.Target == 10 && m.Content == "佛山不锈钢市场行情");
+
+            DeviceLoop.Invoke(() => Nav.PopToRootAsync());
+            var chat = OpenChat(main, "广州钢材");
+            Type(chat, "econtent", "还在群里吗");
+            Click(chat, "sendbtn");
+            Toasted("用户不在群中");
+            Assert.Equal("还在群里吗", Find<InputView>(chat, "econtent").Text);
         }
 
         [Fact]
@@ -519,15 +526,21 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C1_C2_C3_LogIn_StartsTheEngine_ListsTheChats_AndCountsUnread()
+        public void C1_C2_C3_LogIn_StartsTheEngine_GetsWhatCameWhileAway_ListsTheChats_AndCountsUnread()
         {
+            Register("13800000101", "secret1", 1, 2);
+            Send(Other("13900000104"), ChatMessageType.UserMessage, Fx.Server.Store.UserByMobile("13800000101").Id, "明天来提货");
             var counts = new List<int>();
             GM.Chat_RefreshNumberCount.Sub<int>(this, (s, n) => counts.Add(n));
-            var main = SignIn("13800000101", 1, 2);
+            var main = SignIn("13800000101");
             var list = List(main, "chatview");
-            Assert.True(Until(() => list.Items.Count == 2), string.Join("\n", list.Items.Cast<ChatIndex>().Select(c => c.Name)));
+            Assert.True(Until(() => list.Items.Count == 3), string.Join(",", list.Items.Cast<ChatIndex>().Select(c => c.Name)));
+            Assert.Empty(Fx.Server.Store.Data.Offline.Where(o => o.Uid == ChatCache.user.id));
             var rows = list.Items.Cast<ChatIndex>().ToList();
-            Assert.Equal(new[] { "西安不锈钢", "西安钢材" }, rows.Select(r => r.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "西安不锈钢", "西安钢材", "陈静" }, rows.Select(r => r.Name).OrderBy(n => n));
+            var away = rows.Single(r => r.Name == "陈静");
+            Assert.Equal(("明天来提货", 1), (away.Content, away.Number));
+            Assert.IsType<ChatListCell>(list.CellFor(away));
             var xian = rows.Single(r => r.Name == "西安钢材");
             Assert.Equal("李秀梅:304不锈钢卷板现货充足，欢迎咨询。", xian.Content);
             var cell = list.CellFor(xian);
