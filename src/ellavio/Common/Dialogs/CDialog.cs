@@ -8,8 +8,6 @@ namespace ellavio.Common.Dialogs
     /// </summary>
     public class CDialog : PopupPage
     {
-        Label tip = new Label { Text = "正在录音,松开发送", TextColor = Color.White, FontSize = 14, HorizontalTextAlignment = TextAlignment.Center };
-
         public CDialog()
         {
             CloseWhenBackgroundIsClicked = false;
@@ -19,10 +17,8 @@ namespace ellavio.Common.Dialogs
                 Padding = 20,
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
-                Children = { new Image { Source = "voice.png", WidthRequest = 60 }, tip }
+                Children = { new Image { Source = "voice.png", WidthRequest = 60 }, new Label { Text = "正在录音,松开发送", TextColor = Color.White, FontSize = 14 } }
             };
         }
-
-        public string Text { get { return tip.Text; } set { tip.Text = value; } }
     }
 }

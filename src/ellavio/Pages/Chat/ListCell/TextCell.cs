@@ -32,7 +32,7 @@ namespace ellavio.Pages.Chat.ListCell
                     text.Text = who + "撤回了一条消息";
                     break;
                 case ContentType.Chat_Video:
-                    text.Text = who + "发送了一个视频,请在新版本中查看";
+                    text.Text = who + "发送了一个视频";
                     break;
                 default:
                     text.Text = "未知类型,请升级您的业务GO软件";
