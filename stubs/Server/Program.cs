@@ -161,6 +161,7 @@ public static class Router
         VerificationApi.Register();
         UserApi.Register();
         CircleApi.Register();
+        MyApi.Register();
         ChatApi.Register();
         Images.Register();
     }

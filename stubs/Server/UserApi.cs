@@ -58,10 +58,10 @@ public static class UserApi
             ["city"] = c.City,
         }).ToArray());
 
-    static string DefaultImg(int sex) => Images.Url(sex == 2 ? "default_woman.png" : "default_man.png");
+    public static string DefaultImg(int sex) => Images.Url(sex == 2 ? "default_woman.png" : "default_man.png");
 
     /// <summary>null when the password is acceptable, else the app's message.</summary>
-    static string CheckPassword(string password)
+    public static string CheckPassword(string password)
     {
         if (password == "") return "请输入密码";
         if (password.Length < 6) return "密码长度不能小于6位";

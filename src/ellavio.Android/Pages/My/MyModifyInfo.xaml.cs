@@ -12,6 +12,7 @@ using ellavio.Logic;
 using ellavio.Model.local;
 using Acr.UserDialogs;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Model.Server;
 using System.Threading.Tasks;
 using System.IO;
@@ -138,7 +139,7 @@ namespace ellavio.Pages.My
             }
         }
 
-        async Task mobile_Tapped(object sender, EventArgs e)
+        async void mobile_Tapped(object sender, EventArgs e)
         {
             var serverState = await new UserClient().CheckUserState();
             if (serverState.status == 1)
@@ -271,7 +272,7 @@ namespace ellavio.Pages.My
                 Navigation.PushAsync(page);
             }
         }
-        async Task updateavatar_Tapped(object sender, EventArgs e)
+        async void updateavatar_Tapped(object sender, EventArgs e)
         {
             if (isavatar)
             {

@@ -1,15 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Acr.UserDialogs;
 using FormsControls.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS.DSHelper;
+using ellavio.Logic.Api;
 using ellavio.Model.Local;
 
 namespace ellavio.Pages.My
 {
     /// <summary>
-    /// 选择性别, 以 "SelectSexComplated" 返回选中项(visible 为 true)
+    /// 选择性别: BindingContext 的 visible 为 false(完善信息)时以 "SelectSexComplated" 返回选中项(visible 为 true);
+    /// 为 true(修改资料)时直接提交 UpdateUsers(sex)
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MySex : ContentPage, IAnimationPage
@@ -38,7 +42,7 @@ namespace ellavio.Pages.My
             };
         }
 
-        void listView_ItemTapped(object sender, ItemTappedEventArgs e)
+        async void listView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             var list = (ObservableCollection<Sex>)listView.ItemsSource;
             foreach (Sex s in list)
@@ -46,8 +50,17 @@ namespace ellavio.Pages.My
                 s.visible = s == e.Item;
             }
             UmengAnalytics.PageEnd("性别选择页");
-            MessagingCenter.Send<MySex, ObservableCollection<Sex>>(this, SelectSexComplated, list);
-            Navigation.PopAsync();
+            if (((Sex)BindingContext).visible)
+            {
+                UserDialogs.Instance.ShowLoading("数据提交中");
+                await new UserClient().UpdateUsers(new Dictionary<string, string> { { "sex", ((Sex)e.Item).value } });
+                UserDialogs.Instance.HideLoading();
+            }
+            else
+            {
+                MessagingCenter.Send<MySex, ObservableCollection<Sex>>(this, SelectSexComplated, list);
+            }
+            await Navigation.PopAsync();
         }
 
         void back_Tapped(object sender, EventArgs e)

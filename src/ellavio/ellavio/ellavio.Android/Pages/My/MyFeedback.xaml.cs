@@ -284,6 +284,11 @@ namespace ellavio.Pages.My
             }
         }
 
+        private async void PickPhotoAction(int imagesCount)
+        {
+            await SelectImage(imagesCount);
+        }
+
         private async Task SelectImage(int n)
         {
             await CrossMedia.Current.Initialize();

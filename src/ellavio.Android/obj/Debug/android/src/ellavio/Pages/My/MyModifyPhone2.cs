@@ -4,6 +4,7 @@ namespace ellavio.Pages.My {
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using ellavio.DS;
+    using DSHelper = ellavio.DS.DSHelper;
     using ellavio.Logic.Api;
     using ellavio.Logic.Utility;
     using ellavio.Model.local;
