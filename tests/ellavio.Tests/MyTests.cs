@@ -1,5 +1,12 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using ellavio.Logic;
+using ellavio.Logic.Api;
 using ellavio.Logic.Utility;
+using ellavio.Model;
+using ellavio.Model.Server;
 using ellavio.Pages.My;
 using ellavio.Pages.RegLogin;
 using Xamarin.Forms;
@@ -36,6 +43,33 @@ namespace ellavio.Tests
             Assert.True(Until(() => Find<Image>(myCode, "codeimg").Source is StreamImageSource));
             Type(myCode, "tcode", Fx.Server.Captcha(mobile));
             Click(myCode, "确认");
+        }
+
+        // Taps the view with the tap gesture that holds the label of this text.
+        static void TapText(Element page, string text)
+        {
+            Element view = page.Descendants().OfType<Label>().First(l => l.Text == text);
+            while (!(view is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())) view = view.Parent;
+            DeviceLoop.Run(() => ((View)view).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)view));
+        }
+
+        // Someone else's call to the server (GET when there is no form).
+        static void Post(string action, Dictionary<string, string> form)
+        {
+            var http = new HttpClient();
+            var url = "http://api.mall.example/v1/" + action;
+            Assert.True((form == null ? http.GetAsync(url) : http.PostAsync(url, new FormUrlEncodedContent(form))).Result.IsSuccessStatusCode);
+        }
+
+        // The circle page as MyView's 圈子 opens it (switch mode).
+        ContentPage OpenCoterie()
+        {
+            var page = new MyCoterie(false);
+            new CircleClient().GetAllCircle(new Dictionary<string, string> { { "latitude", "34.26" }, { "longitude", "108.95" } });
+            page.BindingContext = false;
+            Open(page);
+            Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
+            return page;
         }
 
         [Fact]
@@ -156,6 +190,141 @@ namespace ellavio.Tests
             }
             var user = Fx.Server.Store.UserByMobile("13900000702");
             Assert.Equal(("张三", "示例钢贸", ""), (user.Name, user.Companyshort, user.Site));
+        }
+    
+        [Fact]
+        public void U8_SwitchCircles_RemoveAddSearch_StoredForTheUser()
+        {
+            LoggedIn("13900000801");
+            var page = OpenCoterie();
+            var groups = Find<ListView>(page, "GroupedView");
+            var slist = (List<ServerCircleList>)groups.ItemsSource;
+            Assert.Equal(new[] { 1, 2 }, slist[0].Select(c => c.id));
+            TapItem(groups, slist[0].Single(c => c.id == 2));
+            var hot = slist[1].First(c => c.id == 4);
+            TapItem(groups, hot);
+            Assert.Equal("select_check.png", slist[1].First(c => c.id == 4).img);
+
+            Click(page, "输入圈子中文名称或者拼音");
+            Assert.True(Until(() => Top is MyCoterieSearch));
+            var search = Top;
+            Type(search, "searchText", "bjgg");
+            var found = Find<ListView>(search, "circlelist");
+            Assert.True(Until(() => found.Items.Cast<ServerCircle>().Any(c => c.id == 3)));
+            Tap(found.CellFor(found.Items.Cast<ServerCircle>().Single(c => c.id == 3)), "updateCircle");
+            Assert.True(Until(() => Top == page));
+            Click(page, "ok");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.Equal(new[] { 1, 4, 3 }, Fx.Server.Store.UserByMobile("13900000801").Cids);
+            Assert.Equal(new[] { 1, 4, 3 }, ChatCache.user.circleuser);
+        }
+
+        [Fact]
+        public void U8_SwitchCircles_FollowLimitDuplicateAndEmpty_AreRefused()
+        {
+            LoggedIn("13900000802");
+            var page = OpenCoterie();
+            var groups = Find<ListView>(page, "GroupedView");
+            var slist = (List<ServerCircleList>)groups.ItemsSource;
+            Click(page, "输入圈子中文名称或者拼音");
+            Assert.True(Until(() => Top is MyCoterieSearch));
+            Type(Top, "searchText", "西安钢材");
+            var found = Find<ListView>(Top, "circlelist");
+            Assert.True(Until(() => found.Items.Count == 1));
+            Tap(found.CellFor(found.Items[0]), "updateCircle");
+            Toasted("不能重复添加同一个圈子");
+            Assert.True(Until(() => Top == page));
+
+            foreach (var c in slist[1].Where(c => c.pinyin == "add").Take(3).ToList()) TapItem(groups, c);
+            Assert.Equal(5, slist[0].Count);
+            TapItem(groups, slist[1].First(c => c.pinyin == "add"));
+            Toasted("只能关注5个圈子");
+            Assert.Equal(5, slist[0].Count);
+
+            foreach (var c in slist[0].ToList()) TapItem(groups, c);
+            Click(page, "ok");
+            Toasted("请先添加圈子");
+            Assert.Equal(new[] { 1, 2 }, Fx.Server.Store.UserByMobile("13900000802").Cids);
+        }
+
+        [Fact]
+        public void U12_InviteCode_CountsWhoRegisteredWithIt_AndShares()
+        {
+            LoggedIn("13900001201");
+            var page = Open(DeviceLoop.Run(() => new MyInvite()));
+            var id = ChatCache.user.id.ToString();
+            Assert.Equal(id, Find<Label>(page, "uidlable").Text);
+            Assert.True(Until(() => Find<Label>(page, "number").Text == "0"));
+            Click(page, "分享");
+            Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Message.Contains(id));
+            Tap(page, "back");
+
+            Post("verification/GetImgCode/?mobile=13900001202", null);
+            Post("verification/GetCode", new Dictionary<string, string> { ["mobile"] = "13900001202", ["imgcode"] = Fx.Server.Captcha("13900001202") });
+            Post("user/AddUsersNew", new Dictionary<string, string> { ["mobile"] = "13900001202", ["code"] = Fx.Server.SmsCode("13900001202"), ["password"] = "secret2", ["invite"] = id });
+            page = Open(DeviceLoop.Run(() => new MyInvite()));
+            Assert.True(Until(() => Find<Label>(page, "number").Text == "1"));
+        }
+
+        [Fact]
+        public void U13_Feedback_TextChecksAndSubmit_StoredByTheServer()
+        {
+            LoggedIn("13900001301");
+            var page = Open(new MyFeedback());
+            TapText(page, "提交");
+            Toasted("请输入反馈内容");
+            Type(page, "ContentEditor", new string('好', 141));
+            Toasted("反馈文字不能超140字");
+            Assert.Equal(140, Find<Editor>(page, "ContentEditor").Text.Length);
+            Type(page, "ContentEditor", "行情推送再快一些");
+            TapText(page, "提交");
+            Toasted("反馈成功");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            var stored = Fx.Server.Store.Data.Feedbacks.Last();
+            Assert.Equal(("行情推送再快一些", ChatCache.user.id), (stored.Content, stored.Uid));
+        }
+
+        [Fact]
+        public void U15_Settings_SwitchesKeptPerUser_VersionAndClearCache()
+        {
+            LoggedIn("13900001501");
+            var page = Open(new MySet());
+            Assert.Equal($"V{Config.VersionName} Build {Config.VersionCode}", Find<Label>(page, "versionLable").Text);
+            Assert.False(Find<Switch>(page, "voice").IsToggled);
+            Assert.True(Find<Switch>(page, "shock").IsToggled);
+            DeviceLoop.Run(() => Find<Switch>(page, "voice").IsToggled = true);
+            DeviceLoop.Run(() => Find<Switch>(page, "shock").IsToggled = false);
+            var audio = Path.Combine(DS.DSHelper.FileHelper.GetAudioDirectory(), "1.amr");
+            File.WriteAllText(audio, "voice");
+            DeviceHook.Answer = r => r.Kind == "alert" ? "确定" : null;
+            Tap(page, "clear");
+            Assert.True(Until(() => Shown("alert").Contains("清除完成.")));
+            Assert.False(File.Exists(audio));
+            Tap(page, "back");
+
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            page = Open(new MySet());
+            Assert.True(Find<Switch>(page, "voice").IsToggled);
+            Assert.False(Find<Switch>(page, "shock").IsToggled);
+            Tap(page, "back");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            UserInfo.SaveUser(new ServerUser { id = ChatCache.user.id + 1 });
+            page = Open(new MySet());
+            Assert.False(Find<Switch>(page, "voice").IsToggled);
+            Assert.True(Find<Switch>(page, "shock").IsToggled);
+        }
+
+        [Fact]
+        public void U16_LogOut_ClearsTheUserAndEndsTheSession()
+        {
+            LoggedIn("13900001601");
+            var page = Open(new MySet());
+            Click(page, "退出");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.True(string.IsNullOrEmpty(ChatCache.user.mobile));
+            Assert.True(string.IsNullOrEmpty(UserInfo.GetUser().mobile));
+            Assert.Equal("", Fx.Server.Store.UserByMobile("13900001601").Tokenid);
+            Assert.Contains(DeviceHook.History, r => r.Kind == "push" && r.ToString().Contains("语音"));
         }
     }
 }

@@ -80,9 +80,7 @@ namespace ellavio.Pages.My
                             }
                         }
                         RemoveList(circleinfo);
-                        circleinfo.pinyin = "close";
-                        circleinfo.img = "close.png";
-                        slist[0].Add(circleinfo);
+                        slist[0].Add(new ServerCircle { id = circleinfo.id, name = circleinfo.name, pinyin = "close", img = "close.png" });
                     }
                     else
                     {
