@@ -135,7 +135,13 @@ namespace ellavio.Tests
             Type(step2, "mobile1", "13900000602");
             AskSmsCode(step2, "13900000602");
             Assert.True(Until(() => Top == step2));
-            Type(step2, "code", Fx.Server.SmsCode("13900000602"));
+            var sms = Fx.Server.SmsCode("13900000602");
+            Type(step2, "code", sms == "000000" ? "111111" : "000000");
+            Click(step2, "ok");
+            Toasted("验证码错误");
+            DeviceLoop.Pump(System.TimeSpan.FromMilliseconds(100));
+            Assert.Single(Shown("toast"), "验证码错误");
+            Type(step2, "code", sms);
             Click(step2, "ok");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
             Assert.Equal("13900000602", ChatCache.user.mobile);

@@ -165,10 +165,7 @@ namespace ellavio.Pages.My {
         
         private async System.Threading.Tasks.Task UpdateMobile(System.Collections.Generic.Dictionary<string, string> dic) {
             UserClient client = new UserClient();
-            ServerState state = await client.UpdateMobile(dic);
-            if ((state.status != 1)) {
-                Acr.UserDialogs.UserDialogs.Instance.Toast(state.error, null);
-            }
+            await client.UpdateMobile(dic);
         }
         
         public void OnAnimationStarted(bool isPopAnimation) {
