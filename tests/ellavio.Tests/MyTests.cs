@@ -72,6 +72,17 @@ namespace ellavio.Tests
             return page;
         }
 
+        // MyCoterie's search: once the circles are loaded, type the key and tap the circle found.
+        void SearchAndTapCircle(Page coterie, string key, int id)
+        {
+            int loaded = DeviceHook.History.Count;
+            Click(coterie, "输入圈子中文名称或者拼音");
+            Assert.True(Until(() => Top is MyCoterieSearch && DeviceHook.History.Skip(loaded).Any(r => r.Kind == "dismiss")));
+            Type(Top, "searchText", key);
+            var found = Find<ListView>(Top, "circlelist");
+            Tap(found.CellFor(found.Items.Cast<ServerCircle>().Single(c => c.id == id)), "updateCircle");
+        }
+
         [Fact]
         public void U5_ChangePassword_TheNewOneLogsIn()
         {
@@ -211,13 +222,7 @@ namespace ellavio.Tests
             TapItem(groups, hot);
             Assert.Equal("select_check.png", slist[1].First(c => c.id == 4).img);
 
-            Click(page, "输入圈子中文名称或者拼音");
-            Assert.True(Until(() => Top is MyCoterieSearch));
-            var search = Top;
-            Type(search, "searchText", "bjgg");
-            var found = Find<ListView>(search, "circlelist");
-            Assert.True(Until(() => found.Items.Cast<ServerCircle>().Any(c => c.id == 3)));
-            Tap(found.CellFor(found.Items.Cast<ServerCircle>().Single(c => c.id == 3)), "updateCircle");
+            SearchAndTapCircle(page, "bjgg", 3);
             Assert.True(Until(() => Top == page));
             Click(page, "ok");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
@@ -232,12 +237,7 @@ namespace ellavio.Tests
             var page = OpenCoterie();
             var groups = Find<ListView>(page, "GroupedView");
             var slist = (List<ServerCircleList>)groups.ItemsSource;
-            Click(page, "输入圈子中文名称或者拼音");
-            Assert.True(Until(() => Top is MyCoterieSearch));
-            Type(Top, "searchText", "西安钢材");
-            var found = Find<ListView>(Top, "circlelist");
-            Assert.True(Until(() => found.Items.Count == 1));
-            Tap(found.CellFor(found.Items[0]), "updateCircle");
+            SearchAndTapCircle(page, "西安钢材", 1);
             Toasted("不能重复添加同一个圈子");
             Assert.True(Until(() => Top == page));
 
