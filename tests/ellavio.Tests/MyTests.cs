@@ -332,5 +332,44 @@ namespace ellavio.Tests
             Assert.Equal("", Fx.Server.Store.UserByMobile("13900001601").Tokenid);
             Assert.Contains(DeviceHook.History, r => r.Kind == "push" && r.ToString().Contains("语音"));
         }
+    
+        [Fact]
+        public void U11_AddTextCollection_EmptyRefused_TextStored()
+        {
+            LoggedIn("13900001101");
+            var page = Open(new MyCollectionAdd());
+            Click(page, "提交");
+            Toasted("收藏内容不能为空");
+            Type(page, "ContentEditor", "螺纹钢 HRB400 20mm 今日报价 3850");
+            DeviceLoop.Pump(System.TimeSpan.FromSeconds(1)); // a second tap within a second counts as the same one
+            Click(page, "提交");
+            Toasted("收藏成功");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            var stored = Fx.Server.Store.Data.Collects.Single(c => c.Uid == ChatCache.user.id);
+            Assert.Equal((20, "螺纹钢 HRB400 20mm 今日报价 3850"), (stored.Type, stored.Content));
+        }
+
+        [Fact]
+        public void U14_Faq_ShowsThePage_PausesWithTheApp_OfflineSaysSo()
+        {
+            LoggedIn("13900001401");
+            var page = Open(new MyProblem());
+            var wv = Find<WebView>(page, "wv");
+            Assert.Equal("http://faq.example/problem", wv.Source.ToString());
+            DeviceLoop.Run(() => Model.Massage.GM.App_OnSleep.Send());
+            DeviceLoop.Run(() => Model.Massage.GM.App_OnResume.Send());
+            Assert.Equal(new[] { "player.pauseVideo()", "player.playVideo()" }, wv.EvaluatedScripts);
+            Tap(page, "back");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try
+            {
+                page = Open(new MyProblem());
+                Toasted("请先打开您的网络");
+                Assert.Null(Find<WebView>(page, "wv").Source);
+            }
+            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+        }
     }
 }

@@ -13,14 +13,14 @@ namespace ellavio.Logic.Utility
         static readonly Dictionary<string, long> lastOperate = new Dictionary<string, long>();
 
         /// <summary>
-        /// 页面是否可以打开(同一页面已在最上层时不再打开)
+        /// 页面是否可以打开(同一页面已在最上层时不再打开; 最上层页面以自己的名字校验时(如提交), 1秒内只放行一次)
         /// </summary>
         public static bool OpenPageVerification(string key)
         {
             INavigation nav = Application.Current?.MainPage?.Navigation;
             if (nav == null) return true;
             Page top = nav.ModalStack.LastOrDefault() ?? nav.NavigationStack.LastOrDefault();
-            return top == null || top.GetType().FullName != key;
+            return top == null || top.GetType().FullName != key || DelayOperate(key);
         }
 
         /// <summary>

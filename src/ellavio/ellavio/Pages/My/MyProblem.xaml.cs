@@ -23,7 +23,7 @@ namespace ellavio.Pages.My
         {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
-            if (NetworkUtility.InternetConnectionStatus() == Plugin.Connectivity.Abstractions.ConnectionType.None)
+            if (NetworkUtility.InternetConnectionStatus() == ellavio.Model.Network.NetworkStatus.NotReachable)
             {
                 UserDialogs.Instance.Toast("请先打开您的网络");
                 return;
