@@ -1,0 +1,375 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using ellavio.Logic;
+using ellavio.Logic.Api;
+using ellavio.Logic.Utility;
+using ellavio.Model;
+using ellavio.Model.Server;
+using ellavio.Pages.My;
+using ellavio.Pages.RegLogin;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ellavio.Tests
+{
+    public class MyTests : AppTest
+    {
+        public MyTests(AppFixture fx) : base(fx) { }
+
+        // A registered user with circles, logged in through the Login page.
+        void LoggedIn(string mobile, string password = "secret1")
+        {
+            Register(mobile, password, 1, 2);
+            LogIn(mobile, password);
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1 && ChatCache.user.mobile == mobile), string.Join("\n", DeviceHook.History));
+        }
+
+        void LogIn(string mobile, string password)
+        {
+            var login = Open(new Login());
+            Type(login, "mobile", mobile);
+            Type(login, "password", password);
+            Click(login, "loginbtn");
+        }
+
+        // 获取验证码 on a phone page: answer MyCode's image captcha; the SMS code goes to that number.
+        void AskSmsCode(Page page, string mobile)
+        {
+            Click(page, "button_sms");
+            Assert.True(Until(() => Top is MyCode));
+            var myCode = Top;
+            Assert.True(Until(() => Find<Image>(myCode, "codeimg").Source is StreamImageSource));
+            Type(myCode, "tcode", Fx.Server.Captcha(mobile));
+            Click(myCode, "确认");
+        }
+
+        // Taps the view with the tap gesture that holds the label of this text.
+        static void TapText(Element page, string text)
+        {
+            Element view = page.Descendants().OfType<Label>().First(l => l.Text == text);
+            while (!(view is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())) view = view.Parent;
+            DeviceLoop.Run(() => ((View)view).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)view));
+        }
+
+        // Someone else's call to the server (GET when there is no form).
+        static void Post(string action, Dictionary<string, string> form)
+        {
+            var http = new HttpClient();
+            var url = "http://api.mall.example/v1/" + action;
+            Assert.True((form == null ? http.GetAsync(url) : http.PostAsync(url, new FormUrlEncodedContent(form))).Result.IsSuccessStatusCode);
+        }
+
+        // The circle page as MyView's 圈子 opens it (switch mode).
+        ContentPage OpenCoterie()
+        {
+            var page = new MyCoterie(false);
+            new CircleClient().GetAllCircle(new Dictionary<string, string> { { "latitude", "34.26" }, { "longitude", "108.95" } });
+            page.BindingContext = false;
+            Open(page);
+            Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
+            return page;
+        }
+
+        // MyCoterie's search: once the circles are loaded, type the key and tap the circle found.
+        void SearchAndTapCircle(Page coterie, string key, int id)
+        {
+            int loaded = DeviceHook.History.Count;
+            Click(coterie, "输入圈子中文名称或者拼音");
+            Assert.True(Until(() => Top is MyCoterieSearch && DeviceHook.History.Skip(loaded).Any(r => r.Kind == "dismiss")));
+            Type(Top, "searchText", key);
+            var found = Find<ListView>(Top, "circlelist");
+            Tap(found.CellFor(found.Items.Cast<ServerCircle>().Single(c => c.id == id)), "updateCircle");
+        }
+
+        [Fact]
+        public void U5_ChangePassword_TheNewOneLogsIn()
+        {
+            LoggedIn("13900000501", "oldpass1");
+            var page = Open(new MyModifyPwd());
+            Type(page, "oldpass", "oldpass1");
+            Type(page, "newpass", "newpass1");
+            Type(page, "newpass1", "newpass1");
+            Click(page, "next_button");
+            Toasted("修改成功");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+
+            LogIn("13900000501", "oldpass1");
+            Toasted("密码错误");
+            Tap(Top, "back");
+            LogIn("13900000501", "newpass1");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+        }
+
+        [Fact]
+        public void U5_ChangePassword_WrongOldOrDifferingPasswords_AreRefused()
+        {
+            LoggedIn("13900000502", "oldpass2");
+            var page = Open(new MyModifyPwd());
+            Type(page, "oldpass", "oldpass2");
+            Type(page, "newpass", "newpass2");
+            Type(page, "newpass1", "newpass3");
+            Click(page, "next_button");
+            Toasted("两次输入的密码不一致");
+            Type(page, "oldpass", "wrongold");
+            Type(page, "newpass1", "newpass2");
+            Click(page, "next_button");
+            Toasted("旧密码错误");
+            Assert.True(Find<Button>(page, "next_button").IsEnabled);
+            Assert.Same(page, Top);
+        }
+
+        [Fact]
+        public void U6_ChangePhone_InTwoSteps_TheNewNumberLogsIn()
+        {
+            LoggedIn("13900000601");
+            Register("13900000603", "secret3");
+            var step1 = Open(new MyModifyPhone());
+            Assert.Equal("13900000601", Find<Entry>(step1, "mobile").Text);
+            Tap(step1, "phone");
+            Assert.Contains(DeviceHook.History, r => r.Kind == "dial" && r.Title == "4000000000");
+            AskSmsCode(step1, "13900000601");
+            Toasted("验证码获取成功");
+            Assert.True(Until(() => Top == step1));
+            Type(step1, "code", Fx.Server.SmsCode("13900000601"));
+            Click(step1, "ok");
+            Assert.True(Until(() => Top is MyModifyPhone2), string.Join("\n", DeviceHook.History));
+            var step2 = Top;
+
+            Type(step2, "mobile1", "13900000603");
+            AskSmsCode(step2, "13900000603");
+            Toasted("手机号已注册");
+            Click(Top, "取消");
+            Assert.True(Until(() => Top == step2));
+
+            Type(step2, "mobile1", "13900000602");
+            AskSmsCode(step2, "13900000602");
+            Assert.True(Until(() => Top == step2));
+            var sms = Fx.Server.SmsCode("13900000602");
+            Type(step2, "code", sms == "000000" ? "111111" : "000000");
+            Click(step2, "ok");
+            Toasted("验证码错误");
+            DeviceLoop.Pump(System.TimeSpan.FromMilliseconds(100));
+            Assert.Single(Shown("toast"), "验证码错误");
+            Type(step2, "code", sms);
+            Click(step2, "ok");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.Equal("13900000602", ChatCache.user.mobile);
+            Assert.Null(Fx.Server.Store.UserByMobile("13900000601"));
+
+            LogIn("13900000602", "secret1");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+        }
+
+        [Fact]
+        public void U7_EditProfileTextsAndSex_StoredAndShown()
+        {
+            LoggedIn("13900000701");
+            var info = Open(new MyModifyInfo());
+            foreach (var (row, title, text) in new[] { ("name", "姓名", "王五"), ("cname", "公司简称", "秦岭钢贸"), ("caname", "公司全称", "西安秦岭钢铁贸易有限公司"), ("site", "办公地址", "西安市未央区钢材市场8号"), ("phone", "固定电话", "029-88886666") })
+            {
+                Tap(info, row);
+                Assert.True(Until(() => Top is MyModifyText));
+                Type(Top, "content", text);
+                Tap(Top, "ok");
+                Toasted(title + "修改成功");
+                Assert.True(Until(() => Top == info));
+                Assert.True(Until(() => Find<Label>(info, row + "Label").Text == text));
+            }
+            Tap(info, "sex");
+            Assert.True(Until(() => Top is MySex));
+            var sexList = Find<ListView>(Top, "listView");
+            TapItem(sexList, sexList.Items.Cast<Model.Local.Sex>().Single(s => s.name == "女"));
+            Toasted("性别修改成功");
+            Assert.True(Until(() => Top == info && Find<Label>(info, "sexLabel").Text == "女"));
+
+            var user = Fx.Server.Store.UserByMobile("13900000701");
+            Assert.Equal(("王五", "秦岭钢贸", "西安秦岭钢铁贸易有限公司", "西安市未央区钢材市场8号", "029-88886666", 2),
+                (user.Name, user.Companyshort, user.Company, user.Site, user.Phone, user.Sex));
+            Assert.Equal("王五", ChatCache.user.name);
+        }
+
+        [Fact]
+        public void U7_EditProfileText_EmptyAndTooLong_AreRefused()
+        {
+            LoggedIn("13900000702");
+            var info = Open(new MyModifyInfo());
+            foreach (var (row, text, message) in new[] { ("name", "", "请输入姓名"), ("cname", new string('钢', 17), "公司简称长度不能超过16个字"), ("site", new string('路', 41), "办公地址长度不能超过40个字") })
+            {
+                Tap(info, row);
+                Assert.True(Until(() => Top is MyModifyText));
+                Type(Top, "content", text);
+                Tap(Top, "ok");
+                Toasted(message);
+                Tap(Top, "back");
+                Assert.True(Until(() => Top == info));
+            }
+            var user = Fx.Server.Store.UserByMobile("13900000702");
+            Assert.Equal(("张三", "示例钢贸", ""), (user.Name, user.Companyshort, user.Site));
+        }
+    
+        [Fact]
+        public void U8_SwitchCircles_RemoveAddSearch_StoredForTheUser()
+        {
+            LoggedIn("13900000801");
+            var page = OpenCoterie();
+            var groups = Find<ListView>(page, "GroupedView");
+            var slist = (List<ServerCircleList>)groups.ItemsSource;
+            Assert.Equal(new[] { 1, 2 }, slist[0].Select(c => c.id));
+            TapItem(groups, slist[0].Single(c => c.id == 2));
+            var hot = slist[1].First(c => c.id == 4);
+            TapItem(groups, hot);
+            Assert.Equal("select_check.png", slist[1].First(c => c.id == 4).img);
+
+            SearchAndTapCircle(page, "bjgg", 3);
+            Assert.True(Until(() => Top == page));
+            Click(page, "ok");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.Equal(new[] { 1, 4, 3 }, Fx.Server.Store.UserByMobile("13900000801").Cids);
+            Assert.Equal(new[] { 1, 4, 3 }, ChatCache.user.circleuser);
+        }
+
+        [Fact]
+        public void U8_SwitchCircles_FollowLimitDuplicateAndEmpty_AreRefused()
+        {
+            LoggedIn("13900000802");
+            var page = OpenCoterie();
+            var groups = Find<ListView>(page, "GroupedView");
+            var slist = (List<ServerCircleList>)groups.ItemsSource;
+            SearchAndTapCircle(page, "西安钢材", 1);
+            Toasted("不能重复添加同一个圈子");
+            Assert.True(Until(() => Top == page));
+
+            foreach (var c in slist[1].Where(c => c.pinyin == "add").Take(3).ToList()) TapItem(groups, c);
+            Assert.Equal(5, slist[0].Count);
+            TapItem(groups, slist[1].First(c => c.pinyin == "add"));
+            Toasted("只能关注5个圈子");
+            Assert.Equal(5, slist[0].Count);
+
+            foreach (var c in slist[0].ToList()) TapItem(groups, c);
+            Click(page, "ok");
+            Toasted("请先添加圈子");
+            Assert.Equal(new[] { 1, 2 }, Fx.Server.Store.UserByMobile("13900000802").Cids);
+        }
+
+        [Fact]
+        public void U12_InviteCode_CountsWhoRegisteredWithIt_AndShares()
+        {
+            LoggedIn("13900001201");
+            var page = Open(DeviceLoop.Run(() => new MyInvite()));
+            var id = ChatCache.user.id.ToString();
+            Assert.Equal(id, Find<Label>(page, "uidlable").Text);
+            Assert.True(Until(() => Find<Label>(page, "number").Text == "0"));
+            Click(page, "分享");
+            Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Message.Contains(id));
+            Tap(page, "back");
+
+            Post("verification/GetImgCode/?mobile=13900001202", null);
+            Post("verification/GetCode", new Dictionary<string, string> { ["mobile"] = "13900001202", ["imgcode"] = Fx.Server.Captcha("13900001202") });
+            Post("user/AddUsersNew", new Dictionary<string, string> { ["mobile"] = "13900001202", ["code"] = Fx.Server.SmsCode("13900001202"), ["password"] = "secret2", ["invite"] = id });
+            page = Open(DeviceLoop.Run(() => new MyInvite()));
+            Assert.True(Until(() => Find<Label>(page, "number").Text == "1"));
+        }
+
+        [Fact]
+        public void U13_Feedback_TextChecksAndSubmit_StoredByTheServer()
+        {
+            LoggedIn("13900001301");
+            var page = Open(new MyFeedback());
+            TapText(page, "提交");
+            Toasted("请输入反馈内容");
+            Type(page, "ContentEditor", new string('好', 141));
+            Toasted("反馈文字不能超140字");
+            Assert.Equal(140, Find<Editor>(page, "ContentEditor").Text.Length);
+            Type(page, "ContentEditor", "行情推送再快一些");
+            TapText(page, "提交");
+            Toasted("反馈成功");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            var stored = Fx.Server.Store.Data.Feedbacks.Last();
+            Assert.Equal(("行情推送再快一些", ChatCache.user.id), (stored.Content, stored.Uid));
+        }
+
+        [Fact]
+        public void U15_Settings_SwitchesKeptPerUser_VersionAndClearCache()
+        {
+            LoggedIn("13900001501");
+            var page = Open(new MySet());
+            Assert.Equal($"V{Config.VersionName} Build {Config.VersionCode}", Find<Label>(page, "versionLable").Text);
+            Assert.False(Find<Switch>(page, "voice").IsToggled);
+            Assert.True(Find<Switch>(page, "shock").IsToggled);
+            DeviceLoop.Run(() => Find<Switch>(page, "voice").IsToggled = true);
+            DeviceLoop.Run(() => Find<Switch>(page, "shock").IsToggled = false);
+            var audio = Path.Combine(DS.DSHelper.FileHelper.GetAudioDirectory(), "1.amr");
+            File.WriteAllText(audio, "voice");
+            DeviceHook.Answer = r => r.Kind == "alert" ? "确定" : null;
+            Tap(page, "clear");
+            Assert.True(Until(() => Shown("alert").Contains("清除完成.")));
+            Assert.False(File.Exists(audio));
+            Tap(page, "back");
+
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            page = Open(new MySet());
+            Assert.True(Find<Switch>(page, "voice").IsToggled);
+            Assert.False(Find<Switch>(page, "shock").IsToggled);
+            Tap(page, "back");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            UserInfo.SaveUser(new ServerUser { id = ChatCache.user.id + 1 });
+            page = Open(new MySet());
+            Assert.False(Find<Switch>(page, "voice").IsToggled);
+            Assert.True(Find<Switch>(page, "shock").IsToggled);
+        }
+
+        [Fact]
+        public void U16_LogOut_ClearsTheUserAndEndsTheSession()
+        {
+            LoggedIn("13900001601");
+            var page = Open(new MySet());
+            Click(page, "退出");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.True(string.IsNullOrEmpty(ChatCache.user.mobile));
+            Assert.True(string.IsNullOrEmpty(UserInfo.GetUser().mobile));
+            Assert.Equal("", Fx.Server.Store.UserByMobile("13900001601").Tokenid);
+            Assert.Contains(DeviceHook.History, r => r.Kind == "push" && r.ToString().Contains("语音"));
+        }
+    
+        [Fact]
+        public void U11_AddTextCollection_EmptyRefused_TextStored()
+        {
+            LoggedIn("13900001101");
+            var page = Open(new MyCollectionAdd());
+            Click(page, "提交");
+            Toasted("收藏内容不能为空");
+            Type(page, "ContentEditor", "螺纹钢 HRB400 20mm 今日报价 3850");
+            DeviceLoop.Pump(System.TimeSpan.FromSeconds(1)); // a second tap within a second counts as the same one
+            Click(page, "提交");
+            Toasted("收藏成功");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            var stored = Fx.Server.Store.Data.Collects.Single(c => c.Uid == ChatCache.user.id);
+            Assert.Equal((20, "螺纹钢 HRB400 20mm 今日报价 3850"), (stored.Type, stored.Content));
+        }
+
+        [Fact]
+        public void U14_Faq_ShowsThePage_PausesWithTheApp_OfflineSaysSo()
+        {
+            LoggedIn("13900001401");
+            var page = Open(new MyProblem());
+            var wv = Find<WebView>(page, "wv");
+            Assert.Equal("http://faq.example/problem", wv.Source.ToString());
+            DeviceLoop.Run(() => Model.Massage.GM.App_OnSleep.Send());
+            DeviceLoop.Run(() => Model.Massage.GM.App_OnResume.Send());
+            Assert.Equal(new[] { "player.pauseVideo()", "player.playVideo()" }, wv.EvaluatedScripts);
+            Tap(page, "back");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try
+            {
+                page = Open(new MyProblem());
+                Toasted("请先打开您的网络");
+                Assert.Null(Find<WebView>(page, "wv").Source);
+            }
+            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+        }
+    }
+}
