@@ -330,6 +330,11 @@ namespace ellavio.Tests
             var search = Top;
             Type(search, "search", "不存在的公司");
             Assert.True(Until(() => Find<StackLayout>(search, "searchTip").IsVisible));
+            var tip = Find<StackLayout>(search, "searchTip").Children.Single();
+            Assert.Equal("没有相关联系人，进入钢企名录找找看？", ((Label)tip).Text);
+            Gesture(tip, g => g.SendTapped());
+            Assert.True(Until(() => Top is Pages.tool.entdir.EntdirMain));
+            DeviceLoop.Invoke(() => Nav.PopAsync());
             Type(search, "search", "恒达");
             var users = List(search, "userlist");
             Assert.True(Until(() => users.Items.Count == 1 && users.IsVisible));
