@@ -416,14 +416,15 @@ namespace ellavio.Tests
         {
             for (int i = 0; i < 10; i++) NewOther("138000003" + i.ToString("00"), 16);
             var chat = OpenChat(SignIn("13800000118", 16), "兰州钢材");
+            int members = Fx.Server.Store.Followers(16);   // 11, with any other part's users of 兰州钢材
             DeviceLoop.Run(() => chat.ToolbarItems.Single().Activate());
-            Assert.True(Until(() => Top is GroupSet && Find<Label>(Top, "cname").Text == "兰州钢材(11)"));
+            Assert.True(Until(() => Top is GroupSet && Find<Label>(Top, "cname").Text == "兰州钢材(" + members + ")"));
             Tap(Top, "circleuser");
             Assert.True(Until(() => Top is ALLUser));
             var all = Top;
             var users = List(all, "userlist");
-            Assert.True(Until(() => users.Items.Count == 11), users.Items.Count + string.Join("\n", DeviceHook.History));
-            Assert.Equal("全部成员(11)", Find<Label>(all, "name").Text);
+            Assert.True(Until(() => users.Items.Count == members), users.Items.Count + string.Join("\n", DeviceHook.History));
+            Assert.Equal("全部成员(" + members + ")", Find<Label>(all, "name").Text);
             DeviceLoop.Run(() => users.ScrollTo(users.Items.Last(), ScrollToPosition.End, false));
             Assert.True(Until(() => Find<Label>(all, "footerLable").Text == "客官你看的太快了.已经没有更多了."));
 
