@@ -163,6 +163,9 @@ public static class Router
         CircleApi.Register();
         ChatApi.Register();
         Images.Register();
+        EntdirApi.Register();
+        TextureApi.Register();
+        ContractApi.Register();
     }
 
     public static void Add(string host, string route, Func<Call, JsonNode> handler) => Json[host + "/" + route] = handler;

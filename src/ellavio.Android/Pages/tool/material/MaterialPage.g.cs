@@ -9,20 +9,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS.DSHelper;
 using ellavio.Template;
-using ellavio.Helpers;
-using ellavio.Layouts;
 using ellavio.Logic;
 using ellavio.Model;
-using ellavio.Pages.user;
 using ellavio.Logic.Tool;
 using ellavio.Model.Tool;
 using ellavio.Logic.Utility;
 using Acr.UserDialogs;
-using ellavio.Logic.User;
-using ellavio.Model.Message;
-using ellavio.Template.Material;
-using Rg.Plugins.Popup.Windows;
-using static ellavio.Pages.general.CreateOrderPopupPage;
 using ellavio.Pages.tool;
 using Rg.Plugins.Popup.Extensions;
 
@@ -171,7 +163,7 @@ namespace ellavio.Pages.tool.material
 
         async Task CreateTextureed()
         {
-            CreateImageModel load = await materialClient.CreateTextureimg(Postdata());
+            CreateImageModel load = await materialClient.CreateTexture(Postdata());
             if (load.status == 1 && !string.IsNullOrEmpty(load.data))
             {
                 await Navigation.PushAsync(new MaterialCreatePage(load));
@@ -224,12 +216,12 @@ namespace ellavio.Pages.tool.material
         private void onSelectSteelTapped(object sender, EventArgs args)
         {
             MulSelectTrade.isTradeRemove = true;
-            MulSelectStandard.isStandardRemove = true;
+            MulSelectStandard.isStandardRemove = type != "2";
             Navigation.PopAsync(false);
         }
         private void onSelectTradeTapped(object sender, EventArgs args)
         {
-            MulSelectStandard.isStandardRemove = true;
+            MulSelectStandard.isStandardRemove = type != "2";
             Navigation.PopAsync(false);
         }
 

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Tool;
 using ellavio.Logic.Utility;
 using ellavio.Model.Tool;

@@ -9,6 +9,7 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Converter;
 using ellavio.Logic.Tool;
 using ellavio.Logic.Utility;

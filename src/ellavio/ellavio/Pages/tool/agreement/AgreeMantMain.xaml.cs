@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using DSHelper = ellavio.DS.DSHelper;
 using ellavio.Logic.Tool;
 using ellavio.Logic.Utility;
 using ellavio.Model.Tool;
@@ -47,7 +48,7 @@ namespace ellavio.Pages.tool.agreement
             DSHelper.UmengAnalytics.PageStart("电子合同列表页");
         }
 
-        void CellTapped(object sender, ItemTappedEventArgs e)
+        void CellTapped(object sender, MR.Gestures.TapEventArgs e)
         {
             var layout = (StackLayout)sender;
             string classId = layout.ClassId;

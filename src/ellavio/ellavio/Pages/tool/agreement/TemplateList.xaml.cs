@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using ellavio.Model;
 using ellavio.Model.Tool;
 using ellavio.Logic;
-using ellavio.DS.Linphone;
 using FormsControls.Base;
 
 using System.Collections.ObjectModel;
@@ -154,7 +153,7 @@ namespace ellavio.Pages.tool.agreement
             }
 
             UserDialogs.Instance.ShowLoading(PageTextResource.TipPageLoading);
-			AgreementImageModel model = await MaterialClient.GetAgreementDetail(agreementParam);
+			AgreementImageModel model = await MaterialClient.Doecontract(agreementParam);
             UserDialogs.Instance.HideLoading();
             if (model != null)
             {

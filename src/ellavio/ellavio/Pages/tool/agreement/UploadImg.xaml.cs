@@ -75,7 +75,7 @@ namespace ellavio.Pages.tool.agreement
             return null;
         }
 
-        async Task OnGridTapped(object sender, EventArgs args)
+        async void OnGridTapped(object sender, EventArgs args)
         {
             int n = Convert.ToInt32((sender as StackLayout).ClassId);
             if (Listimg.Count == 0)

@@ -7,20 +7,13 @@ using Xamarin.Forms.Xaml;
 
 using ellavio.DS;
 using ellavio.DS.DSHelper;
-using ellavio.Logic.Search;
 using Acr.UserDialogs;
 using ellavio.Model;
 using ellavio.Pages.tool.calculate;
-using ellavio.Pages.tool.tile;
-using ellavio.Logic.Com;
 using ellavio.Logic.Utility;
-using ellavio.Logic.SearchEx;
 using FormsControls.Base;
-using ellavio.DS.Tool;
 using ellavio.Logic;
-using ellavio.Model.System;
 using ellavio.Logic.Tool;
-using ellavio.Model.ToolPreview;
 using ellavio.Logic.Dynamic;
 using ellavio.Model.Dynamic;
 

@@ -8,8 +8,6 @@ using Xamarin.Forms.Xaml;
 using ellavio.Logic.Utility;
 using ellavio.Logic.Tool;
 using ellavio.Model.Tool;
-using ellavio.Model.Base;
-using ellavio.Model.Material;
 using ellavio.Template;
 using FormsControls.Base;
 
