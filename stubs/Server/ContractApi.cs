@@ -3,9 +3,9 @@ using System.Text.Json.Nodes;
 
 namespace EllavioServer;
 
-// contract/*: contract templates (合同模板). The shared templates of the seed are seen by every user; a
-// user's own upload stays 审核中 (state 0: approving and setting its fields is the back office's work,
-// not rebuilt here). On textureapi.mall.example, doecontract.ashx draws a usable template filled with
+// contract/*: contract templates (合同模板). The shared templates of the seed are in every user's list
+// until the user deletes them from it; a user's own upload stays 审核中 (state 0: approving and setting
+// its fields is the back office's work, not rebuilt here). On textureapi.mall.example, doecontract.ashx draws a usable template filled with
 // the values sent as a PNG, served at its URL.
 
 public sealed class ContractTemplate

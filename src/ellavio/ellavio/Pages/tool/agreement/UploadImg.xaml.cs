@@ -165,7 +165,7 @@ namespace ellavio.Pages.tool.agreement
             {
                 UmengAnalytics.PageEnd("合同图片上传页");
                 MessagingCenter.Unsubscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected");
-                MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "Canel");
+                MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ImagesCanel");
                 Navigation.PopAsync();
             }
         }
@@ -174,7 +174,7 @@ namespace ellavio.Pages.tool.agreement
         {
             UmengAnalytics.PageEnd("合同图片上传页");
             MessagingCenter.Unsubscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected");
-            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "Canel");
+            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ImagesCanel");
             return base.OnBackButtonPressed();
         }
 

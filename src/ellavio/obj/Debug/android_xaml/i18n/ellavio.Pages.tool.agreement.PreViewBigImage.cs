@@ -129,7 +129,7 @@ namespace ellavio.Pages.tool.agreement {
         }
         
         
-        private async System.Threading.Tasks.Task OnShareTapped(object sender, System.EventArgs args)
+        private async void OnShareTapped(object sender, System.EventArgs args)
         {
             if (ellavio.Logic.Utility.PageUtility.DelayOperate(pageName, 1000L))
             {
