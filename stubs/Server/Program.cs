@@ -164,6 +164,9 @@ public static class Router
         MyApi.Register();
         ChatApi.Register();
         Images.Register();
+        EntdirApi.Register();
+        TextureApi.Register();
+        ContractApi.Register();
         NewsApi.Register();
         CollectApi.Register();
         AppInfoApi.Register();
