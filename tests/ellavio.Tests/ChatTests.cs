@@ -41,6 +41,7 @@ namespace ellavio.Tests
             Type(login, "password", "secret1");
             Click(login, "loginbtn");
             Assert.True(Until(() => view.Descendants().OfType<ChatMain>().Any() && NewChatClient.Client.State == ClientState.Connected), string.Join("\n", DeviceHook.History));
+            DeviceLoop.Pump(TimeSpan.FromMilliseconds(200));   // the list's first load is done (a refresh asked during one is dropped)
             return view.Descendants().OfType<ChatMain>().Single();
         }
 
@@ -285,13 +286,13 @@ namespace ellavio.Tests
 
             DeviceHook.Answer = r => r.Kind == "actionsheet" ? "撤回" : null;
             DeviceLoop.Run(() => ((MR.Gestures.IGestureAwareControl)Find<View>(List(chat, "chatList").CellFor(mine), "textLabel")).SendLongPressing());
-            Assert.True(Until(() => !Messages(chat).Contains(mine)));
+            Assert.True(Until(() => Messages(chat).Count(m => m.ContentType == ContentType.Chat_Revoke) == 1 && !Messages(chat).Contains(mine)));
             Assert.Equal(new[] { "复制", "转发", "撤回", "取消" }, DeviceHook.History.Last(r => r.Kind == "actionsheet").Options);
             Assert.DoesNotContain(Fx.Server.Store.Data.Messages, m => m.Id == mine.Id);
             Assert.Equal("你撤回了一条消息", List(chat, "chatList").CellFor(Messages(chat).Last()).Descendants().OfType<Label>().Single().Text);
 
             Send(other, ChatMessageType.UserMessage, ChatCache.user.id, theirs.ToString(), ContentType.Chat_Revoke);
-            Assert.True(Until(() => Messages(chat).All(m => m.Id != theirs)));
+            Assert.True(Until(() => Messages(chat).Count(m => m.ContentType == ContentType.Chat_Revoke) == 2 && Messages(chat).All(m => m.Id != theirs)));
             Assert.Equal("陈静撤回了一条消息", List(chat, "chatList").CellFor(Messages(chat).Last()).Descendants().OfType<Label>().Single().Text);
         }
 
@@ -405,6 +406,7 @@ namespace ellavio.Tests
             Assert.True(Until(() => Fx.Server.Store.Data.GroupPushes.Any(p => p.Uid == ChatCache.user.id && p.Gid == 8 && p.IsPush == 0)));
             Assert.True(Until(() => DeviceLoop.Invoke(() => NewChatClient.GetGroupInfo(8)).IsPush == 0));
             DeviceLoop.Invoke(() => Nav.PopToRootAsync());   // back to the 圈子 tab: no chat is open
+            DeviceLoop.Pump(TimeSpan.FromMilliseconds(200));   // and the list it reloads on appearing is read
             var other = NewOther("13800000217", 8);
             Send(other, ChatMessageType.GroupMessage, 8, "邯郸今日钢坯价");
             Assert.True(Until(() => List(main, "chatview").Items.Cast<ChatIndex>().Any(c => c.Content.EndsWith("邯郸今日钢坯价"))), string.Join("\n", List(main, "chatview").Items.Cast<ChatIndex>().Select(c => c.Name + c.Content + c.Number + " " + c.SendTime)) + (NewChatClient.OpenChatData?.Name ?? "-") + string.Join("\n", DeviceHook.History));
