@@ -163,6 +163,7 @@ public static class Router
         CircleApi.Register();
         MyApi.Register();
         ChatApi.Register();
+        UploadApi.Register();
         Images.Register();
         EntdirApi.Register();
         TextureApi.Register();
