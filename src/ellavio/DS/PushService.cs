@@ -1,3 +1,5 @@
+using ellavio.Model.Massage;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 
 namespace ellavio.DS
@@ -10,6 +12,14 @@ namespace ellavio.DS
         public string GetRegID()
         {
             return DeviceHook.Ask("push", "GetRegID", null) ?? "";
+        }
+
+        /// <summary>
+        /// 用户打开了推送通知(由平台的推送接收器调用): 通知的附加数据交给 App
+        /// </summary>
+        public static void OpenNotification(string extras)
+        {
+            GM.App_ReceivePushData.Send(new PushData { ExtraData = JObject.Parse(extras) });
         }
     }
 }
