@@ -64,7 +64,7 @@ namespace Rg.Plugins.Popup.Services
                     return Task.FromException(new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again"));
                 stack.Add(page);
             }
-            page.Parent = Application.Current;
+            page.Parent = (Element)Application.Current?.MainPage ?? Application.Current;   // its Navigation is the main page's
             page.SendAppearing();
             return Task.CompletedTask;
         }

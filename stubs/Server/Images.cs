@@ -104,8 +104,8 @@ public static class Images
         return Png(w, h, px);
     }
 
-    /// <summary>An 8-bit RGB PNG of the given pixels (row-major, 3 bytes each).</summary>
-    public static byte[] Png(int w, int h, byte[] rgb)
+    /// <summary>An 8-bit RGB PNG of the given pixels (row-major, 3 bytes each), with the text (if any) in an iTXt chunk.</summary>
+    public static byte[] Png(int w, int h, byte[] rgb, string text = null)
     {
         var raw = new MemoryStream();
         for (int y = 0; y < h; y++)
@@ -123,6 +123,7 @@ public static class Images
         ihdr[8] = 8; ihdr[9] = 2; // 8 bits, RGB; compression, filter, interlace 0
         Chunk(png, "IHDR", ihdr);
         Chunk(png, "IDAT", z.ToArray());
+        if (text != null) Chunk(png, "iTXt", Encoding.UTF8.GetBytes("Description\0\0\0\0\0" + text));
         Chunk(png, "IEND", Array.Empty<byte>());
         return png.ToArray();
     }

@@ -163,6 +163,7 @@ public static class Router
         CircleApi.Register();
         ChatApi.Register();
         Images.Register();
+        ToolApi.Register();
     }
 
     public static void Add(string host, string route, Func<Call, JsonNode> handler) => Json[host + "/" + route] = handler;

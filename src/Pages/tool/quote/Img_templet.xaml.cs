@@ -133,6 +133,25 @@ namespace ellavio.Pages.tool.quote
             LoadOfferImgNewed();
         }
 
+        /// <summary>
+        /// 按选中的模板生成报价单图片,打开预览
+        /// </summary>
+        async Task LoadOfferImgNewed()
+        {
+            ServerState state = await offerClient.LoadOfferImgNew(quoteDataCache.toJSON());
+            if (state.status == 1)
+            {
+                if (PageUtility.OpenPageVerification(PreView.pageName))
+                {
+                    await Navigation.PushAsync(new PreView(state.data));
+                }
+            }
+            else
+            {
+                Acr.UserDialogs.UserDialogs.Instance.Toast(state.error);
+            }
+        }
+
         void Init()
         {
 			JArray jArray = new JArray();

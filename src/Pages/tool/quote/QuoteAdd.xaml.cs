@@ -3,12 +3,12 @@ using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;
 using ellavio.DS.DSHelper;
-using ellavio.Logic.Server;
 using ellavio.Logic.Utility;
 using ellavio.Model;
 using ellavio.Model.Local;
 using ellavio.Model.Server;
 using ellavio.Model.Tool;
+using SelectModel = ellavio.Model.Tool.SelectModel;
 
 namespace ellavio.Pages.tool.quote
 {

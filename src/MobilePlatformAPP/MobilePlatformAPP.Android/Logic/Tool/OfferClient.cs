@@ -61,6 +61,21 @@ namespace ellavio.Logic.Tool
 
 
 		/// <summary>
+		/// 图片生成服务状态 (status 1 可生成)
+		/// </summary>
+		/// <returns></returns>
+		public async System.Threading.Tasks.Task<ServerState> GetQuotationState()
+		{
+			var state = await ApiClient.PostAsync("offer", "GetQuotationState");
+			if (string.IsNullOrEmpty(state))
+			{
+				return new ServerState() { status = -100, error = "访问服务器失败" };
+			}
+			return JObject.Parse(state).ToObject<ServerState>();
+		}
+
+
+		/// <summary>
 		/// 删除图片
 		/// </summary>
 		/// <param name="url"></param>

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using ellavio.Model.View;
 using ellavio.Model.Dynamic;
 using ellavio.Pages.Dynamic;
-using ellavio.ViewModels;
 using FormsControls.Base;
 using ellavio.DS.DSHelper;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ellavio.Logic.Common;
 using ellavio.Logic.Tool;
 using ellavio.Model.Tool;
 using FormsControls.Base;

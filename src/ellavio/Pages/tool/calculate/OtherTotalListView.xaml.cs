@@ -11,8 +11,6 @@ using Newtonsoft.Json.Linq;
 
 using ellavio.Model.Tool;
 using ellavio.Logic.Tool;
-using ellavio.Logic.Component;
-using ellavio.Logic.Http;
 using ellavio.Logic.Utility;
 using ellavio.Logic.Converter;
 
@@ -98,11 +96,11 @@ namespace ellavio.Pages.tool.calculate
         }
         async Task LoadCumulativeImged(String json)
         {
-            var state = await offerClient.GetCumulativeImg(json);
+            var state = await offerClient.LoadCumulativeImg(json);
 
-            if (state.IsSuccess)
+            if (state.status == 1)
             {
-                var p = new ImgsViewPage(state.Data);
+                var p = new ImgsViewPage(state.data);
                 await Navigation.PushPopupAsync(p);
             }
             else

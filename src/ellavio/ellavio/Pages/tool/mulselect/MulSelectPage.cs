@@ -7,19 +7,11 @@ using ellavio.Logic.Tool;
 
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ellavio.Model.Tool.Contract.Responses;
 using Plugin.Media.Abstractions;
-using ellavio.Logic.ShenHe;
 using Plugin.Media;
-using ellavio.Model.Responses;
-using ellavio.Torlevio.Custom.Animation;
-using ellavio.DS.DBHelper.Services;
-using ellavio.Torlevio.Custom.Renders;
 using ellavio.DS.DSHelper;
 using ellavio.Logic.Utility;
 using ellavio.Model;
-using ellavio.Torlevio.Interface;
-using ellavio.Logic.PushMsg;
 using FormsControls.Base;
 using ellavio.Template;
 

@@ -89,6 +89,8 @@ namespace ellavio.Pages.tool.calculate
             this.trade = trade;
             tradename.Text = trade.name;
             WeightUnit.Text = trade.weightunit;
+            standard = null;
+            standardcontent.Text = "";
         }
 
         /// <summary>
@@ -567,6 +569,7 @@ namespace ellavio.Pages.tool.calculate
                 lizhongVal.Text = lizhongVals.lizhong+"";
                 steelname.Text = steel.name;
                 tradename.Text = trade.name;
+                WeightUnit.Text = trade.weightunit;
                 standardcontent.Text = standard.content;
             }
         }

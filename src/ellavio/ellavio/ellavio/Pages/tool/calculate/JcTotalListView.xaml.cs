@@ -4,7 +4,6 @@ using ellavio.Model.Tool;
 using ellavio.Model.Server;
 using ellavio.Logic.Tool;
 using Xamarin.Forms;
-using ellavio.Pages.Base;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using System.Threading.Tasks;

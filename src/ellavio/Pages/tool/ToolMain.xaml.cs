@@ -1,0 +1,51 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ellavio.Logic.Utility;
+using ellavio.Pages.tool.calculate;
+using ellavio.Pages.tool.mulselect;
+using ellavio.Pages.tool.quote;
+
+namespace ellavio.Pages.tool
+{
+    /// <summary>
+    /// 工具(主页第三个标签)
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ToolMain : ContentView
+    {
+        public ToolMain()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// 打开工具页面(防止短时多次打开)
+        /// </summary>
+        void OpenPage(string pageName, Func<Page> page)
+        {
+            if (PageUtility.OpenPageVerification(pageName))
+            {
+                PageUtility.FindPage(this).Navigation.PushAsync(page());
+            }
+        }
+
+        //建材计算器
+        void onJcTapped(object sender, EventArgs args)
+        {
+            OpenPage(JcMain.pageName, () => new JcMain());
+        }
+
+        //型材 2 / 板材 3 / 管材 4
+        void onOtherTapped(object sender, EventArgs args)
+        {
+            OpenPage(OtherMulSelectPage.pageName, () => new OtherMulSelectPage { BindingContext = ((View)sender).ClassId });
+        }
+
+        //报价单
+        void onQuoteTapped(object sender, EventArgs args)
+        {
+            OpenPage(QuoteMain.pageName, () => new QuoteMain());
+        }
+    }
+}
