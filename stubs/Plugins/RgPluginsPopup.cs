@@ -1,6 +1,7 @@
-// Stand-in for Rg.Plugins.Popup: PopupPage (a ContentPage shown above the navigation stack),
-// PopupNavigation (a real popup stack that sends the popup's OnAppearing/OnDisappearing) and the
-// INavigation extension methods the app calls (PushPopupAsync/PopPopupAsync...).
+// Stand-in for Rg.Plugins.Popup: PopupPage (a ContentPage shown above the navigation stack, parented
+// to the main page as Rg does, so its Navigation pushes there), PopupNavigation (a real popup stack that
+// sends the popup's OnAppearing/OnDisappearing) and the INavigation extension methods the app calls
+// (PushPopupAsync/PopPopupAsync...).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,7 +65,7 @@ namespace Rg.Plugins.Popup.Services
                     return Task.FromException(new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again"));
                 stack.Add(page);
             }
-            page.Parent = (Element)Application.Current?.MainPage ?? Application.Current;   // its Navigation is the main page's
+            page.Parent = (Element)Application.Current?.MainPage ?? Application.Current;
             page.SendAppearing();
             return Task.CompletedTask;
         }

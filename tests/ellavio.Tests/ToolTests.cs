@@ -72,6 +72,16 @@ namespace ellavio.Tests
 
         static string Text(Element page, string name) => page.FindByName(name) is Span span ? span.Text : Find<Label>(page, name).Text;
 
+        // 删除 on the first row of the list, confirmed.
+        static void DeleteFirstRow(ListView list)
+        {
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            int count = list.Items.Count;
+            var del = list.TemplatedItems[0].Descendants().OfType<StackLayout>().First(s => s.ClassId == "1");
+            DeviceLoop.Run(() => del.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(del));
+            Assert.True(Until(() => list.Items.Count == count - 1));
+        }
+
         // The lines the server drew into a picture it serves (its PNG text chunk).
         string PictureText(string url)
         {
@@ -167,10 +177,7 @@ namespace ellavio.Tests
             Assert.True(Until(() => Top is JcTotalListView));
             var totals = Top;
             var list = Find<ListView>(totals, "listView");
-            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
-            var del = list.TemplatedItems[0].Descendants().OfType<StackLayout>().First(s => s.ClassId == "1");
-            DeviceLoop.Run(() => del.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(del));
-            Assert.True(Until(() => list.Items.Count == 1));
+            DeleteFirstRow(list);
             Assert.Contains(DeviceHook.History, r => r.Kind == "alert" && r.Message == "是否删除该数据");
             Assert.Equal(("10", "21.63", 1), (Text(totals, "currentCount"), Text(totals, "currentTotalweight"), ((CalculateData)list.Items[0]).no));
 
@@ -252,10 +259,7 @@ namespace ellavio.Tests
             Assert.True(Until(() => Top is OtherTotalListView));
             var totals = Top;
             var list = Find<ListView>(totals, "listView");
-            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
-            var del = list.TemplatedItems[0].Descendants().OfType<StackLayout>().First(s => s.ClassId == "1");
-            DeviceLoop.Run(() => del.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(del));
-            Assert.True(Until(() => list.Items.Count == 1));
+            DeleteFirstRow(list);
             Assert.Equal(("4", "0.181"), (Text(totals, "currentCount"), Text(totals, "currentTotalweight")));
             Assert.Single(new ToolDataCache().GetOther());
 
@@ -347,10 +351,7 @@ namespace ellavio.Tests
             Assert.Equal(new[] { 1, 2, -1 }, list.Items.Cast<Quotedata>().Select(q => q.no));
             Assert.Equal("HRB400E Φ20...", Find<Label>(list.TemplatedItems[0], "standerLabel").Text);
             Assert.Equal(("3850.55", "电议"), (((Quotedata)list.Items[0]).price, ((Quotedata)list.Items[1]).price));
-            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
-            var del = list.TemplatedItems[0].Descendants().OfType<StackLayout>().First(s => s.ClassId == "1");
-            DeviceLoop.Run(() => del.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(del));
-            Assert.True(Until(() => list.Items.Count == 2));
+            DeleteFirstRow(list);
 
             var kept = new ToolDataCache().GetQuote();
             Assert.Equal(("长安钢铁", "13800000091", "现货充足欢迎来电"), (kept.company, kept.mobile, kept.remark));
