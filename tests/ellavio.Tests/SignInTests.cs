@@ -184,9 +184,9 @@ namespace ellavio.Tests
 
             LogIn("13800000005", "oldpass5");
             Toasted("密码错误");
-            DeviceLoop.Invoke(() => Nav.PopAsync());
+            DeviceLoop.Run(() => App.SendBackPressed());   // the phone's back: this Login stops listening
             LogIn("13800000005", "newpass5");
-            Assert.True(Until(() => ChatCache.user.mobile == "13800000005"));
+            Assert.True(Until(() => ChatCache.user.mobile == "13800000005" && Nav.NavigationStack.Count == 1));   // the Login has closed
         }
     }
 }
