@@ -165,6 +165,9 @@ public static class Router
         ChatApi.Register();
         Images.Register();
         ToolApi.Register();
+        EntdirApi.Register();
+        TextureApi.Register();
+        ContractApi.Register();
         NewsApi.Register();
         CollectApi.Register();
         AppInfoApi.Register();

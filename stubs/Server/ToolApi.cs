@@ -5,7 +5,7 @@ namespace EllavioServer;
 // tools/* (steel mills, trades, standards, 理重 values, the 型材/板材/管材 formulas), storehouse/* and
 // offer/* (the quote and totals pictures, drawn from the data the app sends and served back by URL).
 
-public sealed class Steel
+public sealed class ToolSteel
 {
     public int Id { get; set; }
     public string Name { get; set; } = "";
@@ -16,7 +16,7 @@ public sealed class Steel
 // app's TradeTid form: showvals/calcvals separated by a literal "\t", weight a formula over the calcvals
 // or, with isval 1, JSON {spec: 理重}; uinputs JSON {key: label}; sumweight over weight/N, sumnum over
 // weight/total, both also over the uinputs keys).
-public sealed class Trade
+public sealed class ToolTrade
 {
     public int Id { get; set; }
     public string Name { get; set; } = "";
@@ -32,7 +32,7 @@ public sealed class Trade
     public string Sumnum { get; set; } = "";
 }
 
-public sealed class Standard
+public sealed class ToolStandard
 {
     public int Id { get; set; }
     public string Content { get; set; } = "";
@@ -48,7 +48,7 @@ public sealed class LizhongVal
     public long Uptime { get; set; }
 }
 
-public sealed class StoreHouse
+public sealed class ToolStoreHouse
 {
     public int Id { get; set; }
     public string Name { get; set; } = "";
@@ -57,11 +57,11 @@ public sealed class StoreHouse
 
 public sealed partial class StoreData
 {
-    public List<Steel> Steels { get; set; }
-    public List<Trade> Trades { get; set; }
-    public List<Standard> Standards { get; set; }
+    public List<ToolSteel> Steels { get; set; }
+    public List<ToolTrade> Trades { get; set; }
+    public List<ToolStandard> Standards { get; set; }
     public List<LizhongVal> Lizhongs { get; set; }
-    public List<StoreHouse> StoreHouses { get; set; }
+    public List<ToolStoreHouse> StoreHouses { get; set; }
 }
 
 public static class ToolApi
@@ -84,13 +84,13 @@ public static class ToolApi
         Router.Add(Router.Api, "offer/RemoveImg", RemoveImg);
     }
 
-    public static JsonArray Steels(IEnumerable<Steel> steels) =>
+    public static JsonArray Steels(IEnumerable<ToolSteel> steels) =>
         new(steels.Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["name"] = s.Name, ["pinyin"] = s.Pinyin }).ToArray());
 
-    public static JsonArray Trades(IEnumerable<Trade> trades) =>
+    public static JsonArray Trades(IEnumerable<ToolTrade> trades) =>
         new(trades.Select(t => (JsonNode)new JsonObject { ["id"] = t.Id, ["name"] = t.Name, ["pinyin"] = t.Pinyin, ["weightunit"] = t.Weightunit }).ToArray());
 
-    public static JsonArray Standards(IEnumerable<Standard> standards) =>
+    public static JsonArray Standards(IEnumerable<ToolStandard> standards) =>
         new(standards.Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["content"] = s.Content }).ToArray());
 
     static int Int(Call c, string key) => int.TryParse(c[key], out var v) ? v : -1;
@@ -147,7 +147,6 @@ public static class ToolApi
     // ---- offer/*: pictures ----
 
     static readonly string[] Templates = { "航天", "健康", "中国风", "夜晚", "圣诞" };
-    static readonly (byte r, byte g, byte b)[] Grounds = { (225, 240, 250), (230, 246, 230), (250, 236, 220), (60, 64, 90), (245, 225, 225) };
 
     static string Text(JsonNode n) =>
         n == null ? "" : n is JsonValue v && v.TryGetValue<string>(out var s) ? s : n.ToJsonString();
@@ -173,7 +172,7 @@ public static class ToolApi
         foreach (var d in rows)
             lines.Add(no++ + ". " + string.Join(" ", new[] { "steelv", "trade", "standard", "storehouse" }.Select(k => Text(d?[k]))) + " " + Text(d?["price"]));
         if (Text(q["remark"]).Length > 0) lines.Add("备注：" + Text(q["remark"]));
-        return R.Ok(Picture(c, "offer_", lines, Grounds[tpl]));
+        return R.Ok(TextureApi.Picture(c, "offer_", lines));
     }
 
     /// <summary>offer/LoadCumulativeImg {text: {lasttime, totalnum, totalweight, datas}}: the totals picture; data = its URL.</summary>
@@ -188,7 +187,7 @@ public static class ToolApi
             lines.Add(string.Join(" ", new[] { Text(d?["no"]) + ".", Text(d?["steelv"]), Text(d?["trade"]), Text(d?["standard"]) }.Where(s => s.Length > 0))
                       + " " + Text(d?["num"]) + "件 " + Text(d?["weight"]) + "吨");
         lines.Add("合计：" + Text(t["totalnum"]) + "件 " + Text(t["totalweight"]) + "吨");
-        return R.Ok(Picture(c, "cumulative_", lines, (255, 255, 255)));
+        return R.Ok(TextureApi.Picture(c, "cumulative_", lines));
     }
 
     /// <summary>offer/RemoveImg {filename}: deletes a picture this part drew.</summary>
@@ -199,29 +198,5 @@ public static class ToolApi
         if (!(name.StartsWith("offer_") || name.StartsWith("cumulative_")) || !File.Exists(path)) return R.Fail("图片不存在");
         File.Delete(path);
         return R.Ok();
-    }
-
-    /// <summary>
-    /// A plain PNG of the lines (no text rendering: one ink bar a line, as long as its text), the lines
-    /// themselves in its text chunk; stored under files/ and served at its URL.
-    /// </summary>
-    static string Picture(Call c, string prefix, List<string> lines, (byte r, byte g, byte b) ground)
-    {
-        const int w = 480, lineH = 24, pad = 16;
-        int h = pad * 2 + lines.Count * lineH;
-        var px = new byte[w * h * 3];
-        byte ink = ground.r + ground.g + ground.b > 384 ? (byte)60 : (byte)230;
-        for (int y = 0; y < h; y++)
-            for (int x = 0; x < w; x++)
-            {
-                int line = (y - pad) / lineH, inLine = (y - pad) % lineH;
-                bool bar = y >= pad && line < lines.Count && inLine >= 6 && inLine < 18 && x >= pad && x < pad + Math.Min(w - 2 * pad, lines[line].Length * 12);
-                int i = (y * w + x) * 3;
-                (px[i], px[i + 1], px[i + 2]) = bar ? (ink, ink, ink) : ground;
-            }
-        var name = prefix + Guid.NewGuid().ToString("N") + ".png";
-        Directory.CreateDirectory(Path.Combine(c.Store.DataDir, "files"));
-        File.WriteAllBytes(Path.Combine(c.Store.DataDir, "files", name), Images.Png(w, h, px, string.Join("\n", lines)));
-        return Images.Url(name);
     }
 }
