@@ -391,6 +391,14 @@ namespace ellavio.Tests
             Assert.True(Until(() => Top is Pages.Dynamic.DynamicPublish && (string)Top.BindingContext == file));
             DeviceLoop.Invoke(() => Nav.PopAsync());
             Assert.True(Until(() => Top == preview));
+            Click(preview, "分享给朋友");
+            Assert.True(Until(() => Top is Pages.Chat.Multiselect), string.Join("\n", DeviceHook.History));
+            var message = (Model.DB.ChatMessage)Top.BindingContext;
+            Assert.Equal(Model.DB.ContentType.Chat_Image, message.ContentType);
+            var uploaded = message.Content.Split(',')[1];
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(Fx.Server.DataDir, "files", uploaded.Substring(uploaded.LastIndexOf('/') + 1))));
+            DeviceLoop.Invoke(() => Nav.PopAsync());
+            Assert.True(Until(() => Top == preview));
             DeviceLoop.Run(() => App.SendBackPressed());
             Assert.True(Until(() => Top == tpl && !Directory.EnumerateFiles(Path.Combine(Fx.Server.DataDir, "files"), "offer_*").Any()));
         }
