@@ -2,7 +2,7 @@ using System.Text.Json.Nodes;
 
 namespace EllavioServer;
 
-// The user's own section (我的): account state, password, mobile, profile fields, invite count, feedback.
+// The user's own section (我的): account state, password, mobile, profile fields, avatar, invite count, feedback.
 public static class MyApi
 {
     public static void Register()
@@ -11,6 +11,7 @@ public static class MyApi
         Router.Add(Router.Api, "user/UpdatePassword", UpdatePassword);
         Router.Add(Router.Api, "user/UpdateMobile", UpdateMobile);
         Router.Add(Router.Api, "user/UpdateUsers", UpdateUsers);
+        Router.Add(Router.Api, "texture/GetOfferSteel", c => R.Ok(ToolApi.Steels(c.Data.Steels)));
         Router.Add(Router.Api, "user/GetInviteCount", GetInviteCount);
         Router.Add(Router.Api, "feedback/AddFeedBack", AddFeedBack);
     }
@@ -71,7 +72,7 @@ public static class MyApi
         ["phone"] = ("固定电话", 20, false, (u, v) => u.Phone = v),
     };
 
-    /// <summary>user/UpdateUsers {one of name, companyshort, company, site, phone, sex} (headers): one field.</summary>
+    /// <summary>user/UpdateUsers {one of name, companyshort, company, site, phone, sex, stids, sids} (headers): one field.</summary>
     static JsonNode UpdateUsers(Call c)
     {
         var u = c.Caller();
@@ -94,7 +95,36 @@ public static class MyApi
             c.Dirty = true;
             return R.Ok("修改成功");
         }
+        if (c.Has("stids") || c.Has("sids"))
+        {
+            // 钢厂 from the steel mills, 品名 from the trades; the names are kept in the order chosen
+            var steel = c.Has("stids");
+            var names = new List<string>();
+            foreach (var id in c[steel ? "stids" : "sids"].Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var name = steel ? c.Data.Steels.FirstOrDefault(s => s.Id.ToString() == id.Trim())?.Name
+                                 : c.Data.Trades.FirstOrDefault(t => t.Id.ToString() == id.Trim())?.Name;
+                if (name == null) return R.Fail((steel ? "钢厂" : "品名") + "不存在");
+                names.Add(name);
+            }
+            if (names.Count == 0) return R.Fail("请选择" + (steel ? "钢厂" : "品名"));
+            if (steel) (u.Stids, u.Stname) = (c["stids"], string.Join("、", names));
+            else (u.Sids, u.Sname) = (c["sids"], string.Join("、", names));
+            c.Dirty = true;
+            return R.Ok("修改成功");
+        }
         return R.Fail("没有要修改的信息");
+    }
+
+    /// <summary>An upload named " ywg_user" (MyModifyInfo) is the caller's new avatar: img = "small,big".</summary>
+    public static void Avatar(Call c, User u, string data)
+    {
+        if (c.Header("ziname").Trim() != "ywg_user") return;
+        lock (c.Store.Sync)
+        {
+            u.Img = data;
+            c.Store.Save();
+        }
     }
 
     /// <summary>user/GetInviteCount (headers): how many users registered with the caller's invite code.</summary>

@@ -10,6 +10,7 @@ public sealed class ToolSteel
     public int Id { get; set; }
     public string Name { get; set; } = "";
     public string Pinyin { get; set; } = "";
+    public string Zimu { get; set; } = "";         // initials of the pinyin (Select searches them)
 }
 
 // typeid 1 建材 (理重 by mill and standard), 2 型材, 3 板材, 4 管材 (理重 from the formula fields, in the
@@ -21,6 +22,7 @@ public sealed class ToolTrade
     public int Id { get; set; }
     public string Name { get; set; } = "";
     public string Pinyin { get; set; } = "";
+    public string Zimu { get; set; } = "";
     public string Weightunit { get; set; } = "";
     public int Typeid { get; set; }
     public int Isval { get; set; }
@@ -85,10 +87,10 @@ public static class ToolApi
     }
 
     public static JsonArray Steels(IEnumerable<ToolSteel> steels) =>
-        new(steels.Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["name"] = s.Name, ["pinyin"] = s.Pinyin }).ToArray());
+        new(steels.Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["name"] = s.Name, ["pinyin"] = s.Pinyin, ["zimu"] = s.Zimu }).ToArray());
 
     public static JsonArray Trades(IEnumerable<ToolTrade> trades) =>
-        new(trades.Select(t => (JsonNode)new JsonObject { ["id"] = t.Id, ["name"] = t.Name, ["pinyin"] = t.Pinyin, ["weightunit"] = t.Weightunit }).ToArray());
+        new(trades.Select(t => (JsonNode)new JsonObject { ["id"] = t.Id, ["name"] = t.Name, ["pinyin"] = t.Pinyin, ["zimu"] = t.Zimu, ["weightunit"] = t.Weightunit }).ToArray());
 
     public static JsonArray Standards(IEnumerable<ToolStandard> standards) =>
         new(standards.Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["content"] = s.Content }).ToArray());

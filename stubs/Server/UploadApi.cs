@@ -32,6 +32,8 @@ public static class UploadApi
         Directory.CreateDirectory(dir);
         await using (var fs = File.Create(Path.Combine(dir, name))) await file.CopyToAsync(fs);
         var url = Images.Url(name);
-        await R.Write(c.Http, R.Ok(Pictures.Contains(ext) ? url + "," + url : url));
+        var data = Pictures.Contains(ext) ? url + "," + url : url;
+        MyApi.Avatar(c, u, data);
+        await R.Write(c.Http, R.Ok(data));
     }
 }

@@ -6,7 +6,9 @@ using ellavio.Logic;
 using ellavio.Logic.Api;
 using ellavio.Logic.Utility;
 using ellavio.Model;
+using ellavio.Model.Chat;
 using ellavio.Model.Server;
+using ellavio.Model.Tool;
 using ellavio.Pages.My;
 using ellavio.Pages.RegLogin;
 using Xamarin.Forms;
@@ -45,10 +47,10 @@ namespace ellavio.Tests
             Click(myCode, "确认");
         }
 
-        // Taps the view with the tap gesture that holds the label of this text.
+        // Taps the view with the tap gesture that holds the label of this text (or the image of this file).
         static void TapText(Element page, string text)
         {
-            Element view = page.Descendants().OfType<Label>().First(l => l.Text == text);
+            Element view = page.Descendants().First(e => e is Label l && l.Text == text || e is Image i && i.Source is FileImageSource f && f.File == text);
             while (!(view is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())) view = view.Parent;
             DeviceLoop.Run(() => ((View)view).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)view));
         }
@@ -81,6 +83,215 @@ namespace ellavio.Tests
             Type(Top, "searchText", key);
             var found = Find<ListView>(Top, "circlelist");
             Tap(found.CellFor(found.Items.Cast<ServerCircle>().Single(c => c.id == id)), "updateCircle");
+        }
+
+        // A picture file, as the gallery or the camera gives it.
+        static string Png()
+        {
+            var path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(path, EllavioServer.Images.Placeholder("photo"));
+            return path;
+        }
+
+        static void TapView(View view) =>
+            DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+
+        [Fact]
+        public void U9_EditMillsAndTrades_SelectSearchAndDeselect_StoredWithTheirNames()
+        {
+            LoggedIn("13900000901");
+            var info = Open(new MyModifyInfo());
+            Tap(info, "steel");
+            Assert.True(Until(() => Top is Select && Find<ListView>(Top, "GroupedView").ItemsSource != null));
+            var select = Top;
+            var groups = Find<ListView>(select, "GroupedView");
+            var slist = (List<ServerMultiSelectCurrency>)groups.ItemsSource;
+            Assert.Empty(slist[0]);
+            Tap(select, "ok");
+            Toasted("请选择钢厂");
+            Type(select, "content", "lg");
+            Assert.Equal(new[] { "龙钢" }, slist[1].Select(m => m.name));
+            Tap(groups.CellFor(slist[1][0]), "row");
+            Type(select, "content", "宝");
+            Tap(groups.CellFor(slist[1][0]), "row");
+            Type(select, "content", "");
+            Tap(groups.CellFor(slist[1].Single(m => m.name == "沙钢")), "row");
+            Tap(groups.CellFor(slist[0].Single(m => m.name == "宝钢")), "close");
+            Assert.Equal(new[] { "龙钢", "沙钢" }, slist[0].Select(m => m.name));
+            Tap(select, "ok");
+            Toasted("钢厂修改成功");
+            Assert.True(Until(() => Top == info && Find<Label>(info, "stnameLabel").Text == "龙钢、沙钢"));
+
+            Tap(info, "sname");
+            Assert.True(Until(() => Top is Select && Find<ListView>(Top, "GroupedView").ItemsSource != null));
+            select = Top;
+            groups = Find<ListView>(select, "GroupedView");
+            slist = (List<ServerMultiSelectCurrency>)groups.ItemsSource;
+            Type(select, "content", "luowen");
+            Tap(groups.CellFor(slist[1].Single()), "row");
+            Tap(select, "ok");
+            Toasted("品名修改成功");
+            Assert.True(Until(() => Top == info && Find<Label>(info, "snameLabel").Text == "螺纹钢"));
+            var user = Fx.Server.Store.UserByMobile("13900000901");
+            Assert.Equal(("1,4", "龙钢、沙钢", "1", "螺纹钢"), (user.Stids, user.Stname, user.Sids, user.Sname));
+            Assert.Equal(("1,4", "1"), (ChatCache.user.stids, ChatCache.user.sids));
+        }
+
+        [Fact]
+        public void U10_ChangeAvatar_FromTheGallery_UploadedShownAndKept()
+        {
+            LoggedIn("13900001001");
+            var info = Open(new MyModifyInfo());
+            var picked = Png();
+            DeviceHook.Answer = r => r.Kind == "actionsheet" ? "相册" : r.Kind == "pickphoto" ? picked : null;
+            TapView(Find<Image>(info, "avatarimg"));
+            var user = Fx.Server.Store.UserByMobile("13900001001");
+            Assert.True(Until(() => user.Img.Contains("ywg_user") && ChatCache.user.img == user.Img), string.Join("\n", DeviceHook.History));
+            Assert.True(Until(() => ((UriImageSource)Find<Image>(info, "avatarimg").Source).Uri.ToString() == user.Img.Split(',')[0]));
+            var jpeg = new HttpClient().GetByteArrayAsync(user.Img.Split(',')[1]).Result;
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
+        }
+
+        [Fact]
+        public void U13_FeedbackImages_PickedUploadedPreviewDelete_SentWithTheText()
+        {
+            LoggedIn("13900001302");
+            var page = Open(new MyFeedback());
+            var picked = new[] { Png(), Png(), Png() };
+            DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", picked) : null;
+            TapView((View)Find<Image>(page, "Grid00img").Parent);
+            Toasted("上传成功3张");
+            Assert.True(((View)Find<Image>(page, "Grid03img").Parent).IsVisible);
+            var shown = new[] { "Grid00img", "Grid01img", "Grid02img" }.Select(n => ((UriImageSource)Find<Image>(page, n).Source).Uri.ToString()).ToList();
+
+            TapView((View)Find<Image>(page, "Grid01img").Parent);
+            Assert.True(Until(() => Top is Pages.Dynamic.PreViewImage));
+            Tap(Top, "del");
+            TapText(Top, "back.png");
+            Assert.True(Until(() => Top == page));
+            Assert.False(((View)Find<Image>(page, "Grid03img").Parent).IsVisible);
+            Assert.Equal(shown[2], ((UriImageSource)Find<Image>(page, "Grid01img").Source).Uri.ToString());
+
+            Type(page, "ContentEditor", "图片里是报价单的错位");
+            TapText(page, "提交");
+            Toasted("反馈成功");
+            var stored = Fx.Server.Store.Data.Feedbacks.Last();
+            Assert.Equal(new[] { shown[0], shown[2] }.Select(u => u + "," + u), stored.Imgs);
+        }
+
+        // A collection of the user, kept by the server.
+        void Collected(int type, int linkid, string name)
+        {
+            lock (Fx.Server.Store.Sync)
+            {
+                var rows = Fx.Server.Store.Data.Collects;
+                rows.Add(new EllavioServer.Collect { Id = rows.Count == 0 ? 1 : rows.Max(x => x.Id) + 1, Uid = ChatCache.user.id, Type = type, Linkid = linkid, Name = name, Content = name, Ctime = 1716174000 });
+            }
+        }
+
+        static void Back() => DeviceLoop.Run(() => Application.Current.MainPage.Navigation.PopAsync());
+
+        [Fact]
+        public void U11_Collections_PagedOpenByTypeDeleteWithTheConfirm()
+        {
+            LoggedIn("13900001102");
+            for (int i = 1; i <= 9; i++) Collected(20, 0, "文字收藏" + i);
+            Collected(3, 23, "晚间播报：明日钢价预测");
+            Collected(2, 5, "图集：走进现代化钢厂的智能车间");
+            Collected(1, 1, "螺纹钢期货午后拉涨，现货成交明显放量");
+            Collected(20, 0, "沙钢 螺纹钢 3900 现货");
+            var page = Open(new MyCollection());
+            var list = Find<ListView>(page, "listview");
+            Assert.True(Until(() => list.Items.Count == 13), string.Join("\n", DeviceHook.History));
+            var items = list.Items.Cast<Collect>().ToList();
+            Assert.Equal("文字收藏1", items[12].name);
+            Assert.Equal(System.DateTimeOffset.FromUnixTimeSeconds(1716174000).LocalDateTime.ToString("yyyy-MM-dd"), items[0].ctime);
+            Assert.IsType<Pages.My.ListCell.TxtCollectionCell>(list.CellFor(items[0]));
+            Assert.Equal("图集", Find<Label>(list.CellFor(items[2]), "typeLabel").Text);
+
+            foreach (var (item, opens) in new (Collect, System.Type)[] { (items[0], typeof(Pages.Chat.ChatTxt)), (items[1], typeof(Pages.News.NewsPage.DefaultPage)),
+                (items[2], typeof(Pages.News.NewsPage.NewsImgs)), (items[3], typeof(Pages.News.NewsPage.VoiceDetailPage)) })
+            {
+                TapItem(list, item);
+                Assert.True(Until(() => Top.GetType() == opens), Top.GetType().Name);
+                Back();
+                Assert.True(Until(() => Top == page));
+                DeviceLoop.Pump(System.TimeSpan.FromSeconds(1)); // the same page opens once a second
+            }
+
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            foreach (var item in new[] { items[0], items[2] })
+            {
+                TapView(list.CellFor(item).Descendants().OfType<View>().First(v => v.GestureRecognizers.Any()));
+                Assert.True(Until(() => !list.Items.Contains(item)));
+            }
+            Assert.Equal(2, Shown("toast").Count(t => t == "删除收藏成功"));
+            lock (Fx.Server.Store.Sync) Assert.Equal(11, Fx.Server.Store.Data.Collects.Count(c => c.Uid == ChatCache.user.id));
+        }
+
+        [Fact]
+        public void U11_CollectionSearch_EmptyKeyNoneFoundOpenAndDelete_TheListFollows()
+        {
+            LoggedIn("13900001103");
+            Collected(20, 0, "沙钢 螺纹钢 3900 现货");
+            Collected(20, 0, "龙钢 盘螺 4100");
+            var page = Open(new MyCollection());
+            var list = Find<ListView>(page, "listview");
+            Assert.True(Until(() => list.Items.Count == 2));
+            Click(page, "search_Button");
+            Assert.True(Until(() => Top is MyCollectionSearch));
+            var search = Top;
+            var found = Find<ListView>(search, "listview");
+            TapText(search, "确定");
+            Toasted("请输入关键词");
+            Type(search, "search", "不锈钢");
+            TapText(search, "确定");
+            Toasted("没有相关收藏数据！");
+            Type(search, "search", "盘螺");
+            TapText(search, "确定");
+            Assert.True(Until(() => found.Items.Count == 1));
+            TapItem(found, found.Items[0]);
+            Assert.True(Until(() => Top is Pages.Chat.ChatTxt && Find<Label>(Top, "clabel").Text == "龙钢 盘螺 4100"));
+            Back();
+            Assert.True(Until(() => Top == search));
+
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            TapView(found.CellFor(found.Items[0]).Descendants().OfType<View>().First(v => v.GestureRecognizers.Any()));
+            Assert.True(Until(() => found.Items.Count == 0));
+            Back();
+            Assert.True(Until(() => Top == page && list.Items.Count == 1));
+            Assert.Equal("沙钢 螺纹钢 3900 现货", list.Items.Cast<Collect>().Single().name);
+        }
+
+        [Fact]
+        public void U11_EnterpriseTab_CallDeleteAndSearch()
+        {
+            LoggedIn("13900001104");
+            lock (Fx.Server.Store.Sync)
+                foreach (var id in new[] { 1, 3, 4 })
+                    Fx.Server.Store.Data.CardCollects.Add(new EllavioServer.CardCollect { Uid = ChatCache.user.id, CardId = id, Ctime = id });
+            var page = Open(new MyCollection());
+            TapText(page, "钢企名录");
+            var list = Find<ListView>(page, "Entdirlistview");
+            Assert.True(list.IsVisible && !Find<ListView>(page, "listview").IsVisible);
+            Assert.True(Until(() => list.Items.Count == 3));
+            var cards = list.Items.Cast<Entdir>().ToList();
+            Assert.Equal(new[] { "高新钢铁贸易有限公司", "曲江钢铁贸易有限公司", "秦岭钢铁贸易有限公司" }, cards.Select(c => c.cname));
+
+            TapText(list.CellFor(cards[0]), "tell_y.png");
+            Assert.Contains(DeviceHook.History, r => r.Kind == "openuri" && r.Title == "tel:13991000004");
+            TapText(list.CellFor(cards[1]), "tell_y.png");
+            Assert.True(Until(() => Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.LastOrDefault() is Pages.tool.entdir.CallPopupPage));
+            DeviceLoop.Run(() => Rg.Plugins.Popup.Services.PopupNavigation.PopAsync());
+
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            TapText(list.CellFor(cards[1]), "del.png");
+            Assert.True(Until(() => list.Items.Count == 2));
+            Assert.Equal(new[] { (1, "高新钢铁贸易有限公司"), (2, "秦岭钢铁贸易有限公司") }, list.Items.Cast<Entdir>().Select(c => (c.index, c.cname)));
+            lock (Fx.Server.Store.Sync) Assert.DoesNotContain(Fx.Server.Store.Data.CardCollects, x => x.Uid == ChatCache.user.id && x.CardId == 3);
+
+            Click(page, "search_Button");
+            Assert.True(Until(() => Top is Pages.tool.entdir.EntdirCollectionSearch));
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace ellavio.Pages.My.ListCell
             }
         }
 
-        void OndelTapped(object sender, ItemTappedEventArgs e)
+        void OndelTapped(object sender, EventArgs e)
         {
             var data = (Model.Chat.Collect)BindingContext;
             if (data != null)
