@@ -99,10 +99,6 @@ namespace ellavio.Pages.My
                 });
 
             }
-            else
-            {
-                UserDialogs.Instance.Toast(arg2.error);
-            }
         }
 
         void Init()

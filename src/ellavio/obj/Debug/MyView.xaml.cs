@@ -90,7 +90,7 @@ namespace ellavio.Pages.My {
 
 		}
 
-		private async Task updatepwd_Tapped(object sender, EventArgs e) {
+		private async void updatepwd_Tapped(object sender, EventArgs e) {
 			if (CheckUser()) return;
 
 			var cp = new Logic.Api.UserClient();
