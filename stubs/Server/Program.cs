@@ -171,6 +171,7 @@ public static class Router
         NewsApi.Register();
         CollectApi.Register();
         AppInfoApi.Register();
+        DynamicApi.Register();
     }
 
     public static void Add(string host, string route, Func<Call, JsonNode> handler) => Json[host + "/" + route] = handler;

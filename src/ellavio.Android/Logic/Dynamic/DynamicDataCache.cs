@@ -98,7 +98,7 @@ namespace ellavio.Logic.Dynamic
                 }
                 else
                 {
-                    jsonObj.Add(p.Name, p.GetValue(obj).ToString());
+                    jsonObj.Add(p.Name, p.GetValue(obj)?.ToString());
                 }
 
             }

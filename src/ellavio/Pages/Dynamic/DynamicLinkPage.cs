@@ -7,22 +7,10 @@ namespace ellavio.Pages.Dynamic
     /// </summary>
     public class DynamicLinkPage : ContentPage
     {
-        WebView web = new WebView();
-
-        public DynamicLinkPage()
-        {
-            Content = web;
-        }
-
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            var url = BindingContext as string;
-            if (url != null)
-            {
-                Title = url;
-                web.Source = url;
-            }
+            Content = new WebView { Source = (string)BindingContext };
         }
     }
 }

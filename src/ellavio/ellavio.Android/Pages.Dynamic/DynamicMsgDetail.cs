@@ -117,14 +117,14 @@ namespace ellavio.Pages.Dynamic
 			return base.OnBackButtonPressed();
 		}
 
-		private void onZanTapped(Object sender, EventArgs args)
+		private async void onZanTapped(Object sender, EventArgs args)
 		{
             if (LikeimgFull.IsVisible)
-				this.DelDunamicPraised(dynamicMessage.id);
+				await this.DelDunamicPraised(dynamicMessage.id);
 			else
-				this.AddDunamicPraised(dynamicMessage.id);
+				await this.AddDunamicPraised(dynamicMessage.id);
 			//brocast更新动态界面
-			MessagingCenter.Send<ChatView, bool>(new ChatView(), "RefreshDynamic", true);
+			MessagingCenter.Send<ChatView, bool>(ChatView.Current, "RefreshDynamic", true);
 		}
 		/// <summary>
 		/// 赞动态
@@ -142,15 +142,12 @@ namespace ellavio.Pages.Dynamic
 					try
 					{
 						count = Convert.ToInt32(zanCountLabel.Text);
-						if (count > 0)
-						{
-							zanCountLabel.Text = (count + 1) + "";
-						}
+						zanCountLabel.Text = (count + 1) + "";
 					}
 					catch
 					{
 					}
-					zanlistNameLabel.Text += "," + user.name;
+					zanlistNameLabel.Text = count > 0 ? zanlistNameLabel.Text + "," + user.name : user.name;
 				}
 				LikeimgEmpty.IsVisible = false;
 				LikeimgFull.IsVisible = true;

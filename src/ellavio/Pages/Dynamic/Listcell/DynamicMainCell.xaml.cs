@@ -295,10 +295,10 @@ namespace ellavio.Pages.Dynamic.Listcell
                                 imageCached.DownsampleToViewSize = true;
                                 imageCached.DownsampleWidth = 80;
                                 grid.Children.Add(imageCached, h, j);
+                                imageCached.GestureRecognizers.Add(tap);
                             } else {
                                 ViewBigimg.urls.Add(pa);
                             }
-                            grid.Children[i].GestureRecognizers.Add(tap);
                         }
                     }
                 }

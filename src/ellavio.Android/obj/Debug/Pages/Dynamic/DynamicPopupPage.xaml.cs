@@ -44,7 +44,7 @@ namespace ellavio.Pages.Dynamic
             msg.Content = content;
 
             multiselect.BindingContext = msg;
-            Navigation.PushAsync(multiselect);
+            Application.Current.MainPage.Navigation.PushAsync(multiselect);
 
             Navigation.PopPopupAsync();
         }

@@ -463,7 +463,7 @@ namespace ellavio.Pages.Dynamic {
             ellavio.DS.DSHelper.UmengAnalytics.PageEnd("发表动态页");
             MessagingCenter.Unsubscribe<PreViewImage, System.Collections.Generic.List<string>>(this, "SendDelImage");
             MessagingCenter.Unsubscribe<Xamarin.Forms.Application, System.Collections.Generic.List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected");
-            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "Canel");
+            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ImagesCanel");
         }
         
         public void OnAnimationStarted(bool isPopAnimation) {

@@ -22,7 +22,7 @@ namespace ellavio.Pages.Dynamic.Listcell
 				return;
 
 			var dynamicinfo = item.dynamic;
-			if (dynamicinfo.img != null)
+			if (item.img != null)
 			{
 				touximg.Source = item.img.Split(',')[0];
 			}

@@ -18,6 +18,11 @@ namespace ellavio.Pages.Chat
     {
         public const string RefreshDynamic = "RefreshDynamic";
 
+        /// <summary>
+        /// 当前的圈子页(动态详情页点赞后以它通知动态列表刷新)
+        /// </summary>
+        public static ChatView Current { get; private set; }
+
         private int Lastindex = -1;
         private ChatMain chatMain;
 		private Dynamic dynamic;
@@ -25,6 +30,7 @@ namespace ellavio.Pages.Chat
         public ChatView()
         {
             InitializeComponent();
+            Current = this;
             if (ChatCache.user != null && ChatCache.user.circleuser!=null && ChatCache.user.circleuser.Count()!=0)
             {
                 this.InitContent();

@@ -93,6 +93,7 @@ namespace ellavio.Pages.Chat
                 }
                 if (res.data == null || res.data.Count == 0)
                 {
+                    footerLable.IsVisible = false;
                     return;
                 }
 
@@ -118,7 +119,7 @@ namespace ellavio.Pages.Chat
             {
                 listView.IsPullToRefreshEnabled = true;
                 var Cachelist = new DynamicDataCache().GetDynamicList();
-                if (Cachelist != null)
+                if (Cachelist != null && list.Count == 0)
                 {
                     foreach (var item in Cachelist)
                     {

@@ -303,12 +303,12 @@ namespace ellavio.Pages.Dynamic.Listcell {
 
                                 var img = new FFImageLoading.Forms.CachedImage { ClassId = i + "", Aspect = Aspect.AspectFill, WidthRequest = 80, HeightRequest = 80, Source = imgurl, LoadingPlaceholder = "newsimgloading.png", ErrorPlaceholder = "error.png", RetryCount = 0, DownsampleToViewSize = true, DownsampleWidth = 80 };
                                 grid.Children.Add(img, column, row);
+                                img.GestureRecognizers.Add(tapGestureRecognizer);
                             }
                             else
                             {
                                 ViewBigimg.urls.Add(imgurl);
                             }
-                            grid.Children[i].GestureRecognizers.Add(tapGestureRecognizer);
                         }
                     }
                 }
