@@ -230,6 +230,21 @@ namespace ellavio.Tests
         }
 
         [Fact]
+        public void D2_PublishTheQuoteSheetPicture_UploadsItsFile()
+        {
+            SignIn("13800000814", 16);
+            new DynamicDataCache().ClearPublish();
+            var file = Png();
+            var page = Open(new DynamicPublish { BindingContext = file });   // as the quote preview passes its picture
+            Assert.True(Until(() => Find<Image>(page, "Grid00img").Source is UriImageSource));
+            Type(page, "ContentEditor", "今日报价单");
+            Click(page, "AddDynamciBut");
+            Toasted("发布动态成功");
+            var big = Fx.Server.Store.Data.Posts.Single(p => p.Uid == ChatCache.user.id).Imgs.Split(',')[1];
+            Assert.Equal(System.IO.File.ReadAllBytes(file), new HttpClient().GetByteArrayAsync(big).Result);
+        }
+
+        [Fact]
         public void D3_LikeAndUnlike_InTheFeed()
         {
             var feed = SignIn("13800000807", 1);
