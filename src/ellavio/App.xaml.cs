@@ -9,6 +9,11 @@ namespace ellavio
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application
     {
+        /// <summary>
+        /// 当前打开的聊天页（电子合同生成图片后在此聊天中发送）
+        /// </summary>
+        public static Pages.Chat.Chat openChatPage;
+
         public App()
         {
             InitializeComponent();

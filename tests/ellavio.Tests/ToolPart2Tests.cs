@@ -6,6 +6,7 @@ using ellavio.Logic.Tool;
 using ellavio.Logic.Utility;
 using ellavio.Model.Server;
 using ellavio.Model.Tool;
+using ellavio.Pages.tool.agreement;
 using ellavio.Pages.tool.entdir;
 using ellavio.Pages.tool.material;
 using EllavioServer;
@@ -24,7 +25,7 @@ namespace ellavio.Tests
         {
             CacheUtility.Remove("LastSelectCity");
             MemoryCacheUtility.Remove(LocationUtility.MemoryCacheLocationKey);
-            EntdirMain.IsNeedRefresh = false;
+            EntdirMain.IsNeedRefresh = AgreeMantMain.IsNeedRefresh = false;
         }
 
         // A registered user, logged in on the app.
@@ -320,6 +321,135 @@ namespace ellavio.Tests
             DeviceLoop.Run(() => Nav.PopToRootAsync());
 
             Certificate(1, "宝钢", "冷轧板卷", "SPCC 1.0*1250*C");   // the standard picker stays to be chosen from
+        }
+
+        AgreeMantMain Templates(int count)
+        {
+            var main = Open(DeviceLoop.Run(() => new AgreeMantMain()));
+            Assert.True(Until(() => Find<ListView>(main, "listView").Items.Count == count));
+            return main;
+        }
+
+        static void LongPress(ListView list, object item) => DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, item)).SendLongPressing());
+
+        static void TapView(View view) => DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+
+        [Fact]
+        public void T12_UploadTemplate_PickPreviewDeleteSubmit_ListedAsPending()
+        {
+            var user = SignIn("13800002022");
+            var main = Templates(3);
+            Press(main, "添加");
+            var upload = Pushed<UploadImg>();
+            Press(upload, "提交");
+            Toasted("请上传合同模板");
+
+            var photos = new[] { "contract1.png", "contract2.png" }.Select(n => Path.Combine(Path.GetTempPath(), n)).ToList();
+            foreach (var photo in photos) File.WriteAllBytes(photo, Images.Placeholder(photo));
+            DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", photos) : null;
+            var tiles = Enumerable.Range(0, 3).Select(i => (View)Find<Image>(upload, "Grid0" + i + "img").Parent).ToList();
+            TapView(tiles[0]);
+            Toasted("上传成功2张");
+            Assert.True(tiles[2].IsVisible);
+            var shown = new[] { 0, 1 }.Select(i => ((UriImageSource)Find<Image>(upload, "Grid0" + i + "img").Source).Uri.ToString()).ToList();
+
+            TapView(tiles[0]);   // the first picture, big, with 删除
+            var preview = Pushed<Pages.Dynamic.PreViewImage>();
+            Press(preview, "删除");
+            Press(preview, "back.png");
+            Assert.True(Until(() => Top == upload));
+            Assert.Equal(shown[1], ((UriImageSource)Find<Image>(upload, "Grid00img").Source).Uri.ToString());
+            Assert.False(tiles[2].IsVisible);
+
+            Type(upload, "ModelNameEntry", "我的购销合同");
+            Press(upload, "提交");
+            Click(Pushed<UploadTip>(), "确定");
+            Assert.True(Until(() => Top == main && Find<ListView>(main, "listView").Items.Count == 4));
+            var mine = Items<Agreement>(Find<ListView>(main, "listView")).First();
+            Assert.Equal(("我的购销合同", 0), (mine.name, mine.state));
+            lock (Fx.Server.Store.Sync)
+                Assert.StartsWith(shown[1] + ",", Fx.Server.Store.Data.ContractTemplates.Single(t => t.Uid == user.id).Images);
+        }
+
+        [Fact]
+        public void T14_Templates_PendingOneToasts_LongPressDeletes_EmptyListAddsThroughTheStatement()
+        {
+            SignIn("13800002020");
+            var main = Templates(3);
+            var list = Find<ListView>(main, "listView");
+            var pending = Items<Agreement>(list).Single(a => a.state != 1);
+            DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, pending)).SendTapped());
+            Toasted("审核中");
+            Assert.Same(main, Top);
+
+            LongPress(list, pending);   // answered 取消
+            Assert.Contains(DeviceHook.History, r => r.Kind == "alert" && r.Message == "是否删除合同模板");
+            Assert.Equal(3, list.Items.Count);
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            foreach (var template in Items<Agreement>(list))
+            {
+                LongPress(list, template);
+                Assert.True(Until(() => !list.Items.Contains(template)));
+            }
+            Assert.Equal(3, Shown("toast").Count(t => t == "删除成功"));
+
+            main = Templates(0);   // gone for this user
+            Assert.True(Until(() => Find<StackLayout>(main, "NoneModelLayout").IsVisible));
+            Press(main, "添加");
+            Click(Pushed<AgreeStatement>(), "同意");
+            Pushed<UploadImg>();
+        }
+
+        [Fact]
+        public void T13_FillATemplate_TheContractImageIsOfferedInTheChat_ThatOpenedTheList()
+        {
+            var user = SignIn("13800002021", 1);
+            Assert.True(DeviceLoop.Invoke(() => Logic.Chat.NewChatClient.InitLocalData()));   // the chat data of the log-in
+            var chat = Open(DeviceLoop.Run(() => new Pages.Chat.Chat { BindingContext = new Model.DB.ChatIndex { Id = 1, Type = Model.DB.ChatIndexType.Group, Name = "西安钢材" } }));
+            var main = Templates(3);
+            var list = Find<ListView>(main, "listView");
+            DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, Items<Agreement>(list).Single(a => a.name == "钢材购销合同"))).SendTapped());
+            var form = Pushed<TemplateList>();
+            var fields = Find<ListView>(form, "listView");
+            Assert.Equal(new[] { "甲方(需方)", "乙方(供方)", "品名", "规格", "数量(吨)", "单价(元/吨)", "交货地点" }, Items<EntryObject>(fields).Select(f => f.value));
+            foreach (var (label, text) in new[] { ("甲方(需方)", "西安秦岭钢铁贸易有限公司"), ("数量(吨)", "30") })
+                DeviceLoop.Run(() => Row(fields, Items<EntryObject>(fields).Single(f => f.value == label)).Descendants().OfType<Entry>().Single().Text = text);
+            DeviceHook.Answer = r => r.Kind == "alert" ? "发送" : null;
+            Press(form, "生成");
+            Assert.True(Until(() => Top == main));
+            Assert.Contains(DeviceHook.History, r => r.Kind == "alert" && r.Title == "钢材购销合同" && r.Message == "是否发送该合同");
+            var file = Directory.EnumerateFiles(Path.Combine(Fx.Server.DataDir, "files"), "contract_*").Single(f => File.ReadAllText(f).Contains("西安秦岭钢铁贸易有限公司"));
+            Assert.Contains("数量(吨)：30", File.ReadAllText(file));
+            var url = Images.Url(Path.GetFileName(file));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Messages.Any(m => m.Source == user.id && m.Target == 1 && m.ContentType == 2 && m.Content == url + "," + url); }));
+        }
+
+        [Fact]
+        public void T13_ContractImage_SendToAContact_PublishToPosts_AndShare()
+        {
+            SignIn("13800002023");
+            var photo = Path.Combine(Path.GetTempPath(), "contract_filled.png");
+            File.WriteAllBytes(photo, Images.Placeholder(photo));
+            var big = Open(DeviceLoop.Run(() => new PreViewBigImage { BindingContext = new Model.Dynamic.ViewBigImage { urls = { photo } } }));
+            Assert.Equal("1/1", Find<Label>(big, "indexLabel").Text);
+            void Menu() => DeviceLoop.Run(() => big.Descendants().OfType<MR.Gestures.Image>().Single().SendLongPressing());
+
+            Menu();
+            Assert.True(Until(() => Find<AbsoluteLayout>(big, "div").IsVisible));
+            Press(big, "发送给联系人");
+            var forward = Pushed<Pages.Chat.Multiselect>();
+            var message = (Model.DB.ChatMessage)forward.BindingContext;
+            Assert.Equal(Model.DB.ContentType.Chat_Image, message.ContentType);
+            Assert.Equal(2, message.Content.Split(',').Count(p => p.StartsWith("http://api.example/v1/image/files/")));
+            DeviceLoop.Run(() => Nav.PopAsync());
+
+            Assert.True(Until(() => Top == big));
+            Press(big, "share1.png");
+            Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Options.Contains(photo));
+
+            Menu();
+            Press(big, "发表动态");
+            Assert.Equal(photo, Pushed<Pages.Dynamic.DynamicPublish>().BindingContext);
         }
     }
 }

@@ -443,6 +443,7 @@ namespace ellavio.Pages.Chat
         protected override void OnAppearing()
         {
             MemoryCacheUtility.SelectImagePageName = pageName;
+            App.openChatPage = this;
 
             CrossMediaManager.Current.MediaFinished += Current_MediaFinished;
             CrossMediaManager.Current.MediaFailed += Current_MediaFailed;
@@ -835,6 +836,21 @@ namespace ellavio.Pages.Chat
                 }
                 var paths = model.filePath.Split(',');
                 var result = await NewChatClient.SendMessage((ChatMessageType)ChatData.Type, ChatData.Id, paths[0] + "," + paths[1], ContentType.Chat_Image);
+                if (result != SendResult.SendSuccess)
+                {
+                    UserDialogs.Instance.Toast(NewChatClient.SendResultToString(result));
+                }
+            }
+        }
+
+        /// <summary>
+        /// 电子合同生成图片后: 本聊天仍打开时询问, 确认后作为图片消息发送
+        /// </summary>
+        public async void ShowChatPopAgreemetImage(string name, string id, string picPath)
+        {
+            if (Navigation.NavigationStack.Contains(this) && await DisplayAlert(name, "是否发送该合同", "发送", "取消"))
+            {
+                var result = await NewChatClient.SendMessage((ChatMessageType)ChatData.Type, ChatData.Id, picPath + "," + picPath, ContentType.Chat_Image);
                 if (result != SendResult.SendSuccess)
                 {
                     UserDialogs.Instance.Toast(NewChatClient.SendResultToString(result));
