@@ -403,9 +403,11 @@ namespace ellavio.Tests
         [Fact]
         public void T13_FillATemplate_TheContractImageIsOfferedInTheChat_ThatOpenedTheList()
         {
-            var user = SignIn("13800002021", 1);
+            Register("13800002024", "secret1");
+            int partner = Fx.Server.Store.UserByMobile("13800002024").Id;
+            var user = SignIn("13800002021");
             Assert.True(DeviceLoop.Invoke(() => Logic.Chat.NewChatClient.InitLocalData()));   // the chat data of the log-in
-            var chat = Open(DeviceLoop.Run(() => new Pages.Chat.Chat { BindingContext = new Model.DB.ChatIndex { Id = 1, Type = Model.DB.ChatIndexType.Group, Name = "西安钢材" } }));
+            Open(DeviceLoop.Run(() => new Pages.Chat.Chat { BindingContext = new Model.DB.ChatIndex { Id = partner, Type = Model.DB.ChatIndexType.User } }));
             var main = Templates(3);
             var list = Find<ListView>(main, "listView");
             DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, Items<Agreement>(list).Single(a => a.name == "钢材购销合同"))).SendTapped());
@@ -421,7 +423,8 @@ namespace ellavio.Tests
             var file = Directory.EnumerateFiles(Path.Combine(Fx.Server.DataDir, "files"), "contract_*").Single(f => File.ReadAllText(f).Contains("西安秦岭钢铁贸易有限公司"));
             Assert.Contains("数量(吨)：30", File.ReadAllText(file));
             var url = Images.Url(Path.GetFileName(file));
-            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Messages.Any(m => m.Source == user.id && m.Target == 1 && m.ContentType == 2 && m.Content == url + "," + url); }));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Messages.Any(m => m.Source == user.id && m.Target == partner && m.ContentType == 2 && m.Content == url + "," + url); }));
+            DeviceLoop.Invoke(() => Nav.PopToRootAsync());   // a closed Chat no longer follows the player
         }
 
         [Fact]
