@@ -165,6 +165,7 @@ public static class Router
         ChatApi.Register();
         UploadApi.Register();
         Images.Register();
+        ToolApi.Register();
         EntdirApi.Register();
         TextureApi.Register();
         ContractApi.Register();
