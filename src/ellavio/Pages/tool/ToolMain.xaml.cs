@@ -2,7 +2,10 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.Logic.Utility;
+using ellavio.Pages.tool.agreement;
 using ellavio.Pages.tool.calculate;
+using ellavio.Pages.tool.entdir;
+using ellavio.Pages.tool.material;
 using ellavio.Pages.tool.mulselect;
 using ellavio.Pages.tool.quote;
 
@@ -42,10 +45,28 @@ namespace ellavio.Pages.tool
             OpenPage(OtherMulSelectPage.pageName, () => new OtherMulSelectPage { BindingContext = ((View)sender).ClassId });
         }
 
+        //钢企名录
+        void onEntdirTapped(object sender, EventArgs args)
+        {
+            OpenPage(EntdirMain.pageName, () => new EntdirMain());
+        }
+
+        //材质书(免责声明 → 钢厂 → 品名 → 规格)
+        void onMaterialTapped(object sender, EventArgs args)
+        {
+            OpenPage(Statement.pageName, () => new Statement { BindingContext = 1 });
+        }
+
         //报价单
         void onQuoteTapped(object sender, EventArgs args)
         {
             OpenPage(QuoteMain.pageName, () => new QuoteMain());
+        }
+
+        //合同
+        void onAgreementTapped(object sender, EventArgs args)
+        {
+            OpenPage(AgreeMantMain.pageName, () => new AgreeMantMain());
         }
     }
 }
