@@ -225,6 +225,9 @@ namespace ellavio.Tests
 
             var collSearch = Open(DeviceLoop.Run(() => new EntdirCollectionSearch()));
             var found = Find<ListView>(collSearch, "listView");
+            DeviceLoop.Run(() => found.SendRefreshing());   // without a key
+            Toasted("请输入关键词");
+            Assert.False(found.IsRefreshing);
             Type(collSearch, "SearchKey", "钛谷");
             Press(collSearch, "search.png");
             Assert.True(Until(() => found.Items.Count == 1));

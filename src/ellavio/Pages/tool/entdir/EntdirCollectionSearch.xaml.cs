@@ -174,6 +174,7 @@ namespace ellavio.Pages.tool.entdir
                 listView.IsRefreshing = false;
             } else {
                 Acr.UserDialogs.UserDialogs.Instance.Toast ("请输入关键词");
+                listView.IsRefreshing = false;
             }
         }
 
