@@ -6,6 +6,7 @@ using ellavio.Logic.Tool;
 using ellavio.Logic.Utility;
 using ellavio.Model.Server;
 using ellavio.Model.Tool;
+using ellavio.Pages.tool.agreement;
 using ellavio.Pages.tool.entdir;
 using ellavio.Pages.tool.material;
 using EllavioServer;
@@ -24,7 +25,7 @@ namespace ellavio.Tests
         {
             CacheUtility.Remove("LastSelectCity");
             MemoryCacheUtility.Remove(LocationUtility.MemoryCacheLocationKey);
-            EntdirMain.IsNeedRefresh = false;
+            EntdirMain.IsNeedRefresh = AgreeMantMain.IsNeedRefresh = false;
         }
 
         // A registered user, logged in on the app.
@@ -60,10 +61,19 @@ namespace ellavio.Tests
             return (T)Top;
         }
 
+        // The tool tab as MainPage hosts it, then its entry (钢企名录, 材质书, 合同) tapped.
+        T Tool<T>(string entry) where T : Page
+        {
+            var tab = new Pages.tool.ToolMain();
+            Open(new ContentPage { Content = tab });
+            Tap(tab, entry);
+            return Pushed<T>();
+        }
+
         [Fact]
         public void T5_Directory_ListsTheCityCards_PagesAndRefreshes()
         {
-            var main = Open(DeviceLoop.Run(() => new EntdirMain()));
+            var main = Tool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
             Assert.Equal("陕西-西安", Find<Label>(main, "location").Text);
@@ -87,7 +97,7 @@ namespace ellavio.Tests
         public void T5_CityPicker_ProvinceThenCity_CurrentPosition_AndTheLocationListener()
         {
             DeviceHook.Answer = r => r.Kind == "location" ? "31.2304,121.4737" : null;   // the phone is in 上海
-            var main = Open(DeviceLoop.Run(() => new EntdirMain()));
+            var main = Tool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
 
@@ -121,7 +131,7 @@ namespace ellavio.Tests
         [Fact]
         public void T5_Call_OneNumberDialsOnceUntilUnlocked_SeveralOfferTheChoice()
         {
-            var main = Open(DeviceLoop.Run(() => new EntdirMain()));
+            var main = Tool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
             var one = Items<Entdir>(list).First(c => !c.mobile.Contains("/"));
@@ -143,7 +153,7 @@ namespace ellavio.Tests
         [Fact]
         public void T6_Search_EmptyKeyNothingFoundResultsAndNoMore()
         {
-            var main = Open(DeviceLoop.Run(() => new EntdirMain()));
+            var main = Tool<EntdirMain>("entdirTap");
             Click(main, "公司名、钢厂、品名");
             var search = Pushed<EntdirSearch>();
             var list = Find<ListView>(search, "listView");
@@ -171,7 +181,7 @@ namespace ellavio.Tests
         [Fact]
         public void T7_Collect_FromTheDirectory_ThenDeleteFromTheCollection()
         {
-            var main = Open(DeviceLoop.Run(() => new EntdirMain()));
+            var main = Tool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
             var card = Items<Entdir>(list)[0];
@@ -215,6 +225,9 @@ namespace ellavio.Tests
 
             var collSearch = Open(DeviceLoop.Run(() => new EntdirCollectionSearch()));
             var found = Find<ListView>(collSearch, "listView");
+            DeviceLoop.Run(() => found.SendRefreshing());   // without a key
+            Toasted("请输入关键词");
+            Assert.False(found.IsRefreshing);
             Type(collSearch, "SearchKey", "钛谷");
             Press(collSearch, "search.png");
             Assert.True(Until(() => found.Items.Count == 1));
@@ -230,7 +243,7 @@ namespace ellavio.Tests
         public void T8_ShowMeHere_WithoutMillAndTrade_OpensTheProfile_WithThemTheCardIsListed()
         {
             var user = SignIn("13800002010", 16);
-            var main = Open(DeviceLoop.Run(() => new EntdirMain()));
+            var main = Tool<EntdirMain>("entdirTap");
             Press(main, "我要出现这里");
             Toasted("必须填写“钢厂”和“品名”，才能在钢企名录中展示！");
             Pushed<Pages.My.MyModifyInfo>();
@@ -258,7 +271,7 @@ namespace ellavio.Tests
         // Statement (同意) → MulSelectSteel → MulSelectTrade → [MulSelectStandard] → MaterialPage.
         MaterialPage Certificate(int type, string steel, string trade, string standard = null)
         {
-            var statement = Open(DeviceLoop.Run(() => new Statement { BindingContext = type }));
+            var statement = type == 1 ? Tool<Statement>("materialTap") : Open(DeviceLoop.Run(() => new Statement { BindingContext = type }));
             Click(statement, "同意");
             var steels = Find<ListView>(Pushed<MulSelectSteel>(), "listView");
             Assert.True(Until(() => steels.Items.Count > 0));
@@ -320,6 +333,138 @@ namespace ellavio.Tests
             DeviceLoop.Run(() => Nav.PopToRootAsync());
 
             Certificate(1, "宝钢", "冷轧板卷", "SPCC 1.0*1250*C");   // the standard picker stays to be chosen from
+        }
+
+        AgreeMantMain Templates(int count)
+        {
+            var main = Tool<AgreeMantMain>("agreementTap");
+            Assert.True(Until(() => Find<ListView>(main, "listView").Items.Count == count));
+            return main;
+        }
+
+        static void LongPress(ListView list, object item) => DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, item)).SendLongPressing());
+
+        static void TapView(View view) => DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+
+        [Fact]
+        public void T12_UploadTemplate_PickPreviewDeleteSubmit_ListedAsPending()
+        {
+            var user = SignIn("13800002022");
+            var main = Templates(3);
+            Press(main, "添加");
+            var upload = Pushed<UploadImg>();
+            Press(upload, "提交");
+            Toasted("请上传合同模板");
+
+            var photos = new[] { "contract1.png", "contract2.png" }.Select(n => Path.Combine(Path.GetTempPath(), n)).ToList();
+            foreach (var photo in photos) File.WriteAllBytes(photo, Images.Placeholder(photo));
+            DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", photos) : null;
+            var tiles = Enumerable.Range(0, 3).Select(i => (View)Find<Image>(upload, "Grid0" + i + "img").Parent).ToList();
+            TapView(tiles[0]);
+            Toasted("上传成功2张");
+            Assert.True(tiles[2].IsVisible);
+            var shown = new[] { 0, 1 }.Select(i => ((UriImageSource)Find<Image>(upload, "Grid0" + i + "img").Source).Uri.ToString()).ToList();
+
+            TapView(tiles[0]);   // the first picture, big, with 删除
+            var preview = Pushed<Pages.Dynamic.PreViewImage>();
+            Press(preview, "删除");
+            Press(preview, "back.png");
+            Assert.True(Until(() => Top == upload));
+            Assert.Equal(shown[1], ((UriImageSource)Find<Image>(upload, "Grid00img").Source).Uri.ToString());
+            Assert.False(tiles[2].IsVisible);
+
+            Type(upload, "ModelNameEntry", "我的购销合同");
+            Press(upload, "提交");
+            Click(Pushed<UploadTip>(), "确定");
+            Assert.True(Until(() => Top == main && Find<ListView>(main, "listView").Items.Count == 4));
+            var mine = Items<Agreement>(Find<ListView>(main, "listView")).First();
+            Assert.Equal(("我的购销合同", 0), (mine.name, mine.state));
+            lock (Fx.Server.Store.Sync)
+                Assert.StartsWith(shown[1] + ",", Fx.Server.Store.Data.ContractTemplates.Single(t => t.Uid == user.id).Images);
+        }
+
+        [Fact]
+        public void T14_Templates_PendingOneToasts_LongPressDeletes_EmptyListAddsThroughTheStatement()
+        {
+            SignIn("13800002020");
+            var main = Templates(3);
+            var list = Find<ListView>(main, "listView");
+            var pending = Items<Agreement>(list).Single(a => a.state != 1);
+            DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, pending)).SendTapped());
+            Toasted("审核中");
+            Assert.Same(main, Top);
+
+            LongPress(list, pending);   // answered 取消
+            Assert.Contains(DeviceHook.History, r => r.Kind == "alert" && r.Message == "是否删除合同模板");
+            Assert.Equal(3, list.Items.Count);
+            DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
+            foreach (var template in Items<Agreement>(list))
+            {
+                LongPress(list, template);
+                Assert.True(Until(() => !list.Items.Contains(template)));
+            }
+            Assert.Equal(3, Shown("toast").Count(t => t == "删除成功"));
+
+            main = Templates(0);   // gone for this user
+            Assert.True(Until(() => Find<StackLayout>(main, "NoneModelLayout").IsVisible));
+            Press(main, "添加");
+            Click(Pushed<AgreeStatement>(), "同意");
+            Pushed<UploadImg>();
+        }
+
+        [Fact]
+        public void T13_FillATemplate_TheContractImageIsOfferedInTheChat_ThatOpenedTheList()
+        {
+            Register("13800002024", "secret1");
+            int partner = Fx.Server.Store.UserByMobile("13800002024").Id;
+            var user = SignIn("13800002021");
+            Assert.True(DeviceLoop.Invoke(() => Logic.Chat.NewChatClient.InitLocalData()));   // the chat data of the log-in
+            Open(DeviceLoop.Run(() => new Pages.Chat.Chat { BindingContext = new Model.DB.ChatIndex { Id = partner, Type = Model.DB.ChatIndexType.User } }));
+            var main = Templates(3);
+            var list = Find<ListView>(main, "listView");
+            DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, Items<Agreement>(list).Single(a => a.name == "钢材购销合同"))).SendTapped());
+            var form = Pushed<TemplateList>();
+            var fields = Find<ListView>(form, "listView");
+            Assert.Equal(new[] { "甲方(需方)", "乙方(供方)", "品名", "规格", "数量(吨)", "单价(元/吨)", "交货地点" }, Items<EntryObject>(fields).Select(f => f.value));
+            foreach (var (label, text) in new[] { ("甲方(需方)", "西安秦岭钢铁贸易有限公司"), ("数量(吨)", "30") })
+                DeviceLoop.Run(() => Row(fields, Items<EntryObject>(fields).Single(f => f.value == label)).Descendants().OfType<Entry>().Single().Text = text);
+            DeviceHook.Answer = r => r.Kind == "alert" ? "发送" : null;
+            Press(form, "生成");
+            Assert.True(Until(() => Top == main));
+            Assert.Contains(DeviceHook.History, r => r.Kind == "alert" && r.Title == "钢材购销合同" && r.Message == "是否发送该合同");
+            var file = Directory.EnumerateFiles(Path.Combine(Fx.Server.DataDir, "files"), "contract_*").Single(f => File.ReadAllText(f).Contains("西安秦岭钢铁贸易有限公司"));
+            Assert.Contains("数量(吨)：30", File.ReadAllText(file));
+            var url = Images.Url(Path.GetFileName(file));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Messages.Any(m => m.Source == user.id && m.Target == partner && m.ContentType == 2 && m.Content == url + "," + url); }));
+            DeviceLoop.Invoke(() => Nav.PopToRootAsync());   // a closed Chat no longer follows the player
+        }
+
+        [Fact]
+        public void T13_ContractImage_SendToAContact_PublishToPosts_AndShare()
+        {
+            SignIn("13800002023");
+            var photo = Path.Combine(Path.GetTempPath(), "contract_filled.png");
+            File.WriteAllBytes(photo, Images.Placeholder(photo));
+            var big = Open(DeviceLoop.Run(() => new PreViewBigImage { BindingContext = new Model.Dynamic.ViewBigImage { urls = { photo } } }));
+            Assert.Equal("1/1", Find<Label>(big, "indexLabel").Text);
+            void Menu() => DeviceLoop.Run(() => big.Descendants().OfType<MR.Gestures.Image>().Single().SendLongPressing());
+
+            Menu();
+            Assert.True(Until(() => Find<AbsoluteLayout>(big, "div").IsVisible));
+            Press(big, "发送给联系人");
+            var forward = Pushed<Pages.Chat.Multiselect>();
+            var message = (Model.DB.ChatMessage)forward.BindingContext;
+            Assert.Equal(Model.DB.ContentType.Chat_Image, message.ContentType);
+            Assert.Equal(2, message.Content.Split(',').Count(p => p.StartsWith("http://api.example/v1/image/files/")));
+            DeviceLoop.Run(() => Nav.PopAsync());
+
+            Assert.True(Until(() => Top == big));
+            Press(big, "share1.png");
+            Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Options.Contains(photo));
+
+            Menu();
+            Press(big, "发表动态");
+            Assert.Equal(photo, Pushed<Pages.Dynamic.DynamicPublish>().BindingContext);
         }
     }
 }
