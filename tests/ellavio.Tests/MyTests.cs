@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using ellavio.Logic;
-using ellavio.Logic.Api;
 using ellavio.Logic.Utility;
 using ellavio.Model;
 using ellavio.Model.Chat;
@@ -16,16 +15,45 @@ using Xunit;
 
 namespace ellavio.Tests
 {
-    public class MyTests : AppTest
+    public class MyTests : AppTest, System.IDisposable
     {
         public MyTests(AppFixture fx) : base(fx) { }
 
-        // A registered user with circles, logged in through the Login page.
-        void LoggedIn(string mobile, string password = "secret1")
+        // What MyView left on the device loop (it shows the user it was told of) runs before the next test's app starts.
+        void System.IDisposable.Dispose()
+        {
+            DeviceLoop.Run(() => { });
+            Dispose();
+        }
+
+        // The 我的 tab as MainPage hosts it: MyView on the root page.
+        MyView My()
+        {
+            var view = DeviceLoop.Run(() => new MyView());
+            DeviceLoop.Run(() => ((ContentPage)Nav.NavigationStack[0]).Content = view);
+            return view;
+        }
+
+        // A registered user with circles, logged in from the 我的 tab (its gate opens Login); MyView shows who it is.
+        MyView LoggedIn(string mobile, string password = "secret1")
         {
             Register(mobile, password, 1, 2);
-            LogIn(mobile, password);
-            Assert.True(Until(() => Nav.NavigationStack.Count == 1 && ChatCache.user.mobile == mobile), string.Join("\n", DeviceHook.History));
+            var my = My();
+            var login = Enter<Login>(my, "登录/注册");
+            Type(login, "mobile", mobile);
+            Type(login, "password", password);
+            Click(login, "loginbtn");
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1 && Find<Label>(my, "name").Text == "张三" && Find<Label>(my, "shortCompany").Text == "示例钢贸"),
+                string.Join("\n", DeviceHook.History));
+            return my;
+        }
+
+        // An entry of MyView (by the x:Name of its tap, or its text) and the page it opens.
+        T Enter<T>(Element from, string entry) where T : Page
+        {
+            if (from.FindByName(entry) is TapGestureRecognizer) Tap(from, entry); else TapText(from, entry);
+            Assert.True(Until(() => Top is T), Top.GetType().Name + "\n" + string.Join("\n", DeviceHook.History));
+            return (T)Top;
         }
 
         void LogIn(string mobile, string password)
@@ -63,17 +91,6 @@ namespace ellavio.Tests
             Assert.True((form == null ? http.GetAsync(url) : http.PostAsync(url, new FormUrlEncodedContent(form))).Result.IsSuccessStatusCode);
         }
 
-        // The circle page as MyView's 圈子 opens it (switch mode).
-        ContentPage OpenCoterie()
-        {
-            var page = new MyCoterie(false);
-            new CircleClient().GetAllCircle(new Dictionary<string, string> { { "latitude", "34.26" }, { "longitude", "108.95" } });
-            page.BindingContext = false;
-            Open(page);
-            Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
-            return page;
-        }
-
         // MyCoterie's search: once the circles are loaded, type the key and tap the circle found.
         void SearchAndTapCircle(Page coterie, string key, int id)
         {
@@ -99,8 +116,7 @@ namespace ellavio.Tests
         [Fact]
         public void U9_EditMillsAndTrades_SelectSearchAndDeselect_StoredWithTheirNames()
         {
-            LoggedIn("13900000901");
-            var info = Open(new MyModifyInfo());
+            var info = Enter<MyModifyInfo>(LoggedIn("13900000901"), "个人资料");
             Tap(info, "steel");
             Assert.True(Until(() => Top is Select && Find<ListView>(Top, "GroupedView").ItemsSource != null));
             var select = Top;
@@ -140,14 +156,15 @@ namespace ellavio.Tests
         [Fact]
         public void U10_ChangeAvatar_FromTheGallery_UploadedShownAndKept()
         {
-            LoggedIn("13900001001");
-            var info = Open(new MyModifyInfo());
+            var my = LoggedIn("13900001001");
+            var info = Enter<MyModifyInfo>(my, "个人资料");
             var picked = Png();
             DeviceHook.Answer = r => r.Kind == "actionsheet" ? "相册" : r.Kind == "pickphoto" ? picked : null;
             TapView(Find<Image>(info, "avatarimg"));
             var user = Fx.Server.Store.UserByMobile("13900001001");
             Assert.True(Until(() => user.Img.Contains("ywg_user") && ChatCache.user.img == user.Img), string.Join("\n", DeviceHook.History));
-            Assert.True(Until(() => ((UriImageSource)Find<Image>(info, "avatarimg").Source).Uri.ToString() == user.Img.Split(',')[0]));
+            foreach (var shown in new Element[] { info, my })
+                Assert.True(Until(() => (Find<Image>(shown, "avatarimg").Source as UriImageSource)?.Uri.ToString() == user.Img.Split(',')[0]));
             var jpeg = new HttpClient().GetByteArrayAsync(user.Img.Split(',')[1]).Result;
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
         }
@@ -155,8 +172,7 @@ namespace ellavio.Tests
         [Fact]
         public void U13_FeedbackImages_PickedUploadedPreviewDelete_SentWithTheText()
         {
-            LoggedIn("13900001302");
-            var page = Open(new MyFeedback());
+            var page = Enter<MyFeedback>(LoggedIn("13900001302"), "feedback");
             var picked = new[] { Png(), Png(), Png() };
             DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", picked) : null;
             TapView((View)Find<Image>(page, "Grid00img").Parent);
@@ -189,18 +205,18 @@ namespace ellavio.Tests
             }
         }
 
-        static void Back() => DeviceLoop.Run(() => Application.Current.MainPage.Navigation.PopAsync());
+        void Back() => DeviceLoop.Run(() => Nav.PopAsync());
 
         [Fact]
         public void U11_Collections_PagedOpenByTypeDeleteWithTheConfirm()
         {
-            LoggedIn("13900001102");
+            var my = LoggedIn("13900001102");
             for (int i = 1; i <= 9; i++) Collected(20, 0, "文字收藏" + i);
             Collected(3, 23, "晚间播报：明日钢价预测");
             Collected(2, 5, "图集：走进现代化钢厂的智能车间");
             Collected(1, 1, "螺纹钢期货午后拉涨，现货成交明显放量");
             Collected(20, 0, "沙钢 螺纹钢 3900 现货");
-            var page = Open(new MyCollection());
+            var page = Enter<MyCollection>(my, "收藏");
             var list = Find<ListView>(page, "listview");
             Assert.True(Until(() => list.Items.Count == 13), string.Join("\n", DeviceHook.History));
             var items = list.Items.Cast<Collect>().ToList();
@@ -216,7 +232,6 @@ namespace ellavio.Tests
                 Assert.True(Until(() => Top.GetType() == opens), Top.GetType().Name);
                 Back();
                 Assert.True(Until(() => Top == page));
-                DeviceLoop.Pump(System.TimeSpan.FromSeconds(1)); // the same page opens once a second
             }
 
             DeviceHook.Answer = r => r.Kind == "alert" ? "删除" : null;
@@ -232,10 +247,10 @@ namespace ellavio.Tests
         [Fact]
         public void U11_CollectionSearch_EmptyKeyNoneFoundOpenAndDelete_TheListFollows()
         {
-            LoggedIn("13900001103");
+            var my = LoggedIn("13900001103");
             Collected(20, 0, "沙钢 螺纹钢 3900 现货");
             Collected(20, 0, "龙钢 盘螺 4100");
-            var page = Open(new MyCollection());
+            var page = Enter<MyCollection>(my, "收藏");
             var list = Find<ListView>(page, "listview");
             Assert.True(Until(() => list.Items.Count == 2));
             Click(page, "search_Button");
@@ -266,11 +281,11 @@ namespace ellavio.Tests
         [Fact]
         public void U11_EnterpriseTab_CallDeleteAndSearch()
         {
-            LoggedIn("13900001104");
+            var my = LoggedIn("13900001104");
             lock (Fx.Server.Store.Sync)
                 foreach (var id in new[] { 1, 3, 4 })
                     Fx.Server.Store.Data.CardCollects.Add(new EllavioServer.CardCollect { Uid = ChatCache.user.id, CardId = id, Ctime = id });
-            var page = Open(new MyCollection());
+            var page = Enter<MyCollection>(my, "收藏");
             TapText(page, "钢企名录");
             var list = Find<ListView>(page, "Entdirlistview");
             Assert.True(list.IsVisible && !Find<ListView>(page, "listview").IsVisible);
@@ -295,10 +310,45 @@ namespace ellavio.Tests
         }
 
         [Fact]
+        public void MyView_Gate_LoggedOutOpensLogin_WithoutCirclesPerfectInfo()
+        {
+            var my = My();
+            Assert.Equal("登录/注册", Find<Label>(my, "name").Text);
+            var login = Enter<Login>(my, "收藏");
+            Register("13900000401", "secret1");
+            Type(login, "mobile", "13900000401");
+            Type(login, "password", "secret1");
+            Click(login, "loginbtn");
+            Assert.True(Until(() => Top is PerfectInfo));
+            DeviceLoop.Run(() => Nav.PopToRootAsync()); // the app was closed on 完善信息 and opened again
+            my = My();
+            Assert.True(Until(() => Find<Label>(my, "name").Text == "点击完善资料"));
+            Enter<PerfectInfo>(my, "updatepwd");
+        }
+
+        [Fact]
+        public void MyView_DynamicAndContract_OpenTheirPages()
+        {
+            var my = LoggedIn("13900000402");
+            lock (Fx.Server.Store.Sync)
+            {
+                var posts = Fx.Server.Store.Data.Posts;
+                posts.Add(new EllavioServer.Post { Id = posts.Max(p => p.Id) + 1, Uid = ChatCache.user.id, Cid = 1, Content = "今日到货龙钢螺纹", Ctime = 1716174000 });
+            }
+            var personal = Enter<Pages.Dynamic.myDynamic.DynamicPersonal>(my, "动态");
+            Assert.Equal(ChatCache.user.id, personal.BindingContext);
+            var list = Find<ListView>(personal, "listView");
+            Assert.True(Until(() => Find<Label>(personal, "MobileLabel").Text == "13900000402" && list.Items.Count == 1));
+            Assert.Equal("今日到货龙钢螺纹", ((Model.Dynamic.DynamicMessage)list.Items[0]).content);
+            Back();
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            Enter<Pages.tool.agreement.AgreeMantMain>(my, "合同");
+        }
+
+        [Fact]
         public void U5_ChangePassword_TheNewOneLogsIn()
         {
-            LoggedIn("13900000501", "oldpass1");
-            var page = Open(new MyModifyPwd());
+            var page = Enter<MyModifyPwd>(LoggedIn("13900000501", "oldpass1"), "updatepwd");
             Type(page, "oldpass", "oldpass1");
             Type(page, "newpass", "newpass1");
             Type(page, "newpass1", "newpass1");
@@ -316,8 +366,7 @@ namespace ellavio.Tests
         [Fact]
         public void U5_ChangePassword_WrongOldOrDifferingPasswords_AreRefused()
         {
-            LoggedIn("13900000502", "oldpass2");
-            var page = Open(new MyModifyPwd());
+            var page = Enter<MyModifyPwd>(LoggedIn("13900000502", "oldpass2"), "updatepwd");
             Type(page, "oldpass", "oldpass2");
             Type(page, "newpass", "newpass2");
             Type(page, "newpass1", "newpass3");
@@ -334,9 +383,9 @@ namespace ellavio.Tests
         [Fact]
         public void U6_ChangePhone_InTwoSteps_TheNewNumberLogsIn()
         {
-            LoggedIn("13900000601");
+            var info = Enter<MyModifyInfo>(LoggedIn("13900000601"), "个人资料");
             Register("13900000603", "secret3");
-            var step1 = Open(new MyModifyPhone());
+            var step1 = Enter<MyModifyPhone>(info, "mobile");
             Assert.Equal("13900000601", Find<Entry>(step1, "mobile").Text);
             Tap(step1, "phone");
             Assert.Contains(DeviceHook.History, r => r.Kind == "dial" && r.Title == "4000000000");
@@ -365,19 +414,19 @@ namespace ellavio.Tests
             Assert.Single(Shown("toast"), "验证码错误");
             Type(step2, "code", sms);
             Click(step2, "ok");
-            Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
+            Assert.True(Until(() => Top == info && Find<Label>(info, "mobileLabel").Text == "13900000602"), string.Join("\n", DeviceHook.History));
             Assert.Equal("13900000602", ChatCache.user.mobile);
             Assert.Null(Fx.Server.Store.UserByMobile("13900000601"));
 
             LogIn("13900000602", "secret1");
-            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            Assert.True(Until(() => Top == info));
         }
 
         [Fact]
         public void U7_EditProfileTextsAndSex_StoredAndShown()
         {
-            LoggedIn("13900000701");
-            var info = Open(new MyModifyInfo());
+            var my = LoggedIn("13900000701");
+            var info = Enter<MyModifyInfo>(my, "个人资料");
             foreach (var (row, title, text) in new[] { ("name", "姓名", "王五"), ("cname", "公司简称", "秦岭钢贸"), ("caname", "公司全称", "西安秦岭钢铁贸易有限公司"), ("site", "办公地址", "西安市未央区钢材市场8号"), ("phone", "固定电话", "029-88886666") })
             {
                 Tap(info, row);
@@ -404,8 +453,7 @@ namespace ellavio.Tests
         [Fact]
         public void U7_EditProfileText_EmptyAndTooLong_AreRefused()
         {
-            LoggedIn("13900000702");
-            var info = Open(new MyModifyInfo());
+            var info = Enter<MyModifyInfo>(LoggedIn("13900000702"), "个人资料");
             foreach (var (row, text, message) in new[] { ("name", "", "请输入姓名"), ("cname", new string('钢', 17), "公司简称长度不能超过16个字"), ("site", new string('路', 41), "办公地址长度不能超过40个字") })
             {
                 Tap(info, row);
@@ -423,8 +471,8 @@ namespace ellavio.Tests
         [Fact]
         public void U8_SwitchCircles_RemoveAddSearch_StoredForTheUser()
         {
-            LoggedIn("13900000801");
-            var page = OpenCoterie();
+            var page = Enter<MyCoterie>(LoggedIn("13900000801"), "circlebtn");
+            Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
             var groups = Find<ListView>(page, "GroupedView");
             var slist = (List<ServerCircleList>)groups.ItemsSource;
             Assert.Equal(new[] { 1, 2 }, slist[0].Select(c => c.id));
@@ -444,8 +492,8 @@ namespace ellavio.Tests
         [Fact]
         public void U8_SwitchCircles_FollowLimitDuplicateAndEmpty_AreRefused()
         {
-            LoggedIn("13900000802");
-            var page = OpenCoterie();
+            var page = Enter<MyCoterie>(LoggedIn("13900000802"), "circlebtn");
+            Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
             var groups = Find<ListView>(page, "GroupedView");
             var slist = (List<ServerCircleList>)groups.ItemsSource;
             SearchAndTapCircle(page, "西安钢材", 1);
@@ -467,8 +515,8 @@ namespace ellavio.Tests
         [Fact]
         public void U12_InviteCode_CountsWhoRegisteredWithIt_AndShares()
         {
-            LoggedIn("13900001201");
-            var page = Open(DeviceLoop.Run(() => new MyInvite()));
+            var my = LoggedIn("13900001201");
+            var page = Enter<MyInvite>(my, "btnshare");
             var id = ChatCache.user.id.ToString();
             Assert.Equal(id, Find<Label>(page, "uidlable").Text);
             Assert.True(Until(() => Find<Label>(page, "number").Text == "0"));
@@ -479,15 +527,15 @@ namespace ellavio.Tests
             Post("verification/GetImgCode/?mobile=13900001202", null);
             Post("verification/GetCode", new Dictionary<string, string> { ["mobile"] = "13900001202", ["imgcode"] = Fx.Server.Captcha("13900001202") });
             Post("user/AddUsersNew", new Dictionary<string, string> { ["mobile"] = "13900001202", ["code"] = Fx.Server.SmsCode("13900001202"), ["password"] = "secret2", ["invite"] = id });
-            page = Open(DeviceLoop.Run(() => new MyInvite()));
+            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            page = Enter<MyInvite>(my, "btnshare");
             Assert.True(Until(() => Find<Label>(page, "number").Text == "1"));
         }
 
         [Fact]
         public void U13_Feedback_TextChecksAndSubmit_StoredByTheServer()
         {
-            LoggedIn("13900001301");
-            var page = Open(new MyFeedback());
+            var page = Enter<MyFeedback>(LoggedIn("13900001301"), "feedback");
             TapText(page, "提交");
             Toasted("请输入反馈内容");
             Type(page, "ContentEditor", new string('好', 141));
@@ -504,8 +552,8 @@ namespace ellavio.Tests
         [Fact]
         public void U15_Settings_SwitchesKeptPerUser_VersionAndClearCache()
         {
-            LoggedIn("13900001501");
-            var page = Open(new MySet());
+            var my = LoggedIn("13900001501");
+            var page = Enter<MySet>(my, "setting");
             Assert.Equal($"V{Config.VersionName} Build {Config.VersionCode}", Find<Label>(page, "versionLable").Text);
             Assert.False(Find<Switch>(page, "voice").IsToggled);
             Assert.True(Find<Switch>(page, "shock").IsToggled);
@@ -520,13 +568,13 @@ namespace ellavio.Tests
             Tap(page, "back");
 
             Assert.True(Until(() => Nav.NavigationStack.Count == 1));
-            page = Open(new MySet());
+            page = Enter<MySet>(my, "setting");
             Assert.True(Find<Switch>(page, "voice").IsToggled);
             Assert.False(Find<Switch>(page, "shock").IsToggled);
             Tap(page, "back");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1));
             UserInfo.SaveUser(new ServerUser { id = ChatCache.user.id + 1 });
-            page = Open(new MySet());
+            page = Enter<MySet>(my, "setting");
             Assert.False(Find<Switch>(page, "voice").IsToggled);
             Assert.True(Find<Switch>(page, "shock").IsToggled);
         }
@@ -534,28 +582,32 @@ namespace ellavio.Tests
         [Fact]
         public void U16_LogOut_ClearsTheUserAndEndsTheSession()
         {
-            LoggedIn("13900001601");
-            var page = Open(new MySet());
+            var my = LoggedIn("13900001601");
+            var page = Enter<MySet>(my, "setting");
             Click(page, "退出");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
             Assert.True(string.IsNullOrEmpty(ChatCache.user.mobile));
             Assert.True(string.IsNullOrEmpty(UserInfo.GetUser().mobile));
             Assert.Equal("", Fx.Server.Store.UserByMobile("13900001601").Tokenid);
             Assert.Contains(DeviceHook.History, r => r.Kind == "push" && r.ToString().Contains("语音"));
+            Assert.True(Until(() => Find<Label>(my, "name").Text == "登录/注册" && !Find<StackLayout>(my, "sexdiv").IsVisible && !Find<StackLayout>(my, "MyDetails").IsVisible));
+            Enter<Login>(my, "收藏");
         }
     
         [Fact]
         public void U11_AddTextCollection_EmptyRefused_TextStored()
         {
-            LoggedIn("13900001101");
-            var page = Open(new MyCollectionAdd());
+            var collection = Enter<MyCollection>(LoggedIn("13900001101"), "收藏");
+            var page = Enter<MyCollectionAdd>(collection, "添加");
             Click(page, "提交");
             Toasted("收藏内容不能为空");
             Type(page, "ContentEditor", "螺纹钢 HRB400 20mm 今日报价 3850");
             DeviceLoop.Pump(System.TimeSpan.FromSeconds(1)); // a second tap within a second counts as the same one
             Click(page, "提交");
             Toasted("收藏成功");
-            Assert.True(Until(() => Nav.NavigationStack.Count == 1));
+            var list = Find<ListView>(collection, "listview");
+            Assert.True(Until(() => Top == collection && list.Items.Count == 1));
+            Assert.IsType<Pages.My.ListCell.TxtCollectionCell>(list.CellFor(list.Items[0]));
             var stored = Fx.Server.Store.Data.Collects.Single(c => c.Uid == ChatCache.user.id);
             Assert.Equal((20, "螺纹钢 HRB400 20mm 今日报价 3850"), (stored.Type, stored.Content));
         }
@@ -563,8 +615,8 @@ namespace ellavio.Tests
         [Fact]
         public void U14_Faq_ShowsThePage_PausesWithTheApp_OfflineSaysSo()
         {
-            LoggedIn("13900001401");
-            var page = Open(new MyProblem());
+            var my = LoggedIn("13900001401");
+            var page = Enter<MyProblem>(my, "Problem");
             var wv = Find<WebView>(page, "wv");
             Assert.Equal("http://faq.example/problem", wv.Source.ToString());
             DeviceLoop.Run(() => Model.Massage.GM.App_OnSleep.Send());
@@ -576,7 +628,7 @@ namespace ellavio.Tests
             Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
             try
             {
-                page = Open(new MyProblem());
+                page = Enter<MyProblem>(my, "Problem");
                 Toasted("请先打开您的网络");
                 Assert.Null(Find<WebView>(page, "wv").Source);
             }
