@@ -165,12 +165,14 @@ public static class Router
         ChatApi.Register();
         UploadApi.Register();
         Images.Register();
+        ToolApi.Register();
         EntdirApi.Register();
         TextureApi.Register();
         ContractApi.Register();
         NewsApi.Register();
         CollectApi.Register();
         AppInfoApi.Register();
+        DynamicApi.Register();
     }
 
     public static void Add(string host, string route, Func<Call, JsonNode> handler) => Json[host + "/" + route] = handler;
