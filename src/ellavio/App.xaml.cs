@@ -1,6 +1,10 @@
+using System.IO;
+using FormsControls.Base;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ellavio.DS;
+using ellavio.DS.DSHelper;
 using ellavio.Logic.Chat;
 using ellavio.Model.Massage;
 
@@ -27,6 +31,26 @@ namespace ellavio
             DependencyService.Register<INewsAudio, NewsAudioService>();
             //聊天本地数据库
             NewChatClient.SyncCreateTables();
+
+            MainPage = FirstPage();
+        }
+
+        /// <summary>
+        /// 首屏: 上次启动缓存了广告(NewsView 保存的 GetAdverts 数据)则先显示广告页, 否则直接进入主页
+        /// </summary>
+        protected virtual Page FirstPage()
+        {
+            string filename = FileHelper.GetCacheDirectory() + "/ywgo_cache_adfilename.txt";
+            if (File.Exists(filename))
+            {
+                var ad = JArray.Parse(File.ReadAllText(filename))[0];
+                return new Pages.AdPage(ad.Value<int>("ptime"), ad.Value<int>("ctime"), ad.Value<string>("img"), ad.Value<string>("url"));
+            }
+            var main = new Pages.MainPage();
+            NavigationPage nav = Device.RuntimePlatform == Device.Android ? new AnimationNavigationPage(main) : new NavigationPage(main);
+            nav.BarBackgroundColor = Color.FromHex("#4bc1d2");
+            nav.BarTextColor = Color.White;
+            return nav;
         }
 
         protected override void OnStart()

@@ -8,7 +8,7 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Camera, Photos, Storage }
+    public enum Permission { Camera, Location, Microphone, Photos, Storage }
 
     public enum PermissionStatus { Denied, Granted }
 }

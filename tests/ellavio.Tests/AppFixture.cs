@@ -58,9 +58,14 @@ namespace ellavio.Tests
             DeviceHook.Answer = r => r.Kind == "location" ? "34.26,108.95" : null;
             UserInfo.RemoveUser();
             ChatCache.user = new ServerUser();
-            App = new App();
-            App.MainPage = new NavigationPage(new ContentPage());
+            App = new SectionApp();
             App.SendStart();
+        }
+
+        // The app with a blank root page instead of its start (AdPage / MainPage): a section's test puts its view there.
+        sealed class SectionApp : App
+        {
+            protected override Page FirstPage() => new NavigationPage(new ContentPage());
         }
 
         public void Dispose() => DeviceHook.Answer = null;

@@ -46,7 +46,7 @@ namespace ellavio.Tests
         }
 
         // Another user, logged in through the server's HTTP API: (id, token).
-        static (int, string) Other(string mobile)
+        internal static (int, string) Other(string mobile)
         {
             var body = Post("http://api.mall.example/v1/index/LoginInfo", new Dictionary<string, string> { ["mobile"] = mobile, ["password"] = "123456" });
             return (body["data"]["user"].Value<int>("id"), body["data"]["user"].Value<string>("tokenid"));
@@ -61,7 +61,7 @@ namespace ellavio.Tests
         }
 
         // The other user sends through the chat server's HTTP API.
-        static JObject Send((int, string) from, ChatMessageType type, int target, string content, ContentType ct = ContentType.Chat_Text) =>
+        internal static JObject Send((int, string) from, ChatMessageType type, int target, string content, ContentType ct = ContentType.Chat_Text) =>
             Post("http://newchatapi.example:34568/v1/message/Send", new Dictionary<string, string>
             {
                 ["type"] = ((int)type).ToString(), ["target"] = target.ToString(), ["content"] = content, ["contenttype"] = ((int)ct).ToString(),

@@ -11,14 +11,13 @@ using ellavio.Logic.Chat;
 using ellavio.Logic;
 using ellavio.Logic.Api;
 using ellavio.DS.DSHelper;
-using ellavio.Pages.Set;
 using ellavio.Pages.RegLogin;
 using ellavio.Logic.news;
 using ellavio.Model;
 using System.Threading.Tasks;
 using ellavio.Model.Massage;
+using ellavio.Model.Network;
 using ellavio.Model.View;
-using ellavio.Model.User;
 using ellavio.Pages.News;
 using System.Linq;
 using ellavio.Pages.My;
@@ -412,6 +411,18 @@ namespace ellavio.Pages
             AllClassCache(cl);
         }
 
+        /// <summary>
+        /// 申请应用用到的权限: 定位、存储(图片、语音)、相机、麦克风(语音消息)
+        /// </summary>
+        Task AndroidRequestPermissions()
+        {
+            return PermissionUtility.RequestPermissions(
+                Plugin.Permissions.Abstractions.Permission.Location,
+                Plugin.Permissions.Abstractions.Permission.Storage,
+                Plugin.Permissions.Abstractions.Permission.Camera,
+                Plugin.Permissions.Abstractions.Permission.Microphone);
+        }
+
         async void AllClassCache(ClassLoad classLoad)
         {
             if (classLoad != null && classLoad.status == 1 && classLoad.data != null && classLoad.data.Count > 0)
@@ -555,7 +566,7 @@ namespace ellavio.Pages
         private void CoterieTapped(object sender, EventArgs e)
         {
 
-            int index = Convert.ToInt32(newsLayout.BindingContext);
+            int index = Convert.ToInt32(chatLayout.BindingContext);
 
             if (CheckLogin(index))
                 return;
