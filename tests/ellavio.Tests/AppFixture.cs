@@ -53,6 +53,7 @@ namespace ellavio.Tests
         protected AppTest(AppFixture fx)
         {
             Fx = fx;
+            DeviceLoop.Run(() => { });   // what the last test's views left on the device loop runs before this test's state
             MessagingCenter.ClearSubscribers();
             DeviceHook.History.Clear();
             DeviceHook.Answer = r => r.Kind == "location" ? "34.26,108.95" : null;
