@@ -403,7 +403,7 @@ namespace ellavio.Tests
             Assert.True(Until(() => Top is GroupSet && Find<Switch>(Top, "isvoice").IsToggled));
             Assert.Equal("邯郸钢铁(" + Fx.Server.Store.Followers(8) + ")", Find<Label>(Top, "cname").Text);
             DeviceLoop.Run(() => Find<Switch>(Top, "isvoice").IsToggled = false);
-            Assert.True(Until(() => Fx.Server.Store.Data.GroupPushes.Any(p => p.Uid == ChatCache.user.id && p.Gid == 8 && p.IsPush == 0)));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.GroupPushes.Any(p => p.Uid == ChatCache.user.id && p.Gid == 8 && p.IsPush == 0); }));
             Assert.True(Until(() => DeviceLoop.Invoke(() => NewChatClient.GetGroupInfo(8)).IsPush == 0));
             DeviceLoop.Invoke(() => Nav.PopToRootAsync());   // back to the 圈子 tab: no chat is open
             DeviceLoop.Pump(TimeSpan.FromMilliseconds(200));   // and the list it reloads on appearing is read
@@ -466,7 +466,7 @@ namespace ellavio.Tests
             TapView(send);
             Toasted("转发成功");
             var forwarded = Fx.Server.Store.Data.Messages.Where(m => m.Source == ChatCache.user.id && m.Content == "无锡304报价15800");
-            Assert.True(Until(() => forwarded.Count() == 2), string.Join("\n", Fx.Server.Store.Data.Messages.Select(m => m.Source + " " + m.Target + " " + m.Content)) + ChatCache.user.id);
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return forwarded.Count() == 2; }), string.Join("\n", Fx.Server.Store.Data.Messages.Select(m => m.Source + " " + m.Target + " " + m.Content)) + ChatCache.user.id);
             Assert.Equal(new[] { (2, 9), (1, third.Item1) }, forwarded.Select(m => (m.MessageType, m.Target)).OrderByDescending(t => t.Item1));
             Assert.True(Until(() => Top is ChatTxt));
             DeviceLoop.Invoke(() => Nav.PopAsync());

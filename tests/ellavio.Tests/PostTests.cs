@@ -297,9 +297,9 @@ namespace ellavio.Tests
             TapOn(Find<View>(cell, "zanLayout"));
             Assert.True(Until(() => Shows(cell, "LikeimgFull")));
             Assert.Equal("3", Text(cell, "zanCountLabel"));
-            Assert.True(Until(() => Fx.Server.Store.Data.Praises.Any(z => z.Did == 1 && z.Uid == ChatCache.user.id)));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Praises.Any(z => z.Did == 1 && z.Uid == ChatCache.user.id); }));
             TapOn(Find<View>(cell, "zanLayout"));
-            Assert.True(Until(() => !Fx.Server.Store.Data.Praises.Any(z => z.Did == 1 && z.Uid == ChatCache.user.id)));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return !Fx.Server.Store.Data.Praises.Any(z => z.Did == 1 && z.Uid == ChatCache.user.id); }));
 
             Open(new DynamicPersonal { BindingContext = ChatCache.user.id });
             Toasted("您还没有发表过动态!");
@@ -326,7 +326,7 @@ namespace ellavio.Tests
             var row = List(notices).TemplatedItems[0];
             Assert.Equal(("李秀梅", "西安不锈钢板材求购"), (Text(row, "nameLabel"), Text(row, "ContentLabel")));
             Assert.Equal("woman_white.png", ((FileImageSource)Find<Image>(row, "touximg").Source).File);
-            Assert.True(Until(() => Fx.Server.Store.Data.PostNotices.Single(n => n.Did == mine).Read));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.PostNotices.Single(n => n.Did == mine).Read; }));
 
             TapItem(List(notices), List(notices).Items[0]);
             Assert.True(Until(() => Top is DynamicMsgDetail));
