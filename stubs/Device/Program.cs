@@ -9,7 +9,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ellavio;
 using ellavio.DS;
@@ -202,6 +204,7 @@ namespace EllavioDevice
                         case Button b: Console.WriteLine("  " + Name(b) + "<" + b.Text + ">" + (b.IsEnabled ? "" : " (disabled)")); break;
                         case InputView i: Console.WriteLine("  " + Name(i) + "entry: " + (string.IsNullOrEmpty(i.Text) ? "(" + i.Placeholder + ")" : i.Text)); break;
                         case Switch s: Console.WriteLine("  " + Name(s) + "switch: " + (s.IsToggled ? "on" : "off")); break;
+                        case WebView w: Console.WriteLine("  " + Name(w) + "web: " + WebText(w)); break;
                         case ListView list:
                             Console.WriteLine("  " + Name(list) + "list: " + list.Items.Count + " rows" + (list.IsRefreshing ? " (refreshing)" : ""));
                             for (int i = 0; i < list.Items.Count; i++)
@@ -213,6 +216,15 @@ namespace EllavioDevice
                     }
                 }
             });
+        }
+
+        // A web view's page as text (tags dropped), or its address.
+        static string WebText(WebView w)
+        {
+            if (!(w.Source is HtmlWebViewSource html)) return (w.Source as UrlWebViewSource)?.Url;
+            var text = Regex.Replace(html.Html ?? "", "<(script|style)[^>]*>.*?</\\1\\s*>|<[^>]+>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
+            return text.Length > 600 ? text.Substring(0, 600) + "..." : text;
         }
 
         // ---- finding and touching ----
