@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): app info, the upgrade check and the start adverts.
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): the chat server: chat list, messages, the websocket, offline queue, user and group settings.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;

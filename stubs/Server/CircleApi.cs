@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): circles (圈子): all, nearby, the user's switch.
 using System.Globalization;
 using System.Text.Json.Nodes;
 

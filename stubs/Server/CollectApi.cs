@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): collections (收藏).
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

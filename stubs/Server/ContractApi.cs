@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): contracts (合同): templates and the drawn contract.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 

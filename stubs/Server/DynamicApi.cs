@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): posts (圈子动态): feed, likes, notices.
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

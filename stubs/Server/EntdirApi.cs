@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): the enterprise directory (钢企名录), provinces and cities.
 using System.Globalization;
 using System.Text.Json.Nodes;
 

@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): plain PNG and MP3 drawing for pictures, captchas and voice.
 using System.IO.Compression;
 using System.Text;
 

@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): the user's own section (我的).
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

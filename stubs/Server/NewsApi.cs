@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): news: channels, articles, fast news, search, likes.
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 

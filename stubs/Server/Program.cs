@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): the entry point: the HTTP proxy that answers by Host and path.
 using System.Net;
 using System.Text;
 using System.Text.Encodings.Web;

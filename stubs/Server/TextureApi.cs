@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): material certificates (材质书) and their drawn pictures.
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

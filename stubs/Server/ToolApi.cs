@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): tools: steel mills, trades, standards, storehouses, the drawn quote sheets.
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

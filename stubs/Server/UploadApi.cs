@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): uploads and the files they are served back as.
 using System.Text.RegularExpressions;
 
 namespace EllavioServer;

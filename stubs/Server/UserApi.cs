@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): sign-in: log-in, register, password reset, the profile's circles.
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;

@@ -1,3 +1,4 @@
+// Replacement for the app's servers (stubs/Server): stand-ins for the SMS gateway and the image captcha.
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
