@@ -27,11 +27,8 @@ namespace MR.Gestures
     public interface IGestureAwareControl
     {
         bool SendTapped();
-        bool SendDoubleTapped();
         bool SendLongPressing();
-        bool SendPanning(double totalX, double totalY);
         bool SendPanned(double totalX, double totalY);
-        bool SendPinching(double totalScale);
     }
 
     // The events every gesture-aware control carries, and how they are raised.
@@ -50,11 +47,8 @@ namespace MR.Gestures
         }
 
         public bool SendTapped(object s) => Raise(Tapped, s, new TapEventArgs());
-        public bool SendDoubleTapped(object s) => Raise(DoubleTapped, s, new TapEventArgs());
         public bool SendLongPressing(object s) => Raise(LongPressing, s, new LongPressEventArgs());
-        public bool SendPanning(object s, double x, double y) => Raise(Panning, s, new PanEventArgs(new Point(x, y)));
         public bool SendPanned(object s, double x, double y) => Raise(Panned, s, new PanEventArgs(new Point(x, y)));
-        public bool SendPinching(object s, double scale) => Raise(Pinching, s, new PinchEventArgs(scale));
     }
 
     public class ContentView : Xamarin.Forms.ContentView, IGestureAwareControl
@@ -67,11 +61,8 @@ namespace MR.Gestures
         public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
         public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
         public bool SendTapped() => g.SendTapped(this);
-        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
-        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
-        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class Image : Xamarin.Forms.Image, IGestureAwareControl
@@ -84,11 +75,8 @@ namespace MR.Gestures
         public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
         public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
         public bool SendTapped() => g.SendTapped(this);
-        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
-        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
-        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class Label : Xamarin.Forms.Label, IGestureAwareControl
@@ -101,11 +89,8 @@ namespace MR.Gestures
         public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
         public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
         public bool SendTapped() => g.SendTapped(this);
-        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
-        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
-        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class StackLayout : Xamarin.Forms.StackLayout, IGestureAwareControl
@@ -118,11 +103,8 @@ namespace MR.Gestures
         public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
         public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
         public bool SendTapped() => g.SendTapped(this);
-        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
-        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
-        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class AbsoluteLayout : Xamarin.Forms.AbsoluteLayout, IGestureAwareControl
@@ -135,11 +117,8 @@ namespace MR.Gestures
         public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
         public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
         public bool SendTapped() => g.SendTapped(this);
-        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
-        public bool SendPanning(double totalX, double totalY) => g.SendPanning(this, totalX, totalY);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
-        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     // Used as a plain cell in the app's XAML (no gesture handled on it).

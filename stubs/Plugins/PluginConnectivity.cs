@@ -1,12 +1,5 @@
-// Stand-in for Plugin.Connectivity (+ Abstractions): CrossConnectivity.Current.IsConnected (true unless
-// a test or the device host sets it false) and the two enums the app compares against.
-namespace Plugin.Connectivity.Abstractions
-{
-    public enum ConnectivityStatus { NotConnected }
-
-    public enum ConnectionType { None }
-}
-
+// Stand-in for Plugin.Connectivity: CrossConnectivity.Current.IsConnected (true unless a test or the
+// device host sets it false).
 namespace Plugin.Connectivity
 {
     public static class CrossConnectivity

@@ -1,7 +1,6 @@
 // Stand-in for Plugin.Media (+ Abstractions): the photo picker and the camera. PickPhotoAsync asks the
 // device hook "pickphoto", TakePhotoAsync asks "takephoto"; the answer is the path of the image file
 // (null: the person cancelled, and the app gets a null MediaFile).
-using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Plugin.Media.Abstractions;
@@ -13,8 +12,6 @@ namespace Plugin.Media.Abstractions
         public MediaFile(string path) { Path = path; }
 
         public string Path { get; }
-
-        public Stream GetStream() => File.OpenRead(Path);
     }
 
     public class StoreCameraMediaOptions

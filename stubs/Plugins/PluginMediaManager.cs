@@ -2,7 +2,6 @@
 // Play(url) tells the device hook "play" (message: the url) and, once the device has played it, raises
 // MediaFinished (or MediaFailed when the device answers "failed") on the main loop.
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Plugin.MediaManager.Abstractions;
@@ -26,12 +25,10 @@ namespace Plugin.MediaManager.Abstractions.EventArguments
 
 namespace Plugin.MediaManager.Abstractions.Implementations
 {
-    // The urls queued for playing.
+    // The queue of urls to play: Play starts its url at once, so there is nothing to clear.
     public class MediaQueue
     {
-        readonly List<string> urls = new List<string>();
-        internal void Add(string url) { lock (urls) urls.Add(url); }
-        public void Clear() { lock (urls) urls.Clear(); }
+        public void Clear() { }
     }
 }
 
@@ -52,7 +49,6 @@ namespace Plugin.MediaManager
 
         public Task Play(string url)
         {
-            MediaQueue.Add(url);
             bool failed = DeviceHook.Ask("play", null, url) == "failed";
             Device.BeginInvokeOnMainThread(() =>
             {

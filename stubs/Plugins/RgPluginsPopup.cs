@@ -4,7 +4,6 @@
 // (PushPopupAsync/PopPopupAsync...).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
@@ -25,15 +24,6 @@ namespace Rg.Plugins.Popup.Pages
 
         // true: the popup closes when the person taps outside it.
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
-
-        // The person tapped outside the popup (called by the device host or a test).
-        public async Task<bool> SendBackgroundClick()
-        {
-            bool close = OnBackgroundClicked();
-            if (close && PopupNavigation.PopupStack.Contains(this))
-                await PopupNavigation.RemovePageAsync(this);
-            return close;
-        }
     }
 }
 
@@ -116,9 +106,5 @@ namespace Rg.Plugins.Popup.Extensions
         public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.PushAsync(page, animate);
 
         public static Task PopPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.PopAsync(animate);
-
-        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.PopAllAsync(animate);
-
-        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.RemovePageAsync(page, animate);
     }
 }
