@@ -11,8 +11,6 @@ namespace Xamarin.Forms
     public sealed class BindableProperty
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
@@ -21,19 +19,14 @@ namespace Xamarin.Forms
         public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
-        public bool IsAttached { get; private set; }
-        public bool IsReadOnly { get; private set; }
         internal BindingPropertyChangedDelegate PropertyChanged;
-        internal BindingPropertyChangingDelegate PropertyChanging;
-        internal ValidateValueDelegate ValidateValue;
         internal CoerceValueDelegate CoerceValue;
         internal CreateDefaultValueDelegate DefaultValueCreator;
 
         BindableProperty() { }
 
-        static BindableProperty Make(bool attached, string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode,
-            ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged, BindingPropertyChangingDelegate propertyChanging,
-            CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator)
+        public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay,
+            BindingPropertyChangedDelegate propertyChanged = null, CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             if (propertyName == null) throw new ArgumentNullException(nameof(propertyName));
             if (returnType == null) throw new ArgumentNullException(nameof(returnType));
@@ -43,22 +36,14 @@ namespace Xamarin.Forms
                 defaultValue = converted;
             return new BindableProperty
             {
-                IsAttached = attached, PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType,
+                PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType,
                 DefaultValue = defaultValue, DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
-                ValidateValue = validateValue, PropertyChanged = propertyChanged, PropertyChanging = propertyChanging,
-                CoerceValue = coerceValue, DefaultValueCreator = defaultValueCreator,
+                PropertyChanged = propertyChanged, CoerceValue = coerceValue, DefaultValueCreator = defaultValueCreator,
             };
         }
 
-        public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay,
-            ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => Make(false, propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
-
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay,
-            ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => Make(true, propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
+        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null)
+            => Create(propertyName, returnType, declaringType, defaultValue);
 
         public override string ToString() => (DeclaringType?.Name ?? "?") + "." + PropertyName;
     }
@@ -80,7 +65,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => b.BindingContextPropertyChanged());
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
         public object BindingContext
@@ -127,8 +111,6 @@ namespace Xamarin.Forms
         {
             if (property == null) throw new ArgumentNullException(nameof(property));
             value = CoerceToType(property, value);
-            if (property.ValidateValue != null && !property.ValidateValue(this, value))
-                throw new ArgumentException($"Value {value} is not valid for {property}.", nameof(value));
             if (property.CoerceValue != null) value = property.CoerceValue(this, value);
 
             var slot = GetSlot(property, true);
@@ -150,8 +132,6 @@ namespace Xamarin.Forms
                 slot.IsSet = true;
                 return;
             }
-            property.PropertyChanging?.Invoke(this, old, value);
-            OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             slot.IsSet = true;
             property.PropertyChanged?.Invoke(this, old, value);
@@ -166,22 +146,6 @@ namespace Xamarin.Forms
             throw new ArgumentException($"Value of type {value.GetType()} cannot be converted to {property.ReturnType} for {property}.", nameof(value));
         }
 
-        public void ClearValue(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            if (slot == null || !slot.IsSet) return;
-            var old = slot.Value;
-            slot.IsSet = false;
-            slot.Value = null;
-            if (property == BindingContextProperty) contextSetManually = false;
-            var now = GetValue(property);
-            if (Equals(old, now)) return;
-            property.PropertyChanging?.Invoke(this, old, now);
-            OnPropertyChanging(property.PropertyName);
-            property.PropertyChanged?.Invoke(this, old, now);
-            OnPropertyChanged(property.PropertyName);
-        }
-
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             if (targetProperty == null) throw new ArgumentNullException(nameof(targetProperty));
@@ -191,16 +155,6 @@ namespace Xamarin.Forms
             slot.Binding = new BindingExpression(this, targetProperty, (Binding)binding);
             slot.Binding.Apply();
         }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            if (slot?.Binding == null) return;
-            slot.Binding.Unapply();
-            slot.Binding = null;
-        }
-
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Binding;
 
         // The context a binding on this object reads: for a binding on BindingContext itself, the parent's.
         internal object ContextForBinding(BindableProperty property) => property == BindingContextProperty ? parentContext : BindingContext;
@@ -241,14 +195,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-            => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        protected void UnapplyBindings()
-        {
-            foreach (var slot in slots.Values) slot.Binding?.Unapply();
-        }
     }
 
     public static class BindableObjectExtensions

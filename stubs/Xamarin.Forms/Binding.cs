@@ -19,8 +19,6 @@ namespace Xamarin.Forms
     {
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
@@ -109,21 +107,20 @@ namespace Xamarin.Forms
             Unlisten();
             if (mode == BindingMode.OneWayToSource)
             {
-                Listen(source, false);
+                Listen(source);
                 PushToSource();
                 return;
             }
             bool ok = Resolve(source, mode != BindingMode.OneTime, out var value);
             if (!ok)
             {
-                value = Binding.FallbackValue ?? property.DefaultValue;
+                value = property.DefaultValue;
             }
             else
             {
                 if (Binding.Converter != null)
                     value = Binding.Converter.Convert(value, property.ReturnType, Binding.ConverterParameter, CultureInfo.CurrentUICulture);
-                if (value == null && Binding.TargetNullValue != null) value = Binding.TargetNullValue;
-                else if (Binding.StringFormat != null) value = string.Format(CultureInfo.CurrentUICulture, Binding.StringFormat, value);
+                if (Binding.StringFormat != null) value = string.Format(CultureInfo.CurrentUICulture, Binding.StringFormat, value);
             }
             if (value != null && !property.ReturnType.IsInstanceOfType(value) && !BindingConvert.TryConvert(value, property.ReturnType, out value))
                 return;
@@ -148,7 +145,7 @@ namespace Xamarin.Forms
             return true;
         }
 
-        void Listen(object source, bool _)
+        void Listen(object source)
         {
             object current = source;
             for (int i = 0; i < steps.Length - 1 && current != null; i++)

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -13,30 +12,8 @@ namespace Xamarin.Forms
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
-        public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         public static string RuntimePlatform { get; set; } = Android;
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
-
-        public static TargetPlatform OS
-        {
-            get
-            {
-                switch (RuntimePlatform)
-                {
-                    case iOS: return TargetPlatform.iOS;
-                    case Android: return TargetPlatform.Android;
-                    case UWP: return TargetPlatform.Windows;
-                }
-                return TargetPlatform.Other;
-            }
-        }
-
-        public static bool IsInvokeRequired => !DeviceLoop.IsOnLoopThread;
 
         public static void BeginInvokeOnMainThread(Action action) => DeviceLoop.Post(action);
 
@@ -44,14 +21,6 @@ namespace Xamarin.Forms
         public static void StartTimer(TimeSpan interval, Func<bool> callback) => DeviceLoop.AddTimer(interval, callback);
 
         public static void OpenUri(Uri uri) => DeviceHook.Ask("openuri", uri?.ToString(), null);
-
-        public static void OnPlatform(Action iOS = null, Action Android = null, Action WinPhone = null, Action Default = null)
-        {
-            var action = RuntimePlatform == Device.iOS ? iOS : RuntimePlatform == Device.Android ? Android : null;
-            (action ?? Default)?.Invoke();
-        }
-
-        public static T OnPlatform<T>(T iOS, T Android, T WinPhone) => RuntimePlatform == Device.iOS ? iOS : RuntimePlatform == Device.Android ? Android : WinPhone;
 
         // Android's sizes for the named font sizes.
         public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes = false)
@@ -65,20 +34,16 @@ namespace Xamarin.Forms
                 default: return 14;
             }
         }
-
-        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
     }
 
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
         // The Android Activity (its stand-in lives in stubs/Plugins); typed object here.
         public static object Context { get; set; }
 
         public static void Init(object activity = null, object bundle = null)
         {
             if (activity != null) Context = activity;
-            IsInitialized = true;
         }
     }
 
@@ -152,8 +117,6 @@ namespace Xamarin.Forms
             if (IsOnLoopThread || loopThread == null) action();
             else Post(action);
         }
-
-        public static int PendingTimers { get { lock (gate) return timers.Count; } }
 
         // Runs action on the loop, then the work that is ready (not future timers).
         public static void Run(Action action)
@@ -289,58 +252,27 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum DependencyFetchTarget { GlobalInstance, NewInstance }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public class DependencyAttribute : Attribute
-    {
-        public DependencyAttribute(Type implementorType) { Implementor = implementorType; }
-        internal Type Implementor { get; }
-    }
-
     public static class DependencyService
     {
         static readonly object gate = new object();
-        static readonly List<Type> types = new List<Type>();
         static readonly Dictionary<Type, Type> mapped = new Dictionary<Type, Type>();
         static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
-        static bool scanned;
 
-        public static void Register<T>() where T : class { lock (gate) if (!types.Contains(typeof(T))) types.Add(typeof(T)); }
         public static void Register<TInterface, TImpl>() where TInterface : class where TImpl : class, TInterface
         {
             lock (gate) { mapped[typeof(TInterface)] = typeof(TImpl); instances.Remove(typeof(TInterface)); }
         }
-        public static void Register<T>(T instance) where T : class { lock (gate) { mapped[typeof(T)] = instance.GetType(); instances[typeof(T)] = instance; } }
 
-        public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
+        // One instance per interface, made by the first Get; null when nothing is registered for it.
+        public static T Get<T>() where T : class
         {
             lock (gate)
             {
-                if (fetchTarget == DependencyFetchTarget.GlobalInstance && instances.TryGetValue(typeof(T), out var existing)) return (T)existing;
-                var type = Find(typeof(T));
-                if (type == null && !scanned) { Scan(); type = Find(typeof(T)); }
-                if (type == null) return null;
+                if (instances.TryGetValue(typeof(T), out var existing)) return (T)existing;
+                if (!mapped.TryGetValue(typeof(T), out var type)) return null;
                 var created = (T)Activator.CreateInstance(type);
-                if (fetchTarget == DependencyFetchTarget.GlobalInstance) instances[typeof(T)] = created;
+                instances[typeof(T)] = created;
                 return created;
-            }
-        }
-
-        static Type Find(Type wanted)
-        {
-            if (mapped.TryGetValue(wanted, out var t)) return t;
-            return types.FirstOrDefault(wanted.IsAssignableFrom);
-        }
-
-        static void Scan()
-        {
-            scanned = true;
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                IEnumerable<DependencyAttribute> attrs;
-                try { attrs = asm.GetCustomAttributes<DependencyAttribute>(); } catch { continue; }
-                foreach (var a in attrs) if (!types.Contains(a.Implementor)) types.Add(a.Implementor);
             }
         }
     }

@@ -23,7 +23,6 @@ namespace Xamarin.Forms
 
         public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
-        public string AutomationId { get; set; }
         public Guid Id { get; } = Guid.NewGuid();
 
         public Element Parent
@@ -32,7 +31,6 @@ namespace Xamarin.Forms
             set
             {
                 if (ReferenceEquals(parent, value)) return;
-                OnParentSetting();
                 parent = value;
                 SetInheritedBindingContext(this, value?.BindingContext);
                 OnParentSet();
@@ -40,9 +38,6 @@ namespace Xamarin.Forms
                 OnPropertyChanged(nameof(Parent));
             }
         }
-
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
 
         // Children whose BindingContext follows this element's.
         public IReadOnlyList<Element> LogicalChildren => logicalChildren;
@@ -52,20 +47,15 @@ namespace Xamarin.Forms
             if (child == null || logicalChildren.Contains(child)) return;
             logicalChildren.Add(child);
             child.Parent = this;
-            OnChildAdded(child);
         }
 
         internal void RemoveLogicalChild(Element child)
         {
             if (child == null || !logicalChildren.Remove(child)) return;
             if (ReferenceEquals(child.Parent, this)) child.Parent = null;
-            OnChildRemoved(child);
         }
 
-        protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        protected virtual void OnChildRemoved(Element child) => ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         protected virtual void OnParentSet() { }
-        internal virtual void OnParentSetting() { }
 
         protected override void OnBindingContextChanged()
         {
@@ -98,12 +88,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
-
     public static class NameScopeExtensions
     {
         public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
@@ -122,7 +106,7 @@ namespace Xamarin.Forms
         public int Count => inner.Count;
         public bool IsReadOnly => false;
         public void Add(string key, object value) => inner.Add(key, value);
-        public void Add(Style style) => inner[style.Class ?? style.TargetType.FullName] = style;
+        public void Add(Style style) => inner[style.TargetType.FullName] = style;
         public void Add(KeyValuePair<string, object> item) => inner.Add(item.Key, item.Value);
         public void Clear() => inner.Clear();
         public bool Contains(KeyValuePair<string, object> item) => ((ICollection<KeyValuePair<string, object>>)inner).Contains(item);
@@ -140,13 +124,10 @@ namespace Xamarin.Forms
     {
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
-        public string Class { get; set; }
-        public Style BasedOn { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         internal void Apply(BindableObject target)
         {
-            BasedOn?.Apply(target);
             foreach (var setter in Setters) setter.Apply(target);
         }
     }
@@ -172,7 +153,6 @@ namespace Xamarin.Forms.Internals
     {
         object FindByName(string name);
         void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -187,8 +167,6 @@ namespace Xamarin.Forms.Internals
             if (names.ContainsKey(name)) throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope");
             names[name] = scopedElement;
         }
-
-        public void UnregisterName(string name) => names.Remove(name);
 
         public static INameScope GetNameScope(BindableObject bindable) => (INameScope)bindable.GetValue(NameScopeProperty);
         public static void SetNameScope(BindableObject bindable, INameScope value)

@@ -17,14 +17,10 @@ namespace Xamarin.Forms
             return new UriImageSource { Uri = uri };
         }
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = token => Task.Run(stream, token) };
-        public static ImageSource FromResource(string resource) => new FileImageSource { File = resource };
 
         public static implicit operator ImageSource(string source)
             => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
         public static implicit operator ImageSource(Uri uri) => uri == null ? null : FromUri(uri);
-
-        public virtual bool IsEmpty => false;
-        public virtual Task<bool> Cancel() => Task.FromResult(false);
     }
 
     [TypeConverter(typeof(FileImageSourceConverter))]
@@ -32,7 +28,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource), null);
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
         public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
         public static implicit operator string(FileImageSource file) => file?.File;
         public override string ToString() => "File: " + File;
@@ -44,7 +39,6 @@ namespace Xamarin.Forms
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
         public bool CachingEnabled { get; set; } = true;
         public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
-        public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
     }
 
@@ -52,7 +46,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty StreamProperty = BindableProperty.Create(nameof(Stream), typeof(Func<CancellationToken, Task<Stream>>), typeof(StreamImageSource), null);
         public Func<CancellationToken, Task<Stream>> Stream { get => (Func<CancellationToken, Task<Stream>>)GetValue(StreamProperty); set => SetValue(StreamProperty, value); }
-        public override bool IsEmpty => Stream == null;
         public override string ToString() => "Stream";
     }
 

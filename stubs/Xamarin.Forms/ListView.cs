@@ -95,7 +95,6 @@ namespace Xamarin.Forms
             set
             {
                 if (ReferenceEquals(view, value)) return;
-                OnPropertyChanging();
                 if (view != null) RemoveLogicalChild(view);
                 view = value;
                 if (view != null) AddLogicalChild(view);

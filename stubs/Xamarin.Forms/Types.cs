@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: value types (Color, Thickness, LayoutOptions, GridLength, Rectangle, Point, Size, Font, Keyboard, OnPlatform) and their string converters.
+// Stand-in for Xamarin.Forms: value types (Color, Thickness, LayoutOptions, GridLength, Rectangle, Point, Size, Keyboard, OnPlatform) and their string converters.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +17,6 @@ namespace Xamarin.Forms
 
     public abstract class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType) => sourceType == typeof(string);
         public virtual object ConvertFromInvariantString(string value) => throw new NotSupportedException();
     }
 
@@ -51,30 +50,14 @@ namespace Xamarin.Forms
             isDefault = false;
             R = Clamp(r); G = Clamp(g); B = Clamp(b); A = Clamp(a);
         }
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
-        public Color(double value) : this(value, value, value, 1) { }
 
         static double Clamp(double v) => Math.Min(1, Math.Max(0, v));
 
         public bool IsDefault => isDefault;
         public static Color Default => new Color(true);
-        public static Color Accent { get; set; } = FromRgb(0x33, 0xb5, 0xe5);
-
-        public double Luminosity
-        {
-            get
-            {
-                if (isDefault) return -1;
-                return (Math.Max(R, Math.Max(G, B)) + Math.Min(R, Math.Min(G, B))) / 2;
-            }
-        }
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
 
         public static Color FromHex(string hex)
         {
@@ -106,23 +89,10 @@ namespace Xamarin.Forms
         public static bool operator !=(Color a, Color b) => !a.Equals(b);
         public override string ToString() => isDefault ? "[Color: Default]" : string.Format(CultureInfo.InvariantCulture, "[Color: A={0}, R={1}, G={2}, B={3}, Hex={4}]", A, R, G, B, ToHex());
 
-        public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
         public static readonly Color White = FromRgb(255, 255, 255);
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color Red = FromRgb(255, 0, 0);
-        public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Blue = FromRgb(0, 0, 255);
         public static readonly Color Yellow = FromRgb(255, 255, 0);
-        public static readonly Color Gray = FromRgb(128, 128, 128);
-        public static readonly Color Silver = FromRgb(192, 192, 192);
-        public static readonly Color Orange = FromRgb(255, 165, 0);
-        public static readonly Color Pink = FromRgb(255, 192, 203);
-        public static readonly Color Purple = FromRgb(128, 0, 128);
-        public static readonly Color Navy = FromRgb(0, 0, 128);
-        public static readonly Color Aqua = FromRgb(0, 255, 255);
-        public static readonly Color Lime = FromRgb(0, 255, 0);
-        public static readonly Color LightGray = FromRgb(211, 211, 211);
-        public static readonly Color DarkGray = FromRgb(169, 169, 169);
     }
 
     public sealed class ColorTypeConverter : TypeConverter
@@ -149,8 +119,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
 
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
@@ -226,9 +194,6 @@ namespace Xamarin.Forms
         }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
         public static GridLength Auto => new GridLength(1, GridUnitType.Auto);
         public static GridLength Star => new GridLength(1, GridUnitType.Star);
         public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
@@ -254,20 +219,10 @@ namespace Xamarin.Forms
     public struct Rectangle : IEquatable<Rectangle>
     {
         public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Left => X;
-        public double Top => Y;
-        public double Right => X + Width;
-        public double Bottom => Y + Height;
-        public Point Location => new Point(X, Y);
-        public Size Size => new Size(Width, Height);
-        public Point Center => new Point(X + Width / 2, Y + Height / 2);
-        public static readonly Rectangle Zero = new Rectangle();
-        public bool Contains(Point p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
         public override int GetHashCode() => (X, Y, Width, Height).GetHashCode();
@@ -291,9 +246,6 @@ namespace Xamarin.Forms
         public Point(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
-        public static readonly Point Zero = new Point();
-        public double Distance(Point other) => Math.Sqrt(Math.Pow(X - other.X, 2) + Math.Pow(Y - other.Y, 2));
-        public Point Offset(double dx, double dy) => new Point(X + dx, Y + dy);
         public bool Equals(Point o) => X == o.X && Y == o.Y;
         public override bool Equals(object obj) => obj is Point p && Equals(p);
         public override int GetHashCode() => (X, Y).GetHashCode();
@@ -307,28 +259,12 @@ namespace Xamarin.Forms
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public static readonly Size Zero = new Size();
         public bool Equals(Size o) => Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Size s && Equals(s);
         public override int GetHashCode() => (Width, Height).GetHashCode();
         public static bool operator ==(Size a, Size b) => a.Equals(b);
         public static bool operator !=(Size a, Size b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{Width={0} Height={1}}}", Width, Height);
-    }
-
-    public struct Font
-    {
-        public string FontFamily { get; private set; }
-        public double FontSize { get; private set; }
-        public NamedSize NamedSize { get; private set; }
-        public FontAttributes FontAttributes { get; private set; }
-        public static Font Default => default(Font);
-        public static Font SystemFontOfSize(double size, FontAttributes attributes = FontAttributes.None) => new Font { FontSize = size, FontAttributes = attributes };
-        public static Font SystemFontOfSize(NamedSize size, FontAttributes attributes = FontAttributes.None) => new Font { NamedSize = size, FontSize = Device.GetNamedSize(size, typeof(Label)), FontAttributes = attributes };
-        public static Font OfSize(string name, double size) => new Font { FontFamily = name, FontSize = size };
-        public static Font BoldSystemFontOfSize(double size) => SystemFontOfSize(size, FontAttributes.Bold);
-        public Font WithAttributes(FontAttributes attributes) { var f = this; f.FontAttributes = attributes; return f; }
-        public Font WithSize(double size) { var f = this; f.FontSize = size; return f; }
     }
 
     public sealed class FontSizeConverter : TypeConverter
@@ -348,18 +284,12 @@ namespace Xamarin.Forms
         readonly string name;
         Keyboard(string name) { this.name = name; }
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
         public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Email { get; } = new Keyboard("Email");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
         public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom:" + flags);
         public override string ToString() => name;
     }
-
-    [Flags] public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, All = -1 }
 
     public sealed class KeyboardTypeConverter : TypeConverter
     {
@@ -412,15 +342,4 @@ namespace Xamarin.Forms
     {
         public override object ConvertFromInvariantString(string value) => value.Split(',').Select(s => s.Trim()).ToList();
     }
-
-    public class OnIdiom<T>
-    {
-        public T Phone { get; set; }
-        public T Tablet { get; set; }
-        public T Desktop { get; set; }
-        public static implicit operator T(OnIdiom<T> onIdiom) => Device.Idiom == TargetIdiom.Tablet ? onIdiom.Tablet : onIdiom.Phone;
-    }
-
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-    public enum TargetPlatform { Other, iOS, Android, WinPhone, Windows }
 }

@@ -140,7 +140,7 @@ namespace Xamarin.Forms.Xaml
             }
             if (!el.HasElements && el.Value.Trim().Length > 0 && ContentPropertyName(type) == null && !IsCollectionType(type)
                 && !el.Attributes().Any(a => !a.IsNamespaceDeclaration && !XNs.Contains(a.Name.NamespaceName)))
-                return XamlConverter.Convert(el.Value.Trim(), type, null, null, null, n => ResolveTypeName(n, el), null);   // <Color>#FFF</Color>
+                return XamlConverter.Convert(el.Value.Trim(), type, null, null, n => ResolveTypeName(n, el), null);   // <Color>#FFF</Color>
             var consumed = new HashSet<string>();
             var obj = Create(type, el, ctx, consumed);
             Register(obj, el, ctx);
@@ -154,7 +154,7 @@ namespace Xamarin.Forms.Xaml
         {
             var local = el.Name.LocalName;
             if (XTypes.TryGetValue(local, out var t))
-                return t == typeof(object) ? new object() : XamlConverter.Convert(el.Value, t, null, null, null, n => ResolveTypeName(n, el), null);
+                return t == typeof(object) ? new object() : XamlConverter.Convert(el.Value, t, null, null, n => ResolveTypeName(n, el), null);
             switch (local)
             {
                 case "Null": return null;
@@ -228,7 +228,7 @@ namespace Xamarin.Forms.Xaml
                 var matched = ps.Select(p => attrs.FirstOrDefault(a => string.Equals(a.Name.LocalName, p.Name, StringComparison.OrdinalIgnoreCase)
                                                                      || p.ParameterType.Name.EndsWith(a.Name.LocalName, StringComparison.Ordinal))).ToList();
                 if (matched.Any(m => m == null)) continue;
-                var values = ps.Select((p, i) => XamlConverter.Convert(matched[i].Value, p.ParameterType, p.Member, p.Name, null, n => ResolveTypeName(n, el), null)).ToArray();
+                var values = ps.Select((p, i) => XamlConverter.Convert(matched[i].Value, p.ParameterType, p.Member, p.Name, n => ResolveTypeName(n, el), null)).ToArray();
                 foreach (var m in matched) consumed.Add(m.Name.LocalName);
                 return c.Invoke(values);
             }
@@ -495,16 +495,14 @@ namespace Xamarin.Forms.Xaml
             {
                 MemberInfo source = m.ConverterSource;
                 string name = m.Name;
-                object owner = obj;
                 if (type == typeof(object) && m.Name == "Value" && obj.GetType().GetProperty("Property")?.GetValue(obj) is BindableProperty setterProperty)
                 {
                     // <Setter Property="TextColor" Value="#333333"/>: converted as the property it sets
                     type = setterProperty.ReturnType;
                     name = setterProperty.PropertyName;
                     source = setterProperty.DeclaringType?.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                    owner = null;
                 }
-                try { value = XamlConverter.Convert(s, type, source, name, owner, n => ResolveTypeName(n, scope), () => StyleTarget(scope)); }
+                try { value = XamlConverter.Convert(s, type, source, name, n => ResolveTypeName(n, scope), () => StyleTarget(scope)); }
                 catch (Exception e) when (!(e is XamlParseException))
                 {
                     var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
@@ -781,7 +779,7 @@ namespace Xamarin.Forms.Xaml
             var result = chosen != Skip ? chosen : fallback;
             if (result == Skip) return type == null ? Skip : (type.IsValueType ? Activator.CreateInstance(type) : null);
             if (result is string s && type != null)
-                return XamlConverter.Convert(s, type, null, null, null, n => ResolveTypeName(n, el), null);
+                return XamlConverter.Convert(s, type, null, null, n => ResolveTypeName(n, el), null);
             return result;
         }
 
