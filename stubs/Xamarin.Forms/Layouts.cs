@@ -12,16 +12,8 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
 
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-
-        public event EventHandler LayoutChanged;
-        protected void OnLayoutChanged() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-
-        public void LowerChild(View view) { }
-        public void RaiseChild(View view) { }
     }
 
     // A children list that parents what is added to it.
@@ -92,9 +84,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.CreateAttached("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout), AbsoluteLayoutFlags.None);
         public static double AutoSize => -1;
 
-        public static Rectangle GetLayoutBounds(BindableObject bindable) => (Rectangle)bindable.GetValue(LayoutBoundsProperty);
         public static void SetLayoutBounds(BindableObject bindable, Rectangle bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
-        public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
     }
 
@@ -115,34 +105,13 @@ namespace Xamarin.Forms
     public sealed class RowDefinitionCollection : ObservableCollection<RowDefinition> { }
     public sealed class ColumnDefinitionCollection : ObservableCollection<ColumnDefinition> { }
 
-    // Grid.Children.Add(view, left, top) and friends, on the children list.
+    // Grid.Children.Add(view, left, top), on the children list.
     public static class GridChildrenExtensions
     {
         public static void Add(this IList<View> children, View view, int left, int top)
         {
             Grid.SetColumn(view, left);
             Grid.SetRow(view, top);
-            children.Add(view);
-        }
-
-        public static void Add(this IList<View> children, View view, int left, int right, int top, int bottom)
-        {
-            Grid.SetColumn(view, left);
-            Grid.SetRow(view, top);
-            Grid.SetColumnSpan(view, Math.Max(1, right - left));
-            Grid.SetRowSpan(view, Math.Max(1, bottom - top));
-            children.Add(view);
-        }
-
-        public static void AddHorizontal(this IList<View> children, View view)
-        {
-            Grid.SetColumn(view, children.Count == 0 ? 0 : children.Max(v => Grid.GetColumn(v) + Grid.GetColumnSpan(v)));
-            children.Add(view);
-        }
-
-        public static void AddVertical(this IList<View> children, View view)
-        {
-            Grid.SetRow(view, children.Count == 0 ? 0 : children.Max(v => Grid.GetRow(v) + Grid.GetRowSpan(v)));
             children.Add(view);
         }
     }
@@ -152,8 +121,6 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
-        public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
-        public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create(nameof(RowSpacing), typeof(double), typeof(Grid), 6d);
         public static readonly BindableProperty ColumnSpacingProperty = BindableProperty.Create(nameof(ColumnSpacing), typeof(double), typeof(Grid), 6d);
         public static readonly BindableProperty RowDefinitionsProperty = BindableProperty.Create(nameof(RowDefinitions), typeof(RowDefinitionCollection), typeof(Grid), null,
@@ -166,14 +133,8 @@ namespace Xamarin.Forms
         public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-        public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
-        public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
     }
 
     [ContentProperty("Content")]
@@ -188,15 +149,11 @@ namespace Xamarin.Forms
     public class Frame : ContentView
     {
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1f);
-        public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(nameof(HasShadow), typeof(bool), typeof(Frame), true);
-        public static readonly BindableProperty OutlineColorProperty = BindableProperty.Create(nameof(OutlineColor), typeof(Color), typeof(Frame), Color.Default);
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
 
         public Frame() { Padding = new Thickness(20); }
 
         public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
-        public bool HasShadow { get => (bool)GetValue(HasShadowProperty); set => SetValue(HasShadowProperty, value); }
-        public Color OutlineColor { get => (Color)GetValue(OutlineColorProperty); set => SetValue(OutlineColorProperty, value); }
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
     }
 
@@ -219,21 +176,14 @@ namespace Xamarin.Forms
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
-        public Size ContentSize => new Size(Content?.Width ?? 0, Content?.Height ?? 0);
 
         public event EventHandler<ScrolledEventArgs> Scrolled;
 
         public Task ScrollToAsync(double x, double y, bool animated)
         {
-            ScrollX = x;
-            ScrollY = y;
             Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
             return Task.CompletedTask;
         }
-
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => ScrollToAsync(ScrollX, ScrollY, animated);
     }
 
     static class ElementTreeExtensions

@@ -5,34 +5,21 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
     public class DataTemplate
     {
-        readonly Dictionary<BindableProperty, object> values = new Dictionary<BindableProperty, object>();
-        readonly Dictionary<BindableProperty, BindingBase> bindings = new Dictionary<BindableProperty, BindingBase>();
-
         public DataTemplate() { }
         public DataTemplate(Type type) : this(() => Activator.CreateInstance(type)) { }
         public DataTemplate(Func<object> loadTemplate) { LoadTemplate = loadTemplate ?? throw new ArgumentNullException(nameof(loadTemplate)); }
 
         public Func<object> LoadTemplate { get; set; }
 
-        public void SetBinding(BindableProperty property, BindingBase binding) { values.Remove(property); bindings[property] = binding; }
-        public void SetValue(BindableProperty property, object value) { bindings.Remove(property); values[property] = value; }
-
         public object CreateContent()
         {
             if (LoadTemplate == null) throw new InvalidOperationException("The DataTemplate has no content.");
-            var content = LoadTemplate();
-            if (content is BindableObject b)
-            {
-                foreach (var v in values) b.SetValue(v.Key, v.Value);
-                foreach (var v in bindings) b.SetBinding(v.Key, v.Value);
-            }
-            return content;
+            return LoadTemplate();
         }
     }
 
@@ -66,9 +53,7 @@ namespace Xamarin.Forms
 
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Height { get; set; } = -1;
-        public double RenderHeight => Height > 0 ? Height : DefaultCellHeight;
         public IList<MenuItem> ContextActions { get; }
-        public bool HasContextActions => ContextActions.Count > 0;
         public bool IsAppeared { get; private set; }
 
         public event EventHandler Appearing;
@@ -82,7 +67,6 @@ namespace Xamarin.Forms
         public void SendAppearing() { IsAppeared = true; OnAppearing(); }
         public void SendDisappearing() { IsAppeared = false; OnDisappearing(); }
         public void SendTapped() => OnTapped();
-        public void ForceUpdateSize() { }
     }
 
     [ContentProperty("View")]
@@ -106,24 +90,8 @@ namespace Xamarin.Forms
     public class TextCell : Cell
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
-        public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
-        public static readonly BindableProperty DetailColorProperty = BindableProperty.Create(nameof(DetailColor), typeof(Color), typeof(TextCell), Color.Default);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TextCell), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TextCell), null);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Color DetailColor { get => (Color)GetValue(DetailColorProperty); set => SetValue(DetailColorProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-
-        protected override void OnTapped()
-        {
-            base.OnTapped();
-            if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
-        }
     }
 
     public class MenuItem : Element
@@ -131,14 +99,12 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem), null);
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(FileImageSource), typeof(MenuItem), null);
         public static readonly BindableProperty IsDestructiveProperty = BindableProperty.Create(nameof(IsDestructive), typeof(bool), typeof(MenuItem), false);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(MenuItem), true);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
         public bool IsDestructive { get => (bool)GetValue(IsDestructiveProperty); set => SetValue(IsDestructiveProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
 
@@ -148,7 +114,6 @@ namespace Xamarin.Forms
         public void Activate()
         {
             if (!IsEnabled) return;
-            if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -164,12 +129,7 @@ namespace Xamarin.Forms
             Text = name;
             Icon = icon;
             Clicked += (s, e) => activated();
-            Order = order;
-            Priority = priority;
         }
-        public string Name { get => Text; set => Text = value; }
-        public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
     }
 
     public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
@@ -204,7 +164,6 @@ namespace Xamarin.Forms
     // raised from the main loop once the current work is done.
     public class ListView : View
     {
-        public static int DefaultVisibleItemCount = 10;
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
@@ -213,8 +172,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
             propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n, ((ListView)b).IndexOf(n))));
         public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView), false,
-            propertyChanged: (b, o, n) => ((ListView)b).Rebuild(fresh: true));
-        public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).Rebuild(fresh: true));
         public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).ReplaceChild(o as Element, n as Element));
@@ -226,7 +183,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
-        public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
 
         readonly List<Cell> cells = new List<Cell>();
         readonly List<object> items = new List<object>();
@@ -244,31 +200,23 @@ namespace Xamarin.Forms
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public bool IsGroupingEnabled { get => (bool)GetValue(IsGroupingEnabledProperty); set => SetValue(IsGroupingEnabledProperty, value); }
-        public DataTemplate GroupHeaderTemplate { get => (DataTemplate)GetValue(GroupHeaderTemplateProperty); set => SetValue(GroupHeaderTemplateProperty, value); }
         BindingBase groupDisplayBinding;
         public BindingBase GroupDisplayBinding { get => groupDisplayBinding; set { groupDisplayBinding = value; Rebuild(fresh: true); } }
-        public BindingBase GroupShortNameBinding { get; set; }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-        public DataTemplate HeaderTemplate { get; set; }
-        public DataTemplate FooterTemplate { get; set; }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
         public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
         public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
         public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
         public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
         public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
-        public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
         public ListViewCachingStrategy CachingStrategy { get; set; }
 
         // Test-facing view of what the list shows.
         public IReadOnlyList<Cell> TemplatedItems => cells;
         public IReadOnlyList<object> Items => items;
-        public IReadOnlyList<Cell> GroupHeaderCells => groupHeaders;
         public IReadOnlyList<object> Groups => groups;
-        public int VisibleItemCount { get; set; } = DefaultVisibleItemCount;
-        public int FirstVisibleIndex => firstVisible;
-        public IEnumerable<object> VisibleItems => appeared.OrderBy(c => cells.IndexOf(c)).Select(c => items[cells.IndexOf(c)]);
+        public int VisibleItemCount { get; set; } = 10;
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
@@ -307,22 +255,10 @@ namespace Xamarin.Forms
         public bool SendRefreshing()
         {
             if (!IsPullToRefreshEnabled || !IsEnabled || IsRefreshing) return false;
-            var command = RefreshCommand;
-            if (command != null && !command.CanExecute(null)) return false;
             IsRefreshing = true;
             Refreshing?.Invoke(this, EventArgs.Empty);
-            command?.Execute(null);
             return true;
         }
-
-        public void BeginRefresh()
-        {
-            IsRefreshing = true;
-            Refreshing?.Invoke(this, EventArgs.Empty);
-            RefreshCommand?.Execute(null);
-        }
-
-        public void EndRefresh() => IsRefreshing = false;
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated) => ScrollTo(item, null, position, animated);
 
@@ -453,22 +389,10 @@ namespace Xamarin.Forms
 
         Cell CreateGroupHeader(object group)
         {
-            Cell cell;
-            if (GroupHeaderTemplate != null)
-            {
-                var template = GroupHeaderTemplate is DataTemplateSelector s ? s.SelectTemplate(group, this) : GroupHeaderTemplate;
-                var content = template.CreateContent();
-                cell = content as Cell ?? new ViewCell { View = (View)content };
-                cell.BindingContext = group;
-            }
-            else
-            {
-                var text = new TextCell();
-                text.BindingContext = group;
-                if (GroupDisplayBinding != null) text.SetBinding(TextCell.TextProperty, GroupDisplayBinding);
-                else text.Text = group?.ToString();
-                cell = text;
-            }
+            var cell = new TextCell();
+            cell.BindingContext = group;
+            if (GroupDisplayBinding != null) cell.SetBinding(TextCell.TextProperty, GroupDisplayBinding);
+            else cell.Text = group?.ToString();
             AddLogicalChild(cell);
             return cell;
         }

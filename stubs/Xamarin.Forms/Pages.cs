@@ -11,7 +11,6 @@ namespace Xamarin.Forms
     {
         IReadOnlyList<Page> NavigationStack { get; }
         IReadOnlyList<Page> ModalStack { get; }
-        void InsertPageBefore(Page page, Page before);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
@@ -45,7 +44,6 @@ namespace Xamarin.Forms
 
         NavigationPage Owner => owner ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 
-        public void InsertPageBefore(Page page, Page before) => Owner.InsertPageBeforeCore(page, before);
         public Task<Page> PopAsync() => PopAsync(true);
         public Task<Page> PopAsync(bool animated) => Owner.PopAsync(animated);
         public Task PopToRootAsync() => PopToRootAsync(true);
@@ -62,7 +60,7 @@ namespace Xamarin.Forms
         public Task PushModalAsync(Page page, bool animated)
         {
             if (page == null) throw new ArgumentNullException(nameof(page));
-            if (page.RealParent != null && !(page.RealParent is Application)) throw new InvalidOperationException("Page must not already have a parent.");
+            if (page.Parent != null && !(page.Parent is Application)) throw new InvalidOperationException("Page must not already have a parent.");
             var below = TopPage;
             bool shown = Application.Current == null || Application.Current.Started;
             if (shown) below?.SendDisappearing();
@@ -90,8 +88,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(FileImageSource), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
-        public static readonly BindableProperty BackgroundImageProperty = BindableProperty.Create(nameof(BackgroundImage), typeof(string), typeof(Page), null);
 
         bool hasAppeared;
         bool hasDisappeared;
@@ -111,8 +107,6 @@ namespace Xamarin.Forms
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public string BackgroundImage { get => (string)GetValue(BackgroundImageProperty); set => SetValue(BackgroundImageProperty, value); }
         public IList<ToolbarItem> ToolbarItems { get; }
 
         // Shown now (between SendAppearing and SendDisappearing).
@@ -122,8 +116,6 @@ namespace Xamarin.Forms
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-
-        internal Element RealParent => Parent;
 
         internal void SetParentElement(Element parent)
         {
@@ -180,7 +172,7 @@ namespace Xamarin.Forms
 
         public bool SendBackButtonPressed() => OnBackButtonPressed();
 
-        // Alerts and action sheets go to the device hook; the answer is the button's text.
+        // Alerts go to the device hook; the answer is the button's text.
         public Task DisplayAlert(string title, string message, string cancel)
         {
             DeviceHook.Ask("alert", title, message, cancel);
@@ -192,15 +184,6 @@ namespace Xamarin.Forms
             if (cancel == null) throw new ArgumentNullException(nameof(cancel));
             var answer = accept == null ? DeviceHook.Ask("alert", title, message, cancel) : DeviceHook.Ask("alert", title, message, accept, cancel);
             return Task.FromResult(accept != null && answer == accept);
-        }
-
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-        {
-            var options = new List<string>();
-            if (buttons != null) options.AddRange(buttons.Where(b => b != null));
-            if (destruction != null) options.Add(destruction);
-            if (cancel != null) options.Add(cancel);
-            return Task.FromResult(DeviceHook.Ask("actionsheet", title, null, options.ToArray()) ?? cancel);
         }
 
         public void ForceLayout() { }
@@ -221,7 +204,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
         public static readonly BindableProperty TitleIconProperty = BindableProperty.CreateAttached("TitleIcon", typeof(FileImageSource), typeof(NavigationPage), null);
 
         internal readonly List<Page> Stack = new List<Page>();
@@ -234,19 +216,12 @@ namespace Xamarin.Forms
         public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Page CurrentPage => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
         public Page RootPage => Stack.Count > 0 ? Stack[0] : null;
-        public int StackDepth => Stack.Count;
 
         public event EventHandler<NavigationEventArgs> Pushed;
         public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
         public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static FileImageSource GetTitleIcon(BindableObject bindable) => (FileImageSource)bindable.GetValue(TitleIconProperty);
         public static void SetTitleIcon(BindableObject bindable, FileImageSource value) => bindable.SetValue(TitleIconProperty, value);
 
         void PushCore(Page page)
@@ -315,17 +290,7 @@ namespace Xamarin.Forms
                 RemoveLogicalChild(page);
             }
             if (IsAppeared) CurrentPage.SendAppearing();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(top));
             return Task.CompletedTask;
-        }
-
-        internal void InsertPageBeforeCore(Page page, Page before)
-        {
-            int i = Stack.IndexOf(before);
-            if (i < 0) throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            if (page.Parent != null || Stack.Contains(page)) throw new InvalidOperationException("Page must not already have a parent.");
-            Stack.Insert(i, page);
-            AddLogicalChild(page);
         }
 
         internal void RemovePageCore(Page page)
@@ -386,9 +351,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
         public ResourceDictionary Resources { get => resources ?? (resources = new ResourceDictionary()); set => resources = value; }
-        public Task SavePropertiesAsync() => Task.CompletedTask;
 
         // Hook for popup stacks (Rg.Plugins.Popup stand-in): return true when the back press was handled.
         public static Func<bool> BeforeBackPressed;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -22,34 +21,26 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true,
             propertyChanged: (b, o, n) => ((VisualElement)b).OnVisibilityChanged());
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
-        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((Style)n)?.Apply(b));
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
 
@@ -61,7 +52,6 @@ namespace Xamarin.Forms
         public double Y => 0;
         public double Width => WidthRequest >= 0 ? WidthRequest : DeviceHook.ScreenWidthPixels / DeviceHook.Density;
         public double Height => HeightRequest >= 0 ? HeightRequest : DeviceHook.ScreenHeightPixels / DeviceHook.Density;
-        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
@@ -149,66 +139,17 @@ namespace Xamarin.Forms
 
     public class TapGestureRecognizer : GestureRecognizer
     {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
-
-        public TapGestureRecognizer() { }
-        public TapGestureRecognizer(Action<View> tappedCallback) { Tapped += (s, e) => tappedCallback((View)s); }
-
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
-
         public event EventHandler Tapped;
 
         // What the platform does when the user taps the view: the event's sender is the view.
-        public void SendTapped(View sender)
-        {
-            var parameter = CommandParameter;
-            if (Command != null && Command.CanExecute(parameter)) Command.Execute(parameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(parameter));
-        }
-    }
-
-    public class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter) { Parameter = parameter; }
-        public object Parameter { get; }
+        public void SendTapped(View sender) => Tapped?.Invoke(sender, EventArgs.Empty);
     }
 
     public static class ViewExtensions
     {
-        public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null)
-        { view.Opacity = opacity; return Task.FromResult(true); }
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
+        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250)
         { view.Scale = scale; return Task.FromResult(true); }
-        public static Task<bool> RelScaleTo(this VisualElement view, double dscale, uint length = 250, Easing easing = null)
-        { view.Scale += dscale; return Task.FromResult(true); }
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        { view.Rotation = rotation; return Task.FromResult(true); }
-        public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
+        public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250)
         { view.TranslationX = x; view.TranslationY = y; return Task.FromResult(true); }
-        public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
-        { view.WidthRequest = bounds.Width; view.HeightRequest = bounds.Height; return Task.FromResult(true); }
-        public static void CancelAnimations(VisualElement view) { }
-    }
-
-    public class Easing
-    {
-        readonly Func<double, double> f;
-        public Easing(Func<double, double> easingFunc) { f = easingFunc; }
-        public double Ease(double v) => f(v);
-        public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinIn = new Easing(x => x);
-        public static readonly Easing SinOut = new Easing(x => x);
-        public static readonly Easing SinInOut = new Easing(x => x);
-        public static readonly Easing CubicIn = new Easing(x => x);
-        public static readonly Easing CubicOut = new Easing(x => x);
-        public static readonly Easing CubicInOut = new Easing(x => x);
-        public static readonly Easing BounceIn = new Easing(x => x);
-        public static readonly Easing BounceOut = new Easing(x => x);
-        public static readonly Easing SpringIn = new Easing(x => x);
-        public static readonly Easing SpringOut = new Easing(x => x);
     }
 }

@@ -31,7 +31,6 @@ namespace Xamarin.Forms.Xaml
 
         readonly object root;
         readonly string file;
-        bool deferrable;   // an {x:Reference} to a name not yet seen may wait for the end of the load
 
         XamlLoader(object root, string file) { this.root = root; this.file = file; }
 
@@ -42,17 +41,12 @@ namespace Xamarin.Forms.Xaml
             public Chain(object value, Chain up) { Value = value; Up = up; }
         }
 
-        // The name scope names go into (the page's, or a fresh one per DataTemplate instance), the objects
-        // around, and assignments waiting for a forward {x:Reference}.
+        // The name scope names go into (the page's, or a fresh one per DataTemplate instance) and the objects around.
         sealed class Ctx
         {
-            public INameScope Names; public Chain Parents; public PendingList Pending;
-            public Ctx In(object parent) => new Ctx { Names = Names, Parents = new Chain(parent, Parents), Pending = Pending };
+            public INameScope Names; public Chain Parents;
+            public Ctx In(object parent) => new Ctx { Names = Names, Parents = new Chain(parent, Parents) };
         }
-
-        sealed class ForwardReference : Exception { }
-
-        sealed class PendingList : List<Action> { public bool Final; }
 
         // A settable thing: a CLR property and/or bindable property, an attached property, or an event.
         sealed class Member
@@ -71,7 +65,7 @@ namespace Xamarin.Forms.Xaml
             var el = doc.Root;
             var names = new NameScope();
             if (view is BindableObject bo) NameScope.SetNameScope(bo, names);
-            var ctx = new Ctx { Names = names, Parents = new Chain(view, null), Pending = new PendingList() };
+            var ctx = new Ctx { Names = names, Parents = new Chain(view, null) };
             loader.Wrap(el, () =>
             {
                 var rootType = loader.ResolveType(el.Name.Namespace, el.Name.LocalName, el, TypeArguments(loader, el));
@@ -79,7 +73,6 @@ namespace Xamarin.Forms.Xaml
                     throw new XamlParseException($"the root element <{el.Name.LocalName}> ({rootType.FullName}) does not fit {view.GetType().FullName}", file, el);
                 loader.Register(view, el, ctx);
                 loader.Fill(view, el, ctx, null);
-                loader.RunPending(ctx);
             });
         }
 
@@ -89,20 +82,11 @@ namespace Xamarin.Forms.Xaml
             return a?.Value.Split(',').Select(n => l.ResolveTypeName(n.Trim(), el)).ToArray();
         }
 
-        void RunPending(Ctx ctx)
-        {
-            var pending = ctx.Pending.ToList();
-            ctx.Pending.Clear();
-            ctx.Pending.Final = true;
-            foreach (var p in pending) p();
-        }
-
         // Runs an action; any failure that is not yet a XamlParseException becomes one with file and line.
         void Wrap(IXmlLineInfo where, Action action)
         {
             try { action(); }
             catch (XamlParseException) { throw; }
-            catch (ForwardReference) { throw; }
             catch (TargetInvocationException e) when (e.InnerException is XamlParseException) { throw e.InnerException; }
             catch (Exception e)
             {
@@ -129,7 +113,7 @@ namespace Xamarin.Forms.Xaml
             var ns = el.Name.NamespaceName;
             var local = el.Name.LocalName;
             if (XNs.Contains(ns)) return BuildXElement(el, ctx);
-            if (ns == FormsNs && (local == "OnPlatform" || local == "OnIdiom")) return BuildOnPlatform(el, ctx);
+            if (ns == FormsNs && local == "OnPlatform") return BuildOnPlatform(el, ctx);
             var type = ResolveType(el.Name.Namespace, local, el, TypeArguments(this, el));
             if (type == typeof(DataTemplate) && ContentElements(el).Any()) return BuildDataTemplate(el, ctx);
             if (type == typeof(Binding))
@@ -161,12 +145,6 @@ namespace Xamarin.Forms.Xaml
                 case "Type": return ResolveTypeName(Attr(el, "TypeName"), el);
                 case "Static": return ResolveStatic(Attr(el, "Member"), el);
                 case "Reference": return FindName(Attr(el, "Name"), ctx, el);
-                case "Array":
-                    var itemType = ResolveTypeName(Attr(el, "Type"), el);
-                    var items = el.Elements().Select(c => Build(c, ctx)).ToArray();
-                    var array = Array.CreateInstance(itemType, items.Length);
-                    for (int i = 0; i < items.Length; i++) array.SetValue(items[i], i);
-                    return array;
             }
             throw Error($"x:{local} is not supported as an element", el);
         }
@@ -175,8 +153,6 @@ namespace Xamarin.Forms.Xaml
             el.Attribute(name)?.Value ?? throw new XamlParseException($"<{el.Name.LocalName}> needs {name}=\"...\"", null, el);
 
         static bool IsPropertyElement(XElement el) => el.Name.LocalName.Contains('.');
-
-        static bool IsArguments(XElement el) => XNs.Contains(el.Name.NamespaceName) && el.Name.LocalName == "Arguments";
 
         bool IsIgnorable(XName name, XElement scope)
         {
@@ -188,23 +164,10 @@ namespace Xamarin.Forms.Xaml
         }
 
         IEnumerable<XElement> ContentElements(XElement el) =>
-            el.Elements().Where(c => !IsPropertyElement(c) && !IsArguments(c) && !IsIgnorable(c.Name, el));
+            el.Elements().Where(c => !IsPropertyElement(c) && !IsIgnorable(c.Name, el));
 
         object Create(Type type, XElement el, Ctx ctx, HashSet<string> consumed)
         {
-            var args = el.Elements().FirstOrDefault(IsArguments);
-            if (args != null)
-            {
-                var values = args.Elements().Select(c => Build(c, ctx)).ToArray();
-                foreach (var c in type.GetConstructors())
-                {
-                    var ps = c.GetParameters();
-                    if (ps.Length != values.Length) continue;
-                    if (ps.Select((p, i) => values[i] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(values[i])).All(x => x))
-                        return c.Invoke(values);
-                }
-                throw Error($"{type.FullName} has no constructor for the {values.Length} x:Arguments given", args);
-            }
             if (type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null)
             {
                 // A constructor parameter named by an attribute that is no settable member (ListView's CachingStrategy).
@@ -272,7 +235,7 @@ namespace Xamarin.Forms.Xaml
             var content = new List<XElement>();
             foreach (var child in el.Elements())
             {
-                if (IsArguments(child) || IsIgnorable(child.Name, el) || resources.Contains(child)) continue;
+                if (IsIgnorable(child.Name, el) || resources.Contains(child)) continue;
                 if (IsPropertyElement(child)) { var c = child; Wrap(child, () => SetPropertyElement(obj, c, ctx)); }
                 else content.Add(child);
             }
@@ -285,22 +248,7 @@ namespace Xamarin.Forms.Xaml
             var ns = attr.Name.Namespace == XNamespace.None ? el.GetDefaultNamespace() : attr.Name.Namespace;
             var m = ResolveMember(obj, ns, attr.Name.LocalName, el, attr);
             if (m.Event != null) { ConnectEvent(obj, m.Event, attr.Value, attr); return; }
-            object value;
-            try
-            {
-                deferrable = true;
-                value = Evaluate(attr.Value, el, ctx, obj, m, attr);
-            }
-            catch (ForwardReference)
-            {
-                ctx.Pending.Add(() => Wrap(attr, () =>
-                {
-                    var later = Evaluate(attr.Value, el, ctx, obj, m, attr);
-                    if (later != Skip) Assign(obj, m, later, el, attr);
-                }));
-                return;
-            }
-            finally { deferrable = false; }
+            var value = Evaluate(attr.Value, el, ctx, obj, m, attr);
             if (value != Skip) Assign(obj, m, value, el, attr);
         }
 
@@ -606,18 +554,6 @@ namespace Xamarin.Forms.Xaml
                             a.Value is MarkupNode inner ? EvalMarkup(inner, scope, ctx, target, m, where) : a.Value)), scope, where);
                     case "StaticResource":
                         return FindResource(Arg("Key") as string, ctx, where);
-                    case "DynamicResource":
-                        var key = Arg("Key") as string;
-                        var setDynamic = target?.GetType().GetMethod("SetDynamicResource", new[] { typeof(BindableProperty), typeof(string) });
-                        if (setDynamic != null && m?.Bindable != null) { setDynamic.Invoke(target, new object[] { m.Bindable, key }); return Skip; }
-                        return FindResource(key, ctx, where);
-                    case "OnPlatform":
-                    case "OnIdiom":
-                        var wanted = node.Name == "OnPlatform" ? Device.RuntimePlatform : "Phone";
-                        var pick = node.Args.FirstOrDefault(a => a.Key == wanted);
-                        if (pick.Key == null) pick = node.Args.FirstOrDefault(a => a.Key == "Default");
-                        if (pick.Key == null) return Skip;
-                        return pick.Value is MarkupNode v ? EvalMarkup(v, scope, ctx, target, m, where) : pick.Value;
                 }
             }
             var type = TryResolveType(ns, node.Name + "Extension", scope) ?? TryResolveType(ns, node.Name, scope)
@@ -709,7 +645,6 @@ namespace Xamarin.Forms.Xaml
             if (name == null) throw Error("{x:Reference} needs a name", where);
             var found = ctx.Names.FindByName(name);
             if (found != null) return found;
-            if (deferrable && !ctx.Pending.Final) { deferrable = false; throw new ForwardReference(); }
             throw Error($"Can not find the object referenced by `{name}`", where);
         }
 
@@ -734,7 +669,7 @@ namespace Xamarin.Forms.Xaml
         // or <On Platform="Android, iOS" Value="..."/>: the value for Device.RuntimePlatform (else Default).
         object BuildOnPlatform(XElement el, Ctx ctx)
         {
-            var wanted = el.Name.LocalName == "OnPlatform" ? Device.RuntimePlatform : "Phone";
+            var wanted = Device.RuntimePlatform;
             var typeArgs = TypeArguments(this, el);
             var type = typeArgs?.FirstOrDefault();
             object chosen = Skip, fallback = Skip;
@@ -746,7 +681,7 @@ namespace Xamarin.Forms.Xaml
             foreach (var a in el.Attributes())
             {
                 if (a.IsNamespaceDeclaration || XNs.Contains(a.Name.NamespaceName) || IsIgnorable(a.Name, el)) continue;
-                if (el.Name.LocalName == "OnPlatform" && !Platforms.Contains(a.Name.LocalName))
+                if (!Platforms.Contains(a.Name.LocalName))
                     throw Error($"OnPlatform has no platform {a.Name.LocalName}", a);
                 var attr = a;
                 Offer(a.Name.LocalName, () => Evaluate(attr.Value, el, ctx, null, null, attr));
@@ -794,10 +729,8 @@ namespace Xamarin.Forms.Xaml
             var template = new DataTemplate(() =>
             {
                 var names = new NameScope();
-                var inner = new Ctx { Names = names, Parents = parents, Pending = new PendingList() };
-                var made = Build(body, inner);
+                var made = Build(body, new Ctx { Names = names, Parents = parents });
                 if (made is BindableObject bo) NameScope.SetNameScope(bo, names);
-                RunPending(inner);
                 return made;
             });
             return template;
