@@ -196,11 +196,4 @@ namespace Xamarin.Forms
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
-
-    public static class BindableObjectExtensions
-    {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, null, stringFormat));
-    }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms: controls (Label, Span, Entry, Editor, Button, Image, Switch, Slider, BoxView, ActivityIndicator, WebView).
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace Xamarin.Forms
@@ -61,16 +60,7 @@ namespace Xamarin.Forms
     [ContentProperty("Spans")]
     public class FormattedString : Element
     {
-        public FormattedString()
-        {
-            var spans = new ObservableCollection<Span>();
-            spans.CollectionChanged += (s, e) =>
-            {
-                if (e.OldItems != null) foreach (Span span in e.OldItems) RemoveLogicalChild(span);
-                if (e.NewItems != null) foreach (Span span in e.NewItems) AddLogicalChild(span);
-            };
-            Spans = spans;
-        }
+        public FormattedString() { Spans = new ElementCollection<Span>(this); }
 
         public IList<Span> Spans { get; }
         public override string ToString() => string.Concat(Spans.Select(s => s.Text));
@@ -152,7 +142,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Button), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1d);
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
-        public static readonly BindableProperty BorderRadiusProperty = CornerRadiusProperty;
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }

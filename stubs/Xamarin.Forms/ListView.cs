@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 
@@ -40,16 +39,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
         public const int DefaultCellHeight = 40;
 
-        protected Cell()
-        {
-            var actions = new ObservableCollection<MenuItem>();
-            actions.CollectionChanged += (s, e) =>
-            {
-                if (e.OldItems != null) foreach (MenuItem m in e.OldItems) RemoveLogicalChild(m);
-                if (e.NewItems != null) foreach (MenuItem m in e.NewItems) AddLogicalChild(m);
-            };
-            ContextActions = actions;
-        }
+        protected Cell() { ContextActions = new ElementCollection<MenuItem>(this); }
 
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Height { get; set; } = -1;

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms: pages, navigation stacks (push/pop/modal with Appearing/Disappearing), back button, Application.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -93,16 +92,7 @@ namespace Xamarin.Forms
         bool hasDisappeared;
         NavigationImpl ownNavigation;
 
-        public Page()
-        {
-            var toolbar = new ObservableCollection<ToolbarItem>();
-            toolbar.CollectionChanged += (s, e) =>
-            {
-                if (e.OldItems != null) foreach (ToolbarItem t in e.OldItems) RemoveLogicalChild(t);
-                if (e.NewItems != null) foreach (ToolbarItem t in e.NewItems) AddLogicalChild(t);
-            };
-            ToolbarItems = toolbar;
-        }
+        public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }

@@ -53,7 +53,6 @@ namespace Xamarin.Forms
 
         static double Clamp(double v) => Math.Min(1, Math.Max(0, v));
 
-        public bool IsDefault => isDefault;
         public static Color Default => new Color(true);
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);

@@ -22,13 +22,5 @@ namespace Xamarin.Forms.Xaml
             }
             return view;
         }
-
-        // Applies XAML text to view (the text's root element is view).
-        public static TXaml LoadFromXaml<TXaml>(this TXaml view, string xaml)
-        {
-            if (view == null) throw new ArgumentNullException(nameof(view));
-            XamlLoader.Load(view, xaml, view.GetType().FullName + ".xaml");
-            return view;
-        }
     }
 }

@@ -130,7 +130,7 @@ namespace Xamarin.Forms.Xaml
             Register(obj, el, ctx);
             Fill(obj, el, ctx.In(obj), consumed);
             if (obj is IMarkupExtension ext)
-                return ext.ProvideValue(new XamlServiceProvider(root, ctx.Parents?.Value, null, el));
+                return ext.ProvideValue(new XamlServiceProvider());
             return obj;
         }
 
@@ -568,7 +568,7 @@ namespace Xamarin.Forms.Xaml
                 var value = a.Value is MarkupNode inner ? EvalMarkup(inner, scope, ctx, ext, member, where) : a.Value;
                 if (value != Skip) Assign(ext, member, value, scope, where);
             }
-            return ((IMarkupExtension)ext).ProvideValue(new XamlServiceProvider(root, target, (object)m?.Bindable ?? m?.Property, where));
+            return ((IMarkupExtension)ext).ProvideValue(new XamlServiceProvider());
         }
 
         // {Binding path, Mode=..., Converter=..., ConverterParameter=..., StringFormat=..., Source=...} or <Binding .../>.

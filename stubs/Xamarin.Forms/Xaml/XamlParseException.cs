@@ -6,22 +6,10 @@ namespace Xamarin.Forms.Xaml
 {
     public class XamlParseException : Exception
     {
-        public XamlParseException(string message) : base(message) { UnformattedMessage = message; }
-
-        public XamlParseException(string message, IXmlLineInfo xmlInfo, Exception innerException = null)
-            : this(message, null, xmlInfo, innerException) { }
+        public XamlParseException(string message) : base(message) { }
 
         public XamlParseException(string message, string file, IXmlLineInfo xmlInfo, Exception innerException = null)
-            : base(Format(message, file, xmlInfo), innerException)
-        {
-            UnformattedMessage = message;
-            File = file;
-            XmlInfo = xmlInfo;
-        }
-
-        public string UnformattedMessage { get; }
-        public string File { get; }
-        public IXmlLineInfo XmlInfo { get; }
+            : base(Format(message, file, xmlInfo), innerException) { }
 
         static string Format(string message, string file, IXmlLineInfo info)
         {

@@ -9,11 +9,6 @@ namespace Xamarin.Forms.Xaml
         object ProvideValue(IServiceProvider serviceProvider);
     }
 
-    public interface IMarkupExtension<out T> : IMarkupExtension
-    {
-        new T ProvideValue(IServiceProvider serviceProvider);
-    }
-
     [Flags]
     public enum XamlCompilationOptions { Skip = 1 << 0, Compile = 1 << 1 }
 
