@@ -10,8 +10,7 @@ namespace Xamarin.Forms
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Interface, AllowMultiple = false)]
     public sealed class TypeConverterAttribute : Attribute
     {
-        public TypeConverterAttribute(Type type) { ConverterTypeName = type.AssemblyQualifiedName; ConverterType = type; }
-        public string ConverterTypeName { get; }
+        public TypeConverterAttribute(Type type) { ConverterType = type; }
         public Type ConverterType { get; }
     }
 
@@ -26,10 +25,10 @@ namespace Xamarin.Forms
         internal static double D(string s) => double.Parse(s.Trim(), NumberStyles.Float, Inv);
         internal static double[] Ds(string s) => s.Split(',').Select(D).ToArray();
 
-        // The converter named by [TypeConverter] on the type, for a string.
-        public static object FromString(string value, Type type)
+        // The converter named by [TypeConverter] on the type (or the property), for a string; null when there is none.
+        public static object FromString(string value, MemberInfo typeOrProperty)
         {
-            var attr = type.GetCustomAttribute<TypeConverterAttribute>();
+            var attr = typeOrProperty.GetCustomAttribute<TypeConverterAttribute>();
             if (attr == null) return null;
             return ((TypeConverter)Activator.CreateInstance(attr.ConverterType)).ConvertFromInvariantString(value);
         }

@@ -24,7 +24,8 @@ namespace Xamarin.Forms.Xaml
             if (nullable != null) return string.IsNullOrEmpty(text) ? null : Convert(text, nullable, member, name, resolveType, styleTarget);
             var s = text.Trim();
 
-            if (member != null && TryConverterAttribute(member.GetCustomAttributes(true), s, out var byMember)) return byMember;
+            var byMember = member == null ? null : TypeConverters.FromString(s, member);
+            if (byMember != null) return byMember;
 
             if (type == typeof(double) && name == "FontSize") return new FontSizeConverter().ConvertFromInvariantString(s);
             if (type == typeof(bool)) return bool.Parse(s);
@@ -35,7 +36,8 @@ namespace Xamarin.Forms.Xaml
             if (type == typeof(Type)) return resolveType(s);
             if (type == typeof(BindableProperty)) return ToBindableProperty(s, resolveType, styleTarget);
 
-            if (TryConverterAttribute(type.GetCustomAttributes(true), s, out var byType)) return byType;
+            var byType = TypeConverters.FromString(s, type);
+            if (byType != null) return byType;
 
             // Static members named like the text: LayoutOptions.FillAndExpand, Keyboard.Numeric, Color.White...
             var prop = type.GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
@@ -51,29 +53,6 @@ namespace Xamarin.Forms.Xaml
             var ctor = type.GetConstructor(new[] { typeof(string) });
             if (ctor != null) return ctor.Invoke(new object[] { s });
             throw new FormatException($"cannot convert \"{text}\" into {type.FullName}");
-        }
-
-        // A [TypeConverter(typeof(X))] / [TypeConverter("X")] (System.ComponentModel's or the core's own):
-        // calls X.ConvertFromInvariantString(text) or X.ConvertFrom(text).
-        static bool TryConverterAttribute(object[] attributes, string s, out object result)
-        {
-            result = null;
-            foreach (var a in attributes)
-            {
-                if (a.GetType().Name != "TypeConverterAttribute") continue;
-                var at = a.GetType();
-                var typeName = at.GetProperty("ConverterTypeName")?.GetValue(a) as string;
-                var convType = at.GetProperty("ConverterType")?.GetValue(a) as Type
-                               ?? (typeName == null ? null : Type.GetType(typeName) ?? AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(typeName.Split(',')[0])).FirstOrDefault(x => x != null));
-                if (convType == null) continue;
-                var converter = Activator.CreateInstance(convType);
-                var m = convType.GetMethod("ConvertFromInvariantString", new[] { typeof(string) })
-                        ?? convType.GetMethod("ConvertFrom", new[] { typeof(object) });
-                if (m == null) continue;
-                try { result = m.Invoke(converter, new object[] { s }); return true; }
-                catch (TargetInvocationException e) { throw e.InnerException; }
-            }
-            return false;
         }
 
         // Setter Property="TextColor" (on the Style's TargetType) or Property="Label.TextColor".

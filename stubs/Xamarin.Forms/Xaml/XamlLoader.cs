@@ -203,9 +203,7 @@ namespace Xamarin.Forms.Xaml
             var nameAttr = el.Attributes().FirstOrDefault(a => XNs.Contains(a.Name.NamespaceName) && a.Name.LocalName == "Name");
             if (nameAttr == null) return;
             Wrap(nameAttr, () => ctx.Names.RegisterName(nameAttr.Value, obj));
-            var styleId = obj.GetType().GetProperty("StyleId", BindingFlags.Public | BindingFlags.Instance);
-            if (styleId != null && styleId.CanWrite && styleId.PropertyType == typeof(string) && styleId.GetValue(obj) == null)
-                styleId.SetValue(obj, nameAttr.Value);
+            if (obj is Element e && e.StyleId == null) e.StyleId = nameAttr.Value;
         }
 
         // Sets an object's Resources first (so that everything else can use them), then its attributes, then
@@ -214,7 +212,7 @@ namespace Xamarin.Forms.Xaml
         {
             var resources = el.Elements().Where(c => IsPropertyElement(c) && c.Name.LocalName.EndsWith(".Resources", StringComparison.Ordinal)).ToList();
             foreach (var r in resources) { var c = r; Wrap(r, () => SetPropertyElement(obj, c, ctx)); }
-            var setter = obj.GetType().GetProperty("Property")?.PropertyType == typeof(BindableProperty);   // Value after Property
+            var setter = obj is Setter;   // Value after Property
             foreach (var attr in el.Attributes().OrderBy(a => setter && a.Name.LocalName == "Value" ? 1 : 0))
             {
                 if (attr.IsNamespaceDeclaration || IsIgnorable(attr.Name, el)) continue;
@@ -373,8 +371,7 @@ namespace Xamarin.Forms.Xaml
                 {
                     var add = AddMethods(collection.GetType()).FirstOrDefault(x => x.GetParameters()[0].ParameterType.IsInstanceOfType(value) && x.GetParameters()[0].ParameterType != typeof(KeyValuePair<string, object>));
                     if (add != null) { add.Invoke(collection, new[] { value }); return; }
-                    var targetType = value?.GetType().GetProperty("TargetType")?.GetValue(value) as Type;
-                    key = targetType?.FullName ?? throw Error($"a resource needs x:Key", child);
+                    key = (value as Style)?.TargetType.FullName ?? throw Error($"a resource needs x:Key", child);
                 }
                 dict[key] = value;
                 return;
@@ -443,7 +440,7 @@ namespace Xamarin.Forms.Xaml
             {
                 MemberInfo source = m.ConverterSource;
                 string name = m.Name;
-                if (type == typeof(object) && m.Name == "Value" && obj.GetType().GetProperty("Property")?.GetValue(obj) is BindableProperty setterProperty)
+                if (type == typeof(object) && m.Name == "Value" && (obj as Setter)?.Property is BindableProperty setterProperty)
                 {
                     // <Setter Property="TextColor" Value="#333333"/>: converted as the property it sets
                     type = setterProperty.ReturnType;
