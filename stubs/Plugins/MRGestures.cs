@@ -1,5 +1,5 @@
-// Stand-in for MR.Gestures: the Xamarin.Forms controls the app uses (ContentView, Image, Label,
-// StackLayout, AbsoluteLayout, ViewCell) with the gesture events it handles (Tapped, DoubleTapped,
+// Stand-in for MR.Gestures: the Xamarin.Forms controls the app uses (Image, Label, StackLayout,
+// AbsoluteLayout; ContentView and ViewCell plain) with the gesture events it handles (Tapped, DoubleTapped,
 // LongPressing, Panning, Panned, Pinching). Nothing detects touches here: the device host or a test
 // raises a gesture through IGestureAwareControl (e.g. ((IGestureAwareControl)label).SendTapped()).
 using System;
@@ -49,20 +49,6 @@ namespace MR.Gestures
         public bool SendTapped(object s) => Raise(Tapped, s, new TapEventArgs());
         public bool SendLongPressing(object s) => Raise(LongPressing, s, new LongPressEventArgs());
         public bool SendPanned(object s, double x, double y) => Raise(Panned, s, new PanEventArgs(new Point(x, y)));
-    }
-
-    public class ContentView : Xamarin.Forms.ContentView, IGestureAwareControl
-    {
-        readonly GestureEvents g = new GestureEvents();
-        public event EventHandler<TapEventArgs> Tapped { add => g.Tapped += value; remove => g.Tapped -= value; }
-        public event EventHandler<TapEventArgs> DoubleTapped { add => g.DoubleTapped += value; remove => g.DoubleTapped -= value; }
-        public event EventHandler<LongPressEventArgs> LongPressing { add => g.LongPressing += value; remove => g.LongPressing -= value; }
-        public event EventHandler<PanEventArgs> Panning { add => g.Panning += value; remove => g.Panning -= value; }
-        public event EventHandler<PanEventArgs> Panned { add => g.Panned += value; remove => g.Panned -= value; }
-        public event EventHandler<PinchEventArgs> Pinching { add => g.Pinching += value; remove => g.Pinching -= value; }
-        public bool SendTapped() => g.SendTapped(this);
-        public bool SendLongPressing() => g.SendLongPressing(this);
-        public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
     }
 
     public class Image : Xamarin.Forms.Image, IGestureAwareControl
@@ -121,6 +107,8 @@ namespace MR.Gestures
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
     }
 
-    // Used as a plain cell in the app's XAML (no gesture handled on it).
+    // Used as plain roots in the app's XAML (no gesture handled on them).
+    public class ContentView : Xamarin.Forms.ContentView { }
+
     public class ViewCell : Xamarin.Forms.ViewCell { }
 }

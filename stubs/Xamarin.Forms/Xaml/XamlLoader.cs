@@ -469,21 +469,10 @@ namespace Xamarin.Forms.Xaml
             throw Error($"{m.Name} of {obj.GetType().FullName} is read-only", where);
         }
 
-        // A non-string value of another type: an implicit conversion, or a numeric change (x:Int32 -> double).
-        object Coerce(object value, Type type, Member m, IXmlLineInfo where)
-        {
-            var target = Nullable.GetUnderlyingType(type) ?? type;
-            foreach (var t in new[] { target, value.GetType() })
-            {
-                var op = t.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(x =>
-                    (x.Name == "op_Implicit" || x.Name == "op_Explicit") && x.ReturnType == target
-                    && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(value));
-                if (op != null) return op.Invoke(null, new[] { value });
-            }
-            if (value is IConvertible && (target.IsPrimitive || target == typeof(decimal) || target.IsEnum))
-                return target.IsEnum ? Enum.ToObject(target, value) : Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
-            throw Error($"cannot assign a {value.GetType().FullName} to {m.Name} ({type.FullName})", where);
-        }
+        // A non-string value of another type: an implicit conversion, or a numeric change (x:Int32 -> double), as bindings convert.
+        object Coerce(object value, Type type, Member m, IXmlLineInfo where) =>
+            BindingConvert.TryConvert(value, type, out var converted) ? converted
+                : throw Error($"cannot assign a {value.GetType().FullName} to {m.Name} ({type.FullName})", where);
 
         Type StyleTarget(XElement scope)
         {
