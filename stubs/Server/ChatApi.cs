@@ -36,15 +36,6 @@ public static class ChatApi
         Router.Add(Router.Api, "user/ReadUserInfoSearch", ReadUserInfoSearch);
     }
 
-    /// <summary>The caller by the chat headers uid + token.</summary>
-    static User ChatCaller(Call c)
-    {
-        var token = c.Header("token");
-        if (!int.TryParse(c.Header("uid"), out var uid) || token == "") return null;
-        var u = c.Store.UserById(uid);
-        return u != null && u.Tokenid == token && u.State == 1 ? u : null;
-    }
-
     static JsonObject Denied(Call c)
     {
         c.HttpStatus = 401;
@@ -111,7 +102,7 @@ public static class ChatApi
     /// </summary>
     static JsonNode GetIndexData(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         int.TryParse(c["lastid"], out var lastid);
         var mine = c.Data.Messages.Where(m => Sees(u, m)).ToList();
@@ -121,25 +112,12 @@ public static class ChatApi
         {
             var msgs = mine.Where(m => m.MessageType == GroupMessage && m.Target == ci.Id).ToList();
             int count = msgs.Count(m => m.Id > lastid && m.Source != u.Id && m.ContentType > 0 && !waiting.Contains(m.Id));
-            var newest = msgs.OrderByDescending(m => m.Id).FirstOrDefault();
-            if (newest != null)
+            var newest = msgs.OrderByDescending(m => m.Id).FirstOrDefault() ?? new Message
             {
-                index.Add(MessageJson(c.Store, newest, u, count));
-                continue;
-            }
-            index.Add(new JsonObject
-            {
-                ["Id"] = 0,
-                ["Source"] = 0,
-                ["Target"] = ci.Id,
-                ["MessageType"] = GroupMessage,
-                ["Content"] = "欢迎加入" + ci.Name + "群",
-                ["ContentType"] = ChatText,
-                ["SendTime"] = (int)(u.CidsTime > 0 ? u.CidsTime : u.Ctime),
-                ["UserInfo"] = "",
-                ["GroupInfo"] = GroupJson(c.Store, ci, u).ToJsonString(R.Options),
-                ["MessageCount"] = 0,
-            });
+                Target = ci.Id, MessageType = GroupMessage, Content = "欢迎加入" + ci.Name + "群", ContentType = ChatText,
+                SendTime = u.CidsTime > 0 ? u.CidsTime : u.Ctime,
+            };
+            index.Add(MessageJson(c.Store, newest, u, count));
         }
         foreach (var g in mine.Where(m => m.MessageType == UserMessage)
                      .GroupBy(m => m.Source == u.Id ? m.Target : m.Source))
@@ -163,7 +141,7 @@ public static class ChatApi
     /// </summary>
     static JsonNode GetOfflineMessage(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         int.TryParse(c["cmid"], out var cmid);
         var waiting = c.Data.Offline.Where(o => o.Uid == u.Id).Select(o => o.MessageId).ToHashSet();
@@ -177,7 +155,7 @@ public static class ChatApi
     /// <summary>message/GetChatData {id, type, count, cmid}: ChatData = up to count messages of the conversation older than cmid, newest first.</summary>
     static JsonNode GetChatData(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         int.TryParse(c["id"], out var id);
         int.TryParse(c["type"], out var type);
@@ -197,7 +175,7 @@ public static class ChatApi
     /// </summary>
     static JsonNode Send(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         int.TryParse(c["type"], out var type);
         int.TryParse(c["target"], out var target);
@@ -237,7 +215,7 @@ public static class ChatApi
     /// <summary>message/GetUserInfo {id}: the user as a bare ChatUser.</summary>
     static JsonNode GetUserInfo(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         var o = int.TryParse(c["id"], out var id) ? c.Store.UserById(id) : null;
         return o == null ? new JsonObject { ["Code"] = 0, ["Error"] = "用户不存在" } : ChatUserJson(c.Store, o);
@@ -246,7 +224,7 @@ public static class ChatApi
     /// <summary>message/SetNickName {targetUid, nickName}: the caller's remark for the user ("" removes it).</summary>
     static JsonNode SetNickName(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         if (!int.TryParse(c["targetUid"], out var target) || c.Store.UserById(target) == null) return new JsonObject { ["Code"] = 0 };
         c.Data.Nicknames.RemoveAll(n => n.Uid == u.Id && n.TargetUid == target);
@@ -258,7 +236,7 @@ public static class ChatApi
     /// <summary>message/SetGroupPush {gid, ispush}: whether the caller is reminded of the circle's messages.</summary>
     static JsonNode SetGroupPush(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         if (!int.TryParse(c["gid"], out var gid) || !u.Cids.Contains(gid) || !int.TryParse(c["ispush"], out var ispush)) return new JsonObject { ["Code"] = 0 };
         c.Data.GroupPushes.RemoveAll(p => p.Uid == u.Id && p.Gid == gid);
@@ -270,7 +248,7 @@ public static class ChatApi
     /// <summary>message/DeleteFriend {friendUid}: the chat with the user leaves the caller's list until a newer message.</summary>
     static JsonNode DeleteFriend(Call c)
     {
-        var u = ChatCaller(c);
+        var u = c.Caller("token");
         if (u == null) return Denied(c);
         if (!int.TryParse(c["friendUid"], out var friend) || c.Store.UserById(friend) == null) return new JsonObject { ["Code"] = 0 };
         c.Data.FriendDeletes.RemoveAll(d => d.Uid == u.Id && d.FriendUid == friend);
@@ -297,14 +275,13 @@ public static class ChatApi
         if (c.Caller() == null) return R.Fail(R.NotLoggedIn);
         var ci = int.TryParse(c["cid"], out var cid) ? c.Store.CircleById(cid) : null;
         if (ci == null) return R.Fail("圈子不存在");
-        int.TryParse(c["page"], out var page);
         var members = c.Data.Users.Where(o => o.Cids.Contains(cid) && o.State == 1 && Matches(o, c["search"])).OrderBy(o => o.Id).ToList();
         return R.Ok(new JsonObject
         {
             ["userscount"] = members.Count,
             ["name"] = ci.Name,
             ["img"] = ci.Img,
-            ["userlist"] = UsersJson(c.Store, members.Skip((Math.Max(page, 1) - 1) * MembersPage).Take(MembersPage)),
+            ["userlist"] = UsersJson(c.Store, c.Page(members, MembersPage)),
         });
     }
 
@@ -326,10 +303,10 @@ public static class ChatApi
             return;
         }
         User u;
-        lock (c.Store.Sync) u = ChatCaller(c);
+        lock (c.Store.Sync) u = c.Caller("token");
         if (u == null)
         {
-            await R.Write(c.Http, new JsonObject { ["Code"] = 0, ["Error"] = "用户未登录" }, 401);
+            await R.Write(c.Http, Denied(c), 401);
             return;
         }
         var ws = await c.Http.WebSockets.AcceptWebSocketAsync();

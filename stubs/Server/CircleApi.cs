@@ -42,8 +42,13 @@ public static class CircleApi
         return 6371 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
     }
 
-    static bool TryCoord(string s, out double v) =>
-        double.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+    /// <summary>The request's latitude and longitude ("," or "." as decimal point), when both are valid.</summary>
+    public static bool Coord(Call c, out double lat, out double lon)
+    {
+        static bool Parse(string s, out double v) => double.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+        lon = 0;
+        return Parse(c["latitude"], out lat) && Parse(c["longitude"], out lon) && Math.Abs(lat) <= 90 && Math.Abs(lon) <= 180;
+    }
 
     /// <summary>
     /// circle/GetAllCircle {latitude, longitude} (headers optional): data [followed, hot, nearby],
@@ -54,10 +59,7 @@ public static class CircleApi
     {
         var u = c.Caller();
         var followed = u == null ? new List<Circle>() : c.Store.CirclesOf(u);
-        var nearby = TryCoord(c["latitude"], out var lat) && TryCoord(c["longitude"], out var lon)
-                     && Math.Abs(lat) <= 90 && Math.Abs(lon) <= 180
-            ? Nearby(c, lat, lon)
-            : new List<Circle>();
+        var nearby = Coord(c, out var lat, out var lon) ? Nearby(c, lat, lon) : new List<Circle>();
         return R.Ok(new JsonArray(UserApi.CirclesJson(followed), UserApi.CirclesJson(Hot(c)), UserApi.CirclesJson(nearby)));
     }
 

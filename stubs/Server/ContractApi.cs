@@ -44,10 +44,8 @@ public static class ContractApi
     static JsonNode GetAllContract(Call c)
     {
         int uid = c.Caller()?.Id ?? -1;
-        int page = int.TryParse(c["page"], out var p) && p > 1 ? p : 1;
-        return R.Ok(new JsonArray(c.Data.ContractTemplates.Where(t => t.Uid == uid || t.Uid == 0 && !t.HiddenFor.Contains(uid))
-            .OrderBy(t => t.Uid == 0).ThenByDescending(t => t.Ctime)
-            .Skip((page - 1) * 20).Take(20)
+        return R.Ok(new JsonArray(c.Page(c.Data.ContractTemplates.Where(t => t.Uid == uid || t.Uid == 0 && !t.HiddenFor.Contains(uid))
+            .OrderBy(t => t.Uid == 0).ThenByDescending(t => t.Ctime), 20)
             .Select(t => (JsonNode)new JsonObject
             {
                 ["id"] = t.Id,

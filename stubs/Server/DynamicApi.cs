@@ -135,9 +135,7 @@ public static class DynamicApi
         if (p.Uid != u.Id) return R.Fail("只能删除自己的动态");
         p.Isdel = 1;
         c.Dirty = true;
-        var reply = R.Ok(p.Id);
-        reply["did"] = p.Id;
-        return reply;
+        return R.Ok();
     }
 
     /// <summary>circledynamic/AddDunamicPraise {uid, cid = the post's id}: the caller likes it; its author gets a notice.</summary>

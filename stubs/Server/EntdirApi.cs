@@ -1,5 +1,4 @@
 // Replacement for the app's servers (stubs/Server): the enterprise directory (钢企名录), provinces and cities.
-using System.Globalization;
 using System.Text.Json.Nodes;
 
 namespace EllavioServer;
@@ -68,16 +67,6 @@ public static class EntdirApi
         Router.Add(Router.Api, "index/ReverseAddress", ReverseAddress);
     }
 
-    static int Int(Call c, string key, int fallback) => int.TryParse(c[key], out var v) ? v : fallback;
-
-    static bool Coord(Call c, out double lat, out double lon)
-    {
-        lon = 0;
-        return double.TryParse(c["latitude"], NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
-               && double.TryParse(c["longitude"], NumberStyles.Float, CultureInfo.InvariantCulture, out lon)
-               && Math.Abs(lat) <= 90 && Math.Abs(lon) <= 180;
-    }
-
     static City Nearest(Call c, double lat, double lon) =>
         c.Data.Cities.OrderBy(ci => CircleApi.Km(lat, lon, ci.Latitude, ci.Longitude)).FirstOrDefault();
 
@@ -89,8 +78,7 @@ public static class EntdirApi
     {
         var u = c.Caller();
         var mine = u == null ? new HashSet<int>() : c.Data.CardCollects.Where(x => x.Uid == u.Id).Select(x => x.CardId).ToHashSet();
-        int page = Math.Max(1, Int(c, "page", 1));
-        return R.Ok(new JsonArray(cards.Skip((page - 1) * PageSize).Take(PageSize).Select(card => (JsonNode)new JsonObject
+        return R.Ok(new JsonArray(c.Page(cards, PageSize).Select(card => (JsonNode)new JsonObject
         {
             ["id"] = card.Id,
             ["cname"] = card.Cname,
@@ -105,8 +93,8 @@ public static class EntdirApi
     /// <summary>entdir/GetCardList {city | latitude+longitude, page}: the cards of the city (or of the city nearest the position).</summary>
     static JsonNode GetCardList(Call c)
     {
-        int city = Int(c, "city", 0);
-        if (city <= 0 && Coord(c, out var lat, out var lon)) city = Nearest(c, lat, lon)?.Id ?? 0;
+        int city = c.Int("city");
+        if (city <= 0 && CircleApi.Coord(c, out var lat, out var lon)) city = Nearest(c, lat, lon)?.Id ?? 0;
         return Page(c, c.Data.Cards.Where(card => city <= 0 || card.Cid == city).OrderBy(card => card.Id));
     }
 
@@ -132,7 +120,7 @@ public static class EntdirApi
     {
         var u = c.Caller();
         if (u == null) return R.Fail(R.NotLoggedIn);
-        int id = Int(c, "id", 0);
+        int id = c.Int("id");
         if (c.Data.Cards.All(card => card.Id != id)) return R.Fail("名片不存在");
         if (c.Data.CardCollects.Any(x => x.Uid == u.Id && x.CardId == id)) return R.Fail("已收藏");
         c.Data.CardCollects.Add(new CardCollect { Uid = u.Id, CardId = id, Ctime = Store.Now });
@@ -145,7 +133,7 @@ public static class EntdirApi
     {
         var u = c.Caller();
         if (u == null) return R.Fail(R.NotLoggedIn);
-        int id = Int(c, "id", 0);
+        int id = c.Int("id");
         if (c.Data.CardCollects.RemoveAll(x => x.Uid == u.Id && x.CardId == id) == 0) return R.Fail("未收藏该名片");
         c.Dirty = true;
         return R.Ok();
@@ -187,12 +175,12 @@ public static class EntdirApi
 
     /// <summary>entdir/GetCardCity {id}: the cities {id, name} of the province.</summary>
     static JsonNode GetCardCity(Call c) =>
-        R.Ok(Places(c.Data.Cities.Where(ci => ci.Sid == Int(c, "id", 0)).OrderBy(ci => ci.Id).Select(ci => (ci.Id, ci.Name))));
+        R.Ok(Places(c.Data.Cities.Where(ci => ci.Sid == c.Int("id")).OrderBy(ci => ci.Id).Select(ci => (ci.Id, ci.Name))));
 
     /// <summary>index/ReverseAddress {latitude, longitude}: {Province, City} of the nearest city.</summary>
     static JsonNode ReverseAddress(Call c)
     {
-        var city = Coord(c, out var lat, out var lon) ? Nearest(c, lat, lon) : null;
+        var city = CircleApi.Coord(c, out var lat, out var lon) ? Nearest(c, lat, lon) : null;
         if (city == null) return R.Fail("无法获取位置");
         return R.Ok(new JsonObject
         {

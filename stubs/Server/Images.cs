@@ -11,11 +11,11 @@ public static class Images
 {
     public static string Url(string name) => "http://" + Router.Image + "/v1/image/files/" + name;
 
-    public static void Register() { }
+    public static void Register() => Router.AddRaw(Router.Image, "image/*", File);
 
-    public static async Task File(Call c, string name)
+    static async Task File(Call c)
     {
-        name = Path.GetFileName(name);
+        var name = Path.GetFileName(c.Http.Request.Path.Value ?? "");
         var path = Path.Combine(c.Store.DataDir, "files", name);
         byte[] bytes;
         string type = "image/png";
@@ -34,9 +34,7 @@ public static class Images
             await R.Write(c.Http, R.Fail("文件不存在"), 404);
             return;
         }
-        c.Http.Response.ContentType = type;
-        c.Http.Response.ContentLength = bytes.Length;
-        await c.Http.Response.Body.WriteAsync(bytes);
+        await R.Send(c.Http, bytes, type);
     }
 
     /// <summary>A 64x64 square in a colour taken from the name (blue-ish for men, pink-ish for women).</summary>

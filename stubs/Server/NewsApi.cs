@@ -64,8 +64,6 @@ public static class NewsApi
         Router.AddRaw(News, "static/*", Static);
     }
 
-    static int Int(Call c, string key) => int.TryParse(c[key], out var v) ? v : 0;
-
     /// <summary>The row every list reads (NewsListItem).</summary>
     static JsonObject Row(NewsArticle a) => new()
     {
@@ -77,7 +75,7 @@ public static class NewsApi
 
     static IEnumerable<NewsArticle> Newest(IEnumerable<NewsArticle> list) => list.OrderByDescending(a => a.Retime).ThenByDescending(a => a.Id);
 
-    static NewsArticle Find(Call c) => c.Data.Articles.FirstOrDefault(a => a.Id == Int(c, "aid"));
+    static NewsArticle Find(Call c) => c.Data.Articles.FirstOrDefault(a => a.Id == c.Int("aid"));
 
     /// <summary>article/GetAllClass: data [{id, name, ordernum}].</summary>
     static JsonNode GetAllClass(Call c) =>
@@ -91,8 +89,8 @@ public static class NewsApi
     /// </summary>
     static JsonNode GetArticleList2(Call c)
     {
-        int tid = Int(c, "tid"), aid = Int(c, "aid");
-        long retime = Int(c, "retime");
+        int tid = c.Int("tid"), aid = c.Int("aid");
+        long retime = c.Int("retime");
         var all = c.Data.Articles;
         var rows = Newest(tid == 0 ? all.Where(a => a.Isimg != 3) : all.Where(a => a.Tid == tid));
         if (aid > 0) rows = rows.Where(a => a.Retime < retime || (a.Retime == retime && a.Id < aid));
@@ -116,7 +114,7 @@ public static class NewsApi
     /// </summary>
     static JsonNode GetCMSContent1(Call c)
     {
-        int page = Math.Max(1, Int(c, "page"));
+        int page = Math.Max(1, c.Int("page"));
         var all = c.Data.FastNews.OrderByDescending(f => f.Publishtime).ThenByDescending(f => f.Id).ToList();
         static string Day(FastNews f) => DateTimeOffset.FromUnixTimeSeconds(f.Publishtime).ToLocalTime().ToString("yyyy-MM-dd");
         var list = new JsonArray();
@@ -132,7 +130,7 @@ public static class NewsApi
     static JsonNode GetArticleSearch(Call c)
     {
         var key = c["key"];
-        int lastid = Int(c, "lastid");
+        int lastid = c.Int("lastid");
         if (key == "") return R.Fail("请输入关键词");
         var rows = c.Data.Articles.Where(a => a.Title.Contains(key, StringComparison.OrdinalIgnoreCase) && (lastid <= 0 || a.Id < lastid))
             .OrderByDescending(a => a.Id).Take(PageSize);
@@ -174,7 +172,7 @@ public static class NewsApi
     /// <summary>article/GetFiveArticle {tid}: five rows of the channel (0: of all), most read first.</summary>
     static JsonNode GetFiveArticle(Call c)
     {
-        int tid = Int(c, "tid");
+        int tid = c.Int("tid");
         return R.Ok(Rows(c.Data.Articles.Where(a => tid == 0 || a.Tid == tid).OrderByDescending(a => a.Readcount).ThenByDescending(a => a.Id).Take(5)));
     }
 
@@ -205,7 +203,7 @@ public static class NewsApi
         lock (c.Store.Sync) ok = c.Data.BaiduTokens.TryGetValue(c["tok"], out var until) && until > Store.Now;
         if (!ok) return R.Write(c.Http, new JsonObject { ["err_no"] = 502, ["err_msg"] = "access token invalid" }, 401);
         if (c["tex"] == "") return R.Write(c.Http, new JsonObject { ["err_no"] = 501, ["err_msg"] = "tex empty" }, 400);
-        return Send(c, Mp3(10 + c["tex"].Length), "audio/mp3");
+        return R.Send(c.Http, Mp3(10 + c["tex"].Length), "audio/mp3");
     }
 
     /// <summary>http://news.example/static/images/NAME (a drawn picture) and /static/voice/N.mp3 (the voice of article N).</summary>
@@ -213,16 +211,9 @@ public static class NewsApi
     {
         var path = c.Http.Request.Path.Value ?? "";
         var name = Path.GetFileName(path);
-        if (path.StartsWith("/static/images/")) return Send(c, Images.Placeholder(name), "image/png");
-        if (path.StartsWith("/static/voice/") && name.EndsWith(".mp3")) return Send(c, Mp3(100), "audio/mp3");
+        if (path.StartsWith("/static/images/")) return R.Send(c.Http, Images.Placeholder(name), "image/png");
+        if (path.StartsWith("/static/voice/") && name.EndsWith(".mp3")) return R.Send(c.Http, Mp3(100), "audio/mp3");
         return R.Write(c.Http, R.Fail("文件不存在"), 404);
-    }
-
-    static async Task Send(Call c, byte[] bytes, string type)
-    {
-        c.Http.Response.ContentType = type;
-        c.Http.Response.ContentLength = bytes.Length;
-        await c.Http.Response.Body.WriteAsync(bytes);
     }
 
     /// <summary>Silent MPEG-1 Layer III, 32 kbit/s mono 44.1 kHz: frames of 104 bytes (26 ms each).</summary>

@@ -44,7 +44,7 @@ public static class Program
 }
 
 /// <summary>A running server. Start(port, dataDir): port 0 = any free loopback port.</summary>
-public sealed class ServerHost : IDisposable, IAsyncDisposable
+public sealed class ServerHost : IDisposable
 {
     WebApplication app;
     public Store Store { get; }
@@ -95,7 +95,6 @@ public sealed class ServerHost : IDisposable, IAsyncDisposable
         await app.DisposeAsync();
     }
     public void Dispose() => Stop();
-    public ValueTask DisposeAsync() => new(StopAsync());
 }
 
 /// <summary>One request: the form/query values, the store, the caller.</summary>
@@ -114,12 +113,16 @@ public sealed class Call
     /// <summary>A form or query value, trimmed; "" when absent.</summary>
     public string this[string key] => Args.TryGetValue(key, out var v) ? (v ?? "").Trim() : "";
     public bool Has(string key) => Args.ContainsKey(key);
+    /// <summary>A form or query value as a number; fallback when absent or no number.</summary>
+    public int Int(string key, int fallback = 0) => int.TryParse(this[key], out var v) ? v : fallback;
+    /// <summary>The rows of the page the value "page" names (from 1), size rows a page.</summary>
+    public IEnumerable<T> Page<T>(IEnumerable<T> rows, int size) => rows.Skip((Math.Max(1, Int("page")) - 1) * size).Take(size);
     public string Header(string name) => Http.Request.Headers[name].ToString();
 
-    /// <summary>The user the api.mall.example headers tokenid/uid name, if the token is theirs.</summary>
-    public User Caller()
+    /// <summary>The user the headers uid and tokenid (the chat server's: token) name, if the token is theirs.</summary>
+    public User Caller(string tokenHeader = "tokenid")
     {
-        var token = Header("tokenid");
+        var token = Header(tokenHeader);
         if (!int.TryParse(Header("uid"), out var uid) || string.IsNullOrEmpty(token)) return null;
         var u = Store.UserById(uid);
         return u != null && u.Tokenid == token && u.State == 1 ? u : null;
@@ -140,6 +143,14 @@ public static class R
         ctx.Response.StatusCode = status;
         ctx.Response.ContentType = "application/json; charset=utf-8";
         return ctx.Response.WriteAsync(body.ToJsonString(Options), Encoding.UTF8);
+    }
+
+    /// <summary>A file's bytes (picture, sound) as the reply.</summary>
+    public static async Task Send(HttpContext ctx, byte[] bytes, string type)
+    {
+        ctx.Response.ContentType = type;
+        ctx.Response.ContentLength = bytes.Length;
+        await ctx.Response.Body.WriteAsync(bytes);
     }
 }
 
@@ -223,12 +234,6 @@ public static class Router
         }
         if (route == null || !Json.TryGetValue(key, out var handler))
         {
-            // files under api.example/v1/image/files/...
-            if (hostName == Image && route != null && route.StartsWith("image/files/", StringComparison.OrdinalIgnoreCase))
-            {
-                await Images.File(call, route["image/files/".Length..]);
-                return;
-            }
             Console.WriteLine($"404 {req.Method} {hostName}{req.Path}");
             await R.Write(ctx, R.Fail("接口不存在: " + hostName + req.Path), 404);
             return;

@@ -57,25 +57,23 @@ public static class TextureApi
         Router.Add(Router.Texture, "DelImg.ashx", DelImg);
     }
 
-    static int Int(Call c, string key) => int.TryParse(c[key], out var v) ? v : 0;
-
     static JsonArray Named(IEnumerable<(int id, string name, string pinyin)> rows) =>
         new(rows.Select(r => (JsonNode)new JsonObject { ["id"] = r.id, ["name"] = r.name, ["pinyin"] = r.pinyin }).ToArray());
 
     /// <summary>texture/GetOfferSteelByType {type}: the mills with trades of that type.</summary>
     static JsonNode GetOfferSteelByType(Call c) =>
-        R.Ok(Named(c.Data.TextureSteels.Where(s => c.Data.TextureTrades.Any(t => t.Stid == s.Id && t.Type == Int(c, "type")))
+        R.Ok(Named(c.Data.TextureSteels.Where(s => c.Data.TextureTrades.Any(t => t.Stid == s.Id && t.Type == c.Int("type")))
             .OrderBy(s => s.Id).Select(s => (s.Id, s.Name, s.Pinyin))));
 
     /// <summary>texture/GetOfferTradeByType {type, stid}: the mill's trades of that type.</summary>
     static JsonNode GetOfferTradeByType(Call c) =>
-        R.Ok(Named(c.Data.TextureTrades.Where(t => t.Stid == Int(c, "stid") && t.Type == Int(c, "type"))
+        R.Ok(Named(c.Data.TextureTrades.Where(t => t.Stid == c.Int("stid") && t.Type == c.Int("type"))
             .OrderBy(t => t.Id).Select(t => (t.Id, t.Name, t.Pinyin))));
 
     /// <summary>texture/GetTextureStandardByType {type, stid, tid}: the trade's 规格 {id, content}.</summary>
     static JsonNode GetTextureStandardByType(Call c)
     {
-        var trade = c.Data.TextureTrades.FirstOrDefault(t => t.Id == Int(c, "tid") && t.Stid == Int(c, "stid") && t.Type == Int(c, "type"));
+        var trade = c.Data.TextureTrades.FirstOrDefault(t => t.Id == c.Int("tid") && t.Stid == c.Int("stid") && t.Type == c.Int("type"));
         return R.Ok(new JsonArray(c.Data.TextureStandards.Where(s => trade != null && s.Tid == trade.Id).OrderBy(s => s.Id)
             .Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["content"] = s.Content }).ToArray()));
     }
@@ -85,7 +83,7 @@ public static class TextureApi
     /// <summary>texture/GetOffer {stid, tid, sid}: {status, arrayleng (rows), data: the trade's form}.</summary>
     static JsonNode GetOffer(Call c)
     {
-        var trade = c.Data.TextureTrades.FirstOrDefault(t => t.Id == Int(c, "tid") && t.Stid == Int(c, "stid"));
+        var trade = c.Data.TextureTrades.FirstOrDefault(t => t.Id == c.Int("tid") && t.Stid == c.Int("stid"));
         var form = trade == null ? null : FormOf(c, trade.Id);
         if (form == null) return R.Fail("暂无该材质书数据");
         var reply = R.Ok(form.Data.DeepClone());
@@ -100,7 +98,7 @@ public static class TextureApi
     /// </summary>
     static JsonNode CreateTexture(Call c)
     {
-        var trade = c.Data.TextureTrades.FirstOrDefault(t => t.Id == Int(c, "tid") && t.Stid == Int(c, "stid"));
+        var trade = c.Data.TextureTrades.FirstOrDefault(t => t.Id == c.Int("tid") && t.Stid == c.Int("stid"));
         var form = trade == null ? null : FormOf(c, trade.Id);
         if (form == null) return R.Fail("暂无该材质书数据");
         var lines = new List<string>
@@ -109,7 +107,7 @@ public static class TextureApi
             "钢厂：" + c.Data.TextureSteels.First(s => s.Id == trade.Stid).Name,
             "品名：" + trade.Name,
         };
-        var standard = c.Data.TextureStandards.FirstOrDefault(s => s.Id == Int(c, "sid") && s.Tid == trade.Id);
+        var standard = c.Data.TextureStandards.FirstOrDefault(s => s.Id == c.Int("sid") && s.Tid == trade.Id);
         if (standard != null) lines.Add("规格：" + standard.Content);
         foreach (var field in form.Data)
         {

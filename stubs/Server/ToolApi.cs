@@ -96,26 +96,24 @@ public static class ToolApi
     public static JsonArray Standards(IEnumerable<ToolStandard> standards) =>
         new(standards.Select(s => (JsonNode)new JsonObject { ["id"] = s.Id, ["content"] = s.Content }).ToArray());
 
-    static int Int(Call c, string key) => int.TryParse(c[key], out var v) ? v : -1;
-
     /// <summary>tools/GetCumulativeTrade {stid}: the trades with 理重 values at this mill.</summary>
     static JsonNode GetCumulativeTrade(Call c)
     {
-        int stid = Int(c, "stid");
+        int stid = c.Int("stid");
         return R.Ok(Trades(c.Data.Trades.Where(t => c.Data.Lizhongs.Any(l => l.Stid == stid && l.Tid == t.Id))));
     }
 
     /// <summary>tools/GetCumulativeStandard {stid, tid}: the standards with 理重 values for this mill and trade.</summary>
     static JsonNode GetCumulativeStandard(Call c)
     {
-        int stid = Int(c, "stid"), tid = Int(c, "tid");
+        int stid = c.Int("stid"), tid = c.Int("tid");
         return R.Ok(Standards(c.Data.Standards.Where(s => c.Data.Lizhongs.Any(l => l.Stid == stid && l.Tid == tid && l.Sid == s.Id))));
     }
 
     /// <summary>tools/GetLizhongVals {stid, tid, sid}: [{lizhong, uptime}], the latest first.</summary>
     static JsonNode GetLizhongVals(Call c)
     {
-        int stid = Int(c, "stid"), tid = Int(c, "tid"), sid = Int(c, "sid");
+        int stid = c.Int("stid"), tid = c.Int("tid"), sid = c.Int("sid");
         var vals = c.Data.Lizhongs.Where(l => l.Stid == stid && l.Tid == tid && l.Sid == sid).OrderByDescending(l => l.Uptime).ToList();
         if (vals.Count == 0) return R.Fail("暂无理重数据");
         return R.Ok(new JsonArray(vals.Select(l => (JsonNode)new JsonObject { ["lizhong"] = l.Lizhong, ["uptime"] = l.Uptime }).ToArray()));
@@ -124,14 +122,14 @@ public static class ToolApi
     /// <summary>tools/GetAllTradeByType {typeid}: 2 型材, 3 板材, 4 管材.</summary>
     static JsonNode GetAllTradeByType(Call c)
     {
-        int typeid = Int(c, "typeid");
+        int typeid = c.Int("typeid");
         return R.Ok(Trades(c.Data.Trades.Where(t => t.Typeid == typeid && typeid > 1)));
     }
 
     /// <summary>tools/GetTradeByTid {tid}: the trade's fields and formulas (TradeTid).</summary>
     static JsonNode GetTradeByTid(Call c)
     {
-        int tid = Int(c, "tid");
+        int tid = c.Int("tid");
         var t = c.Data.Trades.FirstOrDefault(x => x.Id == tid && x.Typeid > 1);
         if (t == null) return R.Fail("品名不存在");
         return R.Ok(new JsonObject

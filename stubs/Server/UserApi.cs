@@ -40,12 +40,10 @@ public static class UserApi
             ["sname"] = u.Sname,
             ["circle"] = string.Join("、", circles.Select(c => c.Name)),
             ["circleuser"] = new JsonArray(circles.Select(c => (JsonNode)c.Id).ToArray()),
-            ["uccount"] = UccountOf(s, u),
+            ["uccount"] = s.Data.Settings.Uccount,
             ["state"] = u.State,
         };
     }
-
-    public static int UccountOf(Store s, User u) => u.Uccount > 0 ? u.Uccount : s.Data.Settings.Uccount;
 
     /// <summary>Circles as {id, name, pinyin, zimu, img, city}.</summary>
     public static JsonArray CirclesJson(IEnumerable<Circle> circles) =>
@@ -100,12 +98,8 @@ public static class UserApi
             Tokenid = Store.NewToken(),
             Sex = 1,
             Img = DefaultImg(1),
-            Devid = c["devid"],
-            Pushid = c["pushid"],
-            Invite = invite,
             InviterId = inviter?.Id ?? 0,
             Ctime = Store.Now,
-            LoginTime = Store.Now,
         };
         c.Data.Users.Add(u);
         return R.Ok(new JsonObject { ["id"] = u.Id, ["token"] = u.Tokenid });
@@ -129,9 +123,6 @@ public static class UserApi
 
         var old = u.Tokenid;
         u.Tokenid = Store.NewToken();
-        if (c.Has("devid")) u.Devid = c["devid"];
-        if (c.Has("pushid")) u.Pushid = c["pushid"];
-        u.LoginTime = Store.Now;
         c.Dirty = true;
         if (old != "") c.Host.Chat.SignedOut(u.Id, u.Tokenid);
         return R.Ok(UserAndCircles(c, u, withChats: true));
@@ -178,7 +169,6 @@ public static class UserApi
         if (u == null) return R.Fail(R.NotLoggedIn);
         if (c["mobile"] != "" && c["mobile"] != u.Mobile) return R.Fail("手机号与登录用户不符");
         u.Tokenid = "";
-        u.Pushid = "";
         c.Dirty = true;
         c.Host.Chat.SignedOut(u.Id, null);
         return R.Ok("退出成功");
@@ -206,7 +196,7 @@ public static class UserApi
             if (!ids.Contains(id)) ids.Add(id);
         }
         if (ids.Count == 0) return (null, "请选择圈子");
-        int max = UccountOf(c.Store, u);
+        int max = c.Data.Settings.Uccount;
         if (ids.Count > max) return (null, "只能关注" + max + "个圈子");
         return (ids, null);
     }
@@ -236,7 +226,6 @@ public static class UserApi
         u.Sex = sex;
         u.Cids = ids;
         u.CidsTime = Store.Now;
-        if (c["pushid"] != "") u.Pushid = c["pushid"];
         c.Dirty = true;
         return R.Ok(UserAndCircles(c, u));
     }

@@ -42,11 +42,8 @@ public static class VerificationApi
             c.Store.Save();
         }
         c.Store.Print($"captcha {mobile}: {code}");
-        var png = Images.Captcha(code);
-        c.Http.Response.ContentType = "image/png";
         c.Http.Response.Headers.CacheControl = "no-store";
-        c.Http.Response.ContentLength = png.Length;
-        await c.Http.Response.Body.WriteAsync(png);
+        await R.Send(c.Http, Images.Captcha(code), "image/png");
     }
 
     /// <summary>
