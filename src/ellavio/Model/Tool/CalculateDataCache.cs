@@ -38,12 +38,7 @@ namespace ellavio.Model.Tool
         /// </summary>
         public string toJSON()
         {
-            JObject jo = new JObject();
-            jo.Add("lasttime", lasttime);
-            jo.Add("totalnum", totalnum);
-            jo.Add("totalweight", totalweight);
-            jo.Add("datas", datas == null ? new JArray() : JArray.FromObject(datas));
-            return jo.ToString();
+            return JObject.FromObject(this).ToString();
         }
     }
 }

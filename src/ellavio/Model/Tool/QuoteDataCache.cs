@@ -48,14 +48,7 @@ namespace ellavio.Model.Tool
         /// </summary>
         public string toJSON()
         {
-            JObject jo = new JObject();
-            jo.Add("uid", uid);
-            jo.Add("company", company);
-            jo.Add("mobile", mobile);
-            jo.Add("remark", remark);
-            jo.Add("img", img);
-            jo.Add("datas", datas == null ? new JArray() : JArray.FromObject(datas));
-            return jo.ToString();
+            return JObject.FromObject(this).ToString();
         }
     }
 }
