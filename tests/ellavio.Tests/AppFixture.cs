@@ -7,6 +7,8 @@ using System.Net.Http;
 using ellavio.Logic;
 using ellavio.Logic.Utility;
 using ellavio.Model.Server;
+using ellavio.Pages.My;
+using ellavio.Pages.RegLogin;
 using EllavioServer;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -112,22 +114,103 @@ namespace ellavio.Tests
         // A registered account made through the server's own endpoints (not through the app's pages).
         protected void Register(string mobile, string password, params int[] circles)
         {
-            var http = new HttpClient();
-            string Post(string action, Dictionary<string, string> form, string token = "", string uid = "")
-            {
-                var req = new HttpRequestMessage(HttpMethod.Post, "http://api.mall.example/v1/" + action) { Content = new FormUrlEncodedContent(form) };
-                req.Headers.Add("tokenid", token);
-                req.Headers.Add("uid", uid);
-                var body = JObject.Parse(http.SendAsync(req).Result.Content.ReadAsStringAsync().Result);
-                Assert.True(body.Value<int>("status") == 1, action + ": " + body["error"]);
-                return body["data"].ToString();
-            }
-            http.GetAsync("http://api.mall.example/v1/verification/GetImgCode/?mobile=" + mobile).Wait();
-            Post("verification/GetCode", new Dictionary<string, string> { ["mobile"] = mobile, ["imgcode"] = Fx.Server.Captcha(mobile) });
-            var data = JObject.Parse(Post("user/AddUsersNew", new Dictionary<string, string> { ["mobile"] = mobile, ["code"] = Fx.Server.SmsCode(mobile), ["password"] = password }));
+            new HttpClient().GetAsync("http://api.mall.example/v1/verification/GetImgCode/?mobile=" + mobile).Wait();
+            Api("verification/GetCode", default, "mobile", mobile, "imgcode", Fx.Server.Captcha(mobile));
+            var data = Api("user/AddUsersNew", default, "mobile", mobile, "code", Fx.Server.SmsCode(mobile), "password", password)["data"];
             if (circles.Length > 0)
-                Post("user/UpdateUsersCircle", new Dictionary<string, string> { ["name"] = "张三", ["sex"] = "1", ["companyshort"] = "示例钢贸", ["cidlist"] = string.Join(",", circles) },
-                    (string)data["token"], (string)data["id"]);
+                Api("user/UpdateUsersCircle", ((int)data["id"], (string)data["token"]),
+                    "name", "张三", "sex", "1", "companyshort", "示例钢贸", "cidlist", string.Join(",", circles));
+        }
+
+        // A call to the app's API server as another client makes it, as the user (id, token); the reply must be status 1.
+        protected static JObject Api(string action, (int, string) user, params string[] form)
+        {
+            var fields = new Dictionary<string, string>();
+            for (int i = 0; i < form.Length; i += 2) fields[form[i]] = form[i + 1];
+            var req = new HttpRequestMessage(HttpMethod.Post, "http://api.mall.example/v1/" + action) { Content = new FormUrlEncodedContent(fields) };
+            req.Headers.Add("uid", user.Item1.ToString());
+            req.Headers.Add("tokenid", user.Item2 ?? "");
+            var body = JObject.Parse(new HttpClient().SendAsync(req).Result.Content.ReadAsStringAsync().Result);
+            Assert.True(body.Value<int>("status") == 1, action + ": " + body["error"]);
+            return body;
+        }
+
+        // Another user, logged in through the server's API: (id, token).
+        protected static (int, string) Other(string mobile, string password = "123456")
+        {
+            var body = Api("index/LoginInfo", default, "mobile", mobile, "password", password);
+            return (body["data"]["user"].Value<int>("id"), body["data"]["user"].Value<string>("tokenid"));
+        }
+
+        // Types the mobile and password into the Login page (a new one unless given) and taps 登录.
+        protected void LogIn(string mobile, string password, Page login = null)
+        {
+            login = login ?? Open(new Login());
+            Type(login, "mobile", mobile);
+            Type(login, "password", password);
+            Click(login, "loginbtn");
+        }
+
+        // 获取验证码 on a page with the mobile typed into entry (unless null): MyCode opens with the image captcha; answer it (the server's, unless given).
+        protected MyCode AskSmsCode(Page page, string mobile, string captcha = null, string entry = "mobile")
+        {
+            if (entry != null) Type(page, entry, mobile);
+            Click(page, "button_sms");
+            Assert.True(Until(() => Top is MyCode));
+            var myCode = (MyCode)Top;
+            Assert.True(Until(() => Find<Image>(myCode, "codeimg").Source is StreamImageSource));
+            Type(myCode, "tcode", captcha ?? Fx.Server.Captcha(mobile));
+            Click(myCode, "确认");
+            return myCode;
+        }
+
+        // The tool tab as MainPage hosts it, then one of its entries tapped.
+        protected T OpenTool<T>(string entry) where T : Page
+        {
+            var tab = new Pages.tool.ToolMain();
+            Open(new ContentPage { Content = tab });
+            Tap(tab, entry);
+            Assert.True(Until(() => Top is T), Top.GetType().Name + "\n" + string.Join("\n", DeviceHook.History));
+            return (T)Top;
+        }
+
+        // Taps the view by its first TapGestureRecognizer.
+        protected static void TapView(View view) =>
+            DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+
+        // The user taps v: the nearest view from v up that handles a tap (every TapGestureRecognizer of it, or its MR.Gestures tap).
+        protected static void TapOn(Element v)
+        {
+            for (Element e = v; e != null; e = e.Parent)
+            {
+                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    DeviceLoop.Run(() => { foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view); });
+                    return;
+                }
+                if (e is MR.Gestures.IGestureAwareControl g && DeviceLoop.Run(() => g.SendTapped())) return;
+            }
+            Assert.Fail("nothing handles a tap on " + v);
+        }
+
+        // Taps the label of this text (or the image of this file).
+        protected static void TapText(Element root, string text) =>
+            TapOn(root.Descendants().First(e => e is Label l && l.Text == text || e is Image i && i.Source is FileImageSource f && f.File == text));
+
+        // A picture file, as the gallery or the camera gives it.
+        protected static string Png()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(path, Images.Placeholder("photo"));
+            return path;
+        }
+
+        // The phone's network is off while action runs (the servers stay reachable).
+        protected static void Offline(Action action)
+        {
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+            try { action(); }
+            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
         }
     }
 }

@@ -8,7 +8,6 @@ using ellavio.Model.DB;
 using ellavio.Model.Massage;
 using ellavio.Pages.Chat;
 using ellavio.Pages.Chat.ListCell;
-using ellavio.Pages.RegLogin;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -36,20 +35,10 @@ namespace ellavio.Tests
             if (Fx.Server.Store.UserByMobile(mobile) == null) Register(mobile, "secret1", circles);
             var view = new ChatView();
             App.MainPage = new NavigationPage(new ContentPage { Content = view });   // as MainPage hosts the 圈子 tab
-            var login = Open(new Login());
-            Type(login, "mobile", mobile);
-            Type(login, "password", "secret1");
-            Click(login, "loginbtn");
+            LogIn(mobile, "secret1");
             Assert.True(Until(() => view.Descendants().OfType<ChatMain>().Any() && NewChatClient.Client.State == ClientState.Connected), string.Join("\n", DeviceHook.History));
             DeviceLoop.Pump(TimeSpan.FromMilliseconds(200));   // the list's first load is done (a refresh asked during one is dropped)
             return view.Descendants().OfType<ChatMain>().Single();
-        }
-
-        // Another user, logged in through the server's HTTP API: (id, token).
-        internal static (int, string) Other(string mobile)
-        {
-            var body = Post("http://api.mall.example/v1/index/LoginInfo", new Dictionary<string, string> { ["mobile"] = mobile, ["password"] = "123456" });
-            return (body["data"]["user"].Value<int>("id"), body["data"]["user"].Value<string>("tokenid"));
         }
 
         static JObject Post(string url, Dictionary<string, string> form, (int, string) user = default)
@@ -85,8 +74,6 @@ namespace ellavio.Tests
 
         // The text a bubble shows.
         static string Bubble(Chat chat, ChatMessage cm) => Find<Label>(List(chat, "chatList").CellFor(cm), "textLabel").Text;
-
-        static void TapView(View view) => DeviceLoop.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
 
         [Fact]
         public void C4_OpenAGroupChat_ShowsItsMessages_NameAndMemberCount_AndTheSettingsButton()
@@ -135,10 +122,6 @@ namespace ellavio.Tests
             Assert.Equal(new[] { "有货吗", "\U0001F620" }, stored);
         }
 
-        // The chat row of another user appears once they send something.
-        static void WaitRow(ChatMain main, string name) =>
-            Assert.True(DeviceLoop.RunUntil(() => List(main, "chatview").Items.Cast<ChatIndex>().Any(c => c.Name == name), TimeSpan.FromSeconds(10)));
-
         // Taps the view of a cell that holds the TapGestureRecognizer of this x:Name, or raises Tapped on a gesture view.
         static void TapIn(Chat chat, ChatMessage cm, string name)
         {
@@ -148,13 +131,6 @@ namespace ellavio.Tests
                 TapView(cell.Descendants().OfType<View>().First(v => v.GestureRecognizers.Contains(tap)));
             else
                 DeviceLoop.Run(() => ((MR.Gestures.IGestureAwareControl)target).SendTapped());
-        }
-
-        static string Png()
-        {
-            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-            System.IO.File.WriteAllBytes(path, EllavioServer.Images.Placeholder("photo"));
-            return path;
         }
 
         [Fact]
@@ -198,7 +174,6 @@ namespace ellavio.Tests
             var other = Other("13900000104");
             Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "2,http://api.example/v1/image/files/a.amr", ContentType.Chat_Audio);
             Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "3,http://api.example/v1/image/files/b.amr", ContentType.Chat_Audio);
-            WaitRow(main, "陈静");
             var chat = OpenChat(main, "陈静");
             Assert.Equal("2″", Find<Label>(List(chat, "chatList").CellFor(Messages(chat)[0]), "content").Text);
             TapIn(chat, Messages(chat)[0], "audio");
@@ -212,7 +187,6 @@ namespace ellavio.Tests
         {
             var main = SignIn("13800000108", 4);
             Send(Other("13900000104"), ChatMessageType.UserMessage, ChatCache.user.id, "http://api.example/v1/image/files/s.png,http://api.example/v1/image/files/b.png", ContentType.Chat_Image);
-            WaitRow(main, "陈静");
             var chat = OpenChat(main, "陈静");
             TapIn(chat, Messages(chat)[0], "imgLayout");
             Assert.True(Until(() => Top is ChatImgs));
@@ -233,7 +207,7 @@ namespace ellavio.Tests
             Assert.True(Until(() => Fx.Server.Chat.Count(me) == 1));
             var other = Other("13900000104");
             Send(other, ChatMessageType.UserMessage, me, "螺纹钢还有货吗?");
-            WaitRow(main, "陈静");
+            Assert.True(Until(() => List(main, "chatview").Items.Cast<ChatIndex>().Any(c => c.Name == "陈静")));
             var row = List(main, "chatview").Items.Cast<ChatIndex>().Single(c => c.Name == "陈静");
             Assert.Equal(("螺纹钢还有货吗?", 1), (row.Content, row.Number));
             Assert.True(Until(() => counts.LastOrDefault() == 1), string.Join(",", counts));
@@ -277,7 +251,6 @@ namespace ellavio.Tests
             var main = SignIn("13800000111", 4);
             var other = Other("13900000104");
             var theirs = Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "报价发错了")["Message"].Value<int>("Id");
-            WaitRow(main, "陈静");
             var chat = OpenChat(main, "陈静");
             Type(chat, "econtent", "收到");
             Click(chat, "sendbtn");
@@ -301,7 +274,6 @@ namespace ellavio.Tests
         {
             var main = SignIn("13800000112", 4);
             Send(Other("13900000104"), ChatMessageType.UserMessage, ChatCache.user.id, "请回电");
-            WaitRow(main, "陈静");
             var chat = OpenChat(main, "陈静");
             Assert.True(Until(() => chat.Title == "陈静"));
             var phone = chat.ToolbarItems.Single();
@@ -381,7 +353,6 @@ namespace ellavio.Tests
             var main = SignIn("13800000116", 7);
             var other = NewOther("13800000216", 7);
             Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "你好");
-            WaitRow(main, "张三");
             var chat = OpenChat(main, "张三");
             TapIn(chat, Messages(chat)[0], "avatar");
             Assert.True(Until(() => Top is ChatOtherInfo && Find<Label>(Top, "nick").Text == "未设置"));

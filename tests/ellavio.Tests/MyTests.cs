@@ -15,16 +15,9 @@ using Xunit;
 
 namespace ellavio.Tests
 {
-    public class MyTests : AppTest, System.IDisposable
+    public class MyTests : AppTest
     {
         public MyTests(AppFixture fx) : base(fx) { }
-
-        // What MyView left on the device loop (it shows the user it was told of) runs before the next test's app starts.
-        void System.IDisposable.Dispose()
-        {
-            DeviceLoop.Run(() => { });
-            Dispose();
-        }
 
         // The 我的 tab as MainPage hosts it: MyView on the root page.
         MyView My()
@@ -39,10 +32,7 @@ namespace ellavio.Tests
         {
             Register(mobile, password, 1, 2);
             var my = My();
-            var login = Enter<Login>(my, "登录/注册");
-            Type(login, "mobile", mobile);
-            Type(login, "password", password);
-            Click(login, "loginbtn");
+            LogIn(mobile, password, Enter<Login>(my, "登录/注册"));
             Assert.True(Until(() => Nav.NavigationStack.Count == 1 && Find<Label>(my, "name").Text == "张三" && Find<Label>(my, "shortCompany").Text == "示例钢贸"),
                 string.Join("\n", DeviceHook.History));
             return my;
@@ -56,41 +46,6 @@ namespace ellavio.Tests
             return (T)Top;
         }
 
-        void LogIn(string mobile, string password)
-        {
-            var login = Open(new Login());
-            Type(login, "mobile", mobile);
-            Type(login, "password", password);
-            Click(login, "loginbtn");
-        }
-
-        // 获取验证码 on a phone page: answer MyCode's image captcha; the SMS code goes to that number.
-        void AskSmsCode(Page page, string mobile)
-        {
-            Click(page, "button_sms");
-            Assert.True(Until(() => Top is MyCode));
-            var myCode = Top;
-            Assert.True(Until(() => Find<Image>(myCode, "codeimg").Source is StreamImageSource));
-            Type(myCode, "tcode", Fx.Server.Captcha(mobile));
-            Click(myCode, "确认");
-        }
-
-        // Taps the view with the tap gesture that holds the label of this text (or the image of this file).
-        static void TapText(Element page, string text)
-        {
-            Element view = page.Descendants().First(e => e is Label l && l.Text == text || e is Image i && i.Source is FileImageSource f && f.File == text);
-            while (!(view is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())) view = view.Parent;
-            DeviceLoop.Run(() => ((View)view).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)view));
-        }
-
-        // Someone else's call to the server (GET when there is no form).
-        static void Post(string action, Dictionary<string, string> form)
-        {
-            var http = new HttpClient();
-            var url = "http://api.mall.example/v1/" + action;
-            Assert.True((form == null ? http.GetAsync(url) : http.PostAsync(url, new FormUrlEncodedContent(form))).Result.IsSuccessStatusCode);
-        }
-
         // MyCoterie's search: once the circles are loaded, type the key and tap the circle found.
         void SearchAndTapCircle(Page coterie, string key, int id)
         {
@@ -101,17 +56,6 @@ namespace ellavio.Tests
             var found = Find<ListView>(Top, "circlelist");
             Tap(found.CellFor(found.Items.Cast<ServerCircle>().Single(c => c.id == id)), "updateCircle");
         }
-
-        // A picture file, as the gallery or the camera gives it.
-        static string Png()
-        {
-            var path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".png");
-            File.WriteAllBytes(path, EllavioServer.Images.Placeholder("photo"));
-            return path;
-        }
-
-        static void TapView(View view) =>
-            DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
 
         [Fact]
         public void U9_EditMillsAndTrades_SelectSearchAndDeselect_StoredWithTheirNames()
@@ -316,9 +260,7 @@ namespace ellavio.Tests
             Assert.Equal("登录/注册", Find<Label>(my, "name").Text);
             var login = Enter<Login>(my, "收藏");
             Register("13900000401", "secret1");
-            Type(login, "mobile", "13900000401");
-            Type(login, "password", "secret1");
-            Click(login, "loginbtn");
+            LogIn("13900000401", "secret1", login);
             Assert.True(Until(() => Top is PerfectInfo));
             DeviceLoop.Run(() => Nav.PopToRootAsync()); // the app was closed on 完善信息 and opened again
             my = My();
@@ -389,7 +331,7 @@ namespace ellavio.Tests
             Assert.Equal("13900000601", Find<Entry>(step1, "mobile").Text);
             Tap(step1, "phone");
             Assert.Contains(DeviceHook.History, r => r.Kind == "dial" && r.Title == "4000000000");
-            AskSmsCode(step1, "13900000601");
+            AskSmsCode(step1, "13900000601", entry: null);
             Toasted("验证码获取成功");
             Assert.True(Until(() => Top == step1));
             Type(step1, "code", Fx.Server.SmsCode("13900000601"));
@@ -397,14 +339,12 @@ namespace ellavio.Tests
             Assert.True(Until(() => Top is MyModifyPhone2), string.Join("\n", DeviceHook.History));
             var step2 = Top;
 
-            Type(step2, "mobile1", "13900000603");
-            AskSmsCode(step2, "13900000603");
+            AskSmsCode(step2, "13900000603", entry: "mobile1");
             Toasted("手机号已注册");
             Click(Top, "取消");
             Assert.True(Until(() => Top == step2));
 
-            Type(step2, "mobile1", "13900000602");
-            AskSmsCode(step2, "13900000602");
+            AskSmsCode(step2, "13900000602", entry: "mobile1");
             Assert.True(Until(() => Top == step2));
             var sms = Fx.Server.SmsCode("13900000602");
             Type(step2, "code", sms == "000000" ? "111111" : "000000");
@@ -524,9 +464,9 @@ namespace ellavio.Tests
             Assert.Contains(DeviceHook.History, r => r.Kind == "share" && r.Message.Contains(id));
             Tap(page, "back");
 
-            Post("verification/GetImgCode/?mobile=13900001202", null);
-            Post("verification/GetCode", new Dictionary<string, string> { ["mobile"] = "13900001202", ["imgcode"] = Fx.Server.Captcha("13900001202") });
-            Post("user/AddUsersNew", new Dictionary<string, string> { ["mobile"] = "13900001202", ["code"] = Fx.Server.SmsCode("13900001202"), ["password"] = "secret2", ["invite"] = id });
+            Assert.True(new HttpClient().GetAsync("http://api.mall.example/v1/verification/GetImgCode/?mobile=13900001202").Result.IsSuccessStatusCode);
+            Api("verification/GetCode", default, "mobile", "13900001202", "imgcode", Fx.Server.Captcha("13900001202"));
+            Api("user/AddUsersNew", default, "mobile", "13900001202", "code", Fx.Server.SmsCode("13900001202"), "password", "secret2", "invite", id);
             Assert.True(Until(() => Nav.NavigationStack.Count == 1));
             page = Enter<MyInvite>(my, "btnshare");
             Assert.True(Until(() => Find<Label>(page, "number").Text == "1"));
@@ -625,14 +565,12 @@ namespace ellavio.Tests
             Tap(page, "back");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1));
 
-            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
-            try
+            Offline(() =>
             {
                 page = Enter<MyProblem>(my, "Problem");
                 Toasted("请先打开您的网络");
                 Assert.Null(Find<WebView>(page, "wv").Source);
-            }
-            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
+            });
         }
     }
 }

@@ -44,23 +44,6 @@ namespace ellavio.Tests
         static List<string> Tabs(NewsView news) =>
             Find<StackLayout>(news, "newsTitleLayout").Children.Cast<Label>().Select(l => l.Text).ToList();
 
-        // The user taps v: the nearest view from v up that handles a tap.
-        static void TapOn(Element v)
-        {
-            for (Element e = v; e != null; e = e.Parent)
-            {
-                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
-                {
-                    DeviceLoop.Run(() => tap.SendTapped(view));
-                    return;
-                }
-                if (e is MR.Gestures.IGestureAwareControl g && DeviceLoop.Run(() => g.SendTapped())) return;
-            }
-            Assert.Fail("nothing handles a tap on " + v);
-        }
-
-        static void TapText(Element root, string text) => TapOn(root.Descendants().OfType<Label>().First(l => l.Text == text));
-
         static string Source(Image image) => (image.Source as FileImageSource)?.File;
 
         // A news page opened the way the app opens it for a pushed item (only the id known).
@@ -68,16 +51,6 @@ namespace ellavio.Tests
             Open(DeviceLoop.Run(() => new T { BindingContext = new NewsBindContentModel { item = new NewsListItem { id = id }, tid = 0 } }));
 
         static string Html(Page page) => (Find<WebView>(page, "wv").Source as HtmlWebViewSource)?.Html ?? "";
-
-        void LogIn(string mobile)
-        {
-            Register(mobile, "secret1", 1);
-            Assert.True(Until(() => Top is Pages.RegLogin.Login));
-            Type(Top, "mobile", mobile);
-            Type(Top, "password", "secret1");
-            Click(Top, "loginbtn");
-            Assert.True(Until(() => !(Top is Pages.RegLogin.Login)));
-        }
 
         static ListView List(Element view) => view.Descendants().OfType<ListView>().First();
 
@@ -174,14 +147,6 @@ namespace ellavio.Tests
             TapText(list.TemplatedItems[0], "午间播报：期货盘面解读");   // the voice strip
             Assert.True(Until(() => Top is VoiceDetailPage));
             Assert.Equal((1, 3), (((ViocePlayList)Top.BindingContext).position, ((ViocePlayList)Top.BindingContext).list.Count));
-        }
-
-        // The phone's network is off while action runs (the servers stay reachable).
-        static void Offline(System.Action action)
-        {
-            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
-            try { action(); }
-            finally { Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true; }
         }
 
         // The phone loses the servers while action runs (a proxy port nothing listens on).
@@ -589,7 +554,10 @@ namespace ellavio.Tests
             Assert.True(Until(() => Html(page).Contains("相关新闻")));
             TapOn(icon);
             Toasted("请登录才能使用收藏功能");
-            LogIn("13800000021");
+            Register("13800000021", "secret1", 1);
+            Assert.True(Until(() => Top is Pages.RegLogin.Login));
+            LogIn("13800000021", "secret1", Top);
+            Assert.True(Until(() => !(Top is Pages.RegLogin.Login)));
             Assert.Same(page, Top);
             var user = Fx.Server.Store.UserByMobile("13800000021");
             TapOn(icon);

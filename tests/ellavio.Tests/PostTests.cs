@@ -14,7 +14,6 @@ using ellavio.Pages.Dynamic;
 using ellavio.Pages.Dynamic.myDynamic;
 using ellavio.Pages.News.NewsPage;
 using ellavio.Pages.RegLogin;
-using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -44,10 +43,7 @@ namespace ellavio.Tests
             Register(mobile, "secret1", circles);
             view = new ChatView();
             App.MainPage = new NavigationPage(new ContentPage { Content = view });   // as MainPage hosts the 圈子 tab
-            var login = Open(new Login());
-            Type(login, "mobile", mobile);
-            Type(login, "password", "secret1");
-            Click(login, "loginbtn");
+            LogIn(mobile, "secret1");
             Assert.True(Until(() => view.Descendants().OfType<Dynamic>().Any() && !(Top is Login)), string.Join("\n", DeviceHook.History));
             var feed = view.Descendants().OfType<Dynamic>().Single();
             Assert.True(Until(() => !Find<Label>(feed, "footerLable").IsVisible));   // the first load is done
@@ -66,51 +62,11 @@ namespace ellavio.Tests
 
         static bool Shows(Element cell, string name) => Find<View>(cell, name).IsVisible;
 
-        // The user taps v: every tap recognizer of the nearest view from v up that has one, as the phone does.
-        static void TapOn(Element v)
-        {
-            for (Element e = v; e != null; e = e.Parent)
-                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                {
-                    DeviceLoop.Run(() => { foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view); });
-                    return;
-                }
-            Assert.Fail("nothing handles a tap on " + v);
-        }
-
-        static void TapText(Element root, string text) => TapOn(root.Descendants().OfType<Label>().First(l => l.Text == text));
-
         static void LongPress(Element view) => DeviceLoop.Run(() => ((MR.Gestures.IGestureAwareControl)view).SendLongPressing());
-
-        // Another user, logged in through the server's API: (id, token).
-        static (int, string) Other(string mobile, string password = "123456")
-        {
-            var body = Api("index/LoginInfo", default, "mobile", mobile, "password", password);
-            return (body["data"]["user"].Value<int>("id"), body["data"]["user"].Value<string>("tokenid"));
-        }
-
-        static JObject Api(string action, (int, string) user, params string[] form)
-        {
-            var fields = new Dictionary<string, string>();
-            for (int i = 0; i < form.Length; i += 2) fields[form[i]] = form[i + 1];
-            var req = new HttpRequestMessage(HttpMethod.Post, "http://api.mall.example/v1/" + action) { Content = new FormUrlEncodedContent(fields) };
-            req.Headers.Add("uid", user.Item1.ToString());
-            req.Headers.Add("tokenid", user.Item2 ?? "");
-            var body = JObject.Parse(new HttpClient().SendAsync(req).Result.Content.ReadAsStringAsync().Result);
-            Assert.True(body.Value<int>("status") == 1, action + ": " + body["error"]);
-            return body;
-        }
 
         // A post of the logged-in user, made through the app's DynamicClient (the feed reloads on it).
         int Publish(string content) =>
             DeviceLoop.Invoke(() => new DynamicClient().AddDynamic(ChatCache.user.id, content, "", "")).did;
-
-        static string Png()
-        {
-            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-            System.IO.File.WriteAllBytes(path, EllavioServer.Images.Placeholder("photo"));
-            return path;
-        }
 
         [Fact]
         public void D1_Feed_ShowsTheCirclesPosts_PagesByTheLastId_Refreshes()

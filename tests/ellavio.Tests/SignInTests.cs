@@ -13,27 +13,6 @@ namespace ellavio.Tests
     {
         public SignInTests(AppFixture fx) : base(fx) { }
 
-        void LogIn(string mobile, string password)
-        {
-            var login = Open(new Login());
-            Type(login, "mobile", mobile);
-            Type(login, "password", password);
-            Click(login, "loginbtn");
-        }
-
-        // Reg or ForgetPwd: 获取验证码 opens MyCode with the image captcha; answer it.
-        MyCode AskSmsCode(Page page, string mobile, string captcha = null)
-        {
-            Type(page, "mobile", mobile);
-            Click(page, "button_sms");
-            Assert.True(Until(() => Top is MyCode));
-            var myCode = (MyCode)Top;
-            Assert.True(Until(() => Find<Image>(myCode, "codeimg").Source is StreamImageSource));
-            Type(myCode, "tcode", captcha ?? Fx.Server.Captcha(mobile));
-            Click(myCode, "确认");
-            return myCode;
-        }
-
         [Fact]
         public void U1_LogIn_WithMobileAndPassword_ClosesLoginAsTheUser()
         {

@@ -58,19 +58,15 @@ namespace ellavio.Tests
         // The tab's view on show (NewsView, ChatView, ToolMain, MyView).
         static View Showing(MainPage main) => Find<StackLayout>(main, "viewLayout").Children.Single(v => v.IsVisible);
 
-        static void TapView(View view) => DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
-
         // Taps a bottom tab by its layout's x:Name (newsLayout, chatLayout, toolLayout, myLayout).
         static void TapTab(MainPage main, string layout) => TapView(Find<View>(main, layout));
 
         // Logs in on the Login page that 圈子 opened; back on the main screen with the chat engine connected.
-        static void LogIn(MainPage main, string mobile)
+        void LogIn(MainPage main, string mobile)
         {
             TapTab(main, "chatLayout");
             Assert.True(Until(() => Screen is Login));
-            Type(Screen, "mobile", mobile);
-            Type(Screen, "password", "secret1");
-            Click(Screen, "loginbtn");
+            LogIn(mobile, "secret1", Screen);
             Assert.True(Until(() => Screen == main && NewChatClient.Client?.State == ClientState.Connected), string.Join("\n", DeviceHook.History));
         }
 
@@ -135,9 +131,7 @@ namespace ellavio.Tests
 
             TapTab(main, "chatLayout");
             Assert.True(Until(() => Screen is Login));
-            Type(Screen, "mobile", "13800001202");
-            Type(Screen, "password", "secret1");
-            Click(Screen, "loginbtn");
+            LogIn("13800001202", "secret1", Screen);
             Assert.True(Until(() => Screen is PerfectInfo));   // Login asks for the profile; the user leaves the app there
             main = Restart();
             TapTab(main, "chatLayout");   // logged in, still no circles: the profile first
@@ -162,7 +156,7 @@ namespace ellavio.Tests
         {
             Register("13800001203", "secret1", 6);
             Register("13800001303", "123456", 6);
-            var other = ChatTests.Other("13800001303");
+            var other = Other("13800001303");
             var me = Fx.Server.Store.UserByMobile("13800001203").Id;
             ChatTests.Send(other, ChatMessageType.UserMessage, me, "在吗");   // while away
             var main = Main(Start());

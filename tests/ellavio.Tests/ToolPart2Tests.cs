@@ -61,19 +61,10 @@ namespace ellavio.Tests
             return (T)Top;
         }
 
-        // The tool tab as MainPage hosts it, then its entry (钢企名录, 材质书, 合同) tapped.
-        T Tool<T>(string entry) where T : Page
-        {
-            var tab = new Pages.tool.ToolMain();
-            Open(new ContentPage { Content = tab });
-            Tap(tab, entry);
-            return Pushed<T>();
-        }
-
         [Fact]
         public void T5_Directory_ListsTheCityCards_PagesAndRefreshes()
         {
-            var main = Tool<EntdirMain>("entdirTap");
+            var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
             Assert.Equal("陕西-西安", Find<Label>(main, "location").Text);
@@ -97,7 +88,7 @@ namespace ellavio.Tests
         public void T5_CityPicker_ProvinceThenCity_CurrentPosition_AndTheLocationListener()
         {
             DeviceHook.Answer = r => r.Kind == "location" ? "31.2304,121.4737" : null;   // the phone is in 上海
-            var main = Tool<EntdirMain>("entdirTap");
+            var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
 
@@ -131,7 +122,7 @@ namespace ellavio.Tests
         [Fact]
         public void T5_Call_OneNumberDialsOnceUntilUnlocked_SeveralOfferTheChoice()
         {
-            var main = Tool<EntdirMain>("entdirTap");
+            var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
             var one = Items<Entdir>(list).First(c => !c.mobile.Contains("/"));
@@ -153,7 +144,7 @@ namespace ellavio.Tests
         [Fact]
         public void T6_Search_EmptyKeyNothingFoundResultsAndNoMore()
         {
-            var main = Tool<EntdirMain>("entdirTap");
+            var main = OpenTool<EntdirMain>("entdirTap");
             Click(main, "公司名、钢厂、品名");
             var search = Pushed<EntdirSearch>();
             var list = Find<ListView>(search, "listView");
@@ -181,7 +172,7 @@ namespace ellavio.Tests
         [Fact]
         public void T7_Collect_FromTheDirectory_ThenDeleteFromTheCollection()
         {
-            var main = Tool<EntdirMain>("entdirTap");
+            var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
             Assert.True(Until(() => list.Items.Count == 20));
             var card = Items<Entdir>(list)[0];
@@ -243,7 +234,7 @@ namespace ellavio.Tests
         public void T8_ShowMeHere_WithoutMillAndTrade_OpensTheProfile_WithThemTheCardIsListed()
         {
             var user = SignIn("13800002010", 16);
-            var main = Tool<EntdirMain>("entdirTap");
+            var main = OpenTool<EntdirMain>("entdirTap");
             Press(main, "我要出现这里");
             Toasted("必须填写“钢厂”和“品名”，才能在钢企名录中展示！");
             Pushed<Pages.My.MyModifyInfo>();
@@ -271,7 +262,7 @@ namespace ellavio.Tests
         // Statement (同意) → MulSelectSteel → MulSelectTrade → [MulSelectStandard] → MaterialPage.
         MaterialPage Certificate(int type, string steel, string trade, string standard = null)
         {
-            var statement = type == 1 ? Tool<Statement>("materialTap") : Open(DeviceLoop.Run(() => new Statement { BindingContext = type }));
+            var statement = type == 1 ? OpenTool<Statement>("materialTap") : Open(DeviceLoop.Run(() => new Statement { BindingContext = type }));
             Click(statement, "同意");
             var steels = Find<ListView>(Pushed<MulSelectSteel>(), "listView");
             Assert.True(Until(() => steels.Items.Count > 0));
@@ -337,14 +328,12 @@ namespace ellavio.Tests
 
         AgreeMantMain Templates(int count)
         {
-            var main = Tool<AgreeMantMain>("agreementTap");
+            var main = OpenTool<AgreeMantMain>("agreementTap");
             Assert.True(Until(() => Find<ListView>(main, "listView").Items.Count == count));
             return main;
         }
 
         static void LongPress(ListView list, object item) => DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, item)).SendLongPressing());
-
-        static void TapView(View view) => DeviceLoop.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
 
         [Fact]
         public void T12_UploadTemplate_PickPreviewDeleteSubmit_ListedAsPending()

@@ -6,7 +6,6 @@ using ellavio.DS.DSHelper;
 using ellavio.Logic.Tool;
 using ellavio.Logic.Utility;
 using ellavio.Model.Tool;
-using ellavio.Pages.RegLogin;
 using ellavio.Pages.tool;
 using ellavio.Pages.tool.calculate;
 using ellavio.Pages.tool.mulselect;
@@ -24,16 +23,6 @@ namespace ellavio.Tests
         {
             foreach (var key in new[] { "DATACALCULATION_V2", "DATACALCULATION_V2_OTHER", "LastLzData", "DATAQUOTE_V2" })
                 CacheUtility.Remove(key);
-        }
-
-        // The tool tab as MainPage hosts it, then one of its entries tapped.
-        T OpenTool<T>(string entry) where T : Page
-        {
-            var tab = new ToolMain();
-            Open(new ContentPage { Content = tab });
-            Tap(tab, entry);
-            Assert.True(Until(() => Top is T), string.Join("\n", DeviceHook.History));
-            return (T)Top;
         }
 
         // Taps the row that holds the label with this text (rows whose recognizer has no x:Name).
@@ -283,10 +272,7 @@ namespace ellavio.Tests
         QuoteMain OpenQuote(string mobile)
         {
             Register(mobile, "secret9", 1);
-            var login = Open(new Login());
-            Type(login, "mobile", mobile);
-            Type(login, "password", "secret9");
-            Click(login, "loginbtn");
+            LogIn(mobile, "secret9");
             Assert.True(Until(() => Nav.NavigationStack.Count == 1), string.Join("\n", DeviceHook.History));
             return OpenTool<QuoteMain>("quoteTap");
         }
