@@ -61,8 +61,7 @@ namespace ellavio.Tests
             DeviceHook.Answer = r => r.Kind == "location" ? "34.26,108.95" : null;
             UserInfo.RemoveUser();
             ChatCache.user = new ServerUser();
-            App = new SectionApp();
-            App.SendStart();
+            App = DeviceLoop.Run(() => { var app = new SectionApp(); app.SendStart(); return app; });
         }
 
         // The app with a blank root page instead of its start (AdPage / MainPage): a section's test puts its view there.
@@ -81,6 +80,9 @@ namespace ellavio.Tests
             DeviceLoop.Invoke(() => Nav.PushAsync(page));
             return page;
         }
+
+        // A page made on the device loop, as the app makes its pages on the main thread, then opened.
+        protected T Open<T>(Func<T> make) where T : Page => Open(DeviceLoop.Run(make));
 
         protected static T Find<T>(Element page, string name) where T : Element => page.FindByName<T>(name);
 
@@ -145,7 +147,7 @@ namespace ellavio.Tests
         // Types the mobile and password into the Login page (a new one unless given) and taps 登录.
         protected void LogIn(string mobile, string password, Page login = null)
         {
-            login = login ?? Open(new Login());
+            login = login ?? Open(() => new Login());
             Type(login, "mobile", mobile);
             Type(login, "password", password);
             Click(login, "loginbtn");
@@ -167,8 +169,8 @@ namespace ellavio.Tests
         // The tool tab as MainPage hosts it, then one of its entries tapped.
         protected T OpenTool<T>(string entry) where T : Page
         {
-            var tab = new Pages.tool.ToolMain();
-            Open(new ContentPage { Content = tab });
+            var tab = DeviceLoop.Run(() => new Pages.tool.ToolMain());
+            Open(() => new ContentPage { Content = tab });
             Tap(tab, entry);
             Assert.True(Until(() => Top is T), Top.GetType().Name + "\n" + string.Join("\n", DeviceHook.History));
             return (T)Top;

@@ -33,8 +33,8 @@ namespace ellavio.Tests
         ChatMain SignIn(string mobile, params int[] circles)
         {
             if (Fx.Server.Store.UserByMobile(mobile) == null) Register(mobile, "secret1", circles);
-            var view = new ChatView();
-            App.MainPage = new NavigationPage(new ContentPage { Content = view });   // as MainPage hosts the 圈子 tab
+            var view = DeviceLoop.Run(() => new ChatView());
+            DeviceLoop.Run(() => App.MainPage = new NavigationPage(new ContentPage { Content = view }));   // as MainPage hosts the 圈子 tab
             LogIn(mobile, "secret1");
             Assert.True(Until(() => view.Descendants().OfType<ChatMain>().Any() && NewChatClient.Client.State == ClientState.Connected), string.Join("\n", DeviceHook.History));
             DeviceLoop.Pump(TimeSpan.FromMilliseconds(200));   // the list's first load is done (a refresh asked during one is dropped)
@@ -451,13 +451,13 @@ namespace ellavio.Tests
         {
             var main = SignIn("13800000120", 10, 11);
             lock (Fx.Server.Store.Sync) Fx.Server.Store.UserById(ChatCache.user.id).Cids.Remove(11);   // left 广州钢材 on another device
-            var share = Open(new SendChatList { BindingContext = new ChatMessage { Content = "佛山不锈钢市场行情", ContentType = ContentType.Chat_Text } });
+            var share = Open(() => new SendChatList { BindingContext = new ChatMessage { Content = "佛山不锈钢市场行情", ContentType = ContentType.Chat_Text } });
             var rows = List(share, "chatview");
             Assert.True(Until(() => rows.Items.Count == 2));
             DeviceHook.Answer = r => r.Kind == "alert" ? r.Options[0] : null;
             TapItem(rows, rows.Items.Cast<ChatIndex>().Single(c => c.Name == "广州钢材"));
             Assert.True(Until(() => Shown("alert").Contains("分享失败:用户不在群中")), string.Join("\n", DeviceHook.History));
-            share = Open(new SendChatList { BindingContext = new ChatMessage { Content = "佛山不锈钢市场行情", ContentType = ContentType.Chat_Text } });
+            share = Open(() => new SendChatList { BindingContext = new ChatMessage { Content = "佛山不锈钢市场行情", ContentType = ContentType.Chat_Text } });
             rows = List(share, "chatview");
             Assert.True(Until(() => rows.Items.Count == 2));
             TapItem(rows, rows.Items.Cast<ChatIndex>().Single(c => c.Name == "佛山不锈钢"));

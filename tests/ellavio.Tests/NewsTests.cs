@@ -30,8 +30,8 @@ namespace ellavio.Tests
         // NewsView as MainPage hosts it: the channel list from ArticleClient.GetAllClass, cached as AllClass.
         NewsView OpenNews()
         {
-            var news = new NewsView();
-            Open(new ContentPage { Content = news });
+            var news = DeviceLoop.Run(() => new NewsView());
+            Open(() => new ContentPage { Content = news });
             var classes = DeviceLoop.Invoke(() => new ArticleClient().GetAllClass());
             new NewsDataCache().SaveAllClass(classes.data, "AllClass");
             DeviceLoop.Run(() => news.BindingContext = classes.data);
@@ -165,8 +165,8 @@ namespace ellavio.Tests
         public void N2_ServerDown_ListsShowTheirCache_AndRefreshWhenItIsBack()
         {
             var classes = DeviceLoop.Invoke(() => new ArticleClient().GetAllClass()).data;
-            var news = new NewsView();
-            Open(new ContentPage { Content = news });
+            var news = DeviceLoop.Run(() => new NewsView());
+            Open(() => new ContentPage { Content = news });
             ListView home = null, fast = null;
             ServerDown(() =>
             {
@@ -202,8 +202,8 @@ namespace ellavio.Tests
 
             ServerDown(() =>   // the next start, offline: what the home list cached
             {
-                var again = new NewsView();
-                Open(new ContentPage { Content = again });
+                var again = DeviceLoop.Run(() => new NewsView());
+                Open(() => new ContentPage { Content = again });
                 DeviceLoop.Run(() => again.BindingContext = classes);
                 Assert.True(Until(() => Carousel(again).Content is HomeList));
                 var cached = List(Carousel(again).Content);

@@ -41,8 +41,8 @@ namespace ellavio.Tests
         Dynamic SignIn(string mobile, params int[] circles)
         {
             Register(mobile, "secret1", circles);
-            view = new ChatView();
-            App.MainPage = new NavigationPage(new ContentPage { Content = view });   // as MainPage hosts the 圈子 tab
+            view = DeviceLoop.Run(() => new ChatView());
+            DeviceLoop.Run(() => App.MainPage = new NavigationPage(new ContentPage { Content = view }));   // as MainPage hosts the 圈子 tab
             LogIn(mobile, "secret1");
             Assert.True(Until(() => view.Descendants().OfType<Dynamic>().Any() && !(Top is Login)), string.Join("\n", DeviceHook.History));
             var feed = view.Descendants().OfType<Dynamic>().Single();
@@ -103,8 +103,8 @@ namespace ellavio.Tests
             Assert.True(Until(() => !List(feed).IsRefreshing));
             Assert.Equal(new[] { 3 }, Posts(feed).Select(p => p.id));
 
-            var again = new Dynamic();
-            Open(new ContentPage { Content = again });
+            var again = DeviceLoop.Run(() => new Dynamic());
+            Open(() => new ContentPage { Content = again });
             Assert.True(Until(() => List(again).ItemsSource != null));
             Assert.Equal("宝鸡无缝钢管现货供应，可定尺切割。", Text(List(again).CellFor(Posts(again).Single()), "contentLabel"));
         }
@@ -191,7 +191,7 @@ namespace ellavio.Tests
             SignIn("13800000814", 16);
             new DynamicDataCache().ClearPublish();
             var file = Png();
-            var page = Open(new DynamicPublish { BindingContext = file });   // as the quote preview passes its picture
+            var page = Open(() => new DynamicPublish { BindingContext = file });   // as the quote preview passes its picture
             Assert.True(Until(() => Find<Image>(page, "Grid00img").Source is UriImageSource));
             Type(page, "ContentEditor", "今日报价单");
             Click(page, "AddDynamciBut");
@@ -257,10 +257,10 @@ namespace ellavio.Tests
             TapOn(Find<View>(cell, "zanLayout"));
             Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return !Fx.Server.Store.Data.Praises.Any(z => z.Did == 1 && z.Uid == ChatCache.user.id); }));
 
-            Open(new DynamicPersonal { BindingContext = ChatCache.user.id });
+            Open(() => new DynamicPersonal { BindingContext = ChatCache.user.id });
             Toasted("您还没有发表过动态!");
             Register("13800000810", "secret1", 1);
-            Open(new DynamicPersonal { BindingContext = Fx.Server.Store.UserByMobile("13800000810").Id });
+            Open(() => new DynamicPersonal { BindingContext = Fx.Server.Store.UserByMobile("13800000810").Id });
             Toasted("该朋友很懒，还没有发表过动态!");
         }
 

@@ -33,7 +33,7 @@ namespace ellavio.Tests
         public void U1_LogIn_InputChecksAndWrongPassword_ShowTheAppsMessages()
         {
             Register("13800000002", "secret2", 1);
-            var login = Open(new Login());
+            var login = Open(() => new Login());
             Click(login, "loginbtn");
             Toasted("请输入手机号");
             Type(login, "mobile", "12345678901");
@@ -53,7 +53,7 @@ namespace ellavio.Tests
         public void U2_Register_WithCaptchaSmsCodeAndInvite_OpensPerfectInfo()
         {
             Register("13800000003", "secret3", 1);
-            var reg = Open(new Reg());
+            var reg = Open(() => new Reg());
             AskSmsCode(reg, "13800000010");
             Toasted("验证码获取成功");
             Assert.True(Until(() => Top == reg));
@@ -119,7 +119,7 @@ namespace ellavio.Tests
         public void U2_Register_WrongCaptcha_TakenNumber_WrongSmsCode_AreRefused()
         {
             Register("13800000004", "secret4");
-            var reg = Open(new Reg());
+            var reg = Open(() => new Reg());
             Click(reg, "button_sms");
             Toasted("请输入手机号");
             Type(reg, "mobile", "1380000");
@@ -149,7 +149,7 @@ namespace ellavio.Tests
         public void U4_ForgetPassword_ResetsIt_AndTheNewOneLogsIn()
         {
             Register("13800000005", "oldpass5", 3);
-            var forget = Open(new ForgetPwd());
+            var forget = Open(() => new ForgetPwd());
             AskSmsCode(forget, "13800000005");
             Assert.True(Until(() => Top == forget));
             Type(forget, "code", Fx.Server.SmsCode("13800000005"));

@@ -165,7 +165,11 @@ namespace ellavio.Tests
             Assert.False(reddot.IsVisible);
             LogIn(main, "13800001203");
             Assert.True(Until(() => reddot.IsVisible && number.Text == "1"), number.Text);
-            for (int i = 0; i < 99; i++) ChatTests.Send(other, ChatMessageType.UserMessage, me, "报价" + i);
+            for (int i = 2; i <= 100; i++)   // one at a time: each count reaches the badge before the next message
+            {
+                ChatTests.Send(other, ChatMessageType.UserMessage, me, "报价" + i);
+                Assert.True(Until(() => number.Text == (i > 99 ? ".." : i.ToString())), i + ": " + number.Text);
+            }
             Assert.True(Until(() => number.Text == ".."), number.Text);
 
             TapView((View)reddot.Children[0]);   // the red dot

@@ -106,7 +106,7 @@ namespace ellavio.Tests
             var saved = new ToolDataCache().Get();
             Assert.Equal(("汉钢", "螺纹钢", "Φ14*9m", 40, 86.8), (saved.datas.Single().steelv, saved.datas.Single().trade, saved.datas.Single().standard, saved.datas.Single().num, saved.datas.Single().weight));
 
-            var again = Open(new JcMain());   // the next open restores the last choice
+            var again = Open(() => new JcMain());   // the next open restores the last choice
             Assert.Equal(("汉钢", "螺纹钢", "吨/件", "Φ14*9m", "2.17", "40"), (Text(again, "steelname"), Text(again, "tradename"), Text(again, "WeightUnit"), Text(again, "standardcontent"), Find<Entry>(again, "lizhongVal").Text, Text(again, "currentCount")));
         }
 
@@ -140,7 +140,7 @@ namespace ellavio.Tests
             var full = new CalculateDataCache { totalnum = 40, totalweight = 80 };
             for (int i = 1; i <= 40; i++) full.datas.Add(new CalculateData { no = i, steelv = "龙钢", trade = "螺纹钢", standard = "Φ" + i, num = 1, weight = 2, tag = "x_" + i });
             new ToolDataCache().Save(full);
-            jc = Open(new JcMain());
+            jc = Open(() => new JcMain());
             Enter(Find<Entry>(jc, "InputCount"), "3");
             Click(jc, "加入累计");
             Toasted("最多能添加40条数据!");
@@ -161,7 +161,7 @@ namespace ellavio.Tests
             cache.datas.Add(new CalculateData { no = 1, steelv = "龙钢", trade = "螺纹钢", standard = "Φ12*9m", num = 5, weight = 10.67, tag = "1_1_1" });
             cache.datas.Add(new CalculateData { no = 2, steelv = "汉钢", trade = "盘螺", standard = "Φ8", num = 10, weight = 21.63, tag = "2_2_7" });
             new ToolDataCache().Save(cache);
-            jc = Open(new JcMain());
+            jc = Open(() => new JcMain());
             TapRow(jc, "点击查看累计列表");
             Assert.True(Until(() => Top is JcTotalListView));
             var totals = Top;
@@ -342,7 +342,7 @@ namespace ellavio.Tests
             var kept = new ToolDataCache().GetQuote();
             Assert.Equal(("长安钢铁", "13800000091", "现货充足欢迎来电"), (kept.company, kept.mobile, kept.remark));
             Assert.Equal(("龙钢", "盘螺", "Φ8", "西安东库", "电议"), (kept.datas[0].steelv, kept.datas[0].trade, kept.datas[0].standard, kept.datas[0].storehouse, kept.datas[0].price));
-            var again = Open(new QuoteMain());
+            var again = Open(() => new QuoteMain());
             Assert.Equal(("长安钢铁", "现货充足欢迎来电", 2), (Find<Entry>(again, "Company").Text, Find<Editor>(again, "Remark").Text, Find<ListView>(again, "listView").Items.Count));
         }
 
