@@ -366,6 +366,7 @@ namespace ellavio.Tests
         public void N9_VoicePlayer_DownloadsAndPlays_NextAndThePlayList()
         {
             DeviceHook.Answer = r => r.Kind == "play" && r.Title == "news" ? "65000" : null;
+            int plays = Fx.Server.Store.Data.Articles.Single(a => a.Id == 21).Readcount;   // other tests may have played it
             var list = List(Channel<VoiceList>(OpenNews(), "原声"));
             Assert.True(Until(() => list.Items.Count == 3));
             TapItem(list, list.Items[0]);
@@ -374,7 +375,7 @@ namespace ellavio.Tests
             Assert.Equal("钢市早报：今日钢价早知道", Find<Label>(page, "Title").Text);
             var played = Shown("play").Count;
             Assert.Contains(DeviceHook.History, r => r.Kind == "play" && r.Message != null && r.Message.EndsWith("/21.mp3") && System.IO.File.Exists(r.Message));
-            Assert.True(Until(() => Find<Label>(page, "PlayCountAndTime").Text.StartsWith("30001次播放")));
+            Assert.True(Until(() => Find<Label>(page, "PlayCountAndTime").Text.StartsWith(plays + 1 + "次播放")));
             Assert.True(Until(() => Source(Find<Image>(page, "PlayImg")) == "vicoe_play.png"));   // played to the end
             TapOn(Find<Image>(page, "PlayImg"));
             Assert.True(Until(() => DeviceHook.History.Count(r => r.Kind == "play" && r.Message != null && r.Message.EndsWith("/21.mp3")) == 2));
