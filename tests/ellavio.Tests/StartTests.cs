@@ -175,6 +175,7 @@ namespace ellavio.Tests
             TapView((View)reddot.Children[0]);   // the red dot
             Assert.IsType<ChatView>(Showing(main));
             var list = ChatList(main);
+            Assert.True(Until(() => list.Items.Cast<ChatIndex>().Any(c => c.Type == ChatIndexType.User)));
             TapItem(list, list.Items.Cast<ChatIndex>().Single(c => c.Type == ChatIndexType.User));
             Assert.True(Until(() => Screen is Chat));
             DeviceLoop.Invoke(() => Screen.Navigation.PopAsync());
