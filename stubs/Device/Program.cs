@@ -2,19 +2,24 @@
 // (Forms.Init with the Activity, new App(), OnStart, the main page), runs the one main loop, and lets a
 // person or a script drive it from standard input, one command a line (see Help below). What the app asks
 // of the phone reaches it through Xamarin.Forms.DeviceHook: toasts and the like are printed; alerts, action
-// sheets, prompts and the photo picker wait for "answer" / "pick". App data goes to ELLAVIO_DATA; the app
-// reaches the replacement server through HTTP_PROXY (HttpClient's default proxy).
+// sheets, prompts and the photo picker wait for "answer" / "pick"; the player plays for the length of the
+// file it is given. App data goes to ELLAVIO_DATA; the app reaches the replacement server through HTTP_PROXY
+// (HttpClient's default proxy).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using ellavio;
+using ellavio.Control;
 using ellavio.DS;
+using Plugin.Connectivity;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
@@ -22,16 +27,21 @@ namespace EllavioDevice
 {
     public static class Program
     {
-        const string Help = @"commands (one a line):
-  show                      the current screen: labels, entries, buttons, switches, list rows (x:Name in [])
-  tap <name|text>           tap a view by x:Name or by its visible text (button, tappable view, toolbar item)
+        const string Help = @"commands (one a line); <name> is an x:Name or the #n that show gives a view:
+  show                      the current screen: labels, entries, buttons, switches, images, list rows; #n numbers
+                            each view that can be touched or typed into, inside list rows too
+  tap <name|text>           tap a view by name or by its visible text (button, tappable view, toolbar item, row)
   hold <name|text>          long-press
-  row <n> [list]            tap row n (from 0) of the list (x:Name; default the first list on the screen)
+  press <name> | release    put the finger down on a hold-to-talk button / lift it
+  row <n> [list]            tap row n (from 0) of the list (default the first list on the screen)
   holdrow <n> [list]        long-press row n
   scroll <n> [list]         scroll the list to row n (the rows around it appear)
   refresh [list]            pull the list down to refresh
   swipe <name> <+1|-1>      swipe a pager (carousel) to the next / previous page
-  type <name> <text>        type into an entry (replaces its text)
+  slide <name> <value>      move a slider to the value
+  drag <name> <dx> <dy>     drag a view by dx, dy and let go
+  link <name> <url>         follow a link to the url in a web view
+  type <name> <text>        type into an entry (focuses it, replaces its text)
   enter <name>              the keyboard's return key in an entry
   toggle <name>             flip a switch
   answer <text>             answer the open dialog / action sheet / prompt with this button or text
@@ -41,6 +51,7 @@ namespace EllavioDevice
   wait <seconds>            let the app run
   push <json>               a notification with this ExtraData is opened
   sleep | resume            the app goes to the background / comes back
+  net off|on                the phone's network goes off / comes back
   quit";
 
         static readonly BlockingCollection<string> input = new BlockingCollection<string>();
@@ -49,6 +60,9 @@ namespace EllavioDevice
         static DeviceRequest pending;
         static TaskCompletionSource<string> pendingAnswer;
         static bool quit;
+        static readonly List<Element> numbered = new List<Element>();   // the views show numbered, #1 first
+        static DateTime recordStart;
+        static TouchButton pressed;   // the button the finger is down on (what it opens may cover it)
 
         public static int Main(string[] args)
         {
@@ -83,9 +97,13 @@ namespace EllavioDevice
                 case "location": return Environment.GetEnvironmentVariable("DEVICE_LOCATION") ?? "34.265806,108.953389";
                 case "push": return r.Title == "GetRegID" ? "device-" + Environment.MachineName : null;
                 case "record":
-                    // the microphone: an empty AMR recording where the app asked for it
-                    if (r.Title == "stop" && r.Message != null) File.WriteAllBytes(r.Message, Encoding.ASCII.GetBytes("#!AMR\n"));
+                    // the microphone: a silent AMR recording (a NO_DATA frame every 20 ms) as long as the finger was down
+                    if (r.Title == "start") recordStart = DateTime.Now;
+                    if (r.Title == "stop" && r.Message != null)
+                        File.WriteAllBytes(r.Message, Encoding.ASCII.GetBytes("#!AMR\n").Concat(Enumerable.Repeat((byte)0x7C, (int)(DateTime.Now - recordStart).TotalMilliseconds / 20)).ToArray());
                     return null;
+                case "play": case "stop": return Play(r);
+                case "played": return Played();
             }
             if (!PersonKinds.Contains(r.Kind)) return null;
             var answer = new TaskCompletionSource<string>();
@@ -129,9 +147,15 @@ namespace EllavioDevice
                     case "row": case "holdrow": case "scroll": Row(cmd, words); return;
                     case "refresh": DeviceLoop.Run(() => List(arg).SendRefreshing()); return;
                     case "swipe": DeviceLoop.Run(() => { if (!Find<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>(words[0]).Swipe(int.Parse(words[1]))) Console.WriteLine("  (cannot swipe)"); }); return;
-                    case "type": DeviceLoop.Run(() => Find<InputView>(words[0]).Text = arg.Substring(words[0].Length).Trim()); return;
+                    case "type": DeviceLoop.Run(() => { var i = Find<InputView>(words[0]); i.Focus(); i.Text = arg.Substring(words[0].Length).Trim(); }); return;
                     case "enter": DeviceLoop.Run(() => Find<InputView>(arg).SendCompleted()); return;
                     case "toggle": DeviceLoop.Run(() => { var s = Find<Switch>(arg); s.IsToggled = !s.IsToggled; }); return;
+                    case "press": DeviceLoop.Run(() => (pressed = Find<TouchButton>(arg)).SendTouchDown()); return;
+                    case "release": DeviceLoop.Run(() => (pressed ?? Find<TouchButton>(arg)).SendTouchUp()); pressed = null; return;
+                    case "slide": DeviceLoop.Run(() => Find<Slider>(words[0]).Value = double.Parse(words[1])); return;
+                    case "drag": DeviceLoop.Run(() => { if (!Find<MR.Gestures.IGestureAwareControl>(words[0]).SendPanned(double.Parse(words[1]), double.Parse(words[2]))) Console.WriteLine("  (nothing listens there)"); }); return;
+                    case "link": DeviceLoop.Run(() => { if (!Find<WebView>(words[0]).SendNavigating(words[1])) Console.WriteLine("  (the app handles the link itself)"); }); return;
+                    case "net": CrossConnectivity.Current.IsConnected = arg != "off"; Console.WriteLine("  (network " + (arg != "off" ? "on" : "off") + ")"); return;
                 }
                 Console.WriteLine("  unknown command; \"help\" lists them");
             }
@@ -160,11 +184,11 @@ namespace EllavioDevice
             return page;
         }
 
+        // What a person sees: a view and, when it is visible, what it holds (a list's header, rows and footer too).
         static IEnumerable<Element> Visible(Element e)
         {
             if (e is VisualElement v && !v.IsVisible) yield break;
             yield return e;
-            if (e is ListView) yield break;
             foreach (var child in e.LogicalChildren)
                 foreach (var d in Visible(child)) yield return d;
         }
@@ -188,43 +212,81 @@ namespace EllavioDevice
         static bool Tappable(Element e) =>
             e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || e is MR.Gestures.IGestureAwareControl;
 
+        // A view that a command acts on: show gives it a number.
+        static bool Touchable(Element e) =>
+            Tappable(e) || e is Button || e is InputView || e is Switch || e is Slider || e is WebView || e is ListView
+            || e is CarouselView.FormsPlugin.Abstractions.CarouselViewControl;
+
         static void Show()
         {
             DeviceLoop.Run(() =>
             {
+                numbered.Clear();
                 var page = Screen();
                 Console.WriteLine("== " + page?.GetType().FullName + (string.IsNullOrEmpty(page?.Title) ? "" : " \"" + page.Title + "\""));
                 if (page == null) return;
                 foreach (var item in page.ToolbarItems) Console.WriteLine("  toolbar: " + item.Text);
-                foreach (var e in Visible(page))
-                {
-                    switch (e)
-                    {
-                        case Label l when Text(l) != null: Console.WriteLine("  " + Name(l) + (Tappable(l) ? "*" : "") + Text(l)); break;
-                        case Button b: Console.WriteLine("  " + Name(b) + "<" + b.Text + ">" + (b.IsEnabled ? "" : " (disabled)")); break;
-                        case InputView i: Console.WriteLine("  " + Name(i) + "entry: " + (string.IsNullOrEmpty(i.Text) ? "(" + i.Placeholder + ")" : i.Text)); break;
-                        case Switch s: Console.WriteLine("  " + Name(s) + "switch: " + (s.IsToggled ? "on" : "off")); break;
-                        case WebView w: Console.WriteLine("  " + Name(w) + "web: " + WebText(w)); break;
-                        case ListView list:
-                            Console.WriteLine("  " + Name(list) + "list: " + list.Items.Count + " rows" + (list.IsRefreshing ? " (refreshing)" : ""));
-                            for (int i = 0; i < list.Items.Count; i++)
-                                Console.WriteLine("    " + i + ": " + Texts(list.TemplatedItems[i]));
-                            foreach (var f in new[] { list.Header, list.Footer }.OfType<Element>())
-                                if (Texts(f).Length > 0) Console.WriteLine("    " + Texts(f));
-                            break;
-                        case View v when Tappable(v) && !string.IsNullOrEmpty(v.StyleId): Console.WriteLine("  " + Name(v) + "*"); break;
-                    }
-                }
+                Print(page, "  ", false);
             });
         }
 
-        // A web view's page as text (tags dropped), or its address.
+        // One line a view (in a list's row: only what can be touched there, as its texts are the row's line), then what it holds.
+        static void Print(Element e, string indent, bool inRow)
+        {
+            if (e is VisualElement v && !v.IsVisible) return;
+            string line = null;
+            switch (e)
+            {
+                case Label l when Text(l) != null: line = (Tappable(l) ? "*" : "") + Text(l); break;
+                case Button b: line = "<" + b.Text + ">" + (b.IsEnabled ? "" : " (disabled)"); break;
+                case InputView i: line = "entry: " + (string.IsNullOrEmpty(i.Text) ? "(" + i.Placeholder + ")" : i.Text); break;
+                case Switch sw: line = "switch: " + (sw.IsToggled ? "on" : "off"); break;
+                case Slider sl: line = "slider: " + sl.Value + " (" + sl.Minimum + " to " + sl.Maximum + ")"; break;
+                case WebView w: line = "web: " + WebText(w); break;
+                case ListView list: line = "list: " + list.Items.Count + " rows" + (list.IsRefreshing ? " (refreshing)" : ""); break;
+                case CarouselView.FormsPlugin.Abstractions.CarouselViewControl pager: line = "pager: page " + (pager.Position + 1); break;
+                case Image img when Tappable(img) || !string.IsNullOrEmpty(img.StyleId): line = (Tappable(img) ? "*" : "") + "image: " + img.Source; break;
+                case View view when Touchable(view):
+                    // a view that hears a tap: its texts follow on their own lines; without any, the picture it shows
+                    var icon = Texts(view).Length > 0 ? null : Visible(view).OfType<Image>().FirstOrDefault()?.Source;
+                    line = "*" + (icon == null ? "" : " image: " + icon);
+                    break;
+            }
+            if (line != null && (!inRow || Touchable(e)))
+            {
+                if (Touchable(e)) numbered.Add(e);
+                Console.WriteLine(indent + (Touchable(e) ? "#" + numbered.Count + " " : "") + Name(e) + line);
+            }
+            if (!(e is ListView rows))
+            {
+                foreach (var child in e.LogicalChildren) Print(child, indent, inRow);
+                return;
+            }
+            // the header, each row (its texts, then what can be touched in it) and the footer
+            var parts = rows.LogicalChildren.Where(c => c != rows.Header && c != rows.Footer);
+            foreach (var child in new[] { rows.Header }.Concat(parts).Concat(new[] { rows.Footer }).OfType<Element>())
+            {
+                int n = rows.TemplatedItems.ToList().IndexOf(child as Cell);
+                var texts = Texts(child);
+                if (n >= 0 || texts.Length > 0) Console.WriteLine(indent + "  " + (n >= 0 ? n + ": " : "") + texts);
+                Print(child, indent + "    ", true);
+            }
+        }
+
+        // A web view's page as text (tags dropped): its HTML, or the page at its address loaded through the proxy as the phone loads it.
         static string WebText(WebView w)
         {
-            if (!(w.Source is HtmlWebViewSource html)) return (w.Source as UrlWebViewSource)?.Url;
-            var text = Regex.Replace(html.Html ?? "", "<(script|style)[^>]*>.*?</\\1\\s*>|<[^>]+>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            var html = (w.Source as HtmlWebViewSource)?.Html;
+            var url = w.CurrentUrl;
+            if (url != null && url.StartsWith("http") && url != (w.Source as HtmlWebViewSource)?.BaseUrl)
+            {
+                try { html = new HttpClient().GetStringAsync(url).Result; }
+                catch (AggregateException e) { return url + " (" + e.InnerException?.Message + ")"; }
+            }
+            if (html == null) return url;
+            var text = Regex.Replace(html, "<(script|style)[^>]*>.*?</\\1\\s*>|<[^>]+>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             text = Regex.Replace(WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
-            return text.Length > 600 ? text.Substring(0, 600) + "..." : text;
+            return (url != null && html != (w.Source as HtmlWebViewSource)?.Html ? url + ": " : "") + (text.Length > 600 ? text.Substring(0, 600) + "..." : text);
         }
 
         // ---- finding and touching ----
@@ -232,8 +294,18 @@ namespace EllavioDevice
         static T Find<T>(string name) where T : class
         {
             var page = Screen();
-            var found = page.FindByName(name) as T ?? Visible(page).OfType<T>().FirstOrDefault(e => (e as Element)?.StyleId == name);
+            var found = Numbered(name) as T ?? page.FindByName(name) as T ?? Visible(page).OfType<T>().FirstOrDefault(e => (e as Element)?.StyleId == name);
             return found ?? throw new ArgumentException("no " + typeof(T).Name + " \"" + name + "\" on this screen");
+        }
+
+        // The view that the last show numbered #n, while it is still on the screen.
+        static Element Numbered(string name)
+        {
+            if (!name.StartsWith("#")) return null;
+            int n = int.Parse(name.Substring(1));
+            var e = n >= 1 && n <= numbered.Count ? numbered[n - 1] : null;
+            if (e == null || !Visible(Screen()).Contains(e)) throw new ArgumentException(name + " is not on this screen (show numbers the views again)");
+            return e;
         }
 
         static ListView List(string name) =>
@@ -246,7 +318,7 @@ namespace EllavioDevice
                 var page = Screen();
                 var item = page.ToolbarItems.FirstOrDefault(t => t.Text == what);
                 if (item != null && !hold) { item.Activate(); return; }
-                var target = page.FindByName(what) as Element
+                var target = Numbered(what) ?? page.FindByName(what) as Element
                              ?? Visible(page).FirstOrDefault(e => e.StyleId == what)
                              ?? Visible(page).FirstOrDefault(e => Text(e) == what)
                              ?? throw new ArgumentException("nothing named or showing \"" + what + "\" on this screen");
@@ -264,6 +336,13 @@ namespace EllavioDevice
                 if (e is MR.Gestures.IGestureAwareControl g && (hold ? g.SendLongPressing() : g.SendTapped())) return;
                 var tap = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                 if (!hold && tap != null) { tap.SendTapped((View)e); return; }
+                // a tap on a list's row that nothing inside it hears is the row's
+                if (e is Cell cell && e.Parent is ListView list && list.TemplatedItems.Contains(cell))
+                {
+                    if (!hold) list.TapItem(cell.BindingContext);
+                    else Console.WriteLine("  (nothing listens there)");
+                    return;
+                }
             }
             Console.WriteLine("  (nothing listens there)");
         }
@@ -279,6 +358,79 @@ namespace EllavioDevice
                 else if (cmd == "scroll") list.ScrollTo(item, ScrollToPosition.MakeVisible, false);
                 else Touch(list.CellFor(item) is ViewCell cell ? cell.View : (Element)list.CellFor(item), true);
             });
+        }
+
+        // ---- the player ----
+
+        // What plays now: its length, how much of it has played, and since when it plays (null: paused or done).
+        static readonly object player = new object();
+        static int track;
+        static TimeSpan length, played;
+        static DateTime? since;
+
+        static string Play(DeviceRequest r)
+        {
+            lock (player)
+            {
+                if (since != null && (r.Title == "pause" || r.Title == "stop" || r.Kind == "stop")) played += DateTime.Now - since.Value;
+                switch (r.Kind == "stop" ? "stop" : r.Title)
+                {
+                    case "ring": return null;
+                    case "pause": since = null; return null;
+                    case "resume": if (since == null && played < length) since = DateTime.Now; return null;
+                    case "stop": track++; since = null; return null;
+                }
+                track++;
+                length = Length(r.Message);
+                played = TimeSpan.Zero;
+                since = DateTime.Now;
+                Console.WriteLine("  (it plays " + length.TotalSeconds.ToString("0.0") + " s)");
+                return ((int)length.TotalMilliseconds).ToString();
+            }
+        }
+
+        // Asked off the main loop: returns once what plays has played out, or "stopped" when it is stopped or replaced first.
+        static string Played()
+        {
+            int mine;
+            lock (player) mine = track;
+            for (;; Thread.Sleep(50))
+                lock (player)
+                {
+                    if (track != mine) return "stopped";
+                    if (since == null || played + (DateTime.Now - since.Value) < length) continue;
+                    played = length;
+                    since = null;
+                    Console.WriteLine("  (played to the end)");
+                    return null;
+                }
+        }
+
+        // The length of an MP3 (MPEG layer III frames) or AMR file (20 ms frames), read from the file or the address.
+        static TimeSpan Length(string file)
+        {
+            byte[] data;
+            try { data = file.StartsWith("http") ? new HttpClient().GetByteArrayAsync(file).Result : File.ReadAllBytes(file); }
+            catch (Exception e) when (e is IOException || e is AggregateException || e is UnauthorizedAccessException) { return TimeSpan.Zero; }
+            double seconds = 0;
+            if (Encoding.ASCII.GetString(data, 0, Math.Min(6, data.Length)) == "#!AMR\n")
+            {
+                int[] sizes = { 12, 13, 15, 17, 19, 20, 26, 31, 5, 0, 0, 0, 0, 0, 0, 0 };
+                for (int p = 6; p < data.Length; p += 1 + sizes[(data[p] >> 3) & 15]) seconds += 0.02;
+                return TimeSpan.FromSeconds(seconds);
+            }
+            int at = data.Length > 10 && data[0] == 'I' && data[1] == 'D' && data[2] == '3' ? 10 + (data[6] << 21 | data[7] << 14 | data[8] << 7 | data[9]) : 0;
+            int[] mpeg1 = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 }, mpeg2 = { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 };
+            while (at + 4 <= data.Length)
+            {
+                int version = (data[at + 1] >> 3) & 3, rateIndex = (data[at + 2] >> 2) & 3, bitIndex = data[at + 2] >> 4;
+                if (data[at] != 0xFF || (data[at + 1] & 0xE6) != 0xE2 || version == 1 || rateIndex == 3 || bitIndex == 0 || bitIndex == 15) { at++; continue; }
+                int rate = new[] { 11025, 12000, 8000 }[rateIndex] << (version == 3 ? 2 : version == 2 ? 1 : 0);
+                int kbps = (version == 3 ? mpeg1 : mpeg2)[bitIndex];
+                seconds += (version == 3 ? 1152.0 : 576.0) / rate;
+                at += (version == 3 ? 144000 : 72000) * kbps / rate + ((data[at + 2] >> 1) & 1);
+            }
+            return TimeSpan.FromSeconds(seconds);
         }
     }
 }

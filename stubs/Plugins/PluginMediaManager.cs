@@ -1,6 +1,6 @@
 // Stand-in for Plugin.MediaManager (+ Abstractions, EventArguments, Implementations): the audio player.
-// Play(url) tells the device hook "play" (message: the url) and, once the device has played it, raises
-// MediaFinished (or MediaFailed when the device answers "failed") on the main loop.
+// Play(url) tells the device hook "play" (message: the url) and, once the device answers "played" (not
+// "stopped"), raises MediaFinished (or MediaFailed when the device answers "failed") on the main loop.
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -50,10 +50,10 @@ namespace Plugin.MediaManager
         public Task Play(string url)
         {
             bool failed = DeviceHook.Ask("play", null, url) == "failed";
-            Device.BeginInvokeOnMainThread(() =>
+            Task.Run(() =>
             {
-                if (failed) MediaFailed?.Invoke(this, new MediaFailedEventArgs());
-                else MediaFinished?.Invoke(this, new MediaFinishedEventArgs());
+                if (failed) Device.BeginInvokeOnMainThread(() => MediaFailed?.Invoke(this, new MediaFailedEventArgs()));
+                else if (DeviceHook.Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(() => MediaFinished?.Invoke(this, new MediaFinishedEventArgs()));
             });
             return Task.CompletedTask;
         }

@@ -212,7 +212,7 @@ public static class NewsApi
         var path = c.Http.Request.Path.Value ?? "";
         var name = Path.GetFileName(path);
         if (path.StartsWith("/static/images/")) return R.Send(c.Http, Images.Placeholder(name), "image/png");
-        if (path.StartsWith("/static/voice/") && name.EndsWith(".mp3")) return R.Send(c.Http, Mp3(100), "audio/mp3");
+        if (path.StartsWith("/static/voice/") && name.EndsWith(".mp3")) return R.Send(c.Http, Mp3(1150), "audio/mp3");   // 30 s
         return R.Write(c.Http, R.Fail("文件不存在"), 404);
     }
 

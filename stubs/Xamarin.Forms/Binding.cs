@@ -122,7 +122,8 @@ namespace Xamarin.Forms
                     value = Binding.Converter.Convert(value, property.ReturnType, Binding.ConverterParameter, CultureInfo.CurrentUICulture);
                 if (Binding.StringFormat != null) value = string.Format(CultureInfo.CurrentUICulture, Binding.StringFormat, value);
             }
-            if (value != null && !property.ReturnType.IsInstanceOfType(value) && !BindingConvert.TryConvert(value, property.ReturnType, out value))
+            // a value the property can't take (null for a value type too) leaves the property as it was
+            if (!property.ReturnType.IsInstanceOfType(value) && !BindingConvert.TryConvert(value, property.ReturnType, out value))
                 return;
             applying = true;
             try { target.SetValueFromBinding(property, value); }

@@ -3,14 +3,15 @@
 // player, location, vibration, clipboard, push registration, analytics) is reported here as a
 // DeviceRequest. The Device program shows it to the person and takes the answer; tests set Answer.
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace Xamarin.Forms
 {
     public class DeviceRequest
     {
         // alert, actionsheet, prompt, toast, success, loading, dismiss, share, dial, openuri, pickphoto,
-        // takephoto, record, play, location, vibrate, clipboard, push, analytics
+        // takephoto, record, play, played (asked off the main loop: answers once what plays has played out,
+        // "stopped" when it was stopped first), location, vibrate, clipboard, push, analytics
         public string Kind { get; set; }
         public string Title { get; set; }
         public string Message { get; set; }
@@ -24,7 +25,7 @@ namespace Xamarin.Forms
         // When unset: the first option for an alert or action sheet, null for everything else.
         public static Func<DeviceRequest, string> Answer;
         public static event Action<DeviceRequest> Shown;
-        public static readonly List<DeviceRequest> History = new List<DeviceRequest>();
+        public static readonly ConcurrentQueue<DeviceRequest> History = new ConcurrentQueue<DeviceRequest>();   // asked from any thread (the player's end)
 
         // The device's screen figures: the only sizes the app reads.
         public static int ScreenWidthPixels = 1080;
@@ -34,7 +35,7 @@ namespace Xamarin.Forms
         public static string Ask(string kind, string title, string message, params string[] options)
         {
             var request = new DeviceRequest { Kind = kind, Title = title, Message = message, Options = options ?? new string[0] };
-            lock (History) History.Add(request);
+            History.Enqueue(request);
             Shown?.Invoke(request);
             var answer = Answer;
             if (answer != null) return answer(request);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using ellavio.Model.local;
 using Xamarin.Forms;
 
@@ -29,9 +30,12 @@ namespace ellavio.DS
 
         public FileModel Play(string filePath)
         {
-            // 设备播放完毕后返回
             DeviceHook.Ask("play", "start", filePath);
-            Device.BeginInvokeOnMainThread(() => Completion?.Invoke(this, EventArgs.Empty));
+            // 设备播放完毕后回答 "played"(先被停止则回答 "stopped")
+            Task.Run(() =>
+            {
+                if (DeviceHook.Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(() => Completion?.Invoke(this, EventArgs.Empty));
+            });
             return new FileModel { state = true, filePath = filePath };
         }
 

@@ -1,10 +1,11 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace ellavio.DS
 {
     /// <summary>
-    /// INewsAudio 实现: 设备播放新闻语音(回答 "error" 表示播放失败, 数字为时长毫秒)
+    /// INewsAudio 实现: 设备播放新闻语音(回答 "error" 表示播放失败, 数字为时长毫秒; 播放完毕后发出 Completion)
     /// </summary>
     public class NewsAudioService : INewsAudio
     {
@@ -21,7 +22,11 @@ namespace ellavio.DS
                 return;
             }
             int.TryParse(answer, out duration);
-            Device.BeginInvokeOnMainThread(() => Completion?.Invoke(this, EventArgs.Empty));
+            // 设备播放完毕后回答 "played"(先被停止则回答 "stopped")
+            Task.Run(() =>
+            {
+                if (DeviceHook.Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(() => Completion?.Invoke(this, EventArgs.Empty));
+            });
         }
 
         public int GetDuration() { return duration; }
