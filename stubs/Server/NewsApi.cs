@@ -62,6 +62,7 @@ public static class NewsApi
         Router.Add(Router.Api, "baidu/GetOauth", GetOauth);
         Router.AddRaw(Router.Tts, "text2audio", Text2Audio);
         Router.AddRaw(News, "static/*", Static);
+        Router.AddRaw(News, "article", Article);
     }
 
     /// <summary>The row every list reads (NewsListItem).</summary>
@@ -154,6 +155,23 @@ public static class NewsApi
             ["scontent"] = Text(a).Length > 50 ? Text(a)[..50] : Text(a), ["share"] = "http://" + News + "/article?id=" + a.Id,
             ["retime"] = a.Retime, ["uptime"] = a.Uptime, ["readcount"] = a.Readcount, ["likecount"] = a.Likecount, ["collectid"] = collect?.Id ?? 0,
         });
+    }
+
+    /// <summary>http://news.example/article?id=N (the article's share address; a video plays here): its source, time and content.</summary>
+    static Task Article(Call c)
+    {
+        NewsArticle a;
+        lock (c.Store.Sync) a = c.Data.Articles.FirstOrDefault(x => x.Id == c.Int("id"));
+        if (a == null) return R.Write(c.Http, R.Fail("文章不存在"), 404);
+        static string E(string s) => System.Net.WebUtility.HtmlEncode(s);
+        var content = a.Isimg switch
+        {
+            2 => string.Concat(JsonNode.Parse(a.Content).AsArray().Select(p => $"<p><img src=\"{E((string)p["url"])}\"/></p><p>{E((string)p["desc"])}</p>")),
+            3 => $"<audio src=\"{E(a.Content)}\" controls></audio>",
+            _ => a.Content,
+        };
+        var time = DateTimeOffset.FromUnixTimeSeconds(a.Retime).ToLocalTime().ToString("yyyy-MM-dd HH:mm");
+        return R.Html(c.Http, a.Title, $"<p>{E(a.Source)} {time}</p>{content}");
     }
 
     static JsonNode Count(Call c, Func<NewsArticle, JsonNode> change)

@@ -152,6 +152,10 @@ public static class R
         ctx.Response.ContentLength = bytes.Length;
         await ctx.Response.Body.WriteAsync(bytes);
     }
+
+    /// <summary>A plain HTML page (title encoded, body as given) as the reply.</summary>
+    public static Task Html(HttpContext ctx, string title, string body) => Send(ctx, Encoding.UTF8.GetBytes(
+        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{WebUtility.HtmlEncode(title)}</title></head><body><h1>{WebUtility.HtmlEncode(title)}</h1>{body}</body></html>"), "text/html; charset=utf-8");
 }
 
 /// <summary>Routes a request by Host and path to its handler.</summary>
