@@ -3,7 +3,18 @@ using System.Text.Json.Nodes;
 
 namespace EllavioServer;
 
-// The user's own section (我的): account state, password, mobile, profile fields, avatar, invite count, feedback.
+// The user's own section (我的): account state, password, mobile, profile fields, avatar, invite count, feedback, the FAQ page.
+public sealed class Faq
+{
+    public string Q { get; set; } = "";
+    public string A { get; set; } = "";
+}
+
+public sealed partial class StoreData
+{
+    public List<Faq> Faqs { get; set; }
+}
+
 public static class MyApi
 {
     public static void Register()
@@ -15,6 +26,15 @@ public static class MyApi
         Router.Add(Router.Api, "texture/GetOfferSteel", c => R.Ok(ToolApi.Steels(c.Data.Steels)));
         Router.Add(Router.Api, "user/GetInviteCount", GetInviteCount);
         Router.Add(Router.Api, "feedback/AddFeedBack", AddFeedBack);
+        Router.AddRaw("faq.example", "problem", Problem);
+    }
+
+    /// <summary>http://faq.example/problem (常见问题, MyProblem's page): the store's questions and answers.</summary>
+    static Task Problem(Call c)
+    {
+        string body;
+        lock (c.Store.Sync) body = string.Concat(c.Data.Faqs.Select(f => $"<h3>{System.Net.WebUtility.HtmlEncode(f.Q)}</h3><p>{System.Net.WebUtility.HtmlEncode(f.A)}</p>"));
+        return R.Html(c.Http, "常见问题", body);
     }
 
     /// <summary>user/CheckUserState (headers): ok while the caller's session and account are valid.</summary>
