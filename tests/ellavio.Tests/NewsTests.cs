@@ -147,6 +147,9 @@ namespace ellavio.Tests
             TapText(list.TemplatedItems[0], "午间播报：期货盘面解读");   // the voice strip
             Assert.True(Until(() => Top is VoiceDetailPage));
             Assert.Equal((1, 3), (((ViocePlayList)Top.BindingContext).position, ((ViocePlayList)Top.BindingContext).list.Count));
+            DeviceLoop.Invoke(() => Nav.PopAsync());
+            TapText(list.TemplatedItems[1], "钢材计算");   // the tool row: 建材计算器, as the tool tab opens it
+            Assert.True(Until(() => Top is Pages.tool.calculate.JcMain));
         }
 
         // The phone loses the servers while action runs (a proxy port nothing listens on).

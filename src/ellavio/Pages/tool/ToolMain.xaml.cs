@@ -25,48 +25,48 @@ namespace ellavio.Pages.tool
         /// <summary>
         /// 打开工具页面(防止短时多次打开)
         /// </summary>
-        void OpenPage(string pageName, Func<Page> page)
+        static void OpenPage(object sender, string pageName, Func<Page> page)
         {
             if (PageUtility.OpenPageVerification(pageName))
             {
-                PageUtility.FindPage(this).Navigation.PushAsync(page());
+                PageUtility.FindPage((Element)sender).Navigation.PushAsync(page());
             }
         }
 
         //建材计算器
-        void onJcTapped(object sender, EventArgs args)
+        internal static void onJcTapped(object sender, EventArgs args)
         {
-            OpenPage(JcMain.pageName, () => new JcMain());
+            OpenPage(sender, JcMain.pageName, () => new JcMain());
         }
 
         //型材 2 / 板材 3 / 管材 4
         void onOtherTapped(object sender, EventArgs args)
         {
-            OpenPage(OtherMulSelectPage.pageName, () => new OtherMulSelectPage { BindingContext = ((View)sender).ClassId });
+            OpenPage(sender, OtherMulSelectPage.pageName, () => new OtherMulSelectPage { BindingContext = ((View)sender).ClassId });
         }
 
         //钢企名录
-        void onEntdirTapped(object sender, EventArgs args)
+        internal static void onEntdirTapped(object sender, EventArgs args)
         {
-            OpenPage(EntdirMain.pageName, () => new EntdirMain());
+            OpenPage(sender, EntdirMain.pageName, () => new EntdirMain());
         }
 
         //材质书(免责声明 → 钢厂 → 品名 → 规格)
-        void onMaterialTapped(object sender, EventArgs args)
+        internal static void onMaterialTapped(object sender, EventArgs args)
         {
-            OpenPage(Statement.pageName, () => new Statement { BindingContext = 1 });
+            OpenPage(sender, Statement.pageName, () => new Statement { BindingContext = 1 });
         }
 
         //报价单
-        void onQuoteTapped(object sender, EventArgs args)
+        internal static void onQuoteTapped(object sender, EventArgs args)
         {
-            OpenPage(QuoteMain.pageName, () => new QuoteMain());
+            OpenPage(sender, QuoteMain.pageName, () => new QuoteMain());
         }
 
         //合同
         void onAgreementTapped(object sender, EventArgs args)
         {
-            OpenPage(AgreeMantMain.pageName, () => new AgreeMantMain());
+            OpenPage(sender, AgreeMantMain.pageName, () => new AgreeMantMain());
         }
     }
 }

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using ellavio.Pages.tool;
 
 namespace ellavio.Pages.News.ListCell
 {
@@ -10,6 +11,10 @@ namespace ellavio.Pages.News.ListCell
         public ToolCell()
         {
             InitializeComponent();
+            jcTap.Tapped += ToolMain.onJcTapped;
+            entdirTap.Tapped += ToolMain.onEntdirTapped;
+            materialTap.Tapped += ToolMain.onMaterialTapped;
+            quoteTap.Tapped += ToolMain.onQuoteTapped;
         }
     }
 }
