@@ -411,6 +411,7 @@ namespace ellavio.Tests
             var files = DeviceHook.History.Where(r => r.Kind == "play" && r.Title == "start").Select(r => r.Message).ToList();
             Assert.Equal(new[] { "bdad_12_0.mp3", "bdad_12_1.mp3" }, files.Select(f => f.Substring(f.IndexOf("bdad_"))));
             Assert.All(files, f => Assert.True(new FileInfo(f).Length > 0));
+            Assert.All(files, f => Assert.Contains(Path.GetFileName(f), Directory.GetFiles(FileHelper.GetAudioDirectory()).Select(Path.GetFileName)));   // 清除缓存 empties this folder
         }
 
         [Fact]

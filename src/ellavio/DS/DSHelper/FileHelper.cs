@@ -26,7 +26,7 @@ namespace ellavio.DS.DSHelper
 
         public static string GetAudioDirectory()
         {
-            return Dir("audio");
+            return Dir("audio") + Path.DirectorySeparatorChar;
         }
 
         public static string GetLocalDBPath(string file)
