@@ -144,6 +144,23 @@ namespace ellavio.Tests
             Assert.True(Shows(cell, "linkLayout"));
             Assert.Equal(shown, Find<Grid>(cell, "grid").Children.Cast<FFImageLoading.Forms.CachedImage>().Select(i => ((UriImageSource)i.Source).Uri.ToString()));
             Assert.Empty(new DynamicDataCache().GetPubilsh());
+
+            TapText(view, "发表");   // the next post: a picture deleted in the viewer stays out of it
+            Assert.True(Until(() => Top is DynamicPublish && Top != page));
+            page = Top;
+            Type(page, "ContentEditor", "天津线材现货到港");
+            picked = new[] { Png(), Png() };
+            TapOn(Find<Image>(page, "Grid00img"));
+            Assert.True(Until(() => Find<Image>(page, "Grid01img").Source is UriImageSource));
+            var kept = ((UriImageSource)Find<Image>(page, "Grid01img").Source).Uri.ToString();
+            TapOn(Find<Image>(page, "Grid00img"));
+            Assert.True(Until(() => Top is PreViewImage));
+            TapText(Top, "删除");
+            TapText(Top, "back.png");
+            Assert.True(Until(() => Top == page));
+            Click(page, "AddDynamciBut");
+            Assert.True(Until(() => !(Top is DynamicPublish)));
+            Assert.Equal(new[] { kept }, Fx.Server.Store.Data.Posts.Single(p => p.Content == "天津线材现货到港").Imgs.Split('|').Select(i => i.Split(',')[0]));
         }
 
         [Fact]

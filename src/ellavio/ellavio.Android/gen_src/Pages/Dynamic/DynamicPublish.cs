@@ -178,6 +178,7 @@ namespace ellavio.Pages.Dynamic {
             ellavio.Model.Dynamic.DynamicStateModel response = await client.AddDynamic(ellavio.Logic.UserInfo.GetUserId(), this.ContentEditor.Text, upurl, this.LinkEntry.Text);
             if ((response.status == 1)) {
                 ellavio.Logic.Dynamic.DynamicDataCache cache = new ellavio.Logic.Dynamic.DynamicDataCache();
+                this.ClosePage();
                 cache.ClearPublish();
                 Acr.UserDialogs.UserDialogs.Instance.Toast("发布动态成功", default(System.Nullable<System.TimeSpan>));
                 Navigation.PopAsync(true);
