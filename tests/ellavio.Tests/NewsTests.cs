@@ -147,6 +147,9 @@ namespace ellavio.Tests
             TapText(list.TemplatedItems[0], "午间播报：期货盘面解读");   // the voice strip
             Assert.True(Until(() => Top is VoiceDetailPage));
             Assert.Equal((1, 3), (((ViocePlayList)Top.BindingContext).position, ((ViocePlayList)Top.BindingContext).list.Count));
+            DeviceLoop.Invoke(() => Nav.PopAsync());
+            TapText(list.TemplatedItems[1], "钢材计算");   // the tool row: 建材计算器, as the tool tab opens it
+            Assert.True(Until(() => Top is Pages.tool.calculate.JcMain));
         }
 
         // The phone loses the servers while action runs (a proxy port nothing listens on).
@@ -408,6 +411,7 @@ namespace ellavio.Tests
             var files = DeviceHook.History.Where(r => r.Kind == "play" && r.Title == "start").Select(r => r.Message).ToList();
             Assert.Equal(new[] { "bdad_12_0.mp3", "bdad_12_1.mp3" }, files.Select(f => f.Substring(f.IndexOf("bdad_"))));
             Assert.All(files, f => Assert.True(new FileInfo(f).Length > 0));
+            Assert.All(files, f => Assert.Contains(Path.GetFileName(f), Directory.GetFiles(FileHelper.GetAudioDirectory()).Select(Path.GetFileName)));   // 清除缓存 empties this folder
         }
 
         [Fact]
