@@ -262,11 +262,15 @@ namespace EllavioDevice
                 foreach (var child in e.LogicalChildren) Print(child, indent, inRow);
                 return;
             }
-            // the header, each row (its texts, then what can be touched in it) and the footer
-            var parts = rows.LogicalChildren.Where(c => c != rows.Header && c != rows.Footer);
-            foreach (var child in new[] { rows.Header }.Concat(parts).Concat(new[] { rows.Footer }).OfType<Element>())
+            // the header, each row (its texts, then what can be touched in it; grouped, each group's title first) and the footer
+            var cells = rows.TemplatedItems.ToList();
+            IEnumerable<Element> shown = cells;
+            if (rows.IsGroupingEnabled)
+                shown = rows.Groups.SelectMany(g => new Element[] { rows.LogicalChildren.OfType<TextCell>().FirstOrDefault(t => !cells.Contains(t) && t.BindingContext == g) }
+                    .Concat(((System.Collections.IEnumerable)g).Cast<object>().Select(rows.CellFor)));
+            foreach (var child in new[] { rows.Header }.Concat(shown).Concat(new[] { rows.Footer }).OfType<Element>())
             {
-                int n = rows.TemplatedItems.ToList().IndexOf(child as Cell);
+                int n = cells.IndexOf(child as Cell);
                 var texts = Texts(child);
                 if (n >= 0 || texts.Length > 0) Console.WriteLine(indent + "  " + (n >= 0 ? n + ": " : "") + texts);
                 Print(child, indent + "    ", true);
