@@ -252,10 +252,11 @@ namespace EllavioDevice
                     line = "*" + (icon == null ? "" : " image: " + icon);
                     break;
             }
-            if (line != null && (!inRow || Touchable(e)))
+            bool touchable = Touchable(e);
+            if (line != null && (!inRow || touchable))
             {
-                if (Touchable(e)) numbered.Add(e);
-                Console.WriteLine(indent + (Touchable(e) ? "#" + numbered.Count + " " : "") + Name(e) + line);
+                if (touchable) numbered.Add(e);
+                Console.WriteLine(indent + (touchable ? "#" + numbered.Count + " " : "") + Name(e) + line);
             }
             if (!(e is ListView rows))
             {
@@ -280,17 +281,17 @@ namespace EllavioDevice
         // A web view's page as text (tags dropped): its HTML, or the page at its address loaded through the proxy as the phone loads it.
         static string WebText(WebView w)
         {
-            var html = (w.Source as HtmlWebViewSource)?.Html;
-            var url = w.CurrentUrl;
-            if (url != null && url.StartsWith("http") && url != (w.Source as HtmlWebViewSource)?.BaseUrl)
+            var source = w.Source as HtmlWebViewSource;
+            string html = source?.Html, url = w.CurrentUrl, from = "";
+            if (url != null && url.StartsWith("http") && url != source?.BaseUrl)
             {
-                try { html = new HttpClient().GetStringAsync(url).Result; }
+                try { html = new HttpClient().GetStringAsync(url).Result; from = url + ": "; }
                 catch (AggregateException e) { return url + " (" + e.InnerException?.Message + ")"; }
             }
             if (html == null) return url;
             var text = Regex.Replace(html, "<(script|style)[^>]*>.*?</\\1\\s*>|<[^>]+>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             text = Regex.Replace(WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
-            return (url != null && html != (w.Source as HtmlWebViewSource)?.Html ? url + ": " : "") + (text.Length > 600 ? text.Substring(0, 600) + "..." : text);
+            return from + (text.Length > 600 ? text.Substring(0, 600) + "..." : text);
         }
 
         // ---- finding and touching ----

@@ -50,11 +50,8 @@ namespace Plugin.MediaManager
         public Task Play(string url)
         {
             bool failed = DeviceHook.Ask("play", null, url) == "failed";
-            Task.Run(() =>
-            {
-                if (failed) Device.BeginInvokeOnMainThread(() => MediaFailed?.Invoke(this, new MediaFailedEventArgs()));
-                else if (DeviceHook.Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(() => MediaFinished?.Invoke(this, new MediaFinishedEventArgs()));
-            });
+            if (failed) Device.BeginInvokeOnMainThread(() => MediaFailed?.Invoke(this, new MediaFailedEventArgs()));
+            else DeviceHook.WhenPlayed(() => MediaFinished?.Invoke(this, new MediaFinishedEventArgs()));
             return Task.CompletedTask;
         }
 

@@ -4,6 +4,7 @@
 // DeviceRequest. The Device program shows it to the person and takes the answer; tests set Answer.
 using System;
 using System.Collections.Concurrent;
+using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
@@ -43,5 +44,9 @@ namespace Xamarin.Forms
         }
 
         public static void Tell(string kind, string title, string message = null) => Ask(kind, title, message);
+
+        // The player's end: "played" is asked off the main loop; done runs on the main loop unless it was stopped first.
+        public static void WhenPlayed(Action done) =>
+            Task.Run(() => { if (Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(done); });
     }
 }

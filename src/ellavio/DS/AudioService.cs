@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading.Tasks;
 using ellavio.Model.local;
 using Xamarin.Forms;
 
@@ -31,11 +30,8 @@ namespace ellavio.DS
         public FileModel Play(string filePath)
         {
             DeviceHook.Ask("play", "start", filePath);
-            // 设备播放完毕后回答 "played"(先被停止则回答 "stopped")
-            Task.Run(() =>
-            {
-                if (DeviceHook.Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(() => Completion?.Invoke(this, EventArgs.Empty));
-            });
+            // 设备播放完毕后发出 Completion(先被停止则不发)
+            DeviceHook.WhenPlayed(() => Completion?.Invoke(this, EventArgs.Empty));
             return new FileModel { state = true, filePath = filePath };
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace ellavio.DS
@@ -22,11 +21,8 @@ namespace ellavio.DS
                 return;
             }
             int.TryParse(answer, out duration);
-            // 设备播放完毕后回答 "played"(先被停止则回答 "stopped")
-            Task.Run(() =>
-            {
-                if (DeviceHook.Ask("played", null, null) != "stopped") Device.BeginInvokeOnMainThread(() => Completion?.Invoke(this, EventArgs.Empty));
-            });
+            // 设备播放完毕后发出 Completion(先被停止则不发)
+            DeviceHook.WhenPlayed(() => Completion?.Invoke(this, EventArgs.Empty));
         }
 
         public int GetDuration() { return duration; }
