@@ -172,12 +172,28 @@ namespace ellavio.Tests
         {
             var main = SignIn("13800000107", 4);
             var other = Other("13900000104");
+            Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "http://api.example/v1/image/files/s.png,http://api.example/v1/image/files/b.png", ContentType.Chat_Image);
             Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "2,http://api.example/v1/image/files/a.amr", ContentType.Chat_Audio);
             Send(other, ChatMessageType.UserMessage, ChatCache.user.id, "3,http://api.example/v1/image/files/b.amr", ContentType.Chat_Audio);
             var chat = OpenChat(main, "陈静");
-            Assert.Equal("2″", Find<Label>(List(chat, "chatList").CellFor(Messages(chat)[0]), "content").Text);
-            TapIn(chat, Messages(chat)[0], "audio");
-            Assert.True(Until(() => Shown("play").Count >= 2));
+            TapIn(chat, Messages(chat)[0], "imgLayout");   // the chat appears again after the image viewer
+            Assert.True(Until(() => Top is ChatImgs));
+            DeviceLoop.Run(() => ((MR.Gestures.IGestureAwareControl)Find<Image>(Top.Descendants().OfType<BigImageCell>().Single(), "img")).SendTapped());
+            Assert.True(Until(() => Top == chat));
+
+            int ended = 0;   // the device plays a voice a while; a stop before its end cuts it
+            DeviceHook.Answer = r =>
+            {
+                if (r.Kind != "played") return null;
+                int play = DeviceHook.History.ToList().FindLastIndex(h => h.Kind == "play");
+                System.Threading.Thread.Sleep(200);
+                if (DeviceHook.History.Skip(play).Any(h => h.Kind == "stop")) return "stopped";
+                System.Threading.Interlocked.Increment(ref ended);
+                return null;
+            };
+            Assert.Equal("2″", Find<Label>(List(chat, "chatList").CellFor(Messages(chat)[1]), "content").Text);
+            TapIn(chat, Messages(chat)[1], "audio");
+            Assert.True(Until(() => ended == 2), string.Join("\n", DeviceHook.History.Select(h => h.Kind)));
             Assert.Equal(new[] { "http://api.example/v1/image/files/a.amr", "http://api.example/v1/image/files/b.amr" },
                 DeviceHook.History.Where(r => r.Kind == "play").Select(r => r.Message));
         }

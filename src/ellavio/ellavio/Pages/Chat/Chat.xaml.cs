@@ -445,6 +445,8 @@ namespace ellavio.Pages.Chat
             MemoryCacheUtility.SelectImagePageName = pageName;
             App.openChatPage = this;
 
+            CrossMediaManager.Current.MediaFinished -= Current_MediaFinished;
+            CrossMediaManager.Current.MediaFailed -= Current_MediaFailed;
             CrossMediaManager.Current.MediaFinished += Current_MediaFinished;
             CrossMediaManager.Current.MediaFailed += Current_MediaFailed;
             if (Device.RuntimePlatform == Device.iOS)
