@@ -116,27 +116,34 @@ namespace ellavio.Tests
         [Fact]
         public void U13_FeedbackImages_PickedUploadedPreviewDelete_SentWithTheText()
         {
-            var page = Enter<MyFeedback>(LoggedIn("13900001302"), "feedback");
-            var picked = new[] { Png(), Png(), Png() };
-            DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", picked) : null;
-            TapView((View)Find<Image>(page, "Grid00img").Parent);
-            Toasted("上传成功3张");
-            Assert.True(((View)Find<Image>(page, "Grid03img").Parent).IsVisible);
-            var shown = new[] { "Grid00img", "Grid01img", "Grid02img" }.Select(n => ((UriImageSource)Find<Image>(page, n).Source).Uri.ToString()).ToList();
+            var my = LoggedIn("13900001302");
+            foreach (int n in new[] { 3, 2 })   // the second page after the first was sent: its deletion reaches it alone
+            {
+                var page = Enter<MyFeedback>(my, "feedback");
+                var picked = Enumerable.Range(0, n).Select(_ => Png()).ToArray();
+                DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", picked) : null;
+                TapView((View)Find<Image>(page, "Grid00img").Parent);
+                Toasted("上传成功" + n + "张");
+                Assert.True(((View)Find<Image>(page, "Grid0" + n + "img").Parent).IsVisible);
+                var shown = Enumerable.Range(0, n).Select(i => ((UriImageSource)Find<Image>(page, "Grid0" + i + "img").Source).Uri.ToString()).ToList();
 
-            TapView((View)Find<Image>(page, "Grid01img").Parent);
-            Assert.True(Until(() => Top is Pages.Dynamic.PreViewImage));
-            Tap(Top, "del");
-            TapText(Top, "back.png");
-            Assert.True(Until(() => Top == page));
-            Assert.False(((View)Find<Image>(page, "Grid03img").Parent).IsVisible);
-            Assert.Equal(shown[2], ((UriImageSource)Find<Image>(page, "Grid01img").Source).Uri.ToString());
+                TapView((View)Find<Image>(page, "Grid01img").Parent);
+                Assert.True(Until(() => Top is Pages.Dynamic.PreViewImage));
+                Tap(Top, "del");
+                TapText(Top, "back.png");
+                Assert.True(Until(() => Top == page), string.Join("\n", DeviceHook.History));
+                Assert.False(((View)Find<Image>(page, "Grid0" + n + "img").Parent).IsVisible);
+                shown.RemoveAt(1);
+                Assert.Equal(shown, Enumerable.Range(0, n - 1).Select(i => ((UriImageSource)Find<Image>(page, "Grid0" + i + "img").Source).Uri.ToString()));
 
-            Type(page, "ContentEditor", "图片里是报价单的错位");
-            TapText(page, "提交");
-            Toasted("反馈成功");
-            var stored = Fx.Server.Store.Data.Feedbacks.Last();
-            Assert.Equal(new[] { shown[0], shown[2] }.Select(u => u + "," + u), stored.Imgs);
+                int sent = Fx.Server.Store.Data.Feedbacks.Count;
+                Type(page, "ContentEditor", "图片里是报价单的错位");
+                TapText(page, "提交");
+                Toasted("反馈成功");
+                Assert.True(Until(() => Fx.Server.Store.Data.Feedbacks.Count > sent && Top != page));
+                var stored = Fx.Server.Store.Data.Feedbacks.Last();
+                Assert.Equal(shown.Select(u => u + "," + u), stored.Imgs);
+            }
         }
 
         // A collection of the user, kept by the server.

@@ -340,36 +340,40 @@ namespace ellavio.Tests
         {
             var user = SignIn("13800002022");
             var main = Templates(3);
-            Press(main, "添加");
-            var upload = Pushed<UploadImg>();
-            Press(upload, "提交");
-            Toasted("请上传合同模板");
+            foreach (int n in new[] { 3, 2 })   // the second page after the first was sent, fewer kept: its deletion reaches it alone
+            {
+                Press(main, "添加");
+                var upload = Pushed<UploadImg>();
+                Press(upload, "提交");
+                Toasted("请上传合同模板");
 
-            var photos = new[] { "contract1.png", "contract2.png" }.Select(n => Path.Combine(Path.GetTempPath(), n)).ToList();
-            foreach (var photo in photos) File.WriteAllBytes(photo, Images.Placeholder(photo));
-            DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", photos) : null;
-            var tiles = Enumerable.Range(0, 3).Select(i => (View)Find<Image>(upload, "Grid0" + i + "img").Parent).ToList();
-            TapView(tiles[0]);
-            Toasted("上传成功2张");
-            Assert.True(tiles[2].IsVisible);
-            var shown = new[] { 0, 1 }.Select(i => ((UriImageSource)Find<Image>(upload, "Grid0" + i + "img").Source).Uri.ToString()).ToList();
+                var photos = Enumerable.Range(1, n).Select(i => Path.Combine(Path.GetTempPath(), "contract" + i + ".png")).ToList();
+                foreach (var photo in photos) File.WriteAllBytes(photo, Images.Placeholder(photo));
+                DeviceHook.Answer = r => r.Kind == "pickphoto" ? string.Join("|", photos) : null;
+                var tiles = Enumerable.Range(0, n + 1).Select(i => (View)Find<Image>(upload, "Grid0" + i + "img").Parent).ToList();
+                TapView(tiles[0]);
+                Toasted("上传成功" + n + "张");
+                Assert.True(tiles[n].IsVisible);
+                var shown = Enumerable.Range(0, n).Select(i => ((UriImageSource)Find<Image>(upload, "Grid0" + i + "img").Source).Uri.ToString()).ToList();
 
-            TapView(tiles[0]);   // the first picture, big, with 删除
-            var preview = Pushed<Pages.Dynamic.PreViewImage>();
-            Press(preview, "删除");
-            Press(preview, "back.png");
-            Assert.True(Until(() => Top == upload));
-            Assert.Equal(shown[1], ((UriImageSource)Find<Image>(upload, "Grid00img").Source).Uri.ToString());
-            Assert.False(tiles[2].IsVisible);
+                TapView(tiles[0]);   // the first picture, big, with 删除
+                var preview = Pushed<Pages.Dynamic.PreViewImage>();
+                Press(preview, "删除");
+                Press(preview, "back.png");
+                Assert.True(Until(() => Top == upload), string.Join("\n", DeviceHook.History));
+                shown.RemoveAt(0);
+                Assert.Equal(shown[0], ((UriImageSource)Find<Image>(upload, "Grid00img").Source).Uri.ToString());
+                Assert.False(tiles[n].IsVisible);
 
-            Type(upload, "ModelNameEntry", "我的购销合同");
-            Press(upload, "提交");
-            Click(Pushed<UploadTip>(), "确定");
-            Assert.True(Until(() => Top == main && Find<ListView>(main, "listView").Items.Count == 4));
-            var mine = Items<Agreement>(Find<ListView>(main, "listView")).First();
-            Assert.Equal(("我的购销合同", 0), (mine.name, mine.state));
-            lock (Fx.Server.Store.Sync)
-                Assert.StartsWith(shown[1] + ",", Fx.Server.Store.Data.ContractTemplates.Single(t => t.Uid == user.id).Images);
+                Type(upload, "ModelNameEntry", "我的购销合同" + n);
+                Press(upload, "提交");
+                Click(Pushed<UploadTip>(), "确定");
+                Assert.True(Until(() => Top == main && Find<ListView>(main, "listView").Items.Count == 7 - n));
+                var mine = Items<Agreement>(Find<ListView>(main, "listView")).Single(a => a.name == "我的购销合同" + n);
+                Assert.Equal(0, mine.state);
+                lock (Fx.Server.Store.Sync)
+                    Assert.Equal(shown, Fx.Server.Store.Data.ContractTemplates.Single(t => t.Uid == user.id && t.Name == mine.name).Images.Split('|').Select(i => i.Split(',')[0]));
+            }
         }
 
         [Fact]

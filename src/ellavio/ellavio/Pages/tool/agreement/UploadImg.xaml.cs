@@ -148,6 +148,7 @@ namespace ellavio.Pages.tool.agreement
             ServerState serverState = await client.AddContract(name, serverUser.companyshort, upurl);
             if (serverState.status == 1 && PageUtility.OpenPageVerification("ellavio.Pages.tool.agreement.UploadTip"))
             {
+                MessagingCenter.Unsubscribe<PreViewImage, List<string>>(this, "SendDelImage");
                 UploadTip uploadTip = new UploadTip();
                 Navigation.PushAsync(uploadTip);
                 AgreeMantMain.IsNeedRefresh = true;
@@ -166,6 +167,7 @@ namespace ellavio.Pages.tool.agreement
                 UmengAnalytics.PageEnd("合同图片上传页");
                 MessagingCenter.Unsubscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected");
                 MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ImagesCanel");
+                MessagingCenter.Unsubscribe<PreViewImage, List<string>>(this, "SendDelImage");
                 Navigation.PopAsync();
             }
         }
@@ -175,6 +177,7 @@ namespace ellavio.Pages.tool.agreement
             UmengAnalytics.PageEnd("合同图片上传页");
             MessagingCenter.Unsubscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected");
             MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ImagesCanel");
+            MessagingCenter.Unsubscribe<PreViewImage, List<string>>(this, "SendDelImage");
             return base.OnBackButtonPressed();
         }
 

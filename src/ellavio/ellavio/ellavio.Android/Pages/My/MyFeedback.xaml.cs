@@ -196,6 +196,7 @@ namespace ellavio.Pages.My
             {
                 UserDialogs.Instance.Toast("反馈成功");
                 UmengAnalytics.PageEnd("意见反馈页");
+                MessagingCenter.Unsubscribe<PreViewImage, List<string>>(this, "SendDelImage");
                 Navigation.PopAsync();
             }
             else
@@ -209,6 +210,7 @@ namespace ellavio.Pages.My
             if(PageUtility.DelayOperate("ellavio.Pages.My.MyFeedbackback", 1000))
             {
                 UmengAnalytics.PageEnd("意见反馈页");
+                MessagingCenter.Unsubscribe<PreViewImage, List<string>>(this, "SendDelImage");
                 Navigation.PopAsync();
             }
         }
@@ -216,6 +218,7 @@ namespace ellavio.Pages.My
         protected override bool OnBackButtonPressed()
         {
             UmengAnalytics.PageEnd("意见反馈页");
+            MessagingCenter.Unsubscribe<PreViewImage, List<string>>(this, "SendDelImage");
 
             return base.OnBackButtonPressed();
         }
