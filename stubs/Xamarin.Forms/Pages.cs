@@ -35,21 +35,24 @@ namespace Xamarin.Forms
         internal static readonly List<Page> Modals = new List<Page>();
         internal static readonly NavigationImpl Global = new NavigationImpl(null);
         readonly NavigationPage owner;
+        readonly Page page;
 
-        public NavigationImpl(NavigationPage owner) { this.owner = owner; }
+        public NavigationImpl(NavigationPage owner, Page page = null) { this.owner = owner; this.page = page; }
 
         public IReadOnlyList<Page> NavigationStack => owner != null ? owner.Stack.ToList() : (IReadOnlyList<Page>)new Page[0];
         public IReadOnlyList<Page> ModalStack => Modals.ToList();
 
         NavigationPage Owner => owner ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+        // A page on no stack (e.g. just popped) has no inner navigation: its pushes and pops are held quietly.
+        bool Held => owner == null && page != null && page.Parent == null;
 
         public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Owner.PopAsync(animated);
+        public Task<Page> PopAsync(bool animated) => Held ? Task.FromResult<Page>(null) : Owner.PopAsync(animated);
         public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => Owner.PopToRootAsync(animated);
+        public Task PopToRootAsync(bool animated) => Held ? Task.CompletedTask : Owner.PopToRootAsync(animated);
         public Task PushAsync(Page page) => PushAsync(page, true);
-        public Task PushAsync(Page page, bool animated) => Owner.PushAsync(page, animated);
-        public void RemovePage(Page page) => Owner.RemovePageCore(page);
+        public Task PushAsync(Page page, bool animated) => Held ? Task.CompletedTask : Owner.PushAsync(page, animated);
+        public void RemovePage(Page page) { if (!Held) Owner.RemovePageCore(page); }
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
         public Task<Page> PopModalAsync() => PopModalAsync(true);
 
@@ -120,7 +123,7 @@ namespace Xamarin.Forms
             {
                 if (this is NavigationPage np) return np.Navigator;
                 if (Parent is Page parentPage) return parentPage.PageNavigation;
-                return ownNavigation ?? (ownNavigation = new NavigationImpl(null));
+                return ownNavigation ?? (ownNavigation = new NavigationImpl(null, this));
             }
         }
 
