@@ -37,7 +37,9 @@ namespace EllavioDevice
   holdrow <n> [list]        long-press row n
   scroll <n> [list]         scroll the list to row n (the rows around it appear)
   refresh [list]            pull the list down to refresh
-  swipe <name> <+1|-1>      swipe a pager (carousel) to the next / previous page
+  swipe <name> <+1|-1>      swipe a pager (carousel, picture flipper) to the next / previous page
+  doubletap <name>          double-tap a view (a picture zooms in / out)
+  pinch <name> <scale>      pinch a view to this total scale (2 spreads the fingers to twice)
   slide <name> <value>      move a slider to the value
   drag <name> <dx> <dy>     drag a view by dx, dy and let go
   link <name> <url>         follow a link to the url in a web view
@@ -146,7 +148,7 @@ namespace EllavioDevice
                     case "hold": Gesture(arg, true); return;
                     case "row": case "holdrow": case "scroll": Row(cmd, words); return;
                     case "refresh": DeviceLoop.Run(() => List(arg).SendRefreshing()); return;
-                    case "swipe": DeviceLoop.Run(() => { if (!Find<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>(words[0]).Swipe(int.Parse(words[1]))) Console.WriteLine("  (cannot swipe)"); }); return;
+                    case "swipe": DeviceLoop.Run(() => { var v = Find<View>(words[0]); int d = int.Parse(words[1]); if (!(v is AsNum.XFControls.Flip f ? f.Swipe(d) : ((CarouselView.FormsPlugin.Abstractions.CarouselViewControl)v).Swipe(d))) Console.WriteLine("  (cannot swipe)"); }); return;
                     case "type": DeviceLoop.Run(() => { var i = Find<InputView>(words[0]); i.Focus(); i.Text = arg.Substring(words[0].Length).Trim(); }); return;
                     case "enter": DeviceLoop.Run(() => Find<InputView>(arg).SendCompleted()); return;
                     case "toggle": DeviceLoop.Run(() => { var s = Find<Switch>(arg); s.IsToggled = !s.IsToggled; }); return;
@@ -154,6 +156,8 @@ namespace EllavioDevice
                     case "release": DeviceLoop.Run(() => (pressed ?? Find<TouchButton>(arg)).SendTouchUp()); pressed = null; return;
                     case "slide": DeviceLoop.Run(() => Find<Slider>(words[0]).Value = double.Parse(words[1])); return;
                     case "drag": DeviceLoop.Run(() => { if (!Find<MR.Gestures.IGestureAwareControl>(words[0]).SendPanned(double.Parse(words[1]), double.Parse(words[2]))) Console.WriteLine("  (nothing listens there)"); }); return;
+                    case "doubletap": DeviceLoop.Run(() => { if (!Find<MR.Gestures.IGestureAwareControl>(arg).SendDoubleTapped()) Console.WriteLine("  (nothing listens there)"); }); return;
+                    case "pinch": DeviceLoop.Run(() => { if (!Find<MR.Gestures.IGestureAwareControl>(words[0]).SendPinching(double.Parse(words[1]))) Console.WriteLine("  (nothing listens there)"); }); return;
                     case "link": DeviceLoop.Run(() => { if (!Find<WebView>(words[0]).SendNavigating(words[1])) Console.WriteLine("  (the app handles the link itself)"); }); return;
                     case "net": CrossConnectivity.Current.IsConnected = arg != "off"; Console.WriteLine("  (network " + (arg != "off" ? "on" : "off") + ")"); return;
                 }
@@ -215,7 +219,7 @@ namespace EllavioDevice
         // A view that a command acts on: show gives it a number.
         static bool Touchable(Element e) =>
             Tappable(e) || e is Button || e is InputView || e is Switch || e is Slider || e is WebView || e is ListView
-            || e is CarouselView.FormsPlugin.Abstractions.CarouselViewControl;
+            || e is CarouselView.FormsPlugin.Abstractions.CarouselViewControl || e is AsNum.XFControls.Flip;
 
         static void Show()
         {
@@ -242,9 +246,10 @@ namespace EllavioDevice
                 case InputView i: line = "entry: " + (string.IsNullOrEmpty(i.Text) ? "(" + i.Placeholder + ")" : i.Text); break;
                 case Switch sw: line = "switch: " + (sw.IsToggled ? "on" : "off"); break;
                 case Slider sl: line = "slider: " + sl.Value + " (" + sl.Minimum + " to " + sl.Maximum + ")"; break;
-                case WebView w: line = "web: " + WebText(w); break;
+                case WebView w: line = "web: " + (w.EvaluatedScripts.Count > 0 ? "(ran " + w.EvaluatedScripts.Last() + ") " : "") + WebText(w); break;
                 case ListView list: line = "list: " + list.Items.Count + " rows" + (list.IsRefreshing ? " (refreshing)" : ""); break;
                 case CarouselView.FormsPlugin.Abstractions.CarouselViewControl pager: line = "pager: page " + (pager.Position + 1); break;
+                case AsNum.XFControls.Flip flip: line = "pager: page " + (flip.Current + 1); break;
                 case Image img when Tappable(img) || !string.IsNullOrEmpty(img.StyleId): line = (Tappable(img) ? "*" : "") + "image: " + img.Source; break;
                 case View view when Touchable(view):
                     // a view that hears a tap: its texts follow on their own lines; without any, the picture it shows
@@ -252,6 +257,7 @@ namespace EllavioDevice
                     line = "*" + (icon == null ? "" : " image: " + icon);
                     break;
             }
+            if (line != null && e is VisualElement zoomed && zoomed.Scale != 1) line += " (scale " + zoomed.Scale + ")";
             bool touchable = Touchable(e);
             if (line != null && (!inRow || touchable))
             {

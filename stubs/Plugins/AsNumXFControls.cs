@@ -48,5 +48,8 @@ namespace AsNum.XFControls
         public bool AutoPlay { get => (bool)GetValue(AutoPlayProperty); set => SetValue(AutoPlayProperty, value); }
         public bool ShowIndicator { get => (bool)GetValue(ShowIndicatorProperty); set => SetValue(ShowIndicatorProperty, value); }
         public int Interval { get => (int)GetValue(IntervalProperty); set => SetValue(IntervalProperty, value); }
+
+        // The person swipes to the next/previous picture (device host); false past either end.
+        public bool Swipe(int delta) => views.Swipe(delta);
     }
 }

@@ -42,14 +42,6 @@ namespace CarouselView.FormsPlugin.Abstractions
         public int InterPageSpacing { get => (int)GetValue(InterPageSpacingProperty); set => SetValue(InterPageSpacingProperty, value); }
 
         // The person swipes to the next/previous page (device host, tests); refused while IsSwipingEnabled is false.
-        public bool Swipe(int delta)
-        {
-            if (!IsSwipingEnabled) return false;
-            int count = views.Items().Count;
-            int target = Position + delta;
-            if (target < 0 || target >= count) return false;
-            Position = target;
-            return true;
-        }
+        public bool Swipe(int delta) => IsSwipingEnabled && views.Swipe(delta);
     }
 }

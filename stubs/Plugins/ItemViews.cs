@@ -62,6 +62,15 @@ namespace StandIns
             host.Content = ViewAt(items, p);
         }
 
+        // The person swipes to the next/previous item (device host, tests); false past either end.
+        public bool Swipe(int delta)
+        {
+            int target = position() + delta;
+            if (target < 0 || target >= Items().Count) return false;
+            setPosition(target);
+            return true;
+        }
+
         public View ViewAt(List<object> items, int index)
         {
             if (made.TryGetValue(index, out var view)) return view;

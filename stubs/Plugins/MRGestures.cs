@@ -1,7 +1,7 @@
 // Stand-in for MR.Gestures: the Xamarin.Forms controls the app uses (Image, Label, StackLayout,
 // AbsoluteLayout; ContentView and ViewCell plain) with the gesture events it handles (Tapped, DoubleTapped,
 // LongPressing, Panning, Panned, Pinching). Nothing detects touches here: the device host or a test
-// raises a gesture through IGestureAwareControl (e.g. ((IGestureAwareControl)label).SendTapped()).
+// raises a gesture through IGestureAwareControl (e.g. ((IGestureAwareControl)label).SendTapped(), SendPinching(2)).
 using System;
 using Xamarin.Forms;
 
@@ -29,6 +29,8 @@ namespace MR.Gestures
         bool SendTapped();
         bool SendLongPressing();
         bool SendPanned(double totalX, double totalY);
+        bool SendDoubleTapped();
+        bool SendPinching(double totalScale);
     }
 
     // The events every gesture-aware control carries, and how they are raised.
@@ -49,6 +51,8 @@ namespace MR.Gestures
         public bool SendTapped(object s) => Raise(Tapped, s, new TapEventArgs());
         public bool SendLongPressing(object s) => Raise(LongPressing, s, new LongPressEventArgs());
         public bool SendPanned(object s, double x, double y) => Raise(Panned, s, new PanEventArgs(new Point(x, y)));
+        public bool SendDoubleTapped(object s) => Raise(DoubleTapped, s, new TapEventArgs());
+        public bool SendPinching(object s, double scale) => Raise(Pinching, s, new PinchEventArgs(scale));
     }
 
     public class Image : Xamarin.Forms.Image, IGestureAwareControl
@@ -63,6 +67,8 @@ namespace MR.Gestures
         public bool SendTapped() => g.SendTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class Label : Xamarin.Forms.Label, IGestureAwareControl
@@ -77,6 +83,8 @@ namespace MR.Gestures
         public bool SendTapped() => g.SendTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class StackLayout : Xamarin.Forms.StackLayout, IGestureAwareControl
@@ -91,6 +99,8 @@ namespace MR.Gestures
         public bool SendTapped() => g.SendTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     public class AbsoluteLayout : Xamarin.Forms.AbsoluteLayout, IGestureAwareControl
@@ -105,6 +115,8 @@ namespace MR.Gestures
         public bool SendTapped() => g.SendTapped(this);
         public bool SendLongPressing() => g.SendLongPressing(this);
         public bool SendPanned(double totalX, double totalY) => g.SendPanned(this, totalX, totalY);
+        public bool SendDoubleTapped() => g.SendDoubleTapped(this);
+        public bool SendPinching(double totalScale) => g.SendPinching(this, totalScale);
     }
 
     // Used as plain roots in the app's XAML (no gesture handled on them).
