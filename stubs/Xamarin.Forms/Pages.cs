@@ -35,16 +35,16 @@ namespace Xamarin.Forms
         internal static readonly List<Page> Modals = new List<Page>();
         internal static readonly NavigationImpl Global = new NavigationImpl(null);
         readonly NavigationPage owner;
-        readonly Page page;
+        readonly Page ownPage;   // the page outside any NavigationPage whose navigation this is
 
-        public NavigationImpl(NavigationPage owner, Page page = null) { this.owner = owner; this.page = page; }
+        public NavigationImpl(NavigationPage owner, Page ownPage = null) { this.owner = owner; this.ownPage = ownPage; }
 
         public IReadOnlyList<Page> NavigationStack => owner != null ? owner.Stack.ToList() : (IReadOnlyList<Page>)new Page[0];
         public IReadOnlyList<Page> ModalStack => Modals.ToList();
 
         NavigationPage Owner => owner ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
         // A page on no stack (e.g. just popped) has no inner navigation: its pushes and pops are held quietly.
-        bool Held => owner == null && page != null && page.Parent == null;
+        bool Held => owner == null && ownPage != null && ownPage.Parent == null;
 
         public Task<Page> PopAsync() => PopAsync(true);
         public Task<Page> PopAsync(bool animated) => Held ? Task.FromResult<Page>(null) : Owner.PopAsync(animated);
