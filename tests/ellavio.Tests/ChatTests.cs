@@ -233,6 +233,9 @@ namespace ellavio.Tests
             Send(other, ChatMessageType.UserMessage, me, "今天发货");
             Assert.True(Until(() => Messages(chat).Select(m => m.Content).SequenceEqual(new[] { "螺纹钢还有货吗?", "今天发货" })));
             Assert.Single(DeviceHook.History, r => r.Kind == "vibrate");   // not for the chat on screen
+            var prices = string.Concat(Enumerable.Range(1, 400).Select(i => "螺纹钢" + i + "号库3850元;"));   // longer than one receive
+            Send(other, ChatMessageType.UserMessage, me, prices);
+            Assert.True(Until(() => Messages(chat).Any(m => m.Content == prices)));
 
             CacheUtility.Add("ISSHOCKKEY", false);
             CacheUtility.Add("ISVOICEKEY", true);

@@ -154,9 +154,12 @@ namespace ellavio.Logic.Chat
             if (ci == null)
             {
                 ci = new ChatIndex() { Id = uid, Type = ChatIndexType.User };
-                ci.Sex = cu.Sex;
-                ci.Name = cu.GetNickOrName();
-                ci.Img = cu.Img;
+                if (cu != null)
+                {
+                    ci.Sex = cu.Sex;
+                    ci.Name = cu.GetNickOrName();
+                    ci.Img = cu.Img;
+                }
                 await SQLConn.InsertOrReplaceAsync(ci);
                 return ci;
             }
@@ -335,8 +338,7 @@ namespace ellavio.Logic.Chat
         /// <returns></returns>
         public static async Task<bool> DeleteChatIndex(int id, ChatIndexType type)
         {
-            await DeleteChatIndex(new ChatIndex() { Id = id, Type = type });
-            return true;
+            return await DeleteChatIndex(new ChatIndex() { Id = id, Type = type });
         }
         public static async Task<bool> DeleteChatIndex(ChatIndex ci)
         {
@@ -446,19 +448,25 @@ namespace ellavio.Logic.Chat
         /// </summary>
         private async Task beginReceive()
         {
+            ClientWebSocket ws = conn;
+            List<byte> pending = new List<byte>();
             while (true)
             {
                 ArraySegment<byte> receivebuff = new ArraySegment<byte>(new byte[10240]);
                 WebSocketReceiveResult result;
                 try
                 {
-                    result = await conn.ReceiveAsync(receivebuff, CancellationToken.None);
+                    result = await ws.ReceiveAsync(receivebuff, CancellationToken.None);
                 }//出错一律断开
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
                     Console.WriteLine("链接开始重连");
                     await Task.Delay(500);
+                    if (State == ClientState.Closed || conn != ws)
+                    {
+                        break;
+                    }
                     if (!await connectWS())
                     {
                         Console.WriteLine("重连失败");
@@ -469,14 +477,20 @@ namespace ellavio.Logic.Chat
                 }
                 if (result.MessageType == WebSocketMessageType.Close)
                 {
-                    await Stop();//服务器主动关闭链接
+                    if (conn == ws) await Stop();//服务器主动关闭链接
                     break;
                 }
                 else if (result.MessageType == WebSocketMessageType.Text)
                 {
                     int l = result.Count;
+                    pending.AddRange(receivebuff.Array.Take(l));
+                    if (!result.EndOfMessage)
+                    {
+                        continue;
+                    }
                     string json = "";
-                    json = Encoding.UTF8.GetString(receivebuff.Array, 0, l);
+                    json = Encoding.UTF8.GetString(pending.ToArray());
+                    pending.Clear();
                     ChatMessage cm;
                     try
                     {
@@ -521,7 +535,7 @@ namespace ellavio.Logic.Chat
                         if (cm.MessageType == ChatMessageType.GroupMessage)
                         {
                             ChatGroup cg = await GetGroupInfo(cm.Target);
-                            if (cg.IsPush == 1)
+                            if (cg != null && cg.IsPush == 1)
                             {
                                 NewMessagerRemind(isVibrate, isVoice);
                             }
@@ -930,7 +944,7 @@ namespace ellavio.Logic.Chat
             {
                 user = await GetUserInfo(cm.Target);
             }
-            string nickName = user.GetNickOrName();
+            string nickName = user != null ? user.GetNickOrName() : "";
             ChatIndex ci = await SQLConn.Table<ChatIndex>().Where(d => d.Id == TargetId && d.Type == indexDataType).FirstOrDefaultAsync();//最近的消息INDEX
             if (indexDataType == ChatIndexType.Group && ci == null)
             {
@@ -960,9 +974,12 @@ namespace ellavio.Logic.Chat
                     await SaveUserInfo(cu);
                 }
 
-                ci.Img = user.Img;//设置头像
-                ci.Name = nickName;//设置昵称 优先取备注，没有才去昵称
-                ci.Sex = user.Sex;//设置性别
+                if (user != null)
+                {
+                    ci.Img = user.Img;//设置头像
+                    ci.Name = nickName;//设置昵称 优先取备注，没有才去昵称
+                    ci.Sex = user.Sex;//设置性别
+                }
             }
             ci.Content = CreateContentText(cm, nickName);
 
