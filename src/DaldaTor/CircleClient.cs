@@ -279,7 +279,7 @@ namespace ellavio.Logic.Api
                 jo = JObject.Parse(result);
                 sc.status = jo.Value<int>("status");
                 JToken ja = jo["data"];
-                sc.circleList = ja.ToObject<ObservableCollection<ServerCircle>>();
+                sc.circleList = ja?.ToObject<ObservableCollection<ServerCircle>>();
 
             }
             else
@@ -312,7 +312,7 @@ namespace ellavio.Logic.Api
                         for (int i = 1; i < list.Count; i++)
                         {
 
-                            if (!gettag.Contains(list[i].name))
+                            if (!gettag.Split(',').Contains(list[i].name))
                             {
                                 gettag += ","+ list[i].name;
                             }
