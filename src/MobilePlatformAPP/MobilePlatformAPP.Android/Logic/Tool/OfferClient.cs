@@ -84,6 +84,10 @@ namespace ellavio.Logic.Tool
 		{
 			var filename = url.Substring(url.LastIndexOf("/")+1);
             var state = await ApiClient.PostAsync("offer", "RemoveImg", new Dictionary<string, string>() { { "filename", filename} });
+			if (string.IsNullOrEmpty(state))
+			{
+				return JObject.FromObject(new ServerState() { status = -100, error = "访问服务器失败" });
+			}
 			return JObject.Parse(state);
 		}
 
