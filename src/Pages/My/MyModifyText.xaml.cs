@@ -78,6 +78,10 @@ namespace ellavio.Pages.My
         }
         private void ok_Tapped(object sender, EventArgs e)
         {
+            if (content.Text == null)
+            {
+                content.Text = string.Empty;
+            }
             if (euser.ischeck)
             {
                 if (string.IsNullOrEmpty(content.Text) || string.IsNullOrEmpty(content.Text.Trim()))
