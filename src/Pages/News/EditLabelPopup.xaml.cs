@@ -278,8 +278,8 @@ namespace ellavio.Pages.News
 				var layoutbinding = (LabelModel)layout.BindingContext;
 				if (layoutbinding.status == 0 && layoutbinding.id > 0)
 				{   //拖动非_第一个_陈列条 (推荐的不动)
-					double x = layout.TranslationX + e.TotalDistance.X;
-					double y = layout.TranslationY + e.TotalDistance.Y;
+					double x = layoutbinding.x + e.TotalDistance.X;
+					double y = layoutbinding.y + e.TotalDistance.Y;
 					FindNearPosition(layoutbinding.index,layout, x, y);
 				}
 			}
@@ -292,8 +292,8 @@ namespace ellavio.Pages.News
 				var layoutbinding = (LabelModel)layout.BindingContext;
 				if (layoutbinding.status == 0 && layoutbinding.id > 0)
 				{
-					double x = layout.TranslationX + e.TotalDistance.X;
-					double y = layout.TranslationY + e.TotalDistance.Y;
+					double x = layoutbinding.x + e.TotalDistance.X;
+					double y = layoutbinding.y + e.TotalDistance.Y;
 					layout.TranslateTo(x, y);
 				}
 			}
