@@ -127,7 +127,7 @@ namespace ellavio.Pages.News.NewsPage
             if (content!=null&&content.Length>0)
             {
                 int Count = 500;
-                ContentText = new string[20];
+                ContentText = new string[content.Length];
                 string str = content;
                 for (int i = 0; i < content.Length; i++)
                 {
@@ -755,11 +755,28 @@ namespace ellavio.Pages.News.NewsPage
         }
 
         /// <summary>
+        /// 加载失败时恢复播放按钮状态
+        /// </summary>
+        private void ResetAudio()
+        {
+            if (lab_audio.Text == "加载中")
+            {
+                tap_audio.Tapped += OnPlayAudio;
+            }
+            AudioInit();
+        }
+
+        /// <summary>
         /// 开始播放语音
         /// </summary>
         async void PlayContent()
         {
             Chapter++;
+            if (string.IsNullOrEmpty(Tok) || ContentText == null || Chapter >= ContentText.Length || article == null)
+            {
+                ResetAudio();
+                return;
+            }
             if (!string.IsNullOrEmpty(Tok) && ContentText != null && Chapter < ContentText.Length && article!=null)
             {
                 if (string.IsNullOrEmpty(ContentText[Chapter]))
@@ -805,6 +822,7 @@ namespace ellavio.Pages.News.NewsPage
                         else
                         {
                             Toast.Show("当前网络不稳定，请稍后再试！");
+                            ResetAudio();
                         }
                     }  
                 }
