@@ -50,6 +50,7 @@ namespace ellavio.Pages.RegLogin
 
         void ok_Tapped(object sender, EventArgs e)
         {
+            if (flag) return;
             if (string.IsNullOrEmpty(content.Text) || string.IsNullOrEmpty(content.Text.Trim()))
             {
                 UserDialogs.Instance.Toast("请输入" + euser.title);
@@ -66,6 +67,7 @@ namespace ellavio.Pages.RegLogin
                 return;
             }
             UmengAnalytics.PageEnd("注册信息文本信息修改页");
+            flag = true;
             euser.value = content.Text;
             MessagingCenter.Send<ModifyText, EasyUser>(this, SaveNameAndCompanyShortComplated, euser);
             Navigation.PopAsync();
