@@ -160,7 +160,7 @@ namespace ellavio.Logic.Dynamic
             var dic = new Dictionary<string, string>();
             dic.Add("uid", "" + uid);
             var result = await ApiClient.PostAsync(serviceName, method, dic);
-            if (result != "null" && result.Length > 0)
+            if (!string.IsNullOrEmpty(result) && result != "null")
             {
                 try
                 {
