@@ -38,6 +38,10 @@ namespace ellavio.Logic.Utility
                 newHeight = height;
             }
 
+            float ratio = System.Math.Min(newWidth / originalImage.Width, newHeight / originalImage.Height);
+            newWidth = originalImage.Width * ratio;
+            newHeight = originalImage.Height * ratio;
+
             Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)newWidth, (int)newHeight, false);
             using (MemoryStream ms = new MemoryStream())
             {
