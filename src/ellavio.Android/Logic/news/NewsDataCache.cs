@@ -196,7 +196,7 @@ namespace ellavio.Logic.news
             var properties = article.GetType().GetProperties();
             foreach (var p in properties)
             {
-                jsonObj.Add(p.Name, p.GetValue(article).ToString());
+                jsonObj.Add(p.Name, p.GetValue(article)?.ToString());
             }
             return jsonObj;
         }
@@ -209,7 +209,7 @@ namespace ellavio.Logic.news
             var properties = obj.GetType().GetProperties();
             foreach (var p in properties)
             {
-                jsonObj.Add(p.Name, p.GetValue(obj).ToString());
+                jsonObj.Add(p.Name, p.GetValue(obj)?.ToString());
             }
             return jsonObj;
         }
