@@ -18,7 +18,11 @@ namespace ellavio.Logic.Converter
                 if(testPicIndex>0 || qqpluginIndex>0)
                 {
                     htmlString = htmlString.Replace("static.test.imagehost.example/image","http://static.test.imagehost.example/image");
+                    htmlString = htmlString.Replace("http://http://static.test.imagehost.example/image", "http://static.test.imagehost.example/image");
+                    htmlString = htmlString.Replace("https://http://static.test.imagehost.example/image", "https://static.test.imagehost.example/image");
                     htmlString = htmlString.Replace("//player.youku.com", "http://player.youku.com");
+                    htmlString = htmlString.Replace("http:http://player.youku.com", "http://player.youku.com");
+                    htmlString = htmlString.Replace("https:http://player.youku.com", "https://player.youku.com");
                 }
                 html.Html = "<html><body>" + htmlString + "</body></html>";
                 return html;
