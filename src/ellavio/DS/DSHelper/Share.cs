@@ -19,7 +19,7 @@ namespace ellavio.DS.DSHelper
 
         public static void ShareImage(string imageUrl)
         {
-            DeviceHook.Ask("share", null, null, imageUrl);
+            DeviceHook.Ask("share", null, null, null, imageUrl);
         }
     }
 }
