@@ -55,7 +55,13 @@ namespace ellavio.Model.Massage
 
         public void Sub<TArgs>(object subscriber, Action<MessageModel<T>, TArgs> callback)
         {
-            MessagingCenter.Subscribe(subscriber, Name, callback);
+            MessagingCenter.Subscribe<MessageModel<T>, T>(subscriber, Name, (sender, arg) =>
+            {
+                if (arg is TArgs)
+                    callback(sender, (TArgs)(object)arg);
+                else if (arg == null)
+                    callback(sender, default(TArgs));
+            });
         }
 
         public void Unsub(object subscriber)
