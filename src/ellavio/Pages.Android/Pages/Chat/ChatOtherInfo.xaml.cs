@@ -203,11 +203,11 @@ namespace ellavio.Pages.Chat
 			try{
 				List<ImageModel> imagelist = new List<ImageModel> ();
 				var Source = user.Img.Split(',')[0];
-				var bigSource = user.Img.Split(',')[1];
-				if (Source.IndexOf("http:") == -1) {
+				var bigSource = user.Img.Contains(",") ? user.Img.Split(',')[1] : Source;
+				if (Source.IndexOf("http:") == -1 && Source.IndexOf("https:") == -1) {
 					Source = "http://static.imagehost.example/" + Source;
 				}
-				if (bigSource.IndexOf("http:") == -1)
+				if (bigSource.IndexOf("http:") == -1 && bigSource.IndexOf("https:") == -1)
 				{
 					bigSource = "http://static.imagehost.example/" + bigSource;
 				}
