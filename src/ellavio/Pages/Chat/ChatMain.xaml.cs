@@ -232,26 +232,32 @@ namespace ellavio.Pages.Chat
             if (!isInitDataing)
             {
                 isInitDataing = true;
-                var indexs = await NewChatClient.GetIndexData();
-                while (indexList.Count > indexs.Count)
-                    indexList.RemoveAt(indexList.Count - 1);
-                for (int i = 0; i < indexs.Count; i++)
+                try
                 {
-                    if (i == indexList.Count)
-                        indexList.Add(indexs[i]);
-                    else
+                    var indexs = await NewChatClient.GetIndexData();
+                    while (indexList.Count > indexs.Count)
+                        indexList.RemoveAt(indexList.Count - 1);
+                    for (int i = 0; i < indexs.Count; i++)
                     {
-                        var ci = indexList[i];
-                        var newci = indexs[i];
-                        if (
-                            ci.Id != newci.Id
-                            || ci.SendTime != newci.SendTime
-                            || ci.Number != newci.Number
-                            || ci.Name != newci.Name)
-                            indexList[i] = newci;
+                        if (i == indexList.Count)
+                            indexList.Add(indexs[i]);
+                        else
+                        {
+                            var ci = indexList[i];
+                            var newci = indexs[i];
+                            if (
+                                ci.Id != newci.Id
+                                || ci.SendTime != newci.SendTime
+                                || ci.Number != newci.Number
+                                || ci.Name != newci.Name)
+                                indexList[i] = newci;
+                        }
                     }
                 }
-                isInitDataing = false;
+                finally
+                {
+                    isInitDataing = false;
+                }
             }
         }
 
