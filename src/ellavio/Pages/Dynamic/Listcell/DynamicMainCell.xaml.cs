@@ -227,19 +227,40 @@ namespace ellavio.Pages.Dynamic.Listcell
                 }
 
             }
+            else
+            {
+                zanCountLabel.Text = "";
+                zanlistNameLabel.Text = "";
+                LikeimgEmpty.IsVisible = true;
+                LikeimgFull.IsVisible = false;
+            }
             if(data.uid <= 0)
             {
                 zanLayout.IsVisible = false;
                 xinLayout.IsVisible = false;
             }
+            else
+            {
+                zanLayout.IsVisible = true;
+                xinLayout.IsVisible = true;
+            }
             if (uid == data.uid)
             {
                 DelteLayout.IsVisible = true;
+            }
+            else
+            {
+                DelteLayout.IsVisible = false;
             }
             if(data.link != null && data.link.Length > 0)
             {
                 linkLayout.IsVisible = true;
             }
+            else
+            {
+                linkLayout.IsVisible = false;
+            }
+            ViewBigimg = new ViewBigImage();
             grid.Children.Clear();
             grid.ColumnDefinitions.Clear();
             grid.RowDefinitions.Clear();
