@@ -228,6 +228,7 @@ namespace ellavio.Pages.News
             {
                 if (list.Count > 0)
                 {
+                    NewsList.ItemAppearing += NewsList_ItemAppearing;
                     IsLoadData = false;
                     NewsList.IsRefreshing = false;
                     return;
