@@ -13,8 +13,10 @@ namespace MR.Gestures
 
     public class PanEventArgs : EventArgs
     {
-        public PanEventArgs(Point totalDistance) { TotalDistance = totalDistance; }
+        // A pan is raised here as one event, so the distance since the last event is the whole distance.
+        public PanEventArgs(Point totalDistance) { TotalDistance = DeltaDistance = totalDistance; }
         public Point TotalDistance { get; }
+        public Point DeltaDistance { get; }
     }
 
     public class PinchEventArgs : EventArgs

@@ -69,8 +69,8 @@ namespace ellavio.Pages.News.NewsPage
         {
             if (this.img.Scale <= 1d) return;
 
-            double shiftX = this.img.TranslationX + e.TotalDistance.X * this.img.Scale * Rate;
-            double shiftY = this.img.TranslationY + e.TotalDistance.Y * this.img.Scale * Rate;
+            double shiftX = this.img.TranslationX + e.DeltaDistance.X * this.img.Scale * Rate;
+            double shiftY = this.img.TranslationY + e.DeltaDistance.Y * this.img.Scale * Rate;
 
             double tempX = CalcMoveRange(shiftX, -this.img.Scale * this.Width / 2, this.img.Scale * this.Width / 2);
             double tempY = CalcMoveRange(shiftY, -this.Height / 2, this.Height / 2);
