@@ -165,6 +165,10 @@ namespace ellavio.Tests
             DeviceLoop.Run(() => list.ScrollTo(list.Items[23], ScrollToPosition.End, false));
             Toasted("没有更多数据");
 
+            Type(search, "SearchKey", "不存在的钢厂");   // a new key that finds nothing clears the last results
+            Press(search, "search.png");
+            Assert.True(Until(() => list.Items.Count == 0 && Shown("toast").Count(t => t == "没有找到数据") == 2));
+
             Type(search, "SearchKey", "");
             Assert.Empty(list.Items);
         }

@@ -262,12 +262,13 @@ namespace ellavio.Pages.tool.entdir
                         listView.ItemAppearing += ListView_ItemAppearing;
                         listView.IsPullToRefreshEnabled = true;
                     }
-                    else if (list.Count > 0)
+                    else if (page > 1 && list.Count > 0)
                     {
                         UserDialogs.Instance.Toast("没有更多数据");
                     }
-                    else if (list.Count == 0)
+                    else
                     {
+                        list.Clear();
                         listView.IsPullToRefreshEnabled = false;
                         UserDialogs.Instance.Toast("没有找到数据");
                     }
