@@ -215,6 +215,13 @@ namespace ellavio.Pages.Dynamic.Listcell {
                 }
 
             }
+            else
+            {
+                zanCountLabel.Text = "";
+                zanlistNameLabel.Text = "";
+                LikeimgEmpty.IsVisible = true;
+                LikeimgFull.IsVisible = false;
+            }
             //用户为空
             if(data.uid <= 0)
             {
@@ -222,6 +229,11 @@ namespace ellavio.Pages.Dynamic.Listcell {
                 xinLayout.IsVisible = false;
 
                 
+            }
+            else
+            {
+                zanLayout.IsVisible = true;
+                xinLayout.IsVisible = true;
             }
 
 
@@ -231,11 +243,19 @@ namespace ellavio.Pages.Dynamic.Listcell {
 
                 DelteLayout.IsVisible = true;
             }
+            else
+            {
+                DelteLayout.IsVisible = false;
+            }
 
             //网站链接
             if (data.link != null && data.link.Length > 0)
             {
                 linkLayout.IsVisible = true;
+            }
+            else
+            {
+                linkLayout.IsVisible = false;
             }
                
 
@@ -243,6 +263,7 @@ namespace ellavio.Pages.Dynamic.Listcell {
             grid.ColumnDefinitions.Clear();
             grid.RowDefinitions.Clear();
             grid.IsVisible = false;
+            ViewBigimg = new ellavio.Model.Dynamic.ViewBigImage();
 
             if (data.imgs != null && data.imgs.Length > 0)
             {
