@@ -163,6 +163,8 @@ namespace ellavio.Pages.News
             {
                 if (list.Count > 0)
                 {
+                    IsLoadData = false;
+                    listView.ItemAppearing += ListView_ItemAppearing;
                     listView.IsRefreshing = false;
                     return;
                 }
@@ -211,6 +213,10 @@ namespace ellavio.Pages.News
 
                 footerLable.IsVisible = false;
                 IsLoadData = false;
+            }
+            else
+            {
+                page--;
             }
             listView.ItemAppearing += ListView_ItemAppearing;       //Issue 监控的单项恢复监听
             listView.IsRefreshing = false;
