@@ -325,7 +325,7 @@ namespace ellavio.Pages.Chat
 
         private void ChatList_Refreshing(object sender, EventArgs e)
         {
-            Task.Run(AsyncPullData);
+            AsyncPullData();
         }
 
         async Task AsyncPullData()
@@ -484,6 +484,10 @@ namespace ellavio.Pages.Chat
                 {
                     u = await NewChatClient.GetFullUserInfo(ChatData.Id);
                 }
+                if (u == null)
+                {
+                    return;
+                }
                 nickName = u.GetNickOrName();
                 Title = nickName;
             }
@@ -551,7 +555,10 @@ namespace ellavio.Pages.Chat
                                     cu = await NewChatClient.GetFullUserInfo(ChatData.Id);
                                     SetUserCache(cu);
                                 }
-                                DSHelper.External.openDial(cu.Mobile);
+                                if (cu != null)
+                                {
+                                    DSHelper.External.openDial(cu.Mobile);
+                                }
                             }
                         }
                     });
@@ -628,40 +635,46 @@ namespace ellavio.Pages.Chat
             if (!isInitList)
             {
                 isInitList = true;
-                var type = (ChatMessageType)ChatData.Type;
-                int lastid = 0;
-                if (cmlist.Count > 0)
+                try
                 {
-                    lastid = cmlist[cmlist.Count - 1].Id;
-                }
-                var list = await NewChatClient.GetNewData(ChatData.Id, type, lastid);
-                for (int i = 0; i < list.Count; i++)
-                {
-                    var cm = list[i];
-                    if (cm.ContentType == ContentType.Chat_Revoke)
+                    var type = (ChatMessageType)ChatData.Type;
+                    int lastid = 0;
+                    if (cmlist.Count > 0)
                     {
-                        RevokeMsg(cm, cmlist);
-                        continue;
+                        lastid = cmlist[cmlist.Count - 1].Id;
                     }
-                    await InitUserCache(cm);
-                    lock (cmlist)
+                    var list = await NewChatClient.GetNewData(ChatData.Id, type, lastid);
+                    for (int i = 0; i < list.Count; i++)
                     {
-                        cmlist.Add(cm);
-                    }
-                }
-                if (list.Count > 0)
-                {
-                    var lastcm = list[list.Count - 1];
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        try
+                        var cm = list[i];
+                        if (cm.ContentType == ContentType.Chat_Revoke)
                         {
-                            chatList.ScrollTo(lastcm, ScrollToPosition.Center, true);
+                            RevokeMsg(cm, cmlist);
+                            continue;
                         }
-                        catch (Exception ex) { }
-                    });
+                        await InitUserCache(cm);
+                        lock (cmlist)
+                        {
+                            cmlist.Add(cm);
+                        }
+                    }
+                    if (list.Count > 0)
+                    {
+                        var lastcm = list[list.Count - 1];
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            try
+                            {
+                                chatList.ScrollTo(lastcm, ScrollToPosition.Center, true);
+                            }
+                            catch (Exception ex) { }
+                        });
+                    }
                 }
-                isInitList = false;
+                finally
+                {
+                    isInitList = false;
+                }
             }
         }
 
