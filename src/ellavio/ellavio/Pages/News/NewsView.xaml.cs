@@ -232,7 +232,14 @@ namespace ellavio.Pages.News
             string filename = FileHelper.GetCacheDirectory() + "/ywgo_cache_adfilename.txt";
             if (!string.IsNullOrEmpty(result))
             {
-                var jo = JObject.Parse(result);
+                JObject jo = null;
+                try
+                {
+                    jo = JObject.Parse(result);
+                }
+                catch (Newtonsoft.Json.JsonReaderException)
+                {
+                }
                 if (jo != null)
                 {
                     if (jo.Value<int>("status") == 1)
