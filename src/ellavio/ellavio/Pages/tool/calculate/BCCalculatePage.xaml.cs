@@ -481,12 +481,12 @@ namespace ellavio.Pages.tool.calculate
         {
             if (PageUtility.DelayOperate("ellavio.Pages.tool.calculate.BCCalculatePageback"))
             {
-                if (tradeTid.isval == 1)
+                if (tradeTid != null && tradeTid.isval == 1)
                 {
                     MessagingCenter.Unsubscribe<ItemSelectPage, ItemSelect>(this, "SendItemSelect");
                 }
                 //2018.5.24 13点52分 修改板材量计算公式
-                if (tradeTid.typeid == 3 && Ltitle.Text.IndexOf("毛边板") != -1)
+                if (tradeTid != null && tradeTid.typeid == 3 && Ltitle.Text.IndexOf("毛边板") != -1)
                 {
                     MessagingCenter.Unsubscribe<ItemSelectPage, ItemSelect>(this, "SendKValueSelect");
                 }
@@ -497,12 +497,12 @@ namespace ellavio.Pages.tool.calculate
 
         protected override bool OnBackButtonPressed()
         {
-            if (tradeTid.isval == 1)
+            if (tradeTid != null && tradeTid.isval == 1)
             {
                 MessagingCenter.Unsubscribe<ItemSelectPage, ItemSelect>(this, "SendItemSelect");
             }
             //2018.5.24 13点52分 修改板材量计算公式
-            if (tradeTid.typeid == 3 && Ltitle.Text.IndexOf("毛边板") != -1)
+            if (tradeTid != null && tradeTid.typeid == 3 && Ltitle.Text.IndexOf("毛边板") != -1)
             {
                 MessagingCenter.Unsubscribe<ItemSelectPage, ItemSelect>(this, "SendKValueSelect");
             }
@@ -749,6 +749,11 @@ namespace ellavio.Pages.tool.calculate
             //2018.5.18 2点11分  多类型计算，增加下面部分代码
             TotalWeight.TextChanged -= TotalWeight_TextChanged;
             string counttext = ((Entry)sender).Text;
+            if (tradeTid == null)
+            {
+                TotalWeight.TextChanged += TotalWeight_TextChanged;
+                return;
+            }
            string total = tradeTid.sumweight;
             if (counttext != null && counttext.Length > 0 && InputCount.Focus())
             {
@@ -802,6 +807,11 @@ namespace ellavio.Pages.tool.calculate
            
             InputCount.TextChanged -= InputCountTextChanged;
             string totaltext=((Entry)sender).Text;
+            if (tradeTid == null)
+            {
+                InputCount.TextChanged += InputCountTextChanged;
+                return;
+            }
             string count = tradeTid.sumnum;
             //总重量焦点时
             if (totaltext != null && totaltext.Length >0 && TotalWeight.Focus())
