@@ -55,11 +55,19 @@ namespace ellavio.Pages.My
             MessagingCenter.Subscribe<PreViewImage, List<string>>(this, "SendDelImage", ViewimgChanged);
 
             MessagingCenter.Unsubscribe<Application, List<string>>(Application.Current, "ImagesSelected");
-            MessagingCenter.Subscribe<Application, List<string>>(Application.Current, "ImagesSelected", (sender, images) =>
+            MessagingCenter.Subscribe<Application, List<string>>(Application.Current, "ImagesSelected", async (sender, images) =>
             {
                 if (MemoryCacheUtility.SelectImagePageName == pageName)
                 {
-                    UpLoadImage(images);
+                    try
+                    {
+                        await UpLoadImage(images);
+                    }
+                    catch (Exception ex)
+                    {
+                        UserDialogs.Instance.HideLoading();
+                        UserDialogs.Instance.Toast(ex.Message);
+                    }
                 }
             });
             MessagingCenter.Subscribe<Application>(Application.Current, "ImagesCanel", (sender) => { });
