@@ -91,8 +91,8 @@ namespace ellavio.Pages.Chat.ListCell {
 				return;
 			}
 
-			var x = this.img.TranslationX + (e.TotalDistance.X * this.img.Scale * 2);
-			var y = this.img.TranslationY + (e.TotalDistance.Y * this.img.Scale * 2);
+			var x = this.img.TranslationX + (e.DeltaDistance.X * this.img.Scale * 2);
+			var y = this.img.TranslationY + (e.DeltaDistance.Y * this.img.Scale * 2);
 
 			var posx = this.CalcMoveRange(x, -this.img.Scale * this.Width / 2, this.img.Scale * this.Width / 2);
 			var posy = this.CalcMoveRange(y, -this.Height / 2, this.Height / 2);
