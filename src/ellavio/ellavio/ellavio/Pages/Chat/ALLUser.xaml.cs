@@ -23,6 +23,7 @@ namespace ellavio.Pages.Chat
         public IPageAnimation PageAnimation { get; }
         public const string pageName = "ellavio.Pages.Chat.ALLUser";
         private int pageindex = 1;
+        private int searchVersion = 0;
         private ObservableCollection<ServerUser> ulist = new ObservableCollection<ServerUser>();
         private ChatGroup g;
         public ALLUser()
@@ -107,7 +108,9 @@ namespace ellavio.Pages.Chat
             {
                 dicQuery.Add("search", search.Text.Trim());
             }
+            int version = searchVersion;
             SearchUser data = await s.GetCircleInUsers(dicQuery);
+            if (version != searchVersion) return;
             if (data.status == 1)
             {
                 if (data.users.Count > 0)
@@ -150,6 +153,7 @@ namespace ellavio.Pages.Chat
         private void search_TextChanged(object sender, TextChangedEventArgs e)
         {
             pageindex = 1;
+            searchVersion++;
             ulist.Clear();
             searchUserList();
         }
