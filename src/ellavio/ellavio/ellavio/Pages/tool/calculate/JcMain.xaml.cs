@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using ellavio.Logic.Tool;
@@ -109,10 +110,10 @@ namespace ellavio.Pages.tool.calculate
         private async Task lizhongValsLoaded()
         {
             BaseListResult<LizhongVals> result =  await toolClient.GetLizhongVals(steel.id+"", trade.id+"", standard.id+"");
-            lizhongVals = result.data[0];
-            lizhongVal.Text = lizhongVals.lizhong+"";
+            lizhongVals = result.data?.FirstOrDefault();
+            lizhongVal.Text = lizhongVals != null ? lizhongVals.lizhong+"" : "";
             # pragma warning disable 0219
-            double lzval = lizhongVals.lizhong;
+            double lzval = lizhongVals != null ? lizhongVals.lizhong : 0;
             if (lizhongVals != null)
             {
                 long uptime = lizhongVals.uptime;
@@ -406,7 +407,7 @@ namespace ellavio.Pages.tool.calculate
                 return;
             }
             # pragma warning disable 0219
-            double lzval = lizhongVals.lizhong;
+            double lzval = lizhongVals != null ? lizhongVals.lizhong : 0;
             try
             {
                 double lzvl = Convert.ToDouble(lizhongVal.Text);
