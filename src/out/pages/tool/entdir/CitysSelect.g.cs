@@ -140,7 +140,7 @@ namespace ellavio.Pages.tool.entdir {
 					}
 					this.listView.ItemsSource = list;
 					this.listView.ItemTemplate = new ellavio.Template.ToolListCellDataTemplateSelector("");
-					i = (i - 3 > 0 ? i - 3 : 0) ;
+					i = (i - 3 > 0 && list[i - 1].id == sid ? i - 3 : 0) ;
 					if (list.Count > 0)
 						this.listView.ScrollTo(list[i],ScrollToPosition.Start,false);
 				}
