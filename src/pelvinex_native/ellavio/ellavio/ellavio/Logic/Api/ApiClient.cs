@@ -15,7 +15,17 @@ namespace ellavio.Logic.Api
     {
         private static string FormatUrl(string c, string a, Dictionary<string, string> getParams)
         {           
-            return string.Format("{0}/{1}/{2}", "http://api.mall.example/v1", c, a);
+            var url = string.Format("{0}/{1}/{2}", "http://api.mall.example/v1", c, a);
+            if (getParams != null)
+            {
+                var sep = "?";
+                foreach (var p in getParams)
+                {
+                    url += sep + Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "");
+                    sep = "&";
+                }
+            }
+            return url;
         }
 
         internal static async Task<string> PostAsync(string c, string a, Dictionary<string, string> postParams, Dictionary<string, string> getParams)
