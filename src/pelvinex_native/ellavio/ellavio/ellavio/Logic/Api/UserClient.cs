@@ -65,8 +65,8 @@ namespace ellavio.Logic.Api
             if (ChatCache.user.uccount == 0)
             {
                 string s = await ApiClient.PostAsync("index", "RefreshUser");
-                var resu = JObject.Parse(s);
-                if (resu["status"].ToString() == "1")
+                var resu = string.IsNullOrEmpty(s) ? null : JObject.Parse(s);
+                if (resu != null && resu["status"].ToString() == "1")
                 {
                     ChatCache.user.uccount = resu["data"]["user"]["uccount"].Value<int>();
                 }
