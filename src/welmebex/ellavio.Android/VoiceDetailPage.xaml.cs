@@ -204,15 +204,16 @@ namespace ellavio.Pages.News.NewsPage
                     int duration = NewsAu.GetDuration();
                     Totaltime.Text = TimeUtility.GetAudioTime(duration / 1000);
                     this.VioceTotalTime = duration / 1000;
-                    if (article.img.Split(',').Length >= 2)
+                    if (article.img != null && article.img.Split(',').Length >= 2)
                     {
                         BgImage.Source = article.img.Split(',')[1];
                     }
-                    else
+                    else if (article.img != null)
                     {
                         BgImage.Source = article.img.Split(',')[0];
                     }
                     this.IsPlay = true;
+                    this.IsCompletion = false;
                     PlayImg.Source = "vicoe_pause.png";
                     CacheFlag = true;
                     NewsAu.Completion -= DSHelper_NewsAu_Completion;
@@ -295,6 +296,7 @@ namespace ellavio.Pages.News.NewsPage
                         Totaltime.Text = TimeUtility.GetAudioTime(duration / 1000);
                         this.VioceTotalTime = duration / 1000;
                         this.IsPlay = true;
+                        this.IsCompletion = false;
                         PlayImg.Source = "vicoe_pause.png";
                     }
                     catch (Exception)
