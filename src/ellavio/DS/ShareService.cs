@@ -9,7 +9,7 @@ namespace ellavio.DS
     {
         public void ShareLocalImage(string path)
         {
-            DeviceHook.Ask("share", null, null, path);
+            DeviceHook.Ask("share", null, null, null, path);
         }
     }
 }
