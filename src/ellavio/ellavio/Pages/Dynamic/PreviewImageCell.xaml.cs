@@ -77,8 +77,8 @@ namespace ellavio.Pages.Dynamic
                 return;
             }
 
-            var x = img.TranslationX + e.TotalDistance.X * img.Scale * Rate;
-            var y = img.TranslationY + e.TotalDistance.Y * img.Scale * Rate;
+            var x = img.TranslationX + e.DeltaDistance.X * img.Scale * Rate;
+            var y = img.TranslationY + e.DeltaDistance.Y * img.Scale * Rate;
             var itemX = CalcMoveRange(x, -img.Scale * Width / 2, img.Scale * Width / 2);
             var itemY = CalcMoveRange(y, -Height / 2, Height / 2);
             var widthBound = Width / 2 * (img.Scale - 1);
