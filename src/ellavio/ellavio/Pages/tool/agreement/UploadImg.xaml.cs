@@ -42,11 +42,19 @@ namespace ellavio.Pages.tool.agreement
             UmengAnalytics.PageStart("合同图片上传页");
             MessagingCenter.Subscribe<PreViewImage, List<string>>(this, "SendDelImage", ViewimgChanged);
             MessagingCenter.Unsubscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected");//先移除他原有的消息
-            MessagingCenter.Subscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected", (sender, images) =>
+            MessagingCenter.Subscribe<Xamarin.Forms.Application, List<string>>(Xamarin.Forms.Application.Current, "ImagesSelected", async (sender, images) =>
             {
                 if (MemoryCacheUtility.SelectImagePageName == pageName)
                 {
-                    UpLoadImage(images);
+                    try
+                    {
+                        await UpLoadImage(images);
+                    }
+                    catch (Exception ex)
+                    {
+                        UserDialogs.Instance.HideLoading();
+                        UserDialogs.Instance.Toast(ex.Message);
+                    }
                 }
             });
             MessagingCenter.Subscribe<Xamarin.Forms.Application>(Xamarin.Forms.Application.Current, "ImagesCanel", (sender) =>
