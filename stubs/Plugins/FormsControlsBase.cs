@@ -1,27 +1,25 @@
 // Stand-in for FormsControls.Base (+ the imported FormsControls.Droid): page transition animations.
 // AnimationNavigationPage is a NavigationPage that tells an IAnimationPage when its push/pop animation
-// starts and ends; no animation is drawn. The enums hold every member name the app's callers write.
+// starts and ends; no animation is drawn.
 using Xamarin.Forms;
 
 namespace FormsControls.Base
 {
-    // Values are milliseconds; the app writes several spellings for the same speed.
+    // Values are milliseconds.
     public enum AnimationDuration
     {
-        Fastest = 100, ExtraFast = 100, Shortest = 100,
-        Faster = 200, Fast = 200, Fst = 200, Shorter = 200,
-        Short = 250, SHORT = 250,
-        Half = 300, Middle = 300, Medium = 300, Default = 300, Regular = 300,
-        Normal = 400, NORMAL = 400,
+        Short = 250,
+        Medium = 300,
+        Normal = 400,
     }
 
     public enum AnimationSubtype
     {
         Default,
-        FromLeft, LEFT = FromLeft,
-        FromRight, fromRight = FromRight,
+        FromLeft,
+        FromRight,
         FromTop,
-        FromBottom, FROM_BOTTOM = FromBottom,
+        FromBottom,
     }
 
     public interface IPageAnimation

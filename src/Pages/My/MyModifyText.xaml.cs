@@ -20,7 +20,7 @@ namespace ellavio.Pages.My
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyModifyText : ContentPage , IAnimationPage
     {
-        public IPageAnimation PageAnimation { get; } = new PushPageAnimation() { Duration = AnimationDuration.Fst, Subtype = AnimationSubtype.FromRight };
+        public IPageAnimation PageAnimation { get; } = new PushPageAnimation() { Duration = AnimationDuration.Short, Subtype = AnimationSubtype.FromRight };
         EasyUser euser;
         public const string pageName = "ellavio.Pages.My.MyModifyText";
         public MyModifyText()

@@ -35,7 +35,7 @@ namespace ellavio.Pages.tool.quote
 
             PageAnimation = new PushPageAnimation
             {
-                Duration = AnimationDuration.Half,
+                Duration = AnimationDuration.Medium,
                 Subtype = AnimationSubtype.FromBottom
             };
             this.InitializeComponent();

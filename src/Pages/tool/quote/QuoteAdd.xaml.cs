@@ -21,7 +21,7 @@ namespace ellavio.Pages.tool.quote
         QuoteDataCache quoteDataCache = null;
         Logic.Tool.ToolDataCache toolDataCache = null;
         ServerUser user = null;
-        public IPageAnimation PageAnimation { get; } = new PushPageAnimation() { Duration = AnimationDuration.NORMAL, Subtype = AnimationSubtype.FROM_BOTTOM };
+        public IPageAnimation PageAnimation { get; } = new PushPageAnimation() { Duration = AnimationDuration.Normal, Subtype = AnimationSubtype.FromBottom };
         public QuoteAdd()
         {
             toolDataCache = new Logic.Tool.ToolDataCache();

@@ -39,7 +39,7 @@ namespace ellavio.Pages.My
         public MyModifyInfo()
         {
             var pageAnimation = new PushPageAnimation();
-            pageAnimation.Duration = AnimationDuration.Default;
+            pageAnimation.Duration = AnimationDuration.Medium;
             pageAnimation.Subtype = AnimationSubtype.FromRight;
             PageAnimation = pageAnimation;
 

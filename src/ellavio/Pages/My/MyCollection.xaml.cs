@@ -48,7 +48,7 @@ namespace ellavio.Pages.My
         {
             PageAnimation = new PushPageAnimation()
             {
-                Duration = AnimationDuration.Middle,
+                Duration = AnimationDuration.Medium,
                 Subtype = AnimationSubtype.FromRight
             };
 

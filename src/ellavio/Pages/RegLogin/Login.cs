@@ -32,7 +32,7 @@ namespace ellavio.Pages.RegLogin {
 
 
 		public IPageAnimation PageAnimation { get; } = new PushPageAnimation {
-			Duration = AnimationDuration.Middle,
+			Duration = AnimationDuration.Medium,
 			Subtype = AnimationSubtype.FromRight
 		};
 

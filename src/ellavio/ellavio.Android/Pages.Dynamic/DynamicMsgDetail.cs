@@ -20,7 +20,7 @@ namespace ellavio.Pages.Dynamic
 		public const string pageName = "ellavio.Pages.Dynamic.DynamicMsgDetail";
 		public IPageAnimation PageAnimation { get; } = new PushPageAnimation
 		{
-			Duration = AnimationDuration.Shortest,
+			Duration = AnimationDuration.Short,
 			Subtype = AnimationSubtype.FromRight
 		};
 		private DynamicMessage dynamicMessage;

@@ -23,7 +23,7 @@ namespace ellavio.Pages.tool.entdir {
 
 		//PageAnimation
 		public IPageAnimation PageAnimation { get; } = new PushPageAnimation() {
-			Duration = AnimationDuration.Fastest,
+			Duration = AnimationDuration.Short,
 			Subtype = AnimationSubtype.FromBottom
 		};
 

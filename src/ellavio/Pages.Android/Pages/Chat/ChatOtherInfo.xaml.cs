@@ -37,7 +37,7 @@ namespace ellavio.Pages.Chat
             PageAnimation = new PushPageAnimation()
             {
                 Duration = FormsControls.Base.AnimationDuration.Normal,
-                Subtype = AnimationSubtype.fromRight
+                Subtype = AnimationSubtype.FromRight
             };
             InitializeComponent ();
 			NavigationPage.SetHasNavigationBar(this, false);

@@ -26,7 +26,7 @@ namespace ellavio.Pages.tool.mulselect
         {
             var pageAnimation = new PushPageAnimation()
             {
-                Duration = AnimationDuration.Middle,
+                Duration = AnimationDuration.Medium,
                 Subtype = AnimationSubtype.FromBottom
             };
             PageAnimation = pageAnimation;

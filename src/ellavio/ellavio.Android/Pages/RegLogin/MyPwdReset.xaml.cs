@@ -25,7 +25,7 @@ namespace ellavio.Pages.RegLogin
             mobile = string.Empty;
             PageAnimation = new PushPageAnimation()
             {
-                Duration = AnimationDuration.Fast,
+                Duration = AnimationDuration.Short,
                 Subtype =AnimationSubtype.FromLeft
             };
             InitializeComponent();

@@ -31,7 +31,7 @@ namespace ellavio.Pages.Chat
     {
         public const string pageName = "ellavio.Pages.Chat.Chat";
 
-        public IPageAnimation PageAnimation { get; } = new PushPageAnimation { Duration = AnimationDuration.Faster, Subtype = AnimationSubtype.FromBottom };
+        public IPageAnimation PageAnimation { get; } = new PushPageAnimation { Duration = AnimationDuration.Short, Subtype = AnimationSubtype.FromBottom };
 
         public const string OpenChatComplated = "OpenChatComplated";
         public const string CloseChatComplated = "CloseChatComplated";

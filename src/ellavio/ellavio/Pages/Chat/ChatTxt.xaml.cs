@@ -23,7 +23,7 @@ namespace ellavio.Pages.Chat
 
         public ChatTxt()
         {
-            PageAnimation = new FadePageAnimation() { Duration = AnimationDuration.Shortest };
+            PageAnimation = new FadePageAnimation() { Duration = AnimationDuration.Short };
 
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);

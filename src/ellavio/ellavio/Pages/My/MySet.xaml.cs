@@ -26,7 +26,7 @@ namespace ellavio.Pages.My
         public MySet()
         {
             PushPageAnimation animation = new PushPageAnimation();
-            animation.Duration = AnimationDuration.Fast;
+            animation.Duration = AnimationDuration.Short;
             animation.Subtype = AnimationSubtype.FromRight;
             PageAnimation = animation;
 

@@ -40,7 +40,7 @@ namespace ellavio.Pages.News.NewsPage
 		{
 			PageAnimation = new FormsControls.Base.PushPageAnimation()
 			{
-				Duration = FormsControls.Base.AnimationDuration.Middle,
+				Duration = FormsControls.Base.AnimationDuration.Medium,
 				Subtype = FormsControls.Base.AnimationSubtype.FromRight
 			};
 			InitializeComponent();

@@ -31,7 +31,7 @@ namespace ellavio.Pages.tool.entdir {
         public const string SendCitysInfo = "SendCitysInfo";
 
 		public FormsControls.Base.IPageAnimation PageAnimation { get; } = new FormsControls.Base.PushPageAnimation(){
-					Duration = FormsControls.Base.AnimationDuration.Shortest,
+					Duration = FormsControls.Base.AnimationDuration.Short,
 					Subtype = FormsControls.Base.AnimationSubtype.FromBottom
 				};
 

@@ -29,8 +29,8 @@ namespace ellavio.Pages.tool.calculate
             ToolCache = new ToolDataCache();
             JDataCache = new JArray();
             PushPageAnimation pushPageAnimation = new PushPageAnimation();
-            pushPageAnimation.Duration = AnimationDuration.SHORT;
-            pushPageAnimation.Subtype = AnimationSubtype.LEFT;
+            pushPageAnimation.Duration = AnimationDuration.Short;
+            pushPageAnimation.Subtype = AnimationSubtype.FromLeft;
             PageAnimation = pushPageAnimation;
             InitializeComponent ();
             NavigationPage.SetHasNavigationBar(this,false);

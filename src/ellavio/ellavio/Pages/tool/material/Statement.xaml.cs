@@ -13,7 +13,7 @@ namespace ellavio.Pages.tool.material
         int type = -1;
         public IPageAnimation PageAnimation { get; } = new PushPageAnimation()
         {
-            Duration = AnimationDuration.ExtraFast,
+            Duration = AnimationDuration.Short,
             Subtype = AnimationSubtype.FromRight
         };
 

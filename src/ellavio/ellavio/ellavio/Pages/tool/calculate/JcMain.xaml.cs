@@ -42,7 +42,7 @@ namespace ellavio.Pages.tool.calculate
 
             PageAnimation = new FormsControls.Base.PushPageAnimation
             {
-                Duration = FormsControls.Base.AnimationDuration.Shorter,
+                Duration = FormsControls.Base.AnimationDuration.Short,
                 Subtype = FormsControls.Base.AnimationSubtype.FromRight
             };
             InitializeComponent();

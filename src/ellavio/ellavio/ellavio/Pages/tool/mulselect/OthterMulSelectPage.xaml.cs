@@ -27,7 +27,7 @@ namespace ellavio.Pages.tool.mulselect
             Searchlist = new ObservableCollection<Trade>();
 
             PushPageAnimation animation = new PushPageAnimation();
-            animation.Duration = AnimationDuration.Regular;
+            animation.Duration = AnimationDuration.Medium;
             animation.Subtype = AnimationSubtype.FromRight;
             PageAnimation = animation;
             InitializeComponent();
