@@ -97,7 +97,7 @@ namespace ellavio.Logic.Converter
             {
                 return null;
             }
-            url = url.ToString().Contains(",") ? url.ToString().Split(',')[0] : url;
+            url = url.Contains(",") ? url.Split(',')[0] : url;
             if (url.IndexOf("http:") == -1 && url.IndexOf("https:") == -1)
             {
                 url = "http://static.imagehost.example/" + url;

@@ -14,8 +14,8 @@ namespace ellavio.Logic.Converter
                 string htmlString = (string)value;
                 HtmlWebViewSource html = new HtmlWebViewSource();
                 int testPicIndex = htmlString.IndexOf("static.test.imagehost.example/image");
-                int qqpluginIndex = htmlString.IndexOf("//player.youku.com");
-                if(testPicIndex>0 || qqpluginIndex>0)
+                int youkuPlayerIndex = htmlString.IndexOf("//player.youku.com");
+                if(testPicIndex>0 || youkuPlayerIndex>0)
                 {
                     htmlString = htmlString.Replace("static.test.imagehost.example/image","http://static.test.imagehost.example/image");
                     htmlString = htmlString.Replace("http://http://static.test.imagehost.example/image", "http://static.test.imagehost.example/image");

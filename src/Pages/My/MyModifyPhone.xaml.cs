@@ -231,12 +231,12 @@ namespace ellavio.Pages.My
                 return;
             }
 
-            UserClient httpClient = new UserClient();
+            UserClient userClient = new UserClient();
             Dictionary<string, string> postValues = new Dictionary<string, string>();
             postValues.Add("mobile", mobile.Text.Trim());
             postValues.Add("code", code.Text.Trim());
             UserDialogs.Instance.ShowLoading("数据提交中");
-            httpClient.CheckMobileCode(postValues);
+            userClient.CheckMobileCode(postValues);
             return;
         }
 
@@ -262,8 +262,8 @@ namespace ellavio.Pages.My
                 UserDialogs.Instance.Toast("手机号长度不能超过11位");
                 return;
             }
-            LoginRegClient userClient = new LoginRegClient();
-            userClient.GetImgCode(mobile.Text.Trim());
+            LoginRegClient loginRegClient = new LoginRegClient();
+            loginRegClient.GetImgCode(mobile.Text.Trim());
 
             if (PageUtility.OpenPageVerification("ellavio.Pages.My.MyCode"))
             {

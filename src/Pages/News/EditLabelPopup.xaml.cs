@@ -157,12 +157,12 @@ namespace ellavio.Pages.News
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
-                var missLayout = new MR.Gestures.AbsoluteLayout()
+                var layout = new MR.Gestures.AbsoluteLayout()
                 {
                     BackgroundColor = Color.FromHex("#f3f3f3")
                 };    //添加动作层
-				missLayout.Margin = new Thickness(5, 5, 5, 5);
-                missLayout.BindingContext = new LabelModel
+				layout.Margin = new Thickness(5, 5, 5, 5);
+                layout.BindingContext = new LabelModel
                 {
                     index = i,
                     status = status,
@@ -172,7 +172,6 @@ namespace ellavio.Pages.News
                     y = (i / 4) * CellHight,
                 };
                 //点击触发
-				var layout = missLayout;
 				layout.Tapped += AbsoluteLayout_Tapped;
 
 				layout.Panning += AbsoluteLayout_Panning;
@@ -360,8 +359,7 @@ namespace ellavio.Pages.News
 		/// <param name="visible">If set to <c>true</c> visible.状态</param>
 		private void SwitchImageVisible(MR.Gestures.AbsoluteLayout parent, bool visible)
 		{     //过滤图片 同时设置可见与否
-			var view = parent.Children.Last();
-			var img = (Xamarin.Forms.Image)view;
+			var img = (Xamarin.Forms.Image)parent.Children.Last();
 			img.IsVisible = visible;
 		}
 

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using ellavio.Model.Chat;
+using ellavio.Model.View;
 using ellavio.Pages.My.ListCell;
 
 namespace ellavio.Template
@@ -17,10 +18,10 @@ namespace ellavio.Template
             {
                 case 0:
                 case 1:
-                case 2:
-                case 3:
+                case (int)NewsClass.tuji:
+                case (int)NewsClass.voice:
                     return newsCell;
-                case 20:
+                case (int)NewsClass.word:
                     return txtCell;
             }
 

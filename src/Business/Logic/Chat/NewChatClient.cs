@@ -482,8 +482,7 @@ namespace ellavio.Logic.Chat
                 }
                 else if (result.MessageType == WebSocketMessageType.Text)
                 {
-                    int l = result.Count;
-                    pending.AddRange(receivebuff.Array.Take(l));
+                    pending.AddRange(receivebuff.Array.Take(result.Count));
                     if (!result.EndOfMessage)
                     {
                         continue;
@@ -896,7 +895,7 @@ namespace ellavio.Logic.Chat
             try
             {
                 var r = await client.PostAsync(url, PostContent);
-                if ((int)r.StatusCode == 200)
+                if (r.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     return await r.Content.ReadAsStringAsync();
                 }
@@ -1218,7 +1217,7 @@ namespace ellavio.Logic.Chat
                 var r = await PostHttp(_SetNickName, postdata);//服务器中添加备注
                 JObject result = JObject.Parse(r);
                 int sendStatuCode = result["Code"].ToObject<int>();
-                if (sendStatuCode == 1)
+                if ((SendResult)sendStatuCode == SendResult.SendSuccess)
                 {
                     _NickNameCache.Remove(uid);
                     _NickNameCache.Add(uid, nickName);
@@ -1255,7 +1254,7 @@ namespace ellavio.Logic.Chat
             {
                 JObject result = JObject.Parse(r);
                 int sendStatuCode = result["Code"].ToObject<int>();
-                if (sendStatuCode == 1)
+                if ((SendResult)sendStatuCode == SendResult.SendSuccess)
                 {
                     await SaveGroupInfo(cg);
                     return true;

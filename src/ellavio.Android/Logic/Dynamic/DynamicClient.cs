@@ -39,7 +39,7 @@ namespace ellavio.Logic.Dynamic
             var json = JObject.Parse(result);
             if (json != null)
             {
-                dl.status = (int)json.Value<int>("status");
+                dl.status = json.Value<int>("status");
                 if (dl.status == 1)
                 {
                     var dataJson = json["data"];
@@ -76,7 +76,7 @@ namespace ellavio.Logic.Dynamic
             var json = JObject.Parse(result);
             if (json != null)
             {
-                dl.status = (int)json.Value<int>("status");
+                dl.status = json.Value<int>("status");
                 if (dl.status == 1)
                 {
                     var dataJson = json["data"];

@@ -38,7 +38,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				sll.status = (int)jo.Value<int>("status");
+				sll.status = jo.Value<int>("status");
 				if (sll.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -67,7 +67,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				sll.status = (int)jo.Value<int>("status");
+				sll.status = jo.Value<int>("status");
 				if (sll.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -95,7 +95,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				tradeLoad.status = (int)jo.Value<int>("status");
+				tradeLoad.status = jo.Value<int>("status");
 				if (tradeLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -124,7 +124,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				standardLoad.status = (int)jo.Value<int>("status");
+				standardLoad.status = jo.Value<int>("status");
 				if (standardLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];

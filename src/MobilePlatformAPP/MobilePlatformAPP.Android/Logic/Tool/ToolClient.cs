@@ -45,7 +45,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				sll.status = (int)jo.Value<int>("status");
+				sll.status = jo.Value<int>("status");
 				if (sll.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -72,7 +72,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				sll.status = (int)jo.Value<int>("status");
+				sll.status = jo.Value<int>("status");
 				if (sll.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -105,7 +105,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				tradeLoad.status = (int)jo.Value<int>("status");
+				tradeLoad.status = jo.Value<int>("status");
 				if (tradeLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -140,7 +140,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				tradeLoad.status = (int)jo.Value<int>("status");
+				tradeLoad.status = jo.Value<int>("status");
 				if (tradeLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -174,7 +174,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				standardLoad.status = (int)jo.Value<int>("status");
+				standardLoad.status = jo.Value<int>("status");
 				if (standardLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -209,7 +209,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				lizhongValsLoad.status = (int)jo.Value<int>("status");
+				lizhongValsLoad.status = jo.Value<int>("status");
 				if (lizhongValsLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -241,7 +241,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				tradeLoad.status = (int)jo.Value<int>("status");
+				tradeLoad.status = jo.Value<int>("status");
 				if (tradeLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];
@@ -275,7 +275,7 @@ namespace ellavio.Logic.Tool
 			try
 			{
 				JObject jo = JObject.Parse(ret);
-				tradeTidLoad.status = (int)jo.Value<int>("status");
+				tradeTidLoad.status = jo.Value<int>("status");
 				if (tradeTidLoad.status == 1)
 				{
 					JToken jo_data = jo["data"];

@@ -30,10 +30,10 @@ namespace ellavio.Logic.Tool
 
 			if (val != null && val.Length > 0)
 			{
-				var jo = JObject.Parse(val.ToString());
-				dataCache.lasttime = (long)jo.Value<long>("lasttime");
-				dataCache.totalnum = (int)jo.Value<int>("totalnum");
-				dataCache.totalweight = (double)jo.Value<double>("totalweight");
+				var jo = JObject.Parse(val);
+				dataCache.lasttime = jo.Value<long>("lasttime");
+				dataCache.totalnum = jo.Value<int>("totalnum");
+				dataCache.totalweight = jo.Value<double>("totalweight");
 				if (dataCache.totalnum == 0)
 				{
 					dataCache.totalweight = 0.0;
@@ -87,7 +87,7 @@ namespace ellavio.Logic.Tool
 			string val = (string)CacheUtility.Get("DATAQUOTE_V2");
 			if (val != null && val.Length > 0)
 			{
-				var jo = JObject.Parse(val.ToString());
+				var jo = JObject.Parse(val);
 				dataCache.uid = jo.Value<int>("uid");
 				dataCache.company = jo.Value<string>("company");
 				dataCache.mobile = jo.Value<string>("mobile");
@@ -111,7 +111,7 @@ namespace ellavio.Logic.Tool
 			var json = (string)CacheUtility.Get("LastSelectCity");
             if (json != null && json.Length > 0)
             {
-                return JObject.Parse(json.ToString()).ToObject<SelectCitysModel>();
+                return JObject.Parse(json).ToObject<SelectCitysModel>();
             }
 			return null;
 		}

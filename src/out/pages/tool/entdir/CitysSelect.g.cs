@@ -164,8 +164,7 @@ namespace ellavio.Pages.tool.entdir {
 		}
 
 		void onBackTapped(object sender, EventArgs args){
-			var flag = Logic.Utility.PageUtility.DelayOperate( $"{pageName}back",1000);
-			if(flag){
+			if(Logic.Utility.PageUtility.DelayOperate( $"{pageName}back",1000)){
 				DS.DSHelper.UmengAnalytics.PageEnd("钢企名录城市选择页");
 				this.Navigation.PopAsync();
 			}

@@ -27,12 +27,11 @@ namespace ellavio.Pages.tool.quote {
 		public IPageAnimation PageAnimation { get; }
 
 		public PreView (string url) {
-            var animation = new PushPageAnimation()
+            PageAnimation = new PushPageAnimation()
             {
                 Duration = AnimationDuration.Short,
 				Subtype = AnimationSubtype.FromRight,
             };
-            PageAnimation = animation;
             InitializeComponent ();
 			NavigationPage.SetHasNavigationBar(this,false);
 			this.url = url;

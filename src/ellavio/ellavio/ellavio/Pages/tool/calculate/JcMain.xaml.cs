@@ -552,19 +552,19 @@ namespace ellavio.Pages.tool.calculate
             if (obj != null)
             {
                 steel = new Steel();
-                steel.id = (int)obj.Value<int>("steelid");
-                steel.name = (string)obj.Value<string>("steelname");
+                steel.id = obj.Value<int>("steelid");
+                steel.name = obj.Value<string>("steelname");
                 trade = new Trade();
-                trade.id = (int)obj.Value<int>("tradeid");
-                trade.name = (string)obj.Value<string>("tradename");
-                trade.weightunit = (string)obj.Value<string>("tradeweightunit");
+                trade.id = obj.Value<int>("tradeid");
+                trade.name = obj.Value<string>("tradename");
+                trade.weightunit = obj.Value<string>("tradeweightunit");
                 standard = new Standard();
-                standard.id = (int)obj.Value<int>("standardid");
-                standard.content = (string)obj.Value<string>("standardcontent");
+                standard.id = obj.Value<int>("standardid");
+                standard.content = obj.Value<string>("standardcontent");
 
                 lizhongVals = new LizhongVals();
-                lizhongVals.lizhong = (Double)obj.Value<double>("lzvalue");
-                SaveLongtime = (long)obj.Value<long>("lastUpdate");
+                lizhongVals.lizhong = obj.Value<double>("lzvalue");
+                SaveLongtime = obj.Value<long>("lastUpdate");
 
                 UpdateTime.Text = "最后更新" + TimeUtility.FormatUnixTime((long)SaveLongtime);
                 lizhongVal.Text = lizhongVals.lizhong+"";

@@ -102,8 +102,7 @@ namespace ellavio.Pages.My {
             }
             LoginRegClient client = new LoginRegClient();
             client.GetImgCode(this.mobile1.Text.Trim());
-            bool isopen = PageUtility.OpenPageVerification("ellavio.Pages.My.MyCode");
-            if ((isopen == true)) {
+            if (PageUtility.OpenPageVerification("ellavio.Pages.My.MyCode")) {
                 EasyUser user = new EasyUser();
                 user.value = this.mobile1.Text.Trim();
                 user.ischeck = true;
