@@ -43,16 +43,16 @@ namespace Xamarin.Forms
         public IReadOnlyList<Page> ModalStack => Modals.ToList();
 
         NavigationPage Owner => owner ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
-        // A page on no stack (e.g. just popped) has no inner navigation: its pushes and pops are held quietly.
-        bool Held => owner == null && ownPage != null && ownPage.Parent == null;
+        // A page on no stack (e.g. just popped) has no inner navigation: its pushes and pops do nothing.
+        bool OffStack => owner == null && ownPage != null && ownPage.Parent == null;
 
         public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Held ? Task.FromResult<Page>(null) : Owner.PopAsync(animated);
+        public Task<Page> PopAsync(bool animated) => OffStack ? Task.FromResult<Page>(null) : Owner.PopAsync(animated);
         public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => Held ? Task.CompletedTask : Owner.PopToRootAsync(animated);
+        public Task PopToRootAsync(bool animated) => OffStack ? Task.CompletedTask : Owner.PopToRootAsync(animated);
         public Task PushAsync(Page page) => PushAsync(page, true);
-        public Task PushAsync(Page page, bool animated) => Held ? Task.CompletedTask : Owner.PushAsync(page, animated);
-        public void RemovePage(Page page) { if (!Held) Owner.RemovePageCore(page); }
+        public Task PushAsync(Page page, bool animated) => OffStack ? Task.CompletedTask : Owner.PushAsync(page, animated);
+        public void RemovePage(Page page) { if (!OffStack) Owner.RemovePageCore(page); }
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
         public Task<Page> PopModalAsync() => PopModalAsync(true);
 

@@ -233,7 +233,7 @@ namespace Xamarin.Forms
     {
         public override object ConvertFromInvariantString(string value)
         {
-            var d = value.Split(',').Select(s => s.Trim().Equals("AutoSize", StringComparison.OrdinalIgnoreCase) ? -1 : TypeConverters.D(s)).ToArray();
+            var d = value.Split(',').Select(s => s.Trim().Equals("AutoSize", StringComparison.OrdinalIgnoreCase) ? AbsoluteLayout.AutoSize : TypeConverters.D(s)).ToArray();
             if (d.Length != 4) throw new InvalidOperationException($"Cannot convert \"{value}\" into Rectangle");
             return new Rectangle(d[0], d[1], d[2], d[3]);
         }

@@ -457,7 +457,7 @@ namespace ellavio.Tests
             Toasted("转发成功");
             var forwarded = Fx.Server.Store.Data.Messages.Where(m => m.Source == ChatCache.user.id && m.Content == "无锡304报价15800");
             Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return forwarded.Count() == 2; }), string.Join("\n", Fx.Server.Store.Data.Messages.Select(m => m.Source + " " + m.Target + " " + m.Content)) + ChatCache.user.id);
-            Assert.Equal(new[] { (2, 9), (1, third.Item1) }, forwarded.Select(m => (m.MessageType, m.Target)).OrderByDescending(t => t.Item1));
+            Assert.Equal(new[] { ((int)ChatMessageType.GroupMessage, 9), ((int)ChatMessageType.UserMessage, third.Item1) }, forwarded.Select(m => (m.MessageType, m.Target)).OrderByDescending(t => t.Item1));
             Assert.True(Until(() => Top is ChatTxt));
             DeviceLoop.Invoke(() => Nav.PopAsync());
             Assert.True(Until(() => Top == chat));

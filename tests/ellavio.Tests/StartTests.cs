@@ -92,7 +92,7 @@ namespace ellavio.Tests
                 var adPage = Assert.IsType<AdPage>(app.MainPage);
                 Assert.True(Until(() => Find<Label>(adPage, "labMsg").Text == "1s"));
                 Assert.True(Until(() => Find<Label>(adPage, "labMsg").Text == "跳过"));
-                TapView((View)adPage.Content);
+                TapView(adPage.Content);
                 Assert.Contains("http://app.example/", Shown("openuri"));
                 lock (Fx.Server.Store.Sync) ad.Ptime = 60;
                 Main(app);   // the ad's time is up
@@ -172,7 +172,7 @@ namespace ellavio.Tests
             }
             Assert.True(Until(() => number.Text == ".."), number.Text);
 
-            TapView((View)reddot.Children[0]);   // the red dot
+            TapView(reddot.Children[0]);   // the red dot
             Assert.IsType<ChatView>(Showing(main));
             var list = ChatList(main);
             Assert.True(Until(() => list.Items.Cast<ChatIndex>().Any(c => c.Type == ChatIndexType.User)));

@@ -432,7 +432,7 @@ namespace ellavio.Tests
             var file = Directory.EnumerateFiles(Path.Combine(Fx.Server.DataDir, "files"), "contract_*").Single(f => File.ReadAllText(f).Contains("西安秦岭钢铁贸易有限公司"));
             Assert.Contains("数量(吨)：30", File.ReadAllText(file));
             var url = Images.Url(Path.GetFileName(file));
-            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Messages.Any(m => m.Source == user.id && m.Target == partner && m.ContentType == 2 && m.Content == url + "," + url); }));
+            Assert.True(Until(() => { lock (Fx.Server.Store.Sync) return Fx.Server.Store.Data.Messages.Any(m => m.Source == user.id && m.Target == partner && m.ContentType == (int)Model.DB.ContentType.Chat_Image && m.Content == url + "," + url); }));
             DeviceLoop.Invoke(() => Nav.PopToRootAsync());   // a closed Chat no longer follows the player
         }
 

@@ -174,7 +174,7 @@ namespace ellavio.Tests
             Assert.True(Until(() => Top is CumulativeImgedPage), string.Join("\n", DeviceHook.History));
             var result = Top;
             Toasted("保存成功");
-            var file = (string)((FileImageSource)Find<Image>(result, "resultimg").Source).File;
+            var file = ((FileImageSource)Find<Image>(result, "resultimg").Source).File;
             Assert.True(File.Exists(Path.Combine(FileHelper.GetCacheDirectory(), "..", "album", Path.GetFileName(file))));
             Assert.Contains("1. 汉钢 盘螺 Φ8 10件 21.63吨\n合计：10件 21.63吨", Encoding.UTF8.GetString(File.ReadAllBytes(file)));
             Assert.True(Until(() => !Directory.EnumerateFiles(Path.Combine(Fx.Server.DataDir, "files"), "cumulative_*").Any()));   // RemoveImg

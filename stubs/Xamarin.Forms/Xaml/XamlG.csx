@@ -136,8 +136,8 @@ public class EllavioXamlG : Task
         {
             var t = a.Trim();
             int colon = t.IndexOf(':');
-            var ans = colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(t.Substring(0, colon));
-            return ClrType(scope, ans ?? XNamespace.None, colon < 0 ? t : t.Substring(colon + 1));
+            var ns = colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(t.Substring(0, colon));
+            return ClrType(scope, ns ?? XNamespace.None, colon < 0 ? t : t.Substring(colon + 1));
         })) + ">";
         return "global::" + clrNs + "." + local + generic;
     }

@@ -211,7 +211,7 @@ namespace Xamarin.Forms.Xaml
         void Fill(object obj, XElement el, Ctx ctx, HashSet<string> consumed)
         {
             var resources = el.Elements().Where(c => IsPropertyElement(c) && c.Name.LocalName.EndsWith(".Resources", StringComparison.Ordinal)).ToList();
-            foreach (var r in resources) { var c = r; Wrap(r, () => SetPropertyElement(obj, c, ctx)); }
+            foreach (var r in resources) Wrap(r, () => SetPropertyElement(obj, r, ctx));
             var setter = obj is Setter;   // Value after Property
             foreach (var attr in el.Attributes().OrderBy(a => setter && a.Name.LocalName == "Value" ? 1 : 0))
             {
@@ -227,14 +227,13 @@ namespace Xamarin.Forms.Xaml
                         default: throw Error($"x:{attr.Name.LocalName} is not supported", attr);
                     }
                 }
-                var a = attr;
-                Wrap(attr, () => SetAttribute(obj, el, a, ctx));
+                Wrap(attr, () => SetAttribute(obj, el, attr, ctx));
             }
             var content = new List<XElement>();
             foreach (var child in el.Elements())
             {
                 if (IsIgnorable(child.Name, el) || resources.Contains(child)) continue;
-                if (IsPropertyElement(child)) { var c = child; Wrap(child, () => SetPropertyElement(obj, c, ctx)); }
+                if (IsPropertyElement(child)) Wrap(child, () => SetPropertyElement(obj, child, ctx));
                 else content.Add(child);
             }
             var text = string.Concat(el.Nodes().OfType<XText>().Select(t => t.Value)).Trim();
@@ -318,20 +317,19 @@ namespace Xamarin.Forms.Xaml
             {
                 var value = Build(child, ctx);
                 if (value == Skip) continue;
-                var c = child;
                 Wrap(child, () =>
                 {
                     bool add = collectionType && !(children.Count == 1 && value != null && m.Type.IsInstanceOfType(value) && CanWrite(m)
                                                   && !(value is BindingBase));
-                    if (!add) { Assign(obj, m, value, c, c); return; }
+                    if (!add) { Assign(obj, m, value, child, child); return; }
                     var current = GetCurrent(obj, m);
                     if (current == null)
                     {
-                        if (!CanWrite(m) || m.Type.IsInterface || m.Type.IsAbstract) throw Error($"{m.Name} is null: nothing to add {value?.GetType().Name} to", c);
+                        if (!CanWrite(m) || m.Type.IsInterface || m.Type.IsAbstract) throw Error($"{m.Name} is null: nothing to add {value?.GetType().Name} to", child);
                         current = Activator.CreateInstance(m.Type);
-                        Assign(obj, m, current, c, c);
+                        Assign(obj, m, current, child, child);
                     }
-                    AddTo(current, value, c);
+                    AddTo(current, value, child);
                 });
             }
         }
@@ -669,29 +667,27 @@ namespace Xamarin.Forms.Xaml
                 if (a.IsNamespaceDeclaration || XNs.Contains(a.Name.NamespaceName) || IsIgnorable(a.Name, el)) continue;
                 if (!Platforms.Contains(a.Name.LocalName))
                     throw Error($"OnPlatform has no platform {a.Name.LocalName}", a);
-                var attr = a;
-                Offer(a.Name.LocalName, () => Evaluate(attr.Value, el, ctx, null, null, attr));
+                Offer(a.Name.LocalName, () => Evaluate(a.Value, el, ctx, null, null, a));
             }
             foreach (var child in el.Elements())
             {
-                var c = child;
                 if (IsPropertyElement(child))
                 {
                     var key = child.Name.LocalName.Substring(child.Name.LocalName.IndexOf('.') + 1);
-                    Offer(key, () => c.HasElements ? Build(c.Elements().First(), ctx) : c.Value.Trim());
+                    Offer(key, () => child.HasElements ? Build(child.Elements().First(), ctx) : child.Value.Trim());
                 }
                 else if (child.Name.LocalName == "On")
                 {
                     var platforms = Attr(child, "Platform").Split(',').Select(p => p.Trim());
                     Func<object> value = () =>
                     {
-                        var va = c.Attribute("Value");
-                        if (va != null) return Evaluate(va.Value, c, ctx, null, null, va);
-                        var pe = c.Elements().FirstOrDefault(x => x.Name.LocalName == "On.Value");
-                        var inner = pe?.Elements().FirstOrDefault() ?? c.Elements().FirstOrDefault(x => !IsPropertyElement(x));
+                        var va = child.Attribute("Value");
+                        if (va != null) return Evaluate(va.Value, child, ctx, null, null, va);
+                        var pe = child.Elements().FirstOrDefault(x => x.Name.LocalName == "On.Value");
+                        var inner = pe?.Elements().FirstOrDefault() ?? child.Elements().FirstOrDefault(x => !IsPropertyElement(x));
                         if (inner != null) return Build(inner, ctx);
                         if (pe != null) return pe.Value.Trim();
-                        throw Error("<On> needs a Value", c);
+                        throw Error("<On> needs a Value", child);
                     };
                     foreach (var p in platforms) Offer(p, value);
                 }
@@ -712,14 +708,13 @@ namespace Xamarin.Forms.Xaml
             if (content.Count > 1) throw Error("a DataTemplate holds one element", content[1]);
             var body = content[0];
             var parents = ctx.Parents;
-            var template = new DataTemplate(() =>
+            return new DataTemplate(() =>
             {
                 var names = new NameScope();
                 var made = Build(body, new Ctx { Names = names, Parents = parents });
                 if (made is BindableObject bo) NameScope.SetNameScope(bo, names);
                 return made;
             });
-            return template;
         }
 
         // ---------------------------------------------------------------- types
