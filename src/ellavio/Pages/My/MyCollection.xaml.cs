@@ -116,11 +116,11 @@ namespace ellavio.Pages.My
 
                     if (position == -1)
                     {
-                        var hha = new NewsListItem();
-                        hha.id = item.linkid;
-                        hha.title = item.name;
-                        hha.source = item.content;
-                        voiceList.Insert(0, hha);
+                        var voiceItem = new NewsListItem();
+                        voiceItem.id = item.linkid;
+                        voiceItem.title = item.name;
+                        voiceItem.source = item.content;
+                        voiceList.Insert(0, voiceItem);
                         position = 0;
                     }
 
@@ -180,9 +180,9 @@ namespace ellavio.Pages.My
             if (name.Length > 20)
                 name = $"{name.Substring(0, 20)}...";
 
-            var activity = await this.DisplayAlert("", "是否删除收藏", "删除", "取消");
+            var confirmed = await this.DisplayAlert("", "是否删除收藏", "删除", "取消");
 
-            if (activity)
+            if (confirmed)
             {
                 Dictionary<string, string> queryDictionary = new Dictionary<string, string>();
                 queryDictionary.Add("id", ci.id.ToString());
@@ -290,13 +290,13 @@ namespace ellavio.Pages.My
         }
         private async void DelArter(int index)
         {
-            var activity = await this.DisplayAlert("", "是否删除收藏", "删除", "取消");
-            if (activity)
+            var confirmed = await this.DisplayAlert("", "是否删除收藏", "删除", "取消");
+            if (confirmed)
             {
 
-                ServerState mbl = await entdirClient.DelCard(entdirList[index-1].id);
+                ServerState state = await entdirClient.DelCard(entdirList[index-1].id);
 
-                if (mbl.status == 1)
+                if (state.status == 1)
                 {
 
                     entdirList.RemoveAt(index-1);
@@ -311,7 +311,7 @@ namespace ellavio.Pages.My
                 }
                 else
                 {
-                    UserDialogs.Instance.Toast(mbl.error);
+                    UserDialogs.Instance.Toast(state.error);
                 }
                 EntdirMain.IsNeedRefresh = true;
                 //刷新收藏页
@@ -391,7 +391,7 @@ namespace ellavio.Pages.My
                 int number = 1;
                 foreach (var item in model.data)
                 {
-                    item.index = (int)((page - 1) * 20) + number;
+                    item.index = (page - 1) * 20 + number;
                     this.entdirList.Add(item);
                     number++;
                 }

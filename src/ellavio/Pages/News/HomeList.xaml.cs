@@ -59,25 +59,25 @@ namespace ellavio.Pages.News
 
             if (NewsList.SelectedItem is NewsListItem)
             {
-                NewsListItem andc = (NewsListItem)NewsList.SelectedItem;
+                NewsListItem newsItem = (NewsListItem)NewsList.SelectedItem;
                 NewsList.SelectedItem = null;
-                if (andc == null)
+                if (newsItem == null)
                     return;
 
-                if (andc.template == "3")
+                if (newsItem.template == "3")
                 {
                     return;
                 }
                 else
                 {
-                    if (andc.isimg == 2)
+                    if (newsItem.isimg == 2)
                     {
 
                         if (PageUtility.OpenPageVerification("ellavio.Pages.News.NewsPage.NewsImgs"))
                         {
                             NewsPage.NewsImgs II = new NewsPage.NewsImgs();
                             NewsBindContentModel model = new NewsBindContentModel();
-                            model.item = andc;
+                            model.item = newsItem;
                             II.BindingContext = model;
                             Navigation.PushAsync(II);
                         }
@@ -90,7 +90,7 @@ namespace ellavio.Pages.News
                             NewsPage.DefaultPage nc = new NewsPage.DefaultPage();
 
                             NewsBindContentModel model = new NewsBindContentModel();
-                            model.item = andc;
+                            model.item = newsItem;
                             model.tid = ci.id;
                             nc.BindingContext = model;
                             Navigation.PushAsync(nc);
@@ -118,15 +118,15 @@ namespace ellavio.Pages.News
             {
                 if (e.Item != null && e.Item is NewsListItem)
                 {
-                    NewsListItem andc = (NewsListItem)e.Item;
+                    NewsListItem newsItem = (NewsListItem)e.Item;
                     NewsListItem last = list[list.Count - 1] as NewsListItem;
-                    if (last != null && last.id == andc.id)
+                    if (last != null && last.id == newsItem.id)
                     {
                         try
                         {
 
                             Console.WriteLine("处理" + list.IndexOf(e.Item));
-                            LoadDataAsync2(andc.id, andc.retime);
+                            LoadDataAsync2(newsItem.id, newsItem.retime);
                         }
                         catch
                         {

@@ -188,8 +188,7 @@ namespace ellavio.Pages.News
                 IsLoadData = false;
                 if (list.Count == 0)
                 {
-                    var key2 = key;
-                        Acr.UserDialogs.UserDialogs.Instance.Toast("未搜索到“" + key2 + "”的相关文章");
+                    Acr.UserDialogs.UserDialogs.Instance.Toast("未搜索到“" + key + "”的相关文章");
                 }
             }
             IsLoadData = false;

@@ -206,8 +206,8 @@ namespace ellavio.Pages
 
         async void Rebinddataed(HomeList obj)
         {
-            ArticleClient car = new ArticleClient();
-            ClassLoad cl = await car.GetAllClass();
+            ArticleClient articleClient = new ArticleClient();
+            ClassLoad cl = await articleClient.GetAllClass();
             AllClassCache(cl);
 
         }
@@ -404,9 +404,9 @@ namespace ellavio.Pages
 
             }
 
-            var CarBox = new ArticleClient();
+            var articleClient = new ArticleClient();
             // 获取全部类别缓存
-            ClassLoad cl = await CarBox.GetAllClass();
+            ClassLoad cl = await articleClient.GetAllClass();
 
             AllClassCache(cl);
         }
@@ -453,9 +453,7 @@ namespace ellavio.Pages
                             for (int i = 0; i < classLoad.data.Count; i++)
                             {
 
-                                var orderInt = dix[classLoad.data[i].id];
-
-                                classLoad.data[i].ordernum = orderInt;
+                                classLoad.data[i].ordernum = dix[classLoad.data[i].id];
 
                             }
                         }

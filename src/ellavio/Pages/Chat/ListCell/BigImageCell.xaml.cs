@@ -39,10 +39,10 @@ namespace ellavio.Pages.Chat.ListCell {
 		/// <summary>On pinching</summary>
 		private void OnPinching(object sender, MR.Gestures.PinchEventArgs args)
 		{
-			var r = this.CalcMoveRange(args.TotalScale, 0.2, 2) * 2;
-			if (this.img.Scale >= 3 && r >= 3)
+			var r = this.CalcMoveRange(args.TotalScale, 0.2, Rate) * Rate;
+			if (this.img.Scale >= MaxRate && r >= MaxRate)
 			{
-				r = 3;
+				r = MaxRate;
 			}
 
 			if (r <= 1)
@@ -66,7 +66,7 @@ namespace ellavio.Pages.Chat.ListCell {
 		{
 			if (this.img.Scale == 1)
 			{
-				this.img.ScaleTo(2);
+				this.img.ScaleTo(Rate);
 				MessagingCenter.Send<BigImageCell, bool>(this, SwipingEnabled, false);
 			}
 			else
@@ -91,8 +91,8 @@ namespace ellavio.Pages.Chat.ListCell {
 				return;
 			}
 
-			var x = this.img.TranslationX + (e.DeltaDistance.X * this.img.Scale * 2);
-			var y = this.img.TranslationY + (e.DeltaDistance.Y * this.img.Scale * 2);
+			var x = this.img.TranslationX + (e.DeltaDistance.X * this.img.Scale * Rate);
+			var y = this.img.TranslationY + (e.DeltaDistance.Y * this.img.Scale * Rate);
 
 			var posx = this.CalcMoveRange(x, -this.img.Scale * this.Width / 2, this.img.Scale * this.Width / 2);
 			var posy = this.CalcMoveRange(y, -this.Height / 2, this.Height / 2);

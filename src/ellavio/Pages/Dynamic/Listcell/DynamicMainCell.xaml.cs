@@ -328,14 +328,14 @@ namespace ellavio.Pages.Dynamic.Listcell
 
         private void ContentLabel_LongPressing(object sender, MR.Gestures.LongPressEventArgs e)
         {
-            PopupPage delete = new DynamicPopupPage();
+            PopupPage popup = new DynamicPopupPage();
             string copyText = contentLabel.Text;
             if(data != null && data.link != null && data.link.Length > 0)
             {
                 copyText+=" "+ data.link;
             }
-            delete.BindingContext = copyText;
-            PageUtility.FindPage(this).Navigation.PushPopupAsync(delete);
+            popup.BindingContext = copyText;
+            PageUtility.FindPage(this).Navigation.PushPopupAsync(popup);
         }
     }
 }

@@ -37,12 +37,12 @@ namespace ellavio.Pages.tool.calculate
 
         private void CreateImageResult_BindingContextChanged(object sender, EventArgs e)
         {
-            var carriage = (string)BindingContext;
+            var imageUrl = (string)BindingContext;
 
-            if (carriage == null)
+            if (imageUrl == null)
                 return;
 
-           DownLoadimg(carriage);
+           DownLoadimg(imageUrl);
 
         }
 

@@ -156,7 +156,7 @@ namespace ellavio.Pages.tool.entdir
                         }
                         int position = 1;
                         foreach (var item in response.data) {
-                            item.index = (int) ((page - 1) * 20 + position);
+                            item.index = (page - 1) * 20 + position;
                             this.list.Add (item);
                             position++;
                         }

@@ -81,14 +81,14 @@ namespace ellavio.Pages.tool.entdir
         // 加载数据 
         private void ListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            Entdir write = e.Item as Entdir;
-            if (IsLaodData || write == null || list.Count == 0 || list.Count < 10)
+            Entdir item = e.Item as Entdir;
+            if (IsLaodData || item == null || list.Count == 0 || list.Count < 10)
             {
                 IsLaodData = false;
                 return;
             }
             var last = list[list.Count - 1];
-            if (last.id == write.id)
+            if (last.id == item.id)
             {
                 int index = Convert.ToInt32(Math.Ceiling(list.Count / 20.0) + 1);
                 page = index;
@@ -255,7 +255,7 @@ namespace ellavio.Pages.tool.entdir
                         int order = 1;
                         foreach (Entdir dir in result.data)
                         {
-                            dir.index = (int) ((page - 1) * 20) + order;
+                            dir.index = (page - 1) * 20 + order;
                             list.Add(dir);
                             order++;
                         }

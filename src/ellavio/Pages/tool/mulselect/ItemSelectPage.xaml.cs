@@ -24,12 +24,11 @@ namespace ellavio.Pages.tool.mulselect
 
         public ItemSelectPage()
         {
-            var pageAnimation = new PushPageAnimation()
+            PageAnimation = new PushPageAnimation()
             {
                 Duration = AnimationDuration.Medium,
                 Subtype = AnimationSubtype.FromBottom
             };
-            PageAnimation = pageAnimation;
 
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);

@@ -78,14 +78,14 @@ namespace ellavio.Pages.My
         }
         public async void CollectionDetails(Collect ci)
         {
-            if (ci.type == 20)
+            if (ci.type == (int)NewsClass.word)
             {
                 //文字聊天记录
                 ChatTxt chatPage = new ChatTxt();
                 chatPage.BindingContext = ci.content;
                 Navigation.PushAsync(chatPage);
             }
-            else if (ci.type == 3)
+            else if (ci.type == (int)NewsClass.voice)
             {
                 List<NewsListItem> ls = new NewsDataCache().GetVoiceOrTujiClass("voice");
                 int position = -1;
@@ -118,7 +118,7 @@ namespace ellavio.Pages.My
                 vedetail.BindingContext = sl;
                 Navigation.PushAsync(vedetail);
             }
-            else if (ci.type == 2)
+            else if (ci.type == (int)NewsClass.tuji)
             {
                 //图集收藏
                 News.NewsPage.NewsImgs imgpage = new News.NewsPage.NewsImgs();

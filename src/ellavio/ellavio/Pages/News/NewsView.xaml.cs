@@ -145,10 +145,9 @@ namespace ellavio.Pages.News
             if (_IsFirst)
             {
                 var h = Height - (locationLayout.Height + tabLayout.Height);
-                var w = Width;
 
                 newsListCarousel.HeightRequest = h;
-                newsListCarousel.WidthRequest = w;
+                newsListCarousel.WidthRequest = Width;
                 _IsFirst = false;
             }
         }
@@ -228,7 +227,7 @@ namespace ellavio.Pages.News
         async void SaveAdToNext()
         {
             string result = await ApiClient.PostAsync("appinfo", "GetAdverts");
-            bool isError = false;
+            bool saved = false;
             string filename = FileHelper.GetCacheDirectory() + "/ywgo_cache_adfilename.txt";
             if (!string.IsNullOrEmpty(result))
             {
@@ -248,13 +247,13 @@ namespace ellavio.Pages.News
                         if (json != null && json.Count > 0)
                         {
                             File.WriteAllText(filename, json.ToString());
-                            isError = true;
+                            saved = true;
                         }
                     }
                 }
             }
 
-            if (!isError)
+            if (!saved)
             {
                 if (File.Exists(filename))
                 {

@@ -43,9 +43,9 @@ namespace ellavio.Pages.News
         /*  列表  */
         private void VoiceListview_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            NewsListItem noes = (NewsListItem)VoiceListview.SelectedItem;
+            NewsListItem selected = (NewsListItem)VoiceListview.SelectedItem;
             VoiceListview.SelectedItem = null;
-            if (noes == null)
+            if (selected == null)
             {
                 return;
             }
@@ -57,7 +57,7 @@ namespace ellavio.Pages.News
                 int position = -1;
                 for (int i = 0; i < list.Count; i++)
                 {
-                    if (noes.id == list[i].id)
+                    if (selected.id == list[i].id)
                     {
                         position = i;
                     }
@@ -80,7 +80,7 @@ namespace ellavio.Pages.News
                     {
                         PlayList.Add(list[i]);
                     }
-                    PlayList.Add(noes);
+                    PlayList.Add(selected);
                     position = 9;
                 }
                 viocePlay.position = position;

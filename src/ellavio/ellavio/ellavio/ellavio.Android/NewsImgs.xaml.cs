@@ -189,9 +189,9 @@ namespace ellavio.Pages.News.NewsPage
 			{
 				MessagingCenter.Unsubscribe<FontsizePopupPage, int>(this, "ChangeFontsize");
 				MessagingCenter.Subscribe<FontsizePopupPage, int>(this, "ChangeFontsize", ChangeFontsized);
-				var contactPage = new FontsizePopupPage();
-				contactPage.BindingContext = Fontsize;
-				Navigation.PushPopupAsync(contactPage, true);
+				var fontsizePopup = new FontsizePopupPage();
+				fontsizePopup.BindingContext = Fontsize;
+				Navigation.PushPopupAsync(fontsizePopup, true);
 			}
 		}
 
@@ -238,15 +238,15 @@ namespace ellavio.Pages.News.NewsPage
 
 		private async void AddCollect()
 		{
-			Dictionary<string, string> ems = new Dictionary<string, string>();
-			ems.Add("type", "2");
-			ems.Add("linkid", article.id + "");
-			ems.Add("name", article.title);
-			ems.Add("img", article.img);
-			ems.Add("content", article.content);
+			Dictionary<string, string> postParams = new Dictionary<string, string>();
+			postParams.Add("type", "2");
+			postParams.Add("linkid", article.id + "");
+			postParams.Add("name", article.title);
+			postParams.Add("img", article.img);
+			postParams.Add("content", article.content);
 
 			CollectClient collect = new CollectClient();
-			AddCollect add = await collect.AddCollect(ems);
+			AddCollect add = await collect.AddCollect(postParams);
 			if (add.status == 1)
 			{
 				UserDialogs.Instance.Toast("收藏成功");
@@ -265,11 +265,11 @@ namespace ellavio.Pages.News.NewsPage
 
 		private async void DelCollect()
 		{
-			Dictionary<string, string> ems = new Dictionary<string, string>();
-			ems.Add("id", article.collectid + "");
+			Dictionary<string, string> postParams = new Dictionary<string, string>();
+			postParams.Add("id", article.collectid + "");
 
 			CollectClient collect = new CollectClient();
-			DelCollect del = await collect.DelCollect(ems);
+			DelCollect del = await collect.DelCollect(postParams);
 			if (del.status == 1)
 			{
 				UserDialogs.Instance.Toast("取消收藏成功");

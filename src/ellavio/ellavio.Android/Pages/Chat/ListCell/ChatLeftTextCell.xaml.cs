@@ -58,8 +58,8 @@ namespace ellavio.Pages.Chat.ListCell
                 if (src is UriImageSource)
                 {
                     var canshu = (ImageSource)new ChatListAvatarImgConverter().Convert(user, null, null, null);
-                    avatarImg.LoadingPlaceholder = (ImageSource)canshu;
-                    avatarImg.ErrorPlaceholder = (ImageSource)canshu;
+                    avatarImg.LoadingPlaceholder = canshu;
+                    avatarImg.ErrorPlaceholder = canshu;
                 }
                 else
                 {
@@ -68,7 +68,7 @@ namespace ellavio.Pages.Chat.ListCell
 
                 }
 
-                avatarImg.Source = (ImageSource)src;
+                avatarImg.Source = src;
             }
             catch (Exception)
             {
@@ -105,7 +105,7 @@ namespace ellavio.Pages.Chat.ListCell
                 var pp = new ChatTxt();
                 pp.BindingContext = cm.Content;
 
-                ((VisualElement)PageUtility.FindPage(this)).Navigation.PushAsync(pp);
+                PageUtility.FindPage(this).Navigation.PushAsync(pp);
             }
         }
 

@@ -367,8 +367,7 @@ namespace ellavio.Pages.Dynamic {
                     }
 
                     if ((uploadimglist[i] == null)) {
-                        int missingErrors = error;
-                        error = (missingErrors + 1);
+                        error = (error + 1);
                         continue;
                     }
 
@@ -393,8 +392,7 @@ namespace ellavio.Pages.Dynamic {
                         continue;
                     }
 
-                    int failedErrors = error;
-                    error = (failedErrors + 1);
+                    error = (error + 1);
                 }
 
                 this.isUploadImageing = false;

@@ -24,14 +24,14 @@ namespace ellavio.Pages.Chat.ListCell
             if (BindingContext == null)
                 return;
 
-            var cell = (ellavio.Model.DB.ChatMessage)BindingContext;
+            var message = (ellavio.Model.DB.ChatMessage)BindingContext;
 
-            if (cell == cm)
+            if (message == cm)
             {
 
                 return;
             }
-            cm = cell;
+            cm = message;
 
             this.sendTime.Text = cm.SendDateTime.ToString("yyyy-MM-dd HH:mm:ss");
             if (cm.ContentType != ContentType.Chat_Text)

@@ -20,11 +20,11 @@ namespace ellavio.Pages.My.ListCell
             var data = (Model.Chat.Collect)BindingContext;
             if (data != null)
             {
-                if (data.type == 2)
+                if (data.type == (int)Model.View.NewsClass.tuji)
                 {
                     typeLabel.Text = "图集";
                 }
-                else if (data.type == 3)
+                else if (data.type == (int)Model.View.NewsClass.voice)
                 {
                     typeLabel.Text = "语音";
                 }

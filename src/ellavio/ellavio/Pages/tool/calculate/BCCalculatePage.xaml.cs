@@ -226,7 +226,7 @@ namespace ellavio.Pages.tool.calculate
                           }
 
                     };
-                    AbsoluteLayout WeithLAL = new AbsoluteLayout() { HorizontalOptions = LayoutOptions.FillAndExpand };
+                    AbsoluteLayout weightLayout = new AbsoluteLayout() { HorizontalOptions = LayoutOptions.FillAndExpand };
                     Label newWeigthL = new Label { Text = "规格属性名", FontSize = 14, TextColor = Color.FromRgb(153, 153, 153) };
                     newWeigthL.HorizontalOptions = LayoutOptions.StartAndExpand;
                     newWeigthL.VerticalOptions = LayoutOptions.CenterAndExpand;
@@ -240,11 +240,11 @@ namespace ellavio.Pages.tool.calculate
                     AbsoluteLayout.SetLayoutFlags(newWeigthL, AbsoluteLayoutFlags.All);
                     AbsoluteLayout.SetLayoutBounds(labWeiM, new Rectangle(1, 0.5, 0.5, 1));
                     AbsoluteLayout.SetLayoutFlags(labWeiM, AbsoluteLayoutFlags.All);
-                    WeithLAL.Children.Add(newWeigthL);
+                    weightLayout.Children.Add(newWeigthL);
 
-                    WeithLAL.Children.Add(labWeiM);
+                    weightLayout.Children.Add(labWeiM);
                     StackLayout weightLS = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand,  Padding = new Thickness(10, 12, 10, 12) };
-                    weightLS.Children.Add(WeithLAL);
+                    weightLS.Children.Add(weightLayout);
 
                     AbsoluteLayout wegt = new AbsoluteLayout { HorizontalOptions = LayoutOptions.FillAndExpand };
 
@@ -257,17 +257,17 @@ namespace ellavio.Pages.tool.calculate
 
                     wegt.Children.Add(wegtsl);
 
-                       StackLayout oilTypesl = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 12, 10, 12) ,
+                       StackLayout rowLayout = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 12, 10, 12) ,
                         Children = { new Label { Text = "规格属性值", FontSize = 14, TextColor = Color.FromRgb(153, 153, 153) ,VerticalOptions=LayoutOptions.CenterAndExpand ,HorizontalTextAlignment=TextAlignment.Start}}
                     };
-                    oilTypesl.Children.Add(wegt);
+                    rowLayout.Children.Add(wegt);
                    
 
                     wegtsl.GestureRecognizers.Add(tapweithLSL);
   
                     mainlayout.Children.Add(weightLS);
                     mainlayout.Children.Add(new BoxView { Color = Color.FromRgb(243, 243, 243), HeightRequest = 1 });
-                    mainlayout.Children.Add(oilTypesl);
+                    mainlayout.Children.Add(rowLayout);
                     mainlayout.Children.Add(new BoxView { Color = Color.FromRgb(243, 243, 243), HeightRequest = 1 });
 
                     dictionaryLabel.Add("weigthL",weigthL);
@@ -351,8 +351,8 @@ namespace ellavio.Pages.tool.calculate
                     etui.Value.Unfocused += OndictionaryEntry_Unfocused;
                 }
 
-                var taptapGesuit = new TapGestureRecognizer();
-                taptapGesuit.Tapped += (object s, EventArgs e) =>
+                var tapGesture = new TapGestureRecognizer();
+                tapGesture.Tapped += (object s, EventArgs e) =>
                 {
                     foreach (var et in dictionaryEntry)
                     {
@@ -373,7 +373,7 @@ namespace ellavio.Pages.tool.calculate
                 };
                 foreach (var sl in dictionaryClearImage)
                 {
-                    sl.Value.GestureRecognizers.Add(taptapGesuit);
+                    sl.Value.GestureRecognizers.Add(tapGesture);
                 }
 
                 //2018.5.24 13点52分 修改板材量计算公式

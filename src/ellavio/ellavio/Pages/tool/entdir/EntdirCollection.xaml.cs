@@ -193,7 +193,7 @@ namespace ellavio.Pages.tool.entdir
                 int n = 1;
                 foreach (var item in view_reuslt.data)
                 {
-                    item.index = (int)((page - 1) * 20 + n);
+                    item.index = (page - 1) * 20 + n;
                     this.list.Add(item);
                     n++;
                 }

@@ -144,7 +144,7 @@ namespace ellavio.Pages.tool.mulselect
             SteelLoad req = await toolClient.GetCumulativeSteel();
             if (req.status == 1)
             {
-                List<Steel> steellist = (List<Steel>)(req.data);
+                List<Steel> steellist = req.data;
                 if (steellist != null && steellist.Count > 0)
                 {
                     int index = 0;
@@ -172,7 +172,7 @@ namespace ellavio.Pages.tool.mulselect
             TradeLoad req = await toolClient.GetCumulativeTrade(id);
             if (req.status == 1)
             {
-                List<Trade> tradelist = (List<Trade>)(req.data);
+                List<Trade> tradelist = req.data;
                 if (tradelist != null && tradelist.Count > 0)
                 {
                     int index = 0;
@@ -199,7 +199,7 @@ namespace ellavio.Pages.tool.mulselect
             StandardLoad req = await toolClient.GetCumulativeStandard(stid,tid);
             if (req.status == 1)
             {
-                List<Standard> standardlist = (List<Standard>)(req.data);
+                List<Standard> standardlist = req.data;
                 if (standardlist != null && standardlist.Count > 0)
                 {
                     int index = 0;

@@ -83,9 +83,9 @@ namespace ellavio.Pages.tool.agreement {
             {
                 var pos = imagesListCarousel.Position;
                 string path = list[pos].url;
-                ellavio.Pages.Dynamic.DynamicPublish myListView = new ellavio.Pages.Dynamic.DynamicPublish();
-                myListView.BindingContext = path;
-                Navigation.PushAsync(myListView);
+                ellavio.Pages.Dynamic.DynamicPublish publishPage = new ellavio.Pages.Dynamic.DynamicPublish();
+                publishPage.BindingContext = path;
+                Navigation.PushAsync(publishPage);
                 div.IsVisible = false;
             }
         }

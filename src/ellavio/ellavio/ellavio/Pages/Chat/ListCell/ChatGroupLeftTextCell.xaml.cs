@@ -95,7 +95,7 @@ namespace ellavio.Pages.Chat.ListCell
             {
                 var p = new ChatTxt();
                 p.BindingContext = cm.Content;
-                var chat = (VisualElement)PageUtility.FindPage(this);
+                var chat = PageUtility.FindPage(this);
                 chat.Navigation.PushAsync(p);
             }
         }

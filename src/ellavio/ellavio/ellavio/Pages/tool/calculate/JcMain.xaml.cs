@@ -566,7 +566,7 @@ namespace ellavio.Pages.tool.calculate
                 lizhongVals.lizhong = obj.Value<double>("lzvalue");
                 SaveLongtime = obj.Value<long>("lastUpdate");
 
-                UpdateTime.Text = "最后更新" + TimeUtility.FormatUnixTime((long)SaveLongtime);
+                UpdateTime.Text = "最后更新" + TimeUtility.FormatUnixTime(SaveLongtime);
                 lizhongVal.Text = lizhongVals.lizhong+"";
                 steelname.Text = steel.name;
                 tradename.Text = trade.name;

@@ -15,9 +15,9 @@ namespace ellavio.Pages.News.ListCell {
         }
         
         private void SearchkeyCell_BindingContextChanged(object sender, global::System.EventArgs e) {
-            ellavio.Model.View.NewsListItem realm = (ellavio.Model.View.NewsListItem)this.BindingContext;
-            if (realm != null) {
-                if (realm.state == 1) {
+            ellavio.Model.View.NewsListItem item = (ellavio.Model.View.NewsListItem)this.BindingContext;
+            if (item != null) {
+                if (item.state == 1) {
                     this.Stacklayout.IsVisible = false;
                 }
             }
