@@ -76,7 +76,7 @@ namespace ellavio.Tests
         static string Bubble(Chat chat, ChatMessage cm) => Find<Label>(List(chat, "chatList").CellFor(cm), "textLabel").Text;
 
         [Fact]
-        public void C4_OpenAGroupChat_ShowsItsMessages_NameAndMemberCount_AndTheSettingsButton()
+        public void OpenAGroupChat_ShowsItsMessages_NameAndMemberCount_AndTheSettingsButton()
         {
             var main = SignIn("13800000102", 1);
             var chat = OpenChat(main, "西安钢材");
@@ -88,7 +88,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C5_PullToRefresh_LoadsOlderMessagesFromTheServer()
+        public void PullToRefresh_LoadsOlderMessagesFromTheServer()
         {
             var other = Other("13900000103");
             for (int i = 1; i <= 20; i++) Send(other, ChatMessageType.GroupMessage, 3, "宝鸡钢管报价" + i);
@@ -101,7 +101,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C6_SendTextAndEmoji_AppearsInTheChat_AndTheServerStoresIt()
+        public void SendTextAndEmoji_AppearsInTheChat_AndTheServerStoresIt()
         {
             var chat = OpenChat(SignIn("13800000104", 2), "西安不锈钢");
             Type(chat, "econtent", "有货吗");
@@ -134,7 +134,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C7_SendImages_PickedInTheGallery_AreUploadedAndSent()
+        public void SendImages_PickedInTheGallery_AreUploadedAndSent()
         {
             var chat = OpenChat(SignIn("13800000105", 2), "西安不锈钢");
             var picked = new[] { Png(), Png() };
@@ -149,7 +149,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C8_HoldToTalk_RecordsUploadsAndSendsTheVoice()
+        public void HoldToTalk_RecordsUploadsAndSendsTheVoice()
         {
             var chat = OpenChat(SignIn("13800000106", 2), "西安不锈钢");
             DeviceHook.Answer = r => { if (r.Kind == "record" && r.Title == "stop") System.IO.File.WriteAllBytes(r.Message, new byte[] { 35, 33, 65, 77, 82, 10 }); return null; };
@@ -168,7 +168,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C9_TapAVoice_PlaysItAndTheNextOnes_InOrder()
+        public void TapAVoice_PlaysItAndTheNextOnes_InOrder()
         {
             var main = SignIn("13800000107", 4);
             var other = Other("13900000104");
@@ -199,7 +199,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C12_TapAnImage_OpensTheViewer_TapClosesIt()
+        public void TapAnImage_OpensTheViewer_TapClosesIt()
         {
             var main = SignIn("13800000108", 4);
             Send(Other("13900000104"), ChatMessageType.UserMessage, ChatCache.user.id, "http://api.example/v1/image/files/s.png,http://api.example/v1/image/files/b.png", ContentType.Chat_Image);
@@ -214,7 +214,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C10_AMessageFromAnotherUser_ReachesTheList_TheBadge_AndTheOpenChat_OverTheWebsocket()
+        public void AMessageFromAnotherUser_ReachesTheList_TheBadge_AndTheOpenChat_OverTheWebsocket()
         {
             var counts = new List<int>();
             GM.Chat_RefreshNumberCount.Sub<int>(this, (s, n) => counts.Add(n));
@@ -253,7 +253,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C11_TapATextBubble_ShowsTheFullText_TapGoesBack()
+        public void TapATextBubble_ShowsTheFullText_TapGoesBack()
         {
             var chat = OpenChat(SignIn("13800000110", 1), "西安钢材");
             TapIn(chat, Messages(chat)[0], "textLabel");
@@ -265,7 +265,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C13_LongPress_RevokesOnesOwnMessage_AndAMessageTheOtherRevokesGoesToo()
+        public void LongPress_RevokesOnesOwnMessage_AndAMessageTheOtherRevokesGoesToo()
         {
             var main = SignIn("13800000111", 4);
             var other = Other("13900000104");
@@ -289,7 +289,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C14_ThePhoneButtonOfAUserChat_DialsTheUser()
+        public void ThePhoneButtonOfAUserChat_DialsTheUser()
         {
             var main = SignIn("13800000112", 4);
             Send(Other("13900000104"), ChatMessageType.UserMessage, ChatCache.user.id, "请回电");
@@ -314,7 +314,7 @@ namespace ellavio.Tests
             DeviceLoop.Run(() => gesture((MR.Gestures.IGestureAwareControl)view));
 
         [Fact]
-        public void C15_SearchAUser_AndChat_OrSeeThatNoneMatches()
+        public void SearchAUser_AndChat_OrSeeThatNoneMatches()
         {
             var main = SignIn("13800000113", 1);
             Click(main, "搜索姓名、公司名、手机号");
@@ -336,7 +336,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C16_AnotherUsersProfile_FromTheGroupChat_ShowsTheCard_TheAvatar_AndSendsAMessage()
+        public void AnotherUsersProfile_FromTheGroupChat_ShowsTheCard_TheAvatar_AndSendsAMessage()
         {
             var chat = OpenChat(SignIn("13800000114", 1), "西安钢材");
             TapIn(chat, Messages(chat)[0], "avatar");
@@ -354,7 +354,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C17_OwnProfile_FromOnesOwnBubble()
+        public void OwnProfile_FromOnesOwnBubble()
         {
             var chat = OpenChat(SignIn("13800000115", 14), "郑州钢材");
             Type(chat, "econtent", "大家好");
@@ -367,7 +367,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C18_SetANickname_ShowsItOnTheCardAndInTheList_AndTheServerKeepsIt()
+        public void SetANickname_ShowsItOnTheCardAndInTheList_AndTheServerKeepsIt()
         {
             var main = SignIn("13800000116", 7);
             var other = NewOther("13800000216", 7);
@@ -385,7 +385,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C19_GroupReminderSwitch_IsKeptByTheServer_AndSilencesTheGroup()
+        public void GroupReminderSwitch_IsKeptByTheServer_AndSilencesTheGroup()
         {
             var main = SignIn("13800000117", 8);
             var chat = OpenChat(main, "邯郸钢铁");
@@ -404,7 +404,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C20_GroupMembers_PageAndSearch_AndOneselfIsNotOpened()
+        public void GroupMembers_PageAndSearch_AndOneselfIsNotOpened()
         {
             for (int i = 0; i < 10; i++) NewOther("138000003" + i.ToString("00"), 16);
             var chat = OpenChat(SignIn("13800000118", 16), "兰州钢材");
@@ -431,7 +431,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C21_ForwardAText_ToSeveralChats_ButNotIntoTheOpenOne()
+        public void ForwardAText_ToSeveralChats_ButNotIntoTheOpenOne()
         {
             var main = SignIn("13800000119", 9);
             var other = Other("13900000104");
@@ -466,7 +466,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C22_ShareToOneChat_SendsIt_OrSaysWhyNot()
+        public void ShareToOneChat_SendsIt_OrSaysWhyNot()
         {
             var main = SignIn("13800000120", 10, 11);
             lock (Fx.Server.Store.Sync) Fx.Server.Store.UserById(ChatCache.user.id).Cids.Remove(11);   // left 广州钢材 on another device
@@ -493,7 +493,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C23_LongPressAUserRow_DeletesTheChat_AndItStaysDeleted()
+        public void LongPressAUserRow_DeletesTheChat_AndItStaysDeleted()
         {
             var main = SignIn("13800000121", 12);
             Send(NewOther("13800000221", 12), ChatMessageType.UserMessage, ChatCache.user.id, "杭州有库存");
@@ -511,7 +511,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C24_APushNotification_OpensItsChat()
+        public void APushNotification_OpensItsChat()
         {
             var main = SignIn("13800000122", 13);
             var other = NewOther("13800000222", 13);
@@ -524,7 +524,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void C1_C2_C3_LogIn_StartsTheEngine_GetsWhatCameWhileAway_ListsTheChats_AndCountsUnread()
+        public void LogIn_StartsTheEngine_GetsWhatCameWhileAway_ListsTheChats_AndCountsUnread()
         {
             Register("13800000101", "secret1", 1, 2);
             Send(Other("13900000104"), ChatMessageType.UserMessage, Fx.Server.Store.UserByMobile("13800000101").Id, "明天来提货");

@@ -58,7 +58,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U9_EditMillsAndTrades_SelectSearchAndDeselect_StoredWithTheirNames()
+        public void EditMillsAndTrades_SelectSearchAndDeselect_StoredWithTheirNames()
         {
             var info = Enter<MyModifyInfo>(LoggedIn("13900000901"), "个人资料");
             Tap(info, "steel");
@@ -98,7 +98,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U10_ChangeAvatar_FromTheGallery_UploadedShownAndKept()
+        public void ChangeAvatar_FromTheGallery_UploadedShownAndKept()
         {
             var my = LoggedIn("13900001001");
             var info = Enter<MyModifyInfo>(my, "个人资料");
@@ -114,7 +114,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U13_FeedbackImages_PickedUploadedPreviewDelete_SentWithTheText()
+        public void FeedbackImages_PickedUploadedPreviewDelete_SentWithTheText()
         {
             var my = LoggedIn("13900001302");
             foreach (int n in new[] { 3, 2 })   // the second page after the first was sent: its deletion reaches it alone
@@ -159,7 +159,7 @@ namespace ellavio.Tests
         void Back() => DeviceLoop.Run(() => Nav.PopAsync());
 
         [Fact]
-        public void U11_Collections_PagedOpenByTypeDeleteWithTheConfirm()
+        public void Collections_PagedOpenByTypeDeleteWithTheConfirm()
         {
             var my = LoggedIn("13900001102");
             for (int i = 1; i <= 9; i++) Collected(20, 0, "文字收藏" + i);
@@ -196,7 +196,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U11_CollectionSearch_EmptyKeyNoneFoundOpenAndDelete_TheListFollows()
+        public void CollectionSearch_EmptyKeyNoneFoundOpenAndDelete_TheListFollows()
         {
             var my = LoggedIn("13900001103");
             Collected(20, 0, "沙钢 螺纹钢 3900 现货");
@@ -230,7 +230,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U11_EnterpriseTab_CallDeleteAndSearch()
+        public void EnterpriseTab_CallDeleteAndSearch()
         {
             var my = LoggedIn("13900001104");
             lock (Fx.Server.Store.Sync)
@@ -295,7 +295,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U5_ChangePassword_TheNewOneLogsIn()
+        public void ChangePassword_TheNewOneLogsIn()
         {
             var page = Enter<MyModifyPwd>(LoggedIn("13900000501", "oldpass1"), "updatepwd");
             Type(page, "oldpass", "oldpass1");
@@ -313,7 +313,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U5_ChangePassword_WrongOldOrDifferingPasswords_AreRefused()
+        public void ChangePassword_WrongOldOrDifferingPasswords_AreRefused()
         {
             var page = Enter<MyModifyPwd>(LoggedIn("13900000502", "oldpass2"), "updatepwd");
             Type(page, "oldpass", "oldpass2");
@@ -330,7 +330,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U6_ChangePhone_InTwoSteps_TheNewNumberLogsIn()
+        public void ChangePhone_InTwoSteps_TheNewNumberLogsIn()
         {
             var info = Enter<MyModifyInfo>(LoggedIn("13900000601"), "个人资料");
             Register("13900000603", "secret3");
@@ -370,7 +370,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U7_EditProfileTextsAndSex_StoredAndShown()
+        public void EditProfileTextsAndSex_StoredAndShown()
         {
             var my = LoggedIn("13900000701");
             var info = Enter<MyModifyInfo>(my, "个人资料");
@@ -398,7 +398,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U7_EditProfileText_EmptyAndTooLong_AreRefused()
+        public void EditProfileText_EmptyAndTooLong_AreRefused()
         {
             var info = Enter<MyModifyInfo>(LoggedIn("13900000702"), "个人资料");
             foreach (var (row, text, message) in new[] { ("name", "", "请输入姓名"), ("cname", new string('钢', 17), "公司简称长度不能超过16个字"), ("site", new string('路', 41), "办公地址长度不能超过40个字") })
@@ -416,7 +416,7 @@ namespace ellavio.Tests
         }
     
         [Fact]
-        public void U8_SwitchCircles_RemoveAddSearch_StoredForTheUser()
+        public void SwitchCircles_RemoveAddSearch_StoredForTheUser()
         {
             var page = Enter<MyCoterie>(LoggedIn("13900000801"), "circlebtn");
             Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
@@ -437,7 +437,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U8_SwitchCircles_FollowLimitDuplicateAndEmpty_AreRefused()
+        public void SwitchCircles_FollowLimitDuplicateAndEmpty_AreRefused()
         {
             var page = Enter<MyCoterie>(LoggedIn("13900000802"), "circlebtn");
             Assert.True(Until(() => Find<ListView>(page, "GroupedView").ItemsSource != null));
@@ -460,7 +460,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U12_InviteCode_CountsWhoRegisteredWithIt_AndShares()
+        public void InviteCode_CountsWhoRegisteredWithIt_AndShares()
         {
             var my = LoggedIn("13900001201");
             var page = Enter<MyInvite>(my, "btnshare");
@@ -480,7 +480,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U13_Feedback_TextChecksAndSubmit_StoredByTheServer()
+        public void Feedback_TextChecksAndSubmit_StoredByTheServer()
         {
             var page = Enter<MyFeedback>(LoggedIn("13900001301"), "feedback");
             TapText(page, "提交");
@@ -497,7 +497,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U15_Settings_SwitchesKeptPerUser_VersionAndClearCache()
+        public void Settings_SwitchesKeptPerUser_VersionAndClearCache()
         {
             var my = LoggedIn("13900001501");
             var page = Enter<MySet>(my, "setting");
@@ -527,7 +527,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U16_LogOut_ClearsTheUserAndEndsTheSession()
+        public void LogOut_ClearsTheUserAndEndsTheSession()
         {
             var my = LoggedIn("13900001601");
             var page = Enter<MySet>(my, "setting");
@@ -542,7 +542,7 @@ namespace ellavio.Tests
         }
     
         [Fact]
-        public void U11_AddTextCollection_EmptyRefused_TextStored()
+        public void AddTextCollection_EmptyRefused_TextStored()
         {
             var collection = Enter<MyCollection>(LoggedIn("13900001101"), "收藏");
             var page = Enter<MyCollectionAdd>(collection, "添加");
@@ -560,7 +560,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U14_Faq_ShowsThePage_PausesWithTheApp_OfflineSaysSo()
+        public void Faq_ShowsThePage_PausesWithTheApp_OfflineSaysSo()
         {
             var my = LoggedIn("13900001401");
             var page = Enter<MyProblem>(my, "Problem");

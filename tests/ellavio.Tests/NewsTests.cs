@@ -75,7 +75,7 @@ namespace ellavio.Tests
         static bool FooterShown(ListView list) => ((Layout<View>)list.Footer).Children[0].IsVisible;
 
         [Fact]
-        public void N1_ChannelTabs_TapAndSwipe_ChangeTheChannel_FirstRunPopupOnce()
+        public void ChannelTabs_TapAndSwipe_ChangeTheChannel_FirstRunPopupOnce()
         {
             File.Delete(FirstRun);
             var news = OpenNews();
@@ -99,7 +99,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N1_UpgradePrompt_WhenTheServersVersionIsNewer()
+        public void UpgradePrompt_WhenTheServersVersionIsNewer()
         {
             lock (Fx.Server.Store.Sync) Fx.Server.Store.Data.AppInfo.Lastversion = "2.2.0";
             try
@@ -116,7 +116,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N2_HomeChannel_VoiceStripToolRowHeadlinesCarouselRows_PagingAndRefresh()
+        public void HomeChannel_VoiceStripToolRowHeadlinesCarouselRows_PagingAndRefresh()
         {
             var home = (HomeList)Carousel(OpenNews()).Content;
             var list = List(home);
@@ -165,9 +165,11 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N2_ServerDown_ListsShowTheirCache_AndRefreshWhenItIsBack()
+        public void ServerDown_ListsShowTheirCache_AndRefreshWhenItIsBack()
         {
             var classes = DeviceLoop.Invoke(() => new ArticleClient().GetAllClass()).data;
+            foreach (var key in classes.Select(c => c.id.ToString()).Concat(new[] { "voice", "tuji" }))
+                Logic.Utility.CacheUtility.Remove("ARTICLE_ALLCLASS_CACAHE_" + key);   // nothing cached, whichever test ran before
             var news = DeviceLoop.Run(() => new NewsView());
             Open(() => new ContentPage { Content = news });
             ListView home = null, fast = null;
@@ -217,7 +219,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N3_OrdinaryChannel_PagesToTheEnd_OpensArticlesAndPhotoSets()
+        public void OrdinaryChannel_PagesToTheEnd_OpensArticlesAndPhotoSets()
         {
             var news = OpenNews();
             var list = List(Channel<StandardList>(news, "钢市"));
@@ -234,7 +236,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N4_VideoChannel_VideoRows_OpenThePlayerPage()
+        public void VideoChannel_VideoRows_OpenThePlayerPage()
         {
             var list = List(Channel<VideoList>(OpenNews(), "视频"));
             Assert.True(Until(() => Footer(list) == "____________没有更多数据____________"));
@@ -248,7 +250,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N5_VoiceChannel_PlayCounts_OpenThePlayerWithTheList()
+        public void VoiceChannel_PlayCounts_OpenThePlayerWithTheList()
         {
             var list = List(Channel<VoiceList>(OpenNews(), "原声"));
             Assert.True(Until(() => list.Items.Count == 3));
@@ -260,7 +262,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N6_FastNews_DaysPagesDetail_ShareAndCopy()
+        public void FastNews_DaysPagesDetail_ShareAndCopy()
         {
             var list = List(Channel<NewsFast>(OpenNews(), "快讯"));
             Assert.True(Until(() => list.Items.OfType<FastMessage>().Count() == 10));
@@ -288,7 +290,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N7_Article_HtmlRelatedNewsImageViewerLinksAndCache_ErrorsWhenItFails()
+        public void Article_HtmlRelatedNewsImageViewerLinksAndCache_ErrorsWhenItFails()
         {
             var article = Fx.Server.Store.Data.Articles.Single(a => a.Id == 1);
             int read = article.Readcount;
@@ -334,7 +336,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N8_PhotoSet_FromTheCarousel_SwipeDescriptions_LongPressMenu()
+        public void PhotoSet_FromTheCarousel_SwipeDescriptions_LongPressMenu()
         {
             var list = List(Carousel(OpenNews()).Content);
             Assert.True(Until(() => list.Items.Count == 15));
@@ -366,7 +368,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N9_VoicePlayer_DownloadsAndPlays_NextAndThePlayList()
+        public void VoicePlayer_DownloadsAndPlays_NextAndThePlayList()
         {
             DeviceHook.Answer = r => r.Kind == "play" && r.Title == "news" ? "65000" : null;
             int plays = Fx.Server.Store.Data.Articles.Single(a => a.Id == 21).Readcount;   // other tests may have played it
@@ -402,7 +404,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N10_ReadAloud_TokenChunksPlayedInOrder()
+        public void ReadAloud_TokenChunksPlayedInOrder()
         {
             var page = OpenItem<DefaultPage>(12);
             Assert.True(Until(() => Find<AbsoluteLayout>(page, "audioLay").IsVisible));
@@ -415,7 +417,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N11_LikeAndUnlike_CountFromTheServer_OtherArticlesKeepTheirState_OfflineRefused()
+        public void LikeAndUnlike_CountFromTheServer_OtherArticlesKeepTheirState_OfflineRefused()
         {
             var liked = Fx.Server.Store.Data.Articles.Single(a => a.Id == 12);
             int likes = liked.Likecount;
@@ -446,7 +448,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N12_Search_HotKeysHistoryResultsPaging_DeleteKeys()
+        public void Search_HotKeysHistoryResultsPaging_DeleteKeys()
         {
             Click(OpenNews(), "输入关键词查询文章");
             Assert.True(Until(() => Top is NewsSearch));
@@ -485,7 +487,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N13_EditChannels_RemoveReorderAdd_SavedAndTabsRebuilt()
+        public void EditChannels_RemoveReorderAdd_SavedAndTabsRebuilt()
         {
             var news = OpenNews();
             MessagingCenter.Subscribe<EditLabelPopup, List<ClassItem>>(this, "UpdateNewsClass", (s, list) => news.BindingContext = list);   // as MainPage.UpdateNewsClassed
@@ -532,7 +534,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N14_FontSize_AppliedToTheArticleAndKept()
+        public void FontSize_AppliedToTheArticleAndKept()
         {
             var page = OpenItem<DefaultPage>(1);
             Assert.True(Until(() => Html(page).Contains("doZoom(16)")));
@@ -552,7 +554,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N15_Collect_NeedsLogIn_ThenAddsAndRemovesOnTheServer()
+        public void Collect_NeedsLogIn_ThenAddsAndRemovesOnTheServer()
         {
             var page = OpenItem<DefaultPage>(1);
             var icon = Find<Image>(page, "Collectionimg");
@@ -577,7 +579,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void N16_Share_ArticlePhotoSetAndVoice()
+        public void Share_ArticlePhotoSetAndVoice()
         {
             var pages = new Page[] { OpenItem<DefaultPage>(2), OpenItem<NewsImgs>(5), null };
             DeviceHook.Answer = r => r.Kind == "play" ? "1000" : null;

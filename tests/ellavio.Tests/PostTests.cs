@@ -69,7 +69,7 @@ namespace ellavio.Tests
             DeviceLoop.Invoke(() => new DynamicClient().AddDynamic(ChatCache.user.id, content, "", "")).did;
 
         [Fact]
-        public void D1_Feed_ShowsTheCirclesPosts_PagesByTheLastId_Refreshes()
+        public void Feed_ShowsTheCirclesPosts_PagesByTheLastId_Refreshes()
         {
             Register("13800000801", "secret1", 13);
             var author = Other("13800000801", "secret1");
@@ -94,7 +94,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D1_WhenTheServerFails_TheFeedShowsTheCachedList_Once()
+        public void WhenTheServerFails_TheFeedShowsTheCachedList_Once()
         {
             var feed = SignIn("13800000803", 3);
             Assert.True(Until(() => Posts(feed).Count == 1));
@@ -110,7 +110,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D2_Publish_TextImagesAndLink_KeepsTheDraft_AndTheFeedShowsThePost()
+        public void Publish_TextImagesAndLink_KeepsTheDraft_AndTheFeedShowsThePost()
         {
             var feed = SignIn("13800000804", 14);
             TapText(view, "发表");
@@ -164,7 +164,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D2_Publish_AsksForText_AndACorrectLink_AndCutsAt140()
+        public void Publish_AsksForText_AndACorrectLink_AndCutsAt140()
         {
             SignIn("13800000805", 14);
             new DynamicDataCache().ClearPublish();
@@ -184,7 +184,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D2_PublishAPictureOfAPhotoSet()
+        public void PublishAPictureOfAPhotoSet()
         {
             SignIn("13800000806", 15);
             new DynamicDataCache().ClearPublish();
@@ -203,7 +203,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D2_PublishTheQuoteSheetPicture_UploadsItsFile()
+        public void PublishTheQuoteSheetPicture_UploadsItsFile()
         {
             SignIn("13800000814", 16);
             new DynamicDataCache().ClearPublish();
@@ -218,7 +218,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D3_LikeAndUnlike_InTheFeed()
+        public void LikeAndUnlike_InTheFeed()
         {
             var feed = SignIn("13800000807", 1);
             Assert.True(Until(() => Posts(feed).Any(p => p.id == 1)));
@@ -236,7 +236,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D5_DeleteOnesOwnPost_TheOthersHaveNoDelete()
+        public void DeleteOnesOwnPost_TheOthersHaveNoDelete()
         {
             var feed = SignIn("13800000808", 1);
             var mine = Publish("兰州线材到货");
@@ -251,7 +251,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D6_AUsersPosts_FromTheirProfile_WithTheEmptyListMessages()
+        public void AUsersPosts_FromTheirProfile_WithTheEmptyListMessages()
         {
             var feed = SignIn("13800000809", 1);
             Assert.True(Until(() => Posts(feed).Any(p => p.id == 1)));
@@ -282,7 +282,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D7_ALikeNotice_OpensTheNoticesAndThePost()
+        public void ALikeNotice_OpensTheNoticesAndThePost()
         {
             var feed = SignIn("13800000811", 2);
             var mine = Publish("西安不锈钢板材求购");
@@ -317,7 +317,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D8_D9_TheLinkAndThePicturesOfAPost()
+        public void TheLinkAndThePicturesOfAPost()
         {
             var feed = SignIn("13800000812", 1);
             Assert.True(Until(() => Posts(feed).Any(p => p.id == 2)));
@@ -337,7 +337,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void D10_LongPressAPost_CopyForwardCollect()
+        public void LongPressAPost_CopyForwardCollect()
         {
             var feed = SignIn("13800000813", 1);
             Assert.True(Until(() => Posts(feed).Any(p => p.id == 2)));

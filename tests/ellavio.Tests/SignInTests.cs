@@ -14,7 +14,7 @@ namespace ellavio.Tests
         public SignInTests(AppFixture fx) : base(fx) { }
 
         [Fact]
-        public void U1_LogIn_WithMobileAndPassword_ClosesLoginAsTheUser()
+        public void LogIn_WithMobileAndPassword_ClosesLoginAsTheUser()
         {
             Register("13800000001", "secret1", 1, 2);
             LogIn("13800000001", "secret1");
@@ -30,7 +30,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U1_LogIn_InputChecksAndWrongPassword_ShowTheAppsMessages()
+        public void LogIn_InputChecksAndWrongPassword_ShowTheAppsMessages()
         {
             Register("13800000002", "secret2", 1);
             var login = Open(() => new Login());
@@ -50,7 +50,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U2_Register_WithCaptchaSmsCodeAndInvite_OpensPerfectInfo()
+        public void Register_WithCaptchaSmsCodeAndInvite_OpensPerfectInfo()
         {
             Register("13800000003", "secret3", 1);
             var reg = Open(() => new Reg());
@@ -73,7 +73,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U3_CompleteProfile_AfterLogInWithoutCircles_UserIsLoggedIn()
+        public void CompleteProfile_AfterLogInWithoutCircles_UserIsLoggedIn()
         {
             Register("13800000006", "secret6");
             LogIn("13800000006", "secret6");
@@ -116,7 +116,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U2_Register_WrongCaptcha_TakenNumber_WrongSmsCode_AreRefused()
+        public void Register_WrongCaptcha_TakenNumber_WrongSmsCode_AreRefused()
         {
             Register("13800000004", "secret4");
             var reg = Open(() => new Reg());
@@ -146,7 +146,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void U4_ForgetPassword_ResetsIt_AndTheNewOneLogsIn()
+        public void ForgetPassword_ResetsIt_AndTheNewOneLogsIn()
         {
             Register("13800000005", "oldpass5", 3);
             var forget = Open(() => new ForgetPwd());

@@ -42,7 +42,7 @@ namespace ellavio.Tests
             return (MainPage)((NavigationPage)app.MainPage).RootPage;
         }
 
-        // The app is closed and started again, without the ad the last start cached (S1 shows it).
+        // The app is closed and started again, without the ad the last start cached (Start_TheMainScreenOnNews... shows it).
         static MainPage Restart()
         {
             Assert.True(Until(() => File.Exists(AdCache)));
@@ -73,7 +73,7 @@ namespace ellavio.Tests
         static ListView ChatList(MainPage main) => Find<ListView>(main.Descendants().OfType<ChatMain>().Single(), "chatview");
 
         [Fact]
-        public void S1_Start_TheMainScreenOnNews_ThenTheCachedAdCountsDownSkipsAndOpensItsLink()
+        public void Start_TheMainScreenOnNews_ThenTheCachedAdCountsDownSkipsAndOpensItsLink()
         {
             var ad = Fx.Server.Store.Data.Adverts[0];
             lock (Fx.Server.Store.Sync) (ad.Ptime, ad.Ctime) = (1, 1);
@@ -108,7 +108,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void S2_Tabs_ToolAndMyShowTheirViews_CoterieAsksForLogInThenTheProfile_NewsAgainRefreshesHome()
+        public void Tabs_ToolAndMyShowTheirViews_CoterieAsksForLogInThenTheProfile_NewsAgainRefreshesHome()
         {
             Register("13800001202", "secret1");   // no circles yet
             var main = Main(Start());
@@ -140,7 +140,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void S2_LogInThroughTheCoterieGate_ThenCoterieShowsTheChats()
+        public void LogInThroughTheCoterieGate_ThenCoterieShowsTheChats()
         {
             Register("13800001212", "secret1", 6);
             var main = Main(Start());
@@ -152,7 +152,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void S3_TheUnreadBadge_CountsChatMessages_TwoDotsAbove99_HiddenAt0_TapOpensCoterie()
+        public void TheUnreadBadge_CountsChatMessages_TwoDotsAbove99_HiddenAt0_TapOpensCoterie()
         {
             Register("13800001203", "secret1", 6);
             Register("13800001303", "123456", 6);
@@ -183,7 +183,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void S4_UpgradePrompt_Forced_NoCloseNorBack_UpgradeOpensTheInstaller()
+        public void UpgradePrompt_Forced_NoCloseNorBack_UpgradeOpensTheInstaller()
         {
             var info = Fx.Server.Store.Data.AppInfo;
             lock (Fx.Server.Store.Sync) (info.Lastversion, info.Minver, info.Minallow) = ("2.2.0", "2.2.0", "2.1.0");
@@ -204,7 +204,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void S5_TheFirstRunPopup_OnTheFirstStartOnly()
+        public void TheFirstRunPopup_OnTheFirstStartOnly()
         {
             File.Delete(FirstRun);
             Main(Start());
@@ -218,7 +218,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void S6_PushedNewsArticlePhotoSetVoice_AndAPushedChatMessage_OpenTheirPages()
+        public void PushedNewsArticlePhotoSetVoice_AndAPushedChatMessage_OpenTheirPages()
         {
             Register("13800001206", "secret1", 6);
             Register("13800001306", "123456", 6);

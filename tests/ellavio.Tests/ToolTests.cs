@@ -80,7 +80,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T1_BuildingCalculator_PickMillTradeStandard_CountToWeight_AddsAndRestores()
+        public void BuildingCalculator_PickMillTradeStandard_CountToWeight_AddsAndRestores()
         {
             var jc = OpenTool<JcMain>("jcTap");
             TapRow(jc, "钢厂");
@@ -111,7 +111,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T1_BuildingCalculator_Checks_NoMill_Bad理重_40Rows()
+        public void BuildingCalculator_Checks_NoMill_Bad理重_40Rows()
         {
             var jc = OpenTool<JcMain>("jcTap");
             TapRow(jc, "品名");
@@ -148,7 +148,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T2_BuildingTotals_DeleteKeepsTotals_ViewImage_SavesTheServersPicture()
+        public void BuildingTotals_DeleteKeepsTotals_ViewImage_SavesTheServersPicture()
         {
             var jc = OpenTool<JcMain>("jcTap");
             TapRow(jc, "点击查看累计列表");
@@ -185,7 +185,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T3_PlateCalculator_FormulaKValueAndCounts_AddsToTotals()
+        public void PlateCalculator_FormulaKValueAndCounts_AddsToTotals()
         {
             var pick = OpenTool<OtherMulSelectPage>("bcTap");
             Assert.Equal("板材", Text(pick, "Ltitle"));
@@ -212,7 +212,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T3_SectionCalculator_SpecPicker_UserInputInTheTotal()
+        public void SectionCalculator_SpecPicker_UserInputInTheTotal()
         {
             var pick = OpenTool<OtherMulSelectPage>("xcTap");
             Pick("工字钢");
@@ -231,7 +231,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T4_PlateTotals_Delete_ViewImage_SaveAndPreview()
+        public void PlateTotals_Delete_ViewImage_SaveAndPreview()
         {
             var pick = OpenTool<OtherMulSelectPage>("gcTap");
             Pick("无缝管");
@@ -296,7 +296,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T10_QuoteSheet_HeaderKept_AddRowsWithChecks_Delete()
+        public void QuoteSheet_HeaderKept_AddRowsWithChecks_Delete()
         {
             var quote = OpenQuote("13800000091");
             Assert.Equal(("示例钢贸", "13800000091"), (Find<Entry>(quote, "Company").Text, Find<Entry>(quote, "Mobile").Text));
@@ -347,7 +347,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T11_QuoteImage_ChecksMobile_Template_PreviewSavesShowsShares()
+        public void QuoteImage_ChecksMobile_Template_PreviewSavesShowsShares()
         {
             var quote = OpenQuote("13800000092");
             AddQuote(quote, "宝钢", "高线", "咸阳库", "Φ6.5", "4100");

@@ -18,10 +18,10 @@ using Xunit;
 
 namespace ellavio.Tests
 {
-    // Tools part 2: the enterprise directory (T5-T8), material certificates (T9) and contracts (T12-T14).
-    public class ToolPart2Tests : AppTest
+    // Tools: the enterprise directory, material certificates and contracts.
+    public class EntdirMaterialAgreementTests : AppTest
     {
-        public ToolPart2Tests(AppFixture fx) : base(fx)
+        public EntdirMaterialAgreementTests(AppFixture fx) : base(fx)
         {
             CacheUtility.Remove("LastSelectCity");
             MemoryCacheUtility.Remove(LocationUtility.MemoryCacheLocationKey);
@@ -62,7 +62,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T5_Directory_ListsTheCityCards_PagesAndRefreshes()
+        public void Directory_ListsTheCityCards_PagesAndRefreshes()
         {
             var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
@@ -85,7 +85,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T5_CityPicker_ProvinceThenCity_CurrentPosition_AndTheLocationListener()
+        public void CityPicker_ProvinceThenCity_CurrentPosition_AndTheLocationListener()
         {
             DeviceHook.Answer = r => r.Kind == "location" ? "31.2304,121.4737" : null;   // the phone is in 上海
             var main = OpenTool<EntdirMain>("entdirTap");
@@ -120,7 +120,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T5_Call_OneNumberDialsOnceUntilUnlocked_SeveralOfferTheChoice()
+        public void Call_OneNumberDialsOnceUntilUnlocked_SeveralOfferTheChoice()
         {
             var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
@@ -142,7 +142,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T6_Search_EmptyKeyNothingFoundResultsAndNoMore()
+        public void Search_EmptyKeyNothingFoundResultsAndNoMore()
         {
             var main = OpenTool<EntdirMain>("entdirTap");
             Click(main, "公司名、钢厂、品名");
@@ -174,7 +174,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T7_Collect_FromTheDirectory_ThenDeleteFromTheCollection()
+        public void Collect_FromTheDirectory_ThenDeleteFromTheCollection()
         {
             var main = OpenTool<EntdirMain>("entdirTap");
             var list = Find<ListView>(main, "listView");
@@ -205,7 +205,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T7_CollectByLongPressInSearch_FindInTheCollectionSearch_AndDelete()
+        public void CollectByLongPressInSearch_FindInTheCollectionSearch_AndDelete()
         {
             var user = SignIn("13800002002");
             var search = Open(DeviceLoop.Run(() => new EntdirSearch()));
@@ -235,7 +235,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T8_ShowMeHere_WithoutMillAndTrade_OpensTheProfile_WithThemTheCardIsListed()
+        public void ShowMeHere_WithoutMillAndTrade_OpensTheProfile_WithThemTheCardIsListed()
         {
             var user = SignIn("13800002010", 16);
             var main = OpenTool<EntdirMain>("entdirTap");
@@ -286,7 +286,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T9_Certificate_ChooseFillAndGenerate_TheImageIsSavedAndPreviewed()
+        public void Certificate_ChooseFillAndGenerate_TheImageIsSavedAndPreviewed()
         {
             var page = Certificate(1, "宝钢", "热轧板卷", "Q235B 3.0*1500*C");
             Assert.Equal(("宝钢", "热轧板卷", "Q235B 3.0*1500*C"), (Find<Label>(page, "steelname").Text, Find<Label>(page, "tradename").Text, Find<Label>(page, "standardcontent").Text));
@@ -318,7 +318,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T9_Type2_SkipsTheStandard_AndGoingBackToTheTradeLeavesTheStandardPickerWorking()
+        public void Type2_SkipsTheStandard_AndGoingBackToTheTradeLeavesTheStandardPickerWorking()
         {
             var page = Certificate(2, "宝钢", "无缝钢管");
             Assert.False(Find<StackLayout>(page, "StandarLayout").IsVisible);
@@ -340,7 +340,7 @@ namespace ellavio.Tests
         static void LongPress(ListView list, object item) => DeviceLoop.Run(() => ((MR.Gestures.StackLayout)Row(list, item)).SendLongPressing());
 
         [Fact]
-        public void T12_UploadTemplate_PickPreviewDeleteSubmit_ListedAsPending()
+        public void UploadTemplate_PickPreviewDeleteSubmit_ListedAsPending()
         {
             var user = SignIn("13800002022");
             var main = Templates(3);
@@ -381,7 +381,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T14_Templates_PendingOneToasts_LongPressDeletes_EmptyListAddsThroughTheStatement()
+        public void Templates_PendingOneToasts_LongPressDeletes_EmptyListAddsThroughTheStatement()
         {
             SignIn("13800002020");
             var main = Templates(3);
@@ -410,7 +410,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T13_FillATemplate_TheContractImageIsOfferedInTheChat_ThatOpenedTheList()
+        public void FillATemplate_TheContractImageIsOfferedInTheChat_ThatOpenedTheList()
         {
             Register("13800002024", "secret1");
             int partner = Fx.Server.Store.UserByMobile("13800002024").Id;
@@ -437,7 +437,7 @@ namespace ellavio.Tests
         }
 
         [Fact]
-        public void T13_ContractImage_SendToAContact_PublishToPosts_AndShare()
+        public void ContractImage_SendToAContact_PublishToPosts_AndShare()
         {
             SignIn("13800002023");
             var photo = Path.Combine(Path.GetTempPath(), "contract_filled.png");
